@@ -1,0 +1,9 @@
+namespace DRAVEVIO.Robotics.ProcessPac
+{
+    public enum FeatureLevel
+	{
+        Online,
+        Free,
+        Full
+	}
+}

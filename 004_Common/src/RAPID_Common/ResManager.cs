@@ -1,0 +1,11 @@
+using Microsoft.Win32;
+
+namespace DRAVEVIO.Robotics.RobotStudioArc.Common
+{
+    class ResManager
+    {
+        public ResManager()
+        {
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.UI;
+using DRAVEVIO.Robotics.RobotStudio.UI.Controls;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs;
+using DRAVEVIO.Robotics.RobotStudio.Services.Controller;
+using Service = DRAVEVIO.Robotics.RobotStudio.Services.Service;
+using DRAVEVIO.Robotics.RobotStudioArc.Business;
+using DRAVEVIO.Robotics.RobotStudioArc.Common;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
+using DRAVEVIO.Robotics.RobotStudio.UI;
+
+
+
+namespace DRAVEVIO.Robotics.RobotStudioArc.UI
+{
+    class PbComboBoxItem
+    {
+        public int Index { get; set; }
+        private String Text = "";
+        public PbComboBoxItem(int Index, String Text)
+        {
+            this.Index = Index;
+            this.Text = Text;
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
+
+    }
+
+    /// <summary>
+    /// Interaction logic for UCPartPrograms.xaml
+    /// </summary>
+    public partial class UCPartPrograms : UserControl
+    {
+        public UCPartPrograms(UCPartProgramsViewModel vm)
+        {
+            InitializeComponent();
+            this.DataContext = vm;
+        }
+
+        private void UCPartPrograms_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            this.Background = (Brush)UIHelper.GetRSBackGroundColor();
+        }
+    }
+}

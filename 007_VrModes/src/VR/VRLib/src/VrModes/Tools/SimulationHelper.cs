@@ -1,0 +1,9 @@
+namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
+{
+    class SimulationHelper
+    {
+        public SimulationHelper()
+        {
+        }
+    }
+}
