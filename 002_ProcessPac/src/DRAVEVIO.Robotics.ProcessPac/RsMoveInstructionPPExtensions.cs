@@ -936,7 +936,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
 
 		#region Attributable
-		public static void WriteIntAttribute( ProjectObject Obj, string Key, int value )
+		public static void WriteIntAttribute( this ProjectObject Obj, string Key, int value )
 		{
 			try
 			{
@@ -958,7 +958,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 			}
 		}
 
-		public static int ReadIntAttribute( ProjectObject Obj, string Key, int Default )
+		public static int ReadIntAttribute( this ProjectObject Obj, string Key, int Default )
 		{
 			try
 			{

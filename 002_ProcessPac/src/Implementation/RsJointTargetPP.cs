@@ -19,10 +19,11 @@ namespace DRAVEVIO.Robotics.ProcessPac
             if (mechanism != null)
             {
                 double[] jointValues = JointTarget.GetJointValues(mechanism, true);
-                Matrix4 rsJointMatrix = mechanism.CalculateForwardKinematics(jointValues, out var result);
+                ForwardKinematicsResult result = ForwardKinematicsResult.Ok; Matrix4 rsJointMatrix = mechanism.CalculateForwardKinematics(jointValues, ref result);
                 bool isReachable = result == ForwardKinematicsResult.Ok;
 
-                if (mechanism.GetTrackAndOffset(out Matrix4 rsTrackOffsetMatrix) is Mechanism rsMecTracker &&
+                Matrix4 rsTrackOffsetMatrix = Matrix4.Identity;
+                if (mechanism.GetTrackAndOffset(ref rsTrackOffsetMatrix) is Mechanism rsMecTracker &&
                     rsTask.Parent is RsIrc5Controller rsIrc5Controller)
                 {
                     foreach (RsMechanicalUnit rsMechanicalUnit in rsIrc5Controller.MechanicalUnits)
@@ -39,7 +40,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             if (logicalAxes.Length == trackValues.Length)
                             {
                                 jointValues = JointTarget.GetExternalAxes(true).GetAxisValues(logicalAxes);
-                                Matrix4 rsTrackMatrix = rsMecTracker.CalculateForwardKinematics(jointValues, out result);
+                                Matrix4 rsTrackMatrix = rsMecTracker.CalculateForwardKinematics(jointValues, ref result);
                                 if (result == ForwardKinematicsResult.Ok)
                                     rsJointMatrix = rsTrackMatrix * rsTrackOffsetMatrix * rsJointMatrix;
                             }

@@ -3,6 +3,7 @@ using System;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
+    using Math = System.Math;
     public static class RsMatrix4Extensions
     {
         /// <summary>

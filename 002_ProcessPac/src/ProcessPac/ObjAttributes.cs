@@ -5,12 +5,12 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
-    public class ObjAttributes
+    public static class ObjAttributes
     {
         /// <summary>
         /// Write a string attribute to the RobotStudio ProjectObject
         /// </summary>
-        public static void WriteString(ProjectObject Obj, string Key, string value)
+        public static void WriteString(this ProjectObject Obj, string Key, string value)
         {
             try
             {
@@ -34,7 +34,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         /// <summary>
         /// Remove an attribute from the RobotStudio ProjectObject attribute list
         /// </summary>
-        public static void Remove(ProjectObject Obj, string Key)
+        public static void Remove(this ProjectObject Obj, string Key)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         /// <summary>
         /// Read a string attribute from the RobotStudio ProjectObject, otherwise return a default value
         /// </summary>
-        public static string ReadString(ProjectObject Obj, string Key, string Default)
+        public static string ReadString(this ProjectObject Obj, string Key, string Default)
         {
             try
             {
@@ -244,7 +244,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         /// <summary>
         /// Write a bool attribute to the RobotStudio ProjectObject
         /// </summary>
-        public static void WriteBool(ProjectObject Obj, string Key, bool value)
+        public static void WriteBool(this ProjectObject Obj, string Key, bool value)
         {
             try
             {
@@ -287,7 +287,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         /// <summary>
         /// Read a bool attribute from the RobotStudio ProjectObject, otherwise return a default value
         /// </summary>
-        public static bool ReadBool(ProjectObject Obj, string Key, bool Default)
+        public static bool ReadBool(this ProjectObject Obj, string Key, bool Default)
         {
             try
             {

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Dialogs.Controls;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {

@@ -12,7 +12,11 @@ namespace DRAVEVIO.Robotics.ProcessPac
         ProcStart = 0x0020,
         ProcVia = 0x0040,
         ProcEnd = 0x0080,
-        None = 0x0100
+        None = 0x0100,
+        Move = 0x0200,
+        LaserScanning = 0x0400,
+        LaserCutting = 0x0800,
+        Gluing = 0x1000
     }
 
     public enum PpSurfaceProfileType

@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             }
                             else
                             {
-                                mainSegment = await MathHelper.GetAnimationLinCircPathSegment(mv, mvBefore);
+                                mainSegment = await MathHelper.GetAnimationLinCircPathSegment(mv, mvBefore, default(ConfigurationData));
                             }
                             if (mainSegment.ValueCount > 1)
                             {
@@ -221,7 +221,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             List<AnimationPathSegment> startPositionSegments = new List<AnimationPathSegment>();
             foreach (AnimationPathSegment apNext in SegmentList)
             {
-                AnimationPathSegment apNew = apNext.GetJointSegmentPresentToSelected(iRecordTargetData: 0);
+                AnimationPathSegment apNew = apNext.GetJointSegmentPresentToSelected(To: 0);
                 apNew.MainMechanismName = apNext.MainMechanismName;
                 startPositionSegments.Add(apNew);
             }
@@ -1631,7 +1631,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                                                      SetAllTargetsConfigurationStatus(mv, ConfigurationStatus.NotState);
                                                  }));
                         }
-                        MoveInstructionType mt = mv.GetInstructionType();
+                        PpInstructionType mt = mv.GetInstructionType();
                         if (mv.GetMotionType() == MotionType.Circular || mv.GetMotionType() == MotionType.Linear)
                         {
                             AnimationPathSegment animationSegment = new AnimationPathSegment();

@@ -1,5 +1,5 @@
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using Dravevio.RobotStudioArc;
+using Axis = DRAVEVIO.Robotics.RobotStudioArc.Business.eAxis;
 using System;
 using System.Linq;
 using DRAVEVIO.Robotics.RobotStudio.Stations;

@@ -4,11 +4,8 @@ using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudio;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIO.Robotics.Controllers.ConfigurationDomain;
 using DRAVEVIO.Robotics.Controllers;
 using System.Collections.ObjectModel;
-using DRAVEVIO.Robotics.Controllers.MotionDomain;
-using DRAVEVIO.Robotics.Controllers.MotionDomain.ProgramPointerDomain;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 
 

@@ -130,7 +130,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 		public string GetToolAngleDisplayString()
 		{
 			string returnString = 	string.Empty;
-			PpInstructionTemplate AppTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Via, false);
+			PpInstructionTemplate AppTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcVia, false);
 			double xRotDeg = System.Math.Round(DRAVEVIO.Robotics.Math.Globals.RadToDeg(AppTemplate.ToolPosition.Orientation.x));
 			double yRotDeg = System.Math.Round(DRAVEVIO.Robotics.Math.Globals.RadToDeg(AppTemplate.ToolPosition.Orientation.y));
 			returnString = "(X=" + xRotDeg.ToString() + " Y=" + yRotDeg.ToString() + ")";
@@ -139,9 +139,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
 		public void UpdateCommonProcInstructionArguments()
 		{
-			PpInstructionTemplate startTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Start, false);
-			PpInstructionTemplate viaTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Via, false);
-			PpInstructionTemplate endTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.End, false);
+			PpInstructionTemplate startTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcStart, false);
+			PpInstructionTemplate viaTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcVia, false);
+			PpInstructionTemplate endTemplate = this.GetDefinition(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcEnd, false);
 
 			for (int i = 0; i < startTemplate.EnabledInstructionArguments.Count; i++)
 			{
@@ -170,9 +170,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 			{
 				this.Instructions.Clear();
 				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Approach, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Joint));
-				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Start, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
-				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Via, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
-				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.End, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
+				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcStart, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
+				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcVia, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
+				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.ProcEnd, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
 				this.Instructions.Add(new PpInstructionTemplate(DRAVEVIO.Robotics.ProcessPac.PpInstructionType.Depart, "Move", "Default", DRAVEVIO.Robotics.RobotStudio.Stations.MotionType.Linear));
 			}
 
@@ -363,17 +363,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
 					return Depart;
 
-				case (int)PpInstructionType.Start:
+				case (int)PpInstructionType.ProcStart:
 					if (Start == null)
 						return Start = new Definition(task, Name, InstructionType);
 
 					return Start;
-				case (int)PpInstructionType.Via:
+				case (int)PpInstructionType.ProcVia:
 					if (Via == null)
 						return Via = new Definition(task, Name, InstructionType);
 
 					return Via;
-				case (int)PpInstructionType.End:
+				case (int)PpInstructionType.ProcEnd:
 					if (End == null)
 						return End = new Definition(task, Name, InstructionType);
 
@@ -582,7 +582,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 							if (genDataTemplCollection != null)
 							{
 								var genDataTpl = genDataTemplCollection.GetGenDataByDataType(param.DataType);
-								var genDataName = Task.GetValidRapidName(genDataTpl.Name);
+								var genDataName = Task.GetValidRapidName("", genDataTpl.Name);
 								if (Task.IsValidRapidNameInTaskScope(genDataName))
 								{
 									var newGenData = new DRAVEVIO.Robotics.RobotStudio.Stations.RsGenericDataDeclaration(genDataName, param.DataType);

@@ -2,10 +2,8 @@ using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIO.Robotics.RobotStudio.MarkupV2;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIOInternal.ElementCommands;
-using DRAVEVIOInternal.ElementToolControls;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.Graphics.VR;
 using System;
@@ -126,7 +124,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         }
                     }
 
-                    Mechanism Track = mech.GetTrackAndOffset(out var offset);
+                    var offset = Matrix4.Identity;
+                    Mechanism Track = mech.GetTrackAndOffset(ref offset);
                     if(jvTo == null && Track!=null)
                     {
 
@@ -136,7 +135,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         var JointTypes = Track.GetJointTypes();
                         var jvStartT = Track.GetJointValues();
                         double[] jvToT = Track.GetJointValues();
-                        Track.GetJointLimits(jvTo, out double[] RotLower, out double[] RotUpper);
+                        double[] RotLower = null, RotUpper = null;
+                        Track.GetJointLimits(jvTo, ref RotLower, ref RotUpper);
                         for (int t = 0; t < JointTypes.Length; t++)
                         {
                             if (JointTypes[t] == JointType.Prismatic)
@@ -536,7 +536,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             var ActProc = new RsPathProcedure(name);
 
             ActProc.ModuleName = "m" + ActProc.Name;
-            ActProc.SetPathProcedureType(PpPathProcedureType.Normal);
+            ActProc.SetPathProcedureType(PpPathProcedureType.ProcessPath);
             Task.PathProcedures.Add(ActProc);
 
             if (MechUnitName.Length > 0)
@@ -609,7 +609,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             {
                 extAx = MoveToHelper.GetPresentExternalAxes(Task, false);
                 var TcpGlobal = Task.ActiveTool.Frame.GlobalMatrix;
-                RsTarget Tgt = CreateRsTarget(Task, TcpGlobal, TcpGlobal.GetAirMoveReferenceFrame(), extAx, WObj, PpInstructionType.Via, TargetName);
+                RsTarget Tgt = CreateRsTarget(Task, TcpGlobal, TcpGlobal.GetAirMoveReferenceFrame(), extAx, WObj, PpInstructionType.ProcVia, TargetName);
 
                 Tgt.RobTarget.ConfigurationData = Task.Mechanism.GetConfiguration();
                 MvInstr = new RsMoveInstruction(Task, InstructionTemplate.DefinitionName, InstructionTemplate.TemplateName, MotionType, WObj.Name, Tgt.RobTarget.Name, Task.ActiveTool.Name);
@@ -699,7 +699,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         var OffsetExt = TargetOffset.y < 0 ? -1 : 1;
                         if (ProcessTemplate.Parameters.DistanceFromStartForInsertedPoint > 0.001)
                         {
-                            var DefPos = ProcessTemplate.GetDefinition(PpInstructionType.MoveToIntermediate, false).ToolPosition;
+                            var DefPos = ProcessTemplate.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition;
                             var ofs = new Vector3(DefPos.Offset.x, DefPos.Offset.y * OffsetExt, DefPos.Offset.z);
                             var lead = new Vector3(DefPos.Orientation.x * ext, DefPos.Orientation.y, TargetOrientXYS.z);
                             PpSect.ProcessPoints.SetStartTargetToolPosition(ofs, lead, X_VectInWorld, SetTargetXToX_VectInWorld);
@@ -707,7 +707,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
                         if (ProcessTemplate.Parameters.DistanceToEndForInsertedPoint > 0.001)
                         {
-                            var DefPos = ProcessTemplate.GetDefinition(PpInstructionType.RetractToIntermediate, false).ToolPosition;
+                            var DefPos = ProcessTemplate.GetDefinition(PpInstructionType.ProcEnd, false).ToolPosition;
                             var ofs = new Vector3(DefPos.Offset.x, DefPos.Offset.y * OffsetExt, DefPos.Offset.z);
                             var lead = new Vector3(DefPos.Orientation.x * ext, DefPos.Orientation.y, TargetOrientXYS.z);
                             PpSect.ProcessPoints.SetEndTargetToolPosition(ofs, lead, X_VectInWorld, SetTargetXToX_VectInWorld);
@@ -762,7 +762,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                     RsMoveInstruction SmoothCorrInstr = null;
                     if (I == 0)
                     {
-                        PpInstructionTemplate procTemplateApproach = ProcesPathTempl.GetDefinition(PpInstructionType.MoveToApproach, false);
+                        PpInstructionTemplate procTemplateApproach = ProcesPathTempl.GetDefinition(PpInstructionType.Approach, false);
                         if (ProcessPathSection.Index > 0)
                         {
                             if(ProcesPathTempl.Parameters.IntermediateOffsetApproach.Length() > 0.001)
@@ -772,7 +772,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
                                 SmoothCorrInstr = AddLinInstruction(Path,
                                         proPointBefore.GetAppDepTargetFrame(ProcesPathTempl.Parameters.IntermediateOffsetApproach, ProcessPathSection.ProcessSide), proPointBefore.GetAppDepRCS(), extAx,
-                                        WObj, task.ActiveTool.Name, ProcessTemplApproach, PpInstructionType.MoveToApproach, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
+                                        WObj, task.ActiveTool.Name, ProcessTemplApproach, PpInstructionType.Approach, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
                             
                                 SmoothCorrInstr.Visible = true;
                                 CInstBefore = SmoothCorrInstr;
@@ -783,14 +783,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         {
                             SmoothCorrInstr = AddLinInstruction(Path,
                                     proPointBefore.GetAppDepTargetFrame(procTemplateApproach.ToolPosition.Offset, ProcessPathSection.ProcessSide), proPointBefore.GetAppDepRCS(), extAx,
-                                    WObj, task.ActiveTool.Name, procTemplateApproach, PpInstructionType.MoveToApproach, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
+                                    WObj, task.ActiveTool.Name, procTemplateApproach, PpInstructionType.Approach, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
 
                             SmoothCorrInstr.Visible = true;
                             CInstBefore = SmoothCorrInstr;
                         }
                     }
 
-                    if ((proPointBefore.InstructionType == PpInstructionType.RetractToIntermediate) && (ProcesPathTempl.Parameters.DistanceToEndForInsertedPoint > 0.001))
+                    if ((proPointBefore.InstructionType == PpInstructionType.ProcEnd) && (ProcesPathTempl.Parameters.DistanceToEndForInsertedPoint > 0.001))
                     {
                         var intermedPnt = ProcessPathSection.ProcessPoints.GetProcessViaPointCopyInWorldBefore(I, ProcesPathTempl.Parameters.DistanceToEndForInsertedPoint);
                         if (intermedPnt != null)
@@ -815,7 +815,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         SmoothCorrInstr.AddRelToolFunction(lastMoveInstr.GetToTarget(), false);
                     }
 
-                    if (proPointBefore.InstructionType == PpInstructionType.MoveToIntermediate && ProcesPathTempl.Parameters.DistanceFromStartForInsertedPoint > 0.001)
+                    if (proPointBefore.InstructionType == PpInstructionType.ProcStart && ProcesPathTempl.Parameters.DistanceFromStartForInsertedPoint > 0.001)
                     {
                         var intermedPnt = ProcessPathSection.ProcessPoints.GetProcessViaPointCopyInWorldAfter(I, ProcesPathTempl.Parameters.DistanceFromStartForInsertedPoint);
                         if (intermedPnt != null)
@@ -855,7 +855,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
             }
 
-            PpInstructionTemplate ProcessTemplateRet = ProcesPathTempl.GetDefinition(PpInstructionType.MoveFromRetract, false);
+            PpInstructionTemplate ProcessTemplateRet = ProcesPathTempl.GetDefinition(PpInstructionType.Depart, false);
             RsMoveInstruction SmoothCorrInstrRet = null;
             if (!ProcessPathSection.LastItem)
             {
@@ -868,7 +868,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                     {
                         SmoothCorrInstrRet = AddLinInstruction(Path,
                                 proPointBefore.GetAppDepTargetFrame(ProcesPathTempl.Parameters.IntermediateOffsetDepart, ProcessPathSection.ProcessSide), proPointBefore.GetAppDepRCS(), extAx,
-                                WObj, task.ActiveTool.Name, ProcessTemplRet, PpInstructionType.MoveFromRetract, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
+                                WObj, task.ActiveTool.Name, ProcessTemplRet, PpInstructionType.Depart, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
                     }
                 }
             }
@@ -878,7 +878,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 {
                     SmoothCorrInstrRet = AddLinInstruction(Path,
                             proPointBefore.GetAppDepTargetFrame(ProcessTemplateRet.ToolPosition.Offset, ProcessPathSection.ProcessSide), proPointBefore.GetAppDepRCS(), extAx,
-                            WObj, task.ActiveTool.Name, ProcessTemplateRet, PpInstructionType.MoveFromRetract, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
+                            WObj, task.ActiveTool.Name, ProcessTemplateRet, PpInstructionType.Depart, CInstBefore, SeamName, NameServices.UpdateTargetName(""));
                 }
             }
 
@@ -902,11 +902,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 mvInstr = path.Instructions[i] as RsMoveInstruction;
                 if (mvInstr != null)
                 {
-                    if (mvInstr.GetInstructionType() == PpInstructionType.MoveToIntermediate)
+                    if (mvInstr.GetInstructionType() == PpInstructionType.ProcStart)
                     {
                         firstInst = mvInstr;
                     }
-                    else if (mvInstr.GetInstructionType() == PpInstructionType.RetractToIntermediate)
+                    else if (mvInstr.GetInstructionType() == PpInstructionType.ProcEnd)
                     {
                         lastInst = mvInstr;
                     }
@@ -1091,7 +1091,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 }
                 else if (Arg.Name.ToLower() == "wire")
                 {
-                    Arg.Enabled = SearchTemplate.SearchType == PpSearchType.WireSearch && !SearchTemplate.IsGasCupSearch;
+                    Arg.Enabled = SearchTemplate.SearchType == PpSearchType.Normal && !SearchTemplate.IsGasCupSearch;
                 }
                 else if (Arg.Name.ToLower() == "prepdisp")
                 {
@@ -2159,7 +2159,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             }
 
             List<SyncLogMessage> syncResult = new List<SyncLogMessage>();
-            HelperFunctions.WithUndoAppend(UndoName, () =>
+            ArcHelperFunctions.WithUndoAppend(UndoName, () =>
             {
                 Helper.UpdateSyncReferences(task, procedureList);
             });
@@ -2544,9 +2544,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             var closestPnt2 = double.MaxValue;
             var Direction = End.Subtract(Start).Normalized();
             var closestPnt = Start;
-            Vector3 ClosestPointOnPlane;
+            Vector3 ClosestPointOnPlane = new Vector3();
 
-            DRAVEVIO.Robotics.RobotStudio.Stations.Face ClosestFaceOnPlane;
+            DRAVEVIO.Robotics.RobotStudio.Stations.Face ClosestFaceOnPlane = null;
 
             HitNormal = Start;
             HitPoint = Start;
@@ -2557,7 +2557,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 {
                     try
                     {
-                        if (item.IntersectRay(Start, Direction, out ClosestPointOnPlane, out ClosestFaceOnPlane))
+                        if (item.IntersectRay(Start, Direction, ref ClosestPointOnPlane, ref ClosestFaceOnPlane))
                         {
                             if (Start.Distance(ClosestPointOnPlane) < closestPnt2)
                             {
@@ -2572,10 +2572,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 }
             }
 
-            DRAVEVIO.Robotics.RobotStudio.Stations.Face Face;
+            DRAVEVIO.Robotics.RobotStudio.Stations.Face Face = null;
             if (FoundPart.HasGeometry)
             {
-                result = FoundPart.TryGetNormalToSurface(closestPnt, out HitPoint, out HitNormal, out Face);
+                result = FoundPart.TryGetNormalToSurface(closestPnt, ref HitPoint, ref HitNormal, ref Face);
             }
 
             return result;

@@ -19,7 +19,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 
 using RobotStudio.Services.Rapid;
-using RobotStudio.Services.Controller;
 using RobotStudio.Services.RapidLanguage;
 using RobotStudio.Services.RapidLanguage.Symbols;
 
@@ -143,9 +142,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         {
                             var syncSetting = genericDataDecelaration.GetSyncToModuleSetting();
 
-                            if (syncSetting == SyncToModuleSetting.Tool_Wobj_JointTarget)
+                            if (syncSetting == SyncToModuleSetting.ProcDataModule)
                                 genericDataDecelaration.ModuleName = "ProcessData";
-                            else if (syncSetting == SyncToModuleSetting.Tool_Wobj)
+                            else if (syncSetting == SyncToModuleSetting.CalibDataModule)
                                 genericDataDecelaration.ModuleName = "CalibData";
 
                             dataDecelaration.Synchronize = true;
@@ -175,15 +174,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                     genericData.ModuleName = dataDeclaration.ModuleName;
                     if (genericData.ModuleName == "ProcessData")
                     {
-                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.Tool_Wobj_JointTarget);
+                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.ProcDataModule);
                     }
                     else if (genericData.ModuleName == "CalibData")
                     {
-                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.Tool_Wobj);
+                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.CalibDataModule);
                     }
                     else
                     {
-                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.NOT_Synchronyzed);
+                        genericData.SetSyncToModuleSetting(SyncToModuleSetting.DefinedModule);
                     }
                 }
             }
@@ -206,15 +205,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         names.Add(item.Name);
                         if (item.ModuleName == "ProcessData")
                         {
-                            item.SetSyncToModuleSetting(SyncToModuleSetting.Tool_Wobj_JointTarget);
+                            item.SetSyncToModuleSetting(SyncToModuleSetting.ProcDataModule);
                         }
                         else if (item.ModuleName == "CalibData")
                         {
-                            item.SetSyncToModuleSetting(SyncToModuleSetting.Tool_Wobj);
+                            item.SetSyncToModuleSetting(SyncToModuleSetting.CalibDataModule);
                         }
                         else
                         {
-                            item.SetSyncToModuleSetting(SyncToModuleSetting.NOT_Synchronyzed);
+                            item.SetSyncToModuleSetting(SyncToModuleSetting.DefinedModule);
                         }
                         task.DataDeclarations.Add(item);
                     }
@@ -667,9 +666,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         {
             switch (target.GetInstructionType())
             {
-                case PpInstructionType.StartProcess:
-                case PpInstructionType.InProcess:
-                case PpInstructionType.EndProcess:
+                case PpInstructionType.ProcStart:
+                case PpInstructionType.ProcVia:
+                case PpInstructionType.ProcEnd:
                     return true;
 
                 default:
@@ -901,15 +900,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             Part closestPart = null;
             Vector3 wirePosition = WirePart.Bodies[0].Wires[0].GetVertices()[0].Position;
             double distace = double.MaxValue;
-            Face closestFace;
+            Face closestFace = null;
 
             foreach (Part P in Stn.FindGraphicComponentsByType(typeof(Part)))
             {
                 if (P.HasGeometry && P.Bodies.Count > 0 && (P.Bodies[0].Wires.Count == 0))
                 {
-                    Vector3 pointOnSuface;
-                    Vector3 outNormal;
-                    if (P.TryGetNormalToSurface(wirePosition, out pointOnSuface, out outNormal, out closestFace))
+                    Vector3 pointOnSuface = new Vector3();
+                    Vector3 outNormal = new Vector3();
+                    if (P.TryGetNormalToSurface(wirePosition, ref pointOnSuface, ref outNormal, ref closestFace))
                     {
                         if (wirePosition.Distance(pointOnSuface) < distace)
                         {

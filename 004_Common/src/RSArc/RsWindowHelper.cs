@@ -12,7 +12,6 @@ using System.Drawing;
 using DRAVEVIO.Robotics.ProcessPac;
 using RobotStudio.API.Internal;
 using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.Controllers.ProcessPacDomain;
 using Forms = System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.Common

@@ -9,7 +9,6 @@ using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 
-using DRAVEVIO.Robotics.RobotStudioArc.UI.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.ProcessPac;
@@ -130,7 +129,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
         private void UpdateSelectedObjects()
         {
-            List<object> lstSelections = Selection.SelectedObjects.ToList();
+            List<object> lstSelections = Selection.SelectedObjects.ToList<object>();
 
             RemoveLabelFromCollection(deselectedobjects);
 

@@ -17,7 +17,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudio.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using DRAVEVIO.Robotics.RobotStudioArc.UI.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Properties;
 using Visibility = System.Windows.Visibility;
 using Point = System.Drawing.Point;
@@ -220,20 +219,20 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         private static PpPathProcedureType AddPathProcedureNode(ArcPath path, NodeProcedure procedureNode, NodePartProgram partProgram, NodePathProcedure pathProgram, NodeSetupProgram setupProgram, NodeServiceProgram serviceProgram)
         {
-            switch (path.Path.CheckProcedureType())
+            switch (path.Path.GetPathProcedureType())
             {
-                case PpPathProcedureType.MultiMoveDataBufferPath:
+                case PpPathProcedureType.Part:
                     partProgram.Children.Add(procedureNode);
-                    return PpPathProcedureType.MultiMoveDataBufferPath;
-                case PpPathProcedureType.MotionProgramProcedure:
+                    return PpPathProcedureType.Part;
+                case PpPathProcedureType.ProcessPath:
                     pathProgram.Children.Add(procedureNode);
-                    return PpPathProcedureType.MotionProgramProcedure;
-                case PpPathProcedureType.SetupProgramProcedure:
+                    return PpPathProcedureType.ProcessPath;
+                case PpPathProcedureType.SetupPath:
                     setupProgram.Children.Add(procedureNode);
-                    return PpPathProcedureType.SetupProgramProcedure;
+                    return PpPathProcedureType.SetupPath;
                 default:
                     serviceProgram.Children.Add(procedureNode);
-                    return PpPathProcedureType.KinematicServiceToolProcedure;
+                    return PpPathProcedureType.ServicePath;
             }
         }
 
@@ -260,7 +259,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             ArcPath path = nodeProcedure.RefPath;
             ArcInstructionNode node = nodeProcedure;
-            if (procType == PpPathProcedureType.MotionProgramProcedure)
+            if (procType == PpPathProcedureType.ProcessPath)
             {
                 NodesWithProcessSection(path, node);
             }
@@ -298,7 +297,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 if (procNodeContent is ArcMoveInstruction)
                 {
                     ArcMoveInstruction arcMoveInstruction = procNodeContent as ArcMoveInstruction;
-                    if (arcMoveInstruction.Type == MoveInstructionType.Linear)
+                    if (arcMoveInstruction.Type == MoveInstructionType.ArcL)
                     {
                         NodeArcL nodeArcLStep = new NodeArcL(arcMoveInstruction);
                         nodeArcLStep.StartExpanded = false;

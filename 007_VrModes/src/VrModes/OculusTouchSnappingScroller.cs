@@ -6,6 +6,7 @@ using static RobotStudio.API.Internal.VrAnalogSector;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 {
+    using Math = System.Math;
     /// <summary>
     /// Represents a readable and writable position value that snaps to specific values based on a snapping factor.
     /// </summary>

@@ -55,17 +55,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         {
             if (NamesListIndex == 0)
             {
-                return PpPathProcedureType.ProcessWelding;
+                return PpPathProcedureType.ProcessPath;
             }
             if (NamesListIndex == 1)
             {
-                return PpPathProcedureType.Spray;
+                return PpPathProcedureType.SetupPath;
             }
             if (NamesListIndex == 2)
             {
-                return PpPathProcedureType.Handling;
+                return PpPathProcedureType.ServicePath;
             }
-            return PpPathProcedureType.ProcessArc;
+            return PpPathProcedureType.Part;
         }
 
         public static void Init(List<string> NameList)

@@ -11,21 +11,19 @@ using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudio;
 using System.Drawing;
 using System.Threading.Tasks;
-using DRAVEVIO.Robotics.RobotStudioArc.Setup;
 using RobotStudio.Services.Graphics.Internal;
-using DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools.CreatePath;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
-using DRAVEVIO.Robotics.RobotStudio.Project;
 using Debugger = System.Diagnostics.Debugger;
 using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
+using RobotStudio.Services.RobApi;
 using SegmentMoveResult = DRAVEVIO.Robotics.ProcessPac.SegmentMoveResult;
 using System.Threading;
 using DRAVEVIO.Robotics.ProcessPac;
-using RsIndicatorToolExtensions = DRAVEVIO.Robotics.RobotStudioArc.Common.RsIndicatorToolExtensions;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 {
+	using static DRAVEVIO.Robotics.RobotStudio.Project;
 	internal class SelectCreateProcMode : VrUpdateHandler
 	{
 		#region Private Class Variables
@@ -175,7 +173,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 		{
 
 			double temp = 0.0;
-			Options.TryGetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", ref temp);
+			Options.TryGetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", out temp);
 			_AnimationSpeed = (int)temp;
 
 			_ActiveModeLast = 0;
@@ -286,7 +284,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
 			List<string> pathTypeNames = new List<string> { "Process Paths", "Setup Paths", "Service Paths" };
 
-			pathTypeNames.AddRange(task.GetAllPathProceduresNames(PpPathProcedureType.ModuleScope));
+			pathTypeNames.AddRange(task.GetAllPathProceduresNames(PpPathProcedureType.Part));
 			VrPathTypeSelector.Init(pathTypeNames);
 			VrPathTypeSelector.SetListIndexByName("Process Paths");
 			// Tools
@@ -446,7 +444,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 			string newPathName = "VrPath_";
 			if (CurrentActivePath != null)
 			{
-				CurrentActivePath.GetUsedToolAndWObjNames(ref _SelectedToolName, ref _SelectedWObjName);
+				CurrentActivePath.GetUsedToolAndWObjNames(out _SelectedToolName, out _SelectedWObjName);
 				newPathName = GetNewPathNamePrefix(CurrentActivePath);
 			}
 
@@ -455,7 +453,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
 			List<string> displayNames = new List<string>();
 			displayNames.Add(newPathName);
-			_SelectedPathName = task.GetValidRapidName(newPathName);
+			_SelectedPathName = task.GetValidRapidName(newPathName, string.Empty);
 
 		}
 
@@ -499,7 +497,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 				RsPathProcedure CurrentActivePath = task.ActivePathProcedure;
 
 				List<string> procNames = new List<string>();
-				if (PathProcedureType == PpPathProcedureType.ModuleScope)
+				if (PathProcedureType == PpPathProcedureType.Part)
 				{
 					RsPathProcedure module = task.FindPathProcedureFromModuleScope(PartName);
 					if (module != null)
@@ -521,7 +519,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 				if (CurrentActivePath != null)
 				{
 					VrSelectedPathProcedure.SetListIndexByName(CurrentActivePath.Name);
-					_TempWireList.ShowMarkup(CurrentActivePath.GetMarkupGroup());
+					_TempWireList.ShowMarkup(CurrentActivePath.GetMarkupGroup(), false);
 				}
 				_SelectedProcName = VrSelectedPathProcedure.GetSelectedtName();
 				_selector = new VrScrollSelector(wand, "Select Proc", VrSelectedPathProcedure.DisplayNames, VrSelectedPathProcedure.GetSelectedtDisplayName());
@@ -957,13 +955,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 										if (target != null)
 										{
 											string displayName = _ViewPath.Name + Environment.NewLine + "Press Trigger to Select";
-											_TempInfoObject.Show(target.Transform.GlobalMatrix.Translation, displayName);
+											_TempInfoObject.Show(target.Transform.GlobalMatrix.Translation, displayName, true);
 
 										}
 										else
 										{
 											string displayName = "Empty Path: " + _ViewPath.Name + Environment.NewLine + "Press Trigger to Select";
-											_TempInfoObject.Show(Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.Translation, displayName);
+											_TempInfoObject.Show(Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.Translation, displayName, true);
 										}
 
 										Helper.OutputLogDebug(LogMessageSeverity.Information, "SelectedPath " + _ViewPath.Name);
@@ -971,7 +969,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 										_TempWireList.Clear();
 										GraphicComponentGroup markupGrp = _ViewPath.GetMarkupGroup();
 										if (markupGrp != null)
-											_TempWireList.ShowMarkup(markupGrp);
+											_TempWireList.ShowMarkup(markupGrp, false);
 									}
 								}
 
@@ -1003,13 +1001,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 								{
 									rWand.HapticFeedback(1, 3);
 									string displayName = _currentPath.Name + Environment.NewLine + "Press Trigger to Select";
-									_TempInfoObject.Show(_PathSnapPos, displayName);
+									_TempInfoObject.Show(_PathSnapPos, displayName, true);
 									rWand.HapticFeedback(1, 10);
 									
 									_TempWireList.Clear();
 									GraphicComponentGroup markupGrp = _currentPath.GetMarkupGroup();
 									if (markupGrp != null)
-										_TempWireList.ShowMarkup(markupGrp);
+										_TempWireList.ShowMarkup(markupGrp, false);
 								}
 
 							}
@@ -1133,8 +1131,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 							if (retTarget == null)
 								retTarget = target;
 
-							if ((target.GetInstructionType() == PpInstructionType.MoveL) ||
-								(target.GetInstructionType() == PpInstructionType.MoveC))
+							if ((target.GetInstructionType() == PpInstructionType.ProcStart) ||
+								(target.GetInstructionType() == PpInstructionType.ProcVia))
 							{
 								retTarget = target;
 								break;
@@ -1356,7 +1354,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 					{
 						if (mv.ConfigurationAndOrStatusNeedToBeUpdated(result.MoveToResultEnd.ConfigData, ConfigurationStatus.Both))
 						{
-							ArcHelperFunctions.WithUndo("Updated Configuration: " + mv.GetToTarget().Name, () => MoveToHelper.SetToPointConfiguration(mv, result.MoveToResultEnd.ConfigData));
+							ArcHelperFunctions.WithUndo("Updated Configuration: " + mv.GetToTarget().Name, () => MoveToHelper.SetToPointConfiguration(mv, result.MoveToResultEnd.ConfigData, ConfigurationStatus.Executed));
 						}
 						if (_PathIndex < (path.Instructions.Count - 1))
 							await Task.Delay(10);
@@ -1400,7 +1398,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 				}
 				if (result.MoveToResultEnd.Complete == true)
 				{ // Check if Configuration made an update to be saved
-					ArcHelperFunctions.WithUndo("Updated Configuration: " + mv.GetToTarget().Name, () => MoveToHelper.SetToPointConfiguration(mv, result.MoveToResultEnd.ConfigData));
+					ArcHelperFunctions.WithUndo("Updated Configuration: " + mv.GetToTarget().Name, () => MoveToHelper.SetToPointConfiguration(mv, result.MoveToResultEnd.ConfigData, ConfigurationStatus.Executed));
 				}
 			}
 			catch (Exception)
@@ -1428,7 +1426,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 			Selection.SelectedObjects.Add(SelectedPath);
 			List<string> usedToolNames = new List<string>();
 			RsMoveInstruction lastMoveInstruction = null;
-			ArcHelperFunctions.WithUndoAppend("Activate Path" + SelectedPath.Name, () =>  lastMoveInstruction = ArcHelperFunctions.SetPathActive(SelectedPath, ref usedToolNames), true);
+			ArcHelperFunctions.WithUndoAppend("Activate Path" + SelectedPath.Name, () =>  lastMoveInstruction = ArcHelperFunctions.SetPathActive(SelectedPath, out usedToolNames), true);
 			if (lastMoveInstruction != null)
 			{
 
@@ -1439,7 +1437,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 			_TempWireList.Clear();
 			GraphicComponentGroup markupGrp = SelectedPath.GetMarkupGroup();
 			if (markupGrp != null)
-				_TempWireList.ShowMarkup(markupGrp);
+				_TempWireList.ShowMarkup(markupGrp, false);
 
 			
 		}
@@ -1508,7 +1506,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 				}
 				#endregion
 
-				HelperFunctions.WithUndo("UpdateSyncReferences: " + path.Name, () => Helper.UpdateSyncReferences(task, procedureList));
+				ArcHelperFunctions.WithUndo("UpdateSyncReferences: " + path.Name, () => Helper.UpdateSyncReferences(task, procedureList));
 				string[] newProcedures = task.PathProcedures.Where(p => p.Synchronize && p.ModuleName.Length > 0).
 											Select(p => string.Format("{0}/{1}", p.ModuleName, p.Name)).ToArray();
 				string[] newDataDeclarations = task.DataDeclarations.Where(d => d.Synchronize && d.ModuleName.Length > 0 && d.DataType.ToLower() == "partdata").
@@ -1588,7 +1586,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 			newConfiguration.VirtualTimeMode = VirtualTimeMode.RestartedFromEachCycle;
 
 			ControllerSimulationConfiguration ctrlConf = newConfiguration.ControllerConfigurations[irc5Controller];
-			ctrlConf.RunMode = 1;
+			ctrlConf.RunMode = (SimulationRunMode)1;
 			await conn.Rapid.GetControllerExecutionState();
 
 

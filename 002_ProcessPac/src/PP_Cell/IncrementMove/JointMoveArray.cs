@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
+    using Math = System.Math;
     public class JointMoveArray
     {
         public int Index = 0;

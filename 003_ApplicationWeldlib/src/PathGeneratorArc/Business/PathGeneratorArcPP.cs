@@ -266,7 +266,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
             {
                 pathSegment.Clear();
 
-                if (pathSegment.WirePrefix.Contains("join", System.StringComparison.OrdinalIgnoreCase))
+                if (pathSegment.WirePrefix.IndexOf("join", System.StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     pathSegment.Draw(Color.GreenYellow);
                 }

@@ -1,5 +1,4 @@
 using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudioArc.Common.Utilities;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 {

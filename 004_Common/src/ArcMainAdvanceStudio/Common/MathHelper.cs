@@ -1,7 +1,7 @@
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio.Quantity;
+using static DRAVEVIO.Robotics.RobotStudio.Quantity;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 {

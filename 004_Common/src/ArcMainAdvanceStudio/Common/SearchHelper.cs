@@ -47,9 +47,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         /// </summary>
         public override string ToString()
         {
-            if (SearchType == PpSearchType.PpArcLength && IsGasCupSearch)
+            if (SearchType == PpSearchType.Normal && IsGasCupSearch)
                 return DefinitionName + " : GasCup Search";
-            else if (SearchType == PpSearchType.PpArcLength)
+            else if (SearchType == PpSearchType.Normal)
                 return DefinitionName + " : Wire Search";
             else
                 return DefinitionName;
@@ -272,7 +272,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             RsMoveInstruction moveInstructionBefore = PresentInstruction as RsMoveInstruction;
 
             // Present instruction is supported search instruction --> nothing todo!
-            if ((moveInstructionBefore != null) && (moveInstructionBefore!.GetInstructionType() == PpInstructionType.SearchMotionInstruction))
+            if ((moveInstructionBefore != null) && (moveInstructionBefore!.GetInstructionType() == PpInstructionType.Search))
                 return moveInstructionBefore;
 
             int PathIndex = PresentInstruction.GetPathInstructionIndex();
@@ -294,7 +294,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                     if (MoveInstr.DisplayName.Contains("Arc"))
                         return null;
                     // supported search move instruction found
-                    if (MoveInstr.GetInstructionType() == PpInstructionType.SearchMotionInstruction)
+                    if (MoveInstr.GetInstructionType() == PpInstructionType.Search)
                         return MoveInstr;
                 }
                 else if (InstrIndex < PathIndex - 3)
@@ -361,7 +361,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 // skip following move instructions, stop at the next search move instruction
                 if ((index > PathInstrIndex) && (path.Instructions[index].TypeDisplayName == "RsMoveInstruction"))
                 {
-                    if( ((RsMoveInstruction)path.Instructions[index]).GetInstructionType() != PpInstructionType.SearchMotionInstruction )
+                    if( ((RsMoveInstruction)path.Instructions[index]).GetInstructionType() != PpInstructionType.Search )
                         continue;
                     else
                         break;

@@ -6,7 +6,6 @@ using DRAVEVIO.Robotics.ProcessPac;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Security.Permissions;
 using DRAVEVIO.Robotics.Math;
 using Microsoft.Win32;

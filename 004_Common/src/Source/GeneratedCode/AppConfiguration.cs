@@ -6,7 +6,6 @@ using System.Collections;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudioArc.Core;
 using DRAVEVIO.Robotics.RobotStudioArc;
 using RobotStudio.API.Internal;
 

@@ -3,7 +3,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using DRAVEVIO.Robotics.RobotStudioArc.Common.Log;
 using System;
 using System.Linq;
 

@@ -5,7 +5,6 @@ using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using DRAVEVIO.Robotics.RobotStudioArc.Common.Log;
 using DRAVEVIO.Robotics.RobotStudioArc.VR;
 using System;
 using System.Collections.Generic;
@@ -14,6 +13,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {

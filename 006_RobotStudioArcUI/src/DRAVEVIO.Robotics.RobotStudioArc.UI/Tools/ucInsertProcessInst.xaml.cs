@@ -238,7 +238,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
                         PpInstructionType Type = _SelectedInstruction.GetInstructionType();
 
-                        if (Type == PpInstructionType.ProcessPointWeldCut || Type == PpInstructionType.ProcessPointEnd)
+                        if (Type == PpInstructionType.ProcVia || Type == PpInstructionType.ProcEnd)
                         {
                             if (_SelectedInstruction.GetMotionType() == MotionType.Linear)
                             {
@@ -409,17 +409,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
             {
                 if (InstrEnd.GetMotionType() == MotionType.Joint)
                 {
-                    _PathSegmentArray = await MathHelper.GetAnimationJointPathSegment(InstrEnd, InstrBegin);
+                    _PathSegmentArray = await DRAVEVIO.Robotics.ProcessPac.MathHelper.GetAnimationJointPathSegment(InstrEnd, InstrBegin);
                 }
                 else
                 {
                     if(_ActiveTask.Mechanism.MultiAxisRobot)
                     {
-                        _PathSegmentArray = await MathHelper.GetAnimationLinCircPathSegmentMultiAxesRobot(InstrEnd, InstrBegin, default(ConfigurationData), false, 5, 5);
+                        _PathSegmentArray = await DRAVEVIO.Robotics.ProcessPac.MathHelper.GetAnimationLinCircPathSegmentMultiAxesRobot(InstrEnd, InstrBegin, default(ConfigurationData), false, 5, 5);
                     }
                     else
                     {
-                        _PathSegmentArray = await MathHelper.GetAnimationLinCircPathSegment(InstrEnd, InstrBegin, default(ConfigurationData), false, 1, 0.1);
+                        _PathSegmentArray = await DRAVEVIO.Robotics.ProcessPac.MathHelper.GetAnimationLinCircPathSegment(InstrEnd, InstrBegin, default(ConfigurationData), false, 1, 0.1);
                     }
                 }
 
@@ -531,7 +531,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
             void action()
             {
                 mvNew = AddLinProcViaInstruction(_ActiveTask.ActivePathProcedure,
-                  mToolPosition, _RCS, extAx, _ActiveTask.ActiveWorkObject, _ActiveTask.ActiveTool.Name, _ActiveInstructionTemplate, PpInstructionType.ProcessPointWeldCut, instBefore);
+                  mToolPosition, _RCS, extAx, _ActiveTask.ActiveWorkObject, _ActiveTask.ActiveTool.Name, _ActiveInstructionTemplate, PpInstructionType.ProcVia, instBefore);
             }
             ArcHelperFunctions.WithUndo("Inserted Process Inst", action);
 
@@ -543,7 +543,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
         {
             RsTask task = Path.Parent as RsTask;
 
-            RsTarget Target = CreateRsTarget(task, TargetFrame, RCS, ExtAx, WObj, PpInstructionType.ProcessPointWeldCut, DefaultTargetName);
+            RsTarget Target = CreateRsTarget(task, TargetFrame, RCS, ExtAx, WObj, PpInstructionType.ProcVia, DefaultTargetName);
             Target.RobTarget.ConfigurationData = task.Mechanism.GetConfiguration();
 
             RsMoveInstruction mv = new RsMoveInstruction(task, NewInstDef.DefinitionName, NewInstDef.TemplateName, 
@@ -592,10 +592,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
             RsMoveInstruction priorMvTarget = MoveInstr.GetPriorMoveInstruction();
 
-            RsMoveInstruction mv = MoveInstr.GetInstructionType() == PpInstructionType.ProcessPointEnd &&
-                        priorMvTarget.GetInstructionType() == PpInstructionType.ProcessPointWeldCut ? priorMvTarget : MoveInstr;
+            RsMoveInstruction mv = MoveInstr.GetInstructionType() == PpInstructionType.ProcEnd &&
+                        priorMvTarget.GetInstructionType() == PpInstructionType.ProcVia ? priorMvTarget : MoveInstr;
 
-            if (mv.GetInstructionType() == PpInstructionType.ProcessPointWeldCut)
+            if (mv.GetInstructionType() == PpInstructionType.ProcVia)
             {
                 RsProcessTemplate template = mv.GetProcessTemplate();
                 RsProcessDefinition procDef = (RsProcessDefinition)template.Parent;
@@ -603,7 +603,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
                 RsInstructionTemplate tmpl = template.GetTemplate(MotionType.Linear);
                 RsInstructionDescription tmplDesc = _ActiveTask.InstructionDescriptions[tmpl.Name];
-                _ActiveInstructionTemplate = new PpInstructionTemplate(PpInstructionType.ProcessPointWeldCut, procDef.Name, template.Name, MotionType.Linear);
+                _ActiveInstructionTemplate = new PpInstructionTemplate(PpInstructionType.ProcVia, procDef.Name, template.Name, MotionType.Linear);
 
                 for (int ii = 0; ii < mv.InstructionArguments.Count; ++ii)
                 {
@@ -635,11 +635,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
             foreach (PpPathProcessTemplate PsPath in Collection.Templates)
             {
-                PpInstructionTemplate insttemp = PsPath.GetDefinition(PpInstructionType.ProcessPointEnd);
+                PpInstructionTemplate insttemp = PsPath.GetDefinition(PpInstructionType.ProcEnd, true);
 
                 if (insttemp.DefinitionName == procdefMov.Name && insttemp.TemplateName == processMov.Name)
                 {
-                    PpInstructionTemplate instTempVia = PsPath.GetDefinition(PpInstructionType.ProcessPointWeldCut);
+                    PpInstructionTemplate instTempVia = PsPath.GetDefinition(PpInstructionType.ProcVia, true);
                     m_Process.Items.Add(PsPath.Name);
                 }
             }
@@ -666,7 +666,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
             string name = (string)m_Process.SelectedItem;
             PpPathProcessTemplate PsPath = Collection.GetProcessPath(name);
-            _ActiveInstructionTemplate = PsPath.GetDefinition(PpInstructionType.ProcessPointWeldCut, true);
+            _ActiveInstructionTemplate = PsPath.GetDefinition(PpInstructionType.ProcVia, true);
 
             RsProcessDefinition procDef = _ActiveTask.GetRsProcessDefinition(_ActiveInstructionTemplate.DefinitionName);
             foreach (RsProcessTemplate template in procDef.ProcessTemplates)

@@ -1,4 +1,4 @@
-namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Common
+namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
     using System;
     using System.Collections.Generic;
@@ -1063,32 +1063,32 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Common
             {
                 case "ModifyPositionerAxis":
                     ProcessPacHelper.WithUndo("ModifyPositionerAxis",
-                        new Action(() => MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, true, false))
+                        new Action(() => DRAVEVIO.Robotics.ProcessPac.MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, true, false))
                         );
                     break;
 
                 case "ModifyTrackGantryAxes":
                     ProcessPacHelper.WithUndo("ModifyTrackGantryAxes",
-                        new Action(() => MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, false, true))
+                        new Action(() => DRAVEVIO.Robotics.ProcessPac.MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, false, true))
                         );
                     break;
 
                 case "ModifyAllExternalAxes":
                     ProcessPacHelper.WithUndo("ModifyAllExternalAxes",
-                        new Action(() => MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, true, true))
+                        new Action(() => DRAVEVIO.Robotics.ProcessPac.MathHelper.ModPosExtAxesOnInstructionList(moveInstructions, true, true))
                         );
                     break;
 
                 case "ModifyToolXAxis":
                     RsTask activeTask = Station.ActiveStation?.ActiveTask;
                     ProcessPacHelper.WithUndo("ModifyToolXAxis",
-                        new Action(() => MathHelper.ModPosTargetXVectOnInstructionList(moveInstructions, new DRAVEVIO.Robotics.Math.Vector3(activeTask.ActiveTool.Frame.GlobalMatrix.x)))
+                        new Action(() => DRAVEVIO.Robotics.ProcessPac.MathHelper.ModPosTargetXVectOnInstructionList(moveInstructions, new DRAVEVIO.Robotics.Math.Vector3(activeTask.ActiveTool.Frame.GlobalMatrix.x)))
                         );
                     break;
 
                 case "SetToolGravityPos":
                     ProcessPacHelper.WithUndo("SetToolGravityPos",
-                        new Action(() => MathHelper.SetTargetsToGravityPositionAction(moveInstructions))
+                        new Action(() => DRAVEVIO.Robotics.ProcessPac.MathHelper.SetTargetsToGravityPositionAction(moveInstructions))
                         );
                     break;
 
@@ -1302,8 +1302,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Common
 
             if (selectedObject is not null &&
                     selectedObject.TypeDisplayName is "RsMoveInstruction" &&
-                    (((RsMoveInstruction)selectedObject).GetInstructionType() is PpInstructionType.MoveJ ||
-                     ((RsMoveInstruction)selectedObject).GetInstructionType() is PpInstructionType.MoveL))
+                    (((RsMoveInstruction)selectedObject).GetInstructionType() is PpInstructionType.Approach ||
+                     ((RsMoveInstruction)selectedObject).GetInstructionType() is PpInstructionType.Depart))
             {
                 // WP_INSTRUCTION_MISSING_COMMANDS - JOG_APPROACH_MOVE_01 - Process Menu for Insert before Jmove and Lmove
                 e.Enabled = true;

@@ -11,13 +11,9 @@ using DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgrammin
 using RobotStudio.API.Internal;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
-using DRAVEVIO.Robotics.PowerPacComponents.MultiMove.InstructionBuilder.ViewModel;
 using System.Windows;
 using DRAVEVIO.Robotics.RobotStudio.UI;
 using DRAVEVIO.Robotics.PowerPacComponents;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Tools;
-using DRAVEVIO.Robotics.PowerPacComponents.TreeView.Nodes;
-using DRAVEVIO.Robotics.PowerPacComponents.Node;
 using System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI.MultiPane

@@ -3,7 +3,6 @@ using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIO.Robotics.RobotStudio.Services.RobApi;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
@@ -12,7 +11,6 @@ using DRAVEVIOInternal.ElementCommands.VR;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.Graphics;
 using RobotStudio.Services.Graphics.VR;
-using RobotStudio.Services.Kinematics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -650,7 +648,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                     _TempIndicatorTool?.Clear();
                     _NewSegmentIndicator?.Clear();
                     _BlockUpdate = true;
-                    var jumpResult = await _MoveToInstruction.GetToTarget().JumpToRobotOnlyAsync(_MoveToInstruction.GetToolData());
+                    var jumpResult = await _MoveToInstruction.GetToTarget().JumpToRobotOnlyAsync(_MoveToInstruction.GetToolData(), false, ConfigurationMode.KeepToolDataCfgAndSwitchConfiguration);
 
                     if(jumpResult == JumpResult.TargetUnreachable)
                         _TempIndicatorTool?.Show(sfe, ReachabilityState.Unreachable,"", false);
@@ -735,7 +733,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                     }
                 }
                 if (ItemAtHand == null)
-                    ItemAtHand = session.GetPickedMoveInstruction(_picker, _pickPreview); 
+                    ItemAtHand = ArcHelperFunctions.GetPickedMoveInstruction(session, _picker, _pickPreview); 
 
 
                 if (VrDataList.ConfigurationSelector.Updated)
@@ -1142,7 +1140,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
         private async Task<SegmentMoveResult> VrExecuteMoveTo(RsMoveInstruction inst, CancellationToken token, int SpeedSetting, bool FirstInstruction)
         {
-            SegmentMoveResult segResult = await MoveToHelper.MoveToInstruction(inst, token, SpeedSetting);
+            SegmentMoveResult segResult = await MoveToHelper.MoveToInstruction(inst, token, SpeedSetting, FirstInstruction);
 
             if (token.IsCancellationRequested)
                 Helper.OutputLog(LogMessageSeverity.Information, "MoveTo cancelled: " + inst.DisplayName);

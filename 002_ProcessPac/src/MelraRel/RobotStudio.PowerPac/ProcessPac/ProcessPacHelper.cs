@@ -77,7 +77,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             return null;
         }
 
-        public static string TrimStringLengthKeepEnd(string InString, int MaxLength, bool RemoveFirstUnderscore)
+        public static string TrimStringLengthKeepEnd(this string InString, int MaxLength, bool RemoveFirstUnderscore)
         {
             string res;
 
@@ -96,7 +96,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             return res;
         }
 
-        public static string RemoveIndexNumber(string InString, out int IndexNumber)
+        public static string RemoveIndexNumber(this string InString, out int IndexNumber)
         {
             IndexNumber = 0;
             string res = String.Empty;

@@ -6,6 +6,7 @@ using DRAVEVIO.Robotics.RobotStudio;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
+    using Math = System.Math;
     /// <summary>
     /// Class PpConfigurationSelectionTools.
     /// </summary>

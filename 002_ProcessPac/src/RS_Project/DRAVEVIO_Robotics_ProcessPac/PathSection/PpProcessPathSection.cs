@@ -6,7 +6,6 @@ using DRAVEVIO.Robotics.RobotStudio.Controllers;
 using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
-using DRAVEVIO.Robotics.RobotStudio.Stations.SmartComponents;
 using QualeLia.AdditionalTools;
 using RobotStudio.API.Internal;
 using System.Collections.Generic;
@@ -1607,7 +1606,7 @@ public class PpProcessPathSection
 			Vector3 outhitPoint;
 			double dist = 0;
 			TemporaryGraphicCollection dc = ProcessPacHelper.GetTemporaryGraphicCollection(false);
-			if (this.GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
+			if (GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
 				    searchRcs.MultiplyPoint(startPointCorrect), searchRcs.MultiplyPoint(endPointCorrect), out outhitPoint, out outhitNormal, ref ClosePart,
 				    out dist, ProjectedDistToSearchStart))
 			{
@@ -1645,7 +1644,7 @@ public class PpProcessPathSection
 			Part ClosePart = new Part();
 			double Speed = PointerVector.Length();
 			double distToSearchStart = 0;
-			if (this.GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
+			if (GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
 				    searchRcs.MultiplyPoint(pointtoleft1), searchRcs.MultiplyPoint(pointInDepth), out tempHitPoint, out tempHitNormal, ref ClosePart,
 				    out distToSearchStart, Speed))
 			{
@@ -1657,7 +1656,7 @@ public class PpProcessPathSection
 				pointInDepth = new Vector3(0, distanceFromWireFaces * 2 * ProcessSide, -0.004);
 				Vector3 hitNormalCorrect;
 				Vector3 tempHitPointCorrect;
-				if (this.GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
+				if (GetNormalToSurfaceAlongVector(stn, ExcluedPartList,
 					    searchRcs.MultiplyPoint(pointtoleft1), searchRcs.MultiplyPoint(pointInDepth), out tempHitPointCorrect,
 					    out hitNormalCorrect, ref ClosePart, out distToSearchStart, Speed))
 				{

@@ -814,7 +814,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             m_LabelText.Text = _PosInputData.VectorText;
 
             this.ShowVector = ShowVector;
-            if (_IndicatorType == (int)Indicator.TriangleFace)  // FACE
+            if (_IndicatorType == (int)IndicatorObject.eType.Face)  // FACE
             {
                 _IndicatorColorIndex = this.ShowVector;
             }
@@ -1013,13 +1013,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         private void UpdateIndicator(bool ShowCrossHair, bool UpdateIndicatorWithNewMatrix)
         {
 
-            if (m_Indicator == null && _IndicatorType != (int)Indicator.NoIndicator)
+            if (m_Indicator == null && _IndicatorType != (int)IndicatorObject.eType.None)
             {
                 m_Indicator = new IndicatorObject(_IndicatorType, true, _Matrix, _IndicatorSize, _IndicatorColorIndex);
                 return;
             }
 
-            if (_IndicatorType != (int)Indicator.NoIndicator)
+            if (_IndicatorType != (int)IndicatorObject.eType.None)
             {
                 m_Indicator.ShowCrossHair = ShowCrossHair;
                 if (UpdateIndicatorWithNewMatrix == true)

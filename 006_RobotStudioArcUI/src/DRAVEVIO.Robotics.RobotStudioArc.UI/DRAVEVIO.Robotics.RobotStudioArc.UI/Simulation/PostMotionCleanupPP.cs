@@ -2,7 +2,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
-using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi.Retained;
 
 using System;

@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using ElementCommands;
 using RobotStudio.API.Internal;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using System.Linq;
@@ -100,8 +99,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             uid = GenericDataDeclaration.UniqueId;
 
             SyncToModuleSetting setting = GenericDataDeclaration.GetSyncToModuleSetting();
-            string ModuleName = setting == SyncToModuleSetting.ToModuleProcessData ? "ProcessData" : GenericDataDeclaration.ModuleName;
-            if (setting == SyncToModuleSetting.ToModuleCalibData)
+            string ModuleName = setting == SyncToModuleSetting.ProcDataModule ? "ProcessData" : GenericDataDeclaration.ModuleName;
+            if (setting == SyncToModuleSetting.CalibDataModule)
                 ModuleName = "CalibData";
 
             string Dimensions = GetDimensionsString(GenericDataDeclaration);

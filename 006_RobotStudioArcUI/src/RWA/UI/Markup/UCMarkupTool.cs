@@ -4,7 +4,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using DRAVEVIO.Robotics.RobotStudioArc.UI.PowerPacTreeView;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Tools;
 using RobotStudio.API.Internal;
 using System;

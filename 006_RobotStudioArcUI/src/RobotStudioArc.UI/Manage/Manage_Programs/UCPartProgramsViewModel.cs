@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
 {
@@ -35,7 +36,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
            PpPathProcedureType.Part,
            PpPathProcedureType.ProcessPath,
            PpPathProcedureType.Unknown,
-           PpPathProcedureType.Student_MarkUpGroup
         };
 
         private GraphicComponent _selectedCmbItem;

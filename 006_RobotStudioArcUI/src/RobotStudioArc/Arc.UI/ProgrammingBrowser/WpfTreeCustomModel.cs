@@ -329,16 +329,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         switch (target)
                         {
                             case NodePartProgram _:
-                                ChangePathProcType(draggedObjects, PpPathProcedureType.Main);
+                                ChangePathProcType(draggedObjects, PpPathProcedureType.Part);
                                 break;
                             case NodePathProcedure _:
-                                ChangePathProcType(draggedObjects, PpPathProcedureType.Path);
+                                ChangePathProcType(draggedObjects, PpPathProcedureType.ProcessPath);
                                 break;
                             case NodeServiceProgram _:
-                                ChangePathProcType(draggedObjects, PpPathProcedureType.Service);
+                                ChangePathProcType(draggedObjects, PpPathProcedureType.ServicePath);
                                 break;
                             case NodeSetupProgram _:
-                                ChangePathProcType(draggedObjects, PpPathProcedureType.Setup);
+                                ChangePathProcType(draggedObjects, PpPathProcedureType.SetupPath);
                                 break;
                         }
                     }

@@ -17,6 +17,7 @@ using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using RobotStudio.API.Internal;
 using DRAVEVIOInternal.AttachmentManager;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI

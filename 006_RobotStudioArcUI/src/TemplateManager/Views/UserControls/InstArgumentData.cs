@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Security.Policy;
 using DRAVEVIO.Robotics.ProcessPac;
-using GUISupport;
 
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager

@@ -6,7 +6,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager;
-using DRAVEVIO.Robotics.RobotStudioArc.Business.Tools;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
 {

@@ -1,7 +1,6 @@
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudioArc.Business.Tools;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager;
 using System;
@@ -178,10 +177,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         }
         private void GetInstructions(out PpInstructionTemplate approach,out PpInstructionTemplate procStart, out PpInstructionTemplate procVia, out PpInstructionTemplate procEnd, out PpInstructionTemplate depart)
         {
-            approach = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.NormalApproach);
-            procStart = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcessStart);
-            procVia = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcessVia);
-            procEnd = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcessEnd);
+            approach = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Approach);
+            procStart = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcStart);
+            procVia = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcVia);
+            procEnd = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcEnd);
             depart = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Depart);
         }
         private void PopulateSelectedDefinitionNames()

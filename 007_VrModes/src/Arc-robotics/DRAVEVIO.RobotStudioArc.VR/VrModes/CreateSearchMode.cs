@@ -147,7 +147,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
                     if (_SelectedInstruction != null && _SelectedInstruction.TypeDisplayName == "RsMoveInstruction")
                     {
-                        _InsertBefore = ((RsMoveInstruction)_SelectedInstruction).GetInstructionType() != PpInstructionType.FrontOfLine;
+                        _InsertBefore = ((RsMoveInstruction)_SelectedInstruction).GetInstructionType() != PpInstructionType.Approach;
                         _InsertBeforeLast = _InsertBefore;
                     }
 
@@ -410,7 +410,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                             TargetFrame = Matrix4.FromTwoPointXZ(_HitPoint, _HitPoint.Add(_HitPointNormal),
                                                _HitPoint.Add(new Vector3(ToolPosition.z.Multiply(-1))));
 
-                            if (selectedTemplate.SearchType == PpSearchType.TwoDimesensional)
+                            if (selectedTemplate.SearchType == PpSearchType.Grove)
                             {
                                 ActiveTool = SearchHelper.GetGetInitialTargetFrame(TargetFrame,
                                             _toolGeometryProperties,
@@ -434,8 +434,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                                                      _ActiveSearchLength / 1000, _ActiveReferenceFrame,
                                                                      _InsertBeforeLast, _SelectedInstruction);
 
-                                _TempIndicatorTool.Show(ActiveTool, ReachabilityState.Attained, "");
-                                _ReferenceConfig = MoveToHelper.GetReferenceConfiguration(_SelectedInstruction, false, _InsertBeforeLast, ref _ExtAxSI);
+                                _TempIndicatorTool.Show(ActiveTool, ReachabilityState.Attained, "", false);
+                                _ReferenceConfig = MoveToHelper.GetReferenceConfiguration(_SelectedInstruction, false, _InsertBeforeLast, out _ExtAxSI);
                                 Session.UserInterface.ShowTip(_Tip_MoveToPosition, _pane);
                             }
                         }
@@ -498,7 +498,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                                                                  _ReferenceConfig, true, true, _ExtAxSI);
                             if (retValue == false)
                             {
-                                _TempIndicatorTool?.Show(_ToolIndicatorPosition, ReachabilityState.NotAttained, "");
+                                _TempIndicatorTool?.Show(_ToolIndicatorPosition, ReachabilityState.NotAttained, "", true);
                                 Session.UserInterface.ShowTip(_Tip_NotReachable, _pane);
                             }
                             _LoopCounter = _UpdateDelay;
@@ -696,7 +696,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
                 List<string> usedToolNames = new List<string>();
                 ArcHelperFunctions.WithUndoAppend(undoStepName,
-                    () => ArcHelperFunctions.SetPathActive(path, ref usedToolNames));
+                    () => ArcHelperFunctions.SetPathActive(path, out usedToolNames));
 
                 _SelectedInstruction = searchInstr;
                 if (pDispOffInstructionAdded)
@@ -753,7 +753,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                 {
                     List<string> usedToolNames = new List<string>();
                     // Set the Path active
-                    ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, () => ArcHelperFunctions.SetPathActive(path, ref usedToolNames));
+                    ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, () => ArcHelperFunctions.SetPathActive(path, out usedToolNames));
                 }
             }
             return path;
@@ -822,7 +822,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
         private async Task<bool> MoveActiveTaskMechanismToPosition(RsTask task, Matrix4 ToolPosition, ConfigurationData ReferenceConfig)
         {
-            return await MoveToHelper.TryMoveTaskRobotToPosition(task, ToolPosition, ReferenceConfig, false, true);
+            return await MoveToHelper.TryMoveTaskRobotToPosition(task, ToolPosition, ReferenceConfig, false, true, MoveToHelper.GetPresentExternalAxes(task));
         }
 
         private async Task<bool> MoveActiveMechanismToPosition(Station Stn, Matrix4 NewPos, bool OrientOnly, bool PositionOnly)

@@ -7,7 +7,6 @@ using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using System.Linq;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
-using RobotStudio.Services.Kinematics;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 {

@@ -3,6 +3,7 @@ using System.Linq;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
+    using Math = System.Math;
     public class IncMoveToSpeedSetting
     {
         public int SegmentWaitTime { get; set; } = 100;

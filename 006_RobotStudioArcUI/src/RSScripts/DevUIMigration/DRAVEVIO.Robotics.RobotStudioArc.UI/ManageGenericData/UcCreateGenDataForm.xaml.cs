@@ -256,9 +256,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             // Check the SelectedIndex
             if (SyncToModuleSetting == SyncToModuleSetting.ProgramModule)
                 combo.SelectedIndex = 0;
-            else if (SyncToModuleSetting == SyncToModuleSetting.ProcessModule)
+            else if (SyncToModuleSetting == SyncToModuleSetting.ProcDataModule)
                 combo.SelectedIndex = 1;
-            else if (SyncToModuleSetting == SyncToModuleSetting.CalibrationModule)
+            else if (SyncToModuleSetting == SyncToModuleSetting.CalibDataModule)
                 combo.SelectedIndex = 2;
             // e.g. the ModuleName is the name of the calibration or process data module
             else if (ModuleName.ToLower() == CalibrationModuleName.ToLower())
@@ -288,7 +288,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         private SyncToModuleSetting GetSelectedSyncModuleSetting(ComboBox combo, out string ModuleName)
         {
-            SyncToModuleSetting syncToModuleSetting = SyncToModuleSetting.ManualName;
+            SyncToModuleSetting syncToModuleSetting = SyncToModuleSetting.DefinedModule;
             ModuleName = "Module1";
             if (combo.SelectedIndex == 0)
             {
@@ -297,17 +297,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             }
             else if (combo.SelectedIndex == 1)
             {
-                syncToModuleSetting = SyncToModuleSetting.ProcessModule;
+                syncToModuleSetting = SyncToModuleSetting.ProcDataModule;
                 ModuleName = ExtractModuleName(combo.Text);
             }
             else if (combo.SelectedIndex == 2)
             {
-                syncToModuleSetting = SyncToModuleSetting.CalibrationModule;
+                syncToModuleSetting = SyncToModuleSetting.CalibDataModule;
                 ModuleName = ExtractModuleName(combo.Text);
             }
             else
             {
-                syncToModuleSetting = SyncToModuleSetting.ManualName;
+                syncToModuleSetting = SyncToModuleSetting.DefinedModule;
                 ModuleName = combo.Text;
             }
             return syncToModuleSetting;

@@ -528,10 +528,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 var sourceNode = MultiMoveNodeHelper.GetRsInstruction(GenericTreeViewModel.SourceNode);
                 var targetNode = NodeHelper.GetNodeFromUniqueId("{" + GenericTreeViewModel.TargetNode.GUID.ToString() + "}");
-                var nodeType = MultiMoveNodeHelper.GetNodeType(targetNode);
+                var nodeType = MultiMoveNodeHelper.GetNodeType(new object[] { targetNode });
                 RsInstruction target = null;
                 bool isConcatenatedMove = false;
-                if (nodeType == MultiMoveNodeHelper.NodeType.ArcMove)
+                if (nodeType == MultiMoveNodeHelper.NodeType.PathProcedure)
                 {
                     NodeProcedure nodeProcedure = targetNode as NodeProcedure;
 

@@ -15,9 +15,9 @@ using DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools;
 using DRAVEVIOInternal.ElementCommands;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.Graphics.VR;
-using RobotStudio.Services.Kinematics;
 namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 {
+    using Math = System.Math;
     internal class CreateProcessPathMode : VrUpdateHandler
     {
         VrPicker _picker = new VrPicker();
@@ -101,7 +101,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         public override void Activate()
         {
             double jumpToAnimationSpeed = 0;
-            Options.TryGetValue<double>("RobotStudio", "Mechanism.JumpToAnimationSpeed", ref jumpToAnimationSpeed);
+            Options.TryGetValue<double>("RobotStudio", "Mechanism.JumpToAnimationSpeed", out jumpToAnimationSpeed);
             _AnimationSpeed = (int)jumpToAnimationSpeed;
             Station stn = Station.ActiveStation;
             if (stn == null) return;
@@ -680,7 +680,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                             {
                                 Vector3 pathVectorAtTestPoint = default(Vector3);
                                 double parameter = 0.0;
-                                if (!_ActiveProcessPath.GetPathVectorAtTestPoint(_PresentSnapPos, ref pathVectorAtTestPoint, ref parameter))
+                                if (!_ActiveProcessPath.GetPathVectorAtTestPoint(_PresentSnapPos, out pathVectorAtTestPoint, out parameter))
                                 {
                                     return;
                                 }
@@ -700,7 +700,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                 {
                                     if (_SelectedPpProcess != null)
                                     { 
-                                        PpInstructionTemplate TemplatePoint = _SelectedPpProcess.GetDefinition(PpInstructionType.MoveToStart);
+                                        PpInstructionTemplate TemplatePoint = _SelectedPpProcess.GetDefinition(PpInstructionType.ProcVia, false);
                                         double xSign = _ActiveProcessPath.ProcessSide * -1;
                                         if (_SetToolOrientToTmpl)
                                         {
@@ -793,7 +793,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                     }
                                     if (!(_ActiveProcessPath.ProcessPointsGenerated(_CurrentWire) 
                                         && (_ActiveProcessPath
-                                        .GetReferenceFrameFromPath(_LastSnapPos, ref _ActiveReferenceFrame, ref param, toolData))))
+                                        .GetReferenceFrameFromPath(_LastSnapPos, out _ActiveReferenceFrame, out param, toolData))))
                                     {
                                         _ParameterLast = -1;
                                     }
@@ -811,7 +811,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                 _ActiveReferenceFrame = _ActiveProcessPath.LastReferenceFrame;
                                 _TempInfoObject.Show(_ActiveReferenceFrame,
                                     _ActiveProcessPath.SeamName,
-                                    $"X {xAngle.ToString("0")} Y {yAngle.ToString("0")} s {sAngle.ToString("0")}");
+                                    $"X {xAngle.ToString("0")} Y {yAngle.ToString("0")} s {sAngle.ToString("0")}", true);
                                 if (!_LastMoveResult)
                                 {
                                     _TempIndicatorTool.Show(_ToolIndicatorPosition, ReachabilityState.NotReachable, "Unreachable Position", true);
@@ -839,12 +839,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                         indicatorToolData = Station.ActiveStation.ActiveTask.FindDataDeclarationFromModuleScope("tool0") as RsToolData;
                                     }
                                     double dParam = 0;
-                                    if (_ActiveProcessPath.GetReferenceFrameFromPath(_PresentSnapPos, ref _ActiveReferenceFrame, ref dParam, indicatorToolData))
+                                    if (_ActiveProcessPath.GetReferenceFrameFromPath(_PresentSnapPos, out _ActiveReferenceFrame, out dParam, indicatorToolData))
                                     {
                                         _Cts = new System.Threading.CancellationTokenSource();
                                         PpProcessPathSectionMoveResult moveResult =
                                             await MoveToHelper.MoveTaskMechanismToParameter(Station.ActiveStation.ActiveTask, _ActiveProcessPath, new Vector3(), 
-                                                _ActiveToolAngleXYS, _ToolInd_XV_InWorld, dParam, _ParameterLast, _KeepToolSpinInWorld, _Cts.Token, _AnimationSpeed, waitForComplete: true);
+                                                _ActiveToolAngleXYS, _ToolInd_XV_InWorld, dParam, _ParameterLast, _KeepToolSpinInWorld, _Cts.Token, _AnimationSpeed, true);
                                         _LastMoveResult = moveResult.Success;
                                         if (moveResult.Parameter >= 0)
                                         {
@@ -899,12 +899,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                                         indicatorToolData = Station.ActiveStation.ActiveTask.FindDataDeclarationFromModuleScope("tool0") as RsToolData;
                                     }
                                     double dParam = 0;
-                                    if (_ActiveProcessPath.GetReferenceFrameFromPath(_PresentSnapPos, ref _ActiveReferenceFrame, ref dParam, indicatorToolData))
+                                    if (_ActiveProcessPath.GetReferenceFrameFromPath(_PresentSnapPos, out _ActiveReferenceFrame, out dParam, indicatorToolData))
                                     {
                                         _Cts = new System.Threading.CancellationTokenSource();
                                         PpProcessPathSectionMoveResult moveResult =
                                              await MoveToHelper.MoveTaskMechanismToParameter(Station.ActiveStation.ActiveTask, _ActiveProcessPath, new Vector3(), 
-                                             _ActiveToolAngleXYS, _ToolInd_XV_InWorld, dParam, _ParameterLast, _KeepToolSpinInWorld, _Cts.Token, 10, waitForComplete: true);
+                                             _ActiveToolAngleXYS, _ToolInd_XV_InWorld, dParam, _ParameterLast, _KeepToolSpinInWorld, _Cts.Token, 10, true);
                                         if (moveResult.Parameter >= 0)
                                         {
                                             _LastMoveResult = moveResult.Success;
@@ -1077,13 +1077,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                     string UndoLabel = "Create: " + _ActiveProcessPath.SeamName;
                     if (_ActiveProcessPath.ProcessPointsGenerated())
                     {
-                        Vector3 toolOffset = _SelectedPpProcess.GetDefinition(PpInstructionType.MoveToStart).ToolPosition.Offset;
+                        Vector3 toolOffset = _SelectedPpProcess.GetDefinition(PpInstructionType.ProcVia, false).ToolPosition.Offset;
                         _ActiveProcessPath.ProcessPoints.SetTargetToolPosition(toolOffset, _ActiveToolAngleXYS, _ToolInd_XV_InWorld, _KeepToolSpinInWorld);
                         double xSign = _ActiveToolAngleXYS.x < 0 ? -1 : 1;
                         double extendedSign = toolOffset.y < 0 ? -1 : 1;
                         if (_SelectedPpProcess.Parameters.DistanceFromStartForInsertedPoint > 0.001)
                         {
-                            ToolPosition toolPosition = _SelectedPpProcess.GetDefinition(PpInstructionType.StartMarker).ToolPosition;
+                            ToolPosition toolPosition = _SelectedPpProcess.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition;
                             Vector3 startToolOffset = new Vector3(toolPosition.Offset.x, toolPosition.Offset.y * extendedSign, toolPosition.Offset.z);
                             Vector3 startToolOffsetAngle =
                                 new Vector3(toolPosition.Orientation.x * xSign, toolPosition.Orientation.y, _ActiveToolAngleXYS.z);
@@ -1091,7 +1091,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         }
                         if (_SelectedPpProcess.Parameters.DistanceToEndForInsertedPoint > 0.001)
                         {
-                            ToolPosition toolPosition = _SelectedPpProcess.GetDefinition(PpInstructionType.EndMarker).ToolPosition;
+                            ToolPosition toolPosition = _SelectedPpProcess.GetDefinition(PpInstructionType.ProcEnd, false).ToolPosition;
                             Vector3 endToolOffset = new Vector3(toolPosition.Offset.x, toolPosition.Offset.y * extendedSign, toolPosition.Offset.z);
                             Vector3 endToolOffsetAngle =
                                 new Vector3(toolPosition.Orientation.x * xSign, toolPosition.Orientation.y, _ActiveToolAngleXYS.z);
@@ -1110,7 +1110,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         }
                         RsMoveInstruction mvFirtsAddedInstruction = (RsMoveInstruction)path.Instructions[mvFirtsAddedInstIndex];
                         ConfigurationData referenceConfig = task.Mechanism.GetConfiguration();
-                        ArcHelperFunctions.WithUndoAppend(UndoLabel, new Action(() => { MoveToHelper.SetToPointConfiguration(mvFirtsAddedInstruction, referenceConfig); }));
+                        ArcHelperFunctions.WithUndoAppend(UndoLabel, new Action(() => { MoveToHelper.SetToPointConfiguration(mvFirtsAddedInstruction, referenceConfig, ConfigurationStatus.Executed); }));
 
                         RsMoveInstruction processStartInst;
                         RsMoveInstruction processEndInst;
@@ -1163,7 +1163,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                 if (path != null)
                 {
                     List<string> usedToolNames = new List<string>();
-                    ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, () => { ArcHelperFunctions.SetPathActive(path, ref usedToolNames); });
+                    ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, () => { ArcHelperFunctions.SetPathActive(path, out usedToolNames); });
                 }
             }
             return path;
@@ -1261,8 +1261,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             bool linearMovementOnly = !(hasSelectedInstruction);
 
             ExternalAxisValues extAxes = new ExternalAxisValues();
-            ConfigurationData referenceConfig = MoveToHelper.GetReferenceConfiguration(task, _SelectedInstruction, linearMovementOnly, searchForTemplateInstruction: false, ref extAxes);
-            return await MoveToHelper.TryMoveTaskRobotToPosition(task, NewPos, referenceConfig, unprogrammed: true, skipIfNotMoved: true, extAxes, useTransition: false);
+            ConfigurationData referenceConfig = MoveToHelper.GetReferenceConfiguration(task, _SelectedInstruction, linearMovementOnly, false, out extAxes);
+            return await MoveToHelper.TryMoveTaskRobotToPosition(task, NewPos, referenceConfig, true, true, extAxes, false);
         }
         RsInstruction GetSelectedInstruction()
         {
@@ -1327,7 +1327,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                     if (alternatives != null && alternatives.Length > 0)
                     {
                         ConfigurationData refConfigData = GetConfigurationFromActiveMoveInstruction(mech);
-                        PpConfigurationSelectionTools NewConfigDatas = new PpConfigurationSelectionTools(alternatives, mech.GetConfiguration(), refConfigData, "NoTarget");
+                        PpConfigurationSelectionTools NewConfigDatas = new PpConfigurationSelectionTools(alternatives, mech.GetConfiguration(), refConfigData, "NoTarget", true);
                         NewConfigDatas.GetSolutionList();
                         jvTo = NewConfigDatas.ConfigurationDatas[0].ConfigurationData.GetJointValues();
                     }
@@ -1377,7 +1377,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         if (alternatives != null && alternatives.Length > 0)
                         {
                             ConfigurationData refConfigData = GetConfigurationFromActiveMoveInstruction(mech);
-                            PpConfigurationSelectionTools NewConfigDatas = new PpConfigurationSelectionTools(alternatives, mech.GetConfiguration(), refConfigData, "NoTarget");
+                            PpConfigurationSelectionTools NewConfigDatas = new PpConfigurationSelectionTools(alternatives, mech.GetConfiguration(), refConfigData, "NoTarget", true);
                             NewConfigDatas.GetSolutionList();
                             jvTo = NewConfigDatas.ConfigurationDatas[0].ConfigurationData.GetJointValues();
                         }

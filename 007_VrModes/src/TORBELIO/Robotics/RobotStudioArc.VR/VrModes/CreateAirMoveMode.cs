@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         bool AnnulmentModeActive;
         _SelectedInstruction = VrTools.GetInitialInstruction(_ActiveTask, out AnnulmentModeActive);
         if ((object)_SelectedInstruction != null && !AnnulmentModeActive)
-          ArcHelperFunctions.WithUndoAppend("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject((object) _SelectedInstruction)));
+          ArcHelperFunctions.WithUndoAppend("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject(_SelectedInstruction)));
         _ActionButtonEnabled[_ActionButton_Reset] = false;
         _ActionButtonEnabled[_ActionButton_CreateInst] = true;
         _SelectInstModeActiveLast = true;
@@ -539,7 +539,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             if (_CurrentMoveInstruction != null && args.IsPrimaryTriggerPressed)
             {
               _SelectedInstruction = _CurrentMoveInstruction;
-              ArcHelperFunctions.WithUndo("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject((object) _CurrentMoveInstruction)));
+              ArcHelperFunctions.WithUndo("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject(_CurrentMoveInstruction)));
             }
             else if (_CurrentMoveInstruction == null)
               _NewSegmentIndicator.ShowNewPathSegment(_SelectedInstruction, Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.Translation, _InsertBeforeLast);
@@ -658,9 +658,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
           targetName = _elementNameServices.UpdateTargetName("");
         RsMoveInstruction mv = (RsMoveInstruction) null;
         ArcHelperFunctions.WithUndo(text, (Action) (() => mv = ArcHelperFunctions.CreateNewInstructionAfter(selTempl, motionType, path, _InstructionBefore, VrDataList.SpeedDataSelector.GetSelectedtName(), VrDataList.ZoneDataSelector.GetSelectedtName(), targetName)));
-        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetAsSelectedObject((object) mv)));
+        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetAsSelectedObject(mv)));
         List<string> usedToolNames = new List<string>();
-        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetPathActive(path, ref usedToolNames)));
+        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetPathActive(path, out usedToolNames)));
         _SelectedInstruction = (RsInstruction) mv;
       }
       _SelectedInstructionTextBox.ShowSelectedInstruction(true, true);
@@ -683,7 +683,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         if (path != null)
         {
           List<string> usedToolNames = new List<string>();
-          ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, (Action) (() => ArcHelperFunctions.SetPathActive(path, ref usedToolNames)));
+          ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, (Action) (() => ArcHelperFunctions.SetPathActive(path, out usedToolNames)));
         }
       }
       return path;
@@ -719,7 +719,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
     {
       _SelectedInstruction = GetSelectedInstruction();
       ExternalAxisValues AxesValues = new ExternalAxisValues();
-      ConfigurationData ReferenceConf = MoveToHelper.GetReferenceConfiguration(_ActiveTask, _SelectedInstruction, _SelectedInstruction == null, _InsertBefore, ref AxesValues);
+      ConfigurationData ReferenceConf = MoveToHelper.GetReferenceConfiguration(_ActiveTask, _SelectedInstruction, _SelectedInstruction == null, _InsertBefore, out AxesValues);
       return await MoveToHelper.TryMoveTaskRobotToPosition(_ActiveTask, NewPos, ReferenceConf, true, true, AxesValues, false);
     }
 

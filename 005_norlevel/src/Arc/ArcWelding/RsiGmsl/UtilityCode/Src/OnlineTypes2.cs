@@ -630,7 +630,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             double Factor = TimeDiffFromLastSample / TimeDiffBetweenSamples;
             for (int i = 0; i < AxesValues.Length; i++)
             {
-                Result.AxesValues[i] = Math.Round(Factor * (AxesValues[i] - RobAxesLast.AxesValues[i]) + RobAxesLast.AxesValues[i], 6);
+                Result.AxesValues[i] = System.Math.Round(Factor * (AxesValues[i] - RobAxesLast.AxesValues[i]) + RobAxesLast.AxesValues[i], 6);
             }
             return Result;
         }

@@ -4,13 +4,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Project;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using RobotStudio.API.Internal;
 
 namespace DRAVEVIO.Robotics.ProcessPac
  {
+    using Math = System.Math;
+    using static DRAVEVIO.Robotics.RobotStudio.Project;
     public class PpLinearCircSegmentAnimation
     {
         public int SpeedSetting { get; set; } = 5;

@@ -4,12 +4,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
-using DRAVEVIO.Robotics.RobotStudio.Project;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {
+    using Math = System.Math;
+    using static DRAVEVIO.Robotics.RobotStudio.Project;
     /// <summary>
     /// Animates the robot movement to target
     /// </summary>

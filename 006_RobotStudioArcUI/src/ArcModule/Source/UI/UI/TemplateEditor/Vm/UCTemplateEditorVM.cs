@@ -9,6 +9,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
+    using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
     #endregion
 
@@ -70,18 +71,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         #region Methods
         internal void UpdateHeader()
         {
-            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveJ)
+            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach)
                 ApproachDepartHeader = "Approach";
-            else if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL)
+            else if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
                 ApproachDepartHeader = "Depart";
             else
                 ApproachDepartHeader = string.Empty;
         }
         private void UpdateMotionType()
         {
-            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveJ)
+            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach)
             {
-                var selectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveJ);
+                var selectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Approach);
                 if (selectedInstruction != null)
                 {
                     if (TemplateEditorModel.Instance.IsJointType)
@@ -95,9 +96,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                 }
             }
 
-            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL)
+            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
             {
-                var selectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveL);
+                var selectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Depart);
                 if (selectedInstruction != null)
                 {
                     if (TemplateEditorModel.Instance.IsJointType)
@@ -144,7 +145,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                 UpdateOffsetPosition();
                 UpdateOrientation();
                 UpdateApproachDepartDefault();
-                GenerateInstArgumentData(PpInstructionType.MoveJ);
+                GenerateInstArgumentData(PpInstructionType.Approach);
                 OrientationVisible();
 
                 RobotStudio.Stations.Station.ActiveStation.ActiveTask.GetProcessTemplateProcessDefinitions(true);
@@ -173,44 +174,44 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         private void UpdateOrientation()
         {
             TemplateEditorModel.Instance.ToolPosition = TemplateEditorModel.Instance.SelectedInstruction.ToolPosition;
-            TemplateEditorModel.Instance.OrientationXYZ[0] = Math.Round(MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.x), 2);
-            TemplateEditorModel.Instance.OrientationXYZ[1] = Math.Round(MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.y), 2);
-            TemplateEditorModel.Instance.OrientationXYZ[2] = Math.Round(MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.z), 2);
+            TemplateEditorModel.Instance.OrientationXYZ[0] = Math.Round(Common.MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.x), 2);
+            TemplateEditorModel.Instance.OrientationXYZ[1] = Math.Round(Common.MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.y), 2);
+            TemplateEditorModel.Instance.OrientationXYZ[2] = Math.Round(Common.MathHelper.ToDegrees(TemplateEditorModel.Instance.ToolPosition.Orientation.z), 2);
         }
 
         public void UpdateDefaultValues()
         {
-            TemplateEditorModel.Instance.SelectedTemplate.Air = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Set);
-            TemplateEditorModel.Instance.SelectedTemplate.Approach = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.MoveJ);
-            TemplateEditorModel.Instance.SelectedTemplate.Start = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ArcLStart);
-            TemplateEditorModel.Instance.SelectedTemplate.Via = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ArcL);
-            TemplateEditorModel.Instance.SelectedTemplate.End = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ArcLEnd);
-            TemplateEditorModel.Instance.SelectedTemplate.Depart = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.MoveL);
+            TemplateEditorModel.Instance.SelectedTemplate.Air = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Air);
+            TemplateEditorModel.Instance.SelectedTemplate.Approach = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Approach);
+            TemplateEditorModel.Instance.SelectedTemplate.Start = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcStart);
+            TemplateEditorModel.Instance.SelectedTemplate.Via = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcVia);
+            TemplateEditorModel.Instance.SelectedTemplate.End = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcEnd);
+            TemplateEditorModel.Instance.SelectedTemplate.Depart = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Depart);
 
         }
         internal void GenerateInstArgumentData(object ob)
         {
             try
             {
-                if (ob.Equals(PpInstructionType.MoveJ))
+                if (ob.Equals(PpInstructionType.Approach))
                 {
-                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveJ);
+                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Approach);
                 }
-                if (ob.Equals(PpInstructionType.MoveL))
+                if (ob.Equals(PpInstructionType.Depart))
                 {
-                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveL);
+                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Depart);
                 }
-                if (ob.Equals(PpInstructionType.ArcLStart))
+                if (ob.Equals(PpInstructionType.ProcStart))
                 {
-                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ArcLStart);
+                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcStart);
                 }
-                if (ob.Equals(PpInstructionType.ArcL))
+                if (ob.Equals(PpInstructionType.ProcVia))
                 {
-                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ArcL);
+                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcVia);
                 }
-                if (ob.Equals(PpInstructionType.ArcLEnd))
+                if (ob.Equals(PpInstructionType.ProcEnd))
                 {
-                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ArcLEnd);
+                    TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.ProcEnd);
                 }
                 OrientationVisible();
                 UpdateHeader();
@@ -218,29 +219,29 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                     return;
                 TemplateEditorModel.Instance.InstArgumentDatas.Clear();
 
-                if (TemplateEditorModel.Instance?.SelectedInstruction?.InstructionType == PpInstructionType.MoveJ)
+                if (TemplateEditorModel.Instance?.SelectedInstruction?.InstructionType == PpInstructionType.Approach)
                 {
-                    var selecTemp = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveJ);
+                    var selecTemp = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Approach);
                     if (selecTemp != null)
                         TemplateEditorModel.Instance.IsApproachDepartAdded = selecTemp.Enabled;
                 }
 
-                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL)
+                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
                 {
-                    var selecTemp = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveL);
+                    var selecTemp = TemplateEditorModel.Instance.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Depart);
                     if (selecTemp != null)
                         TemplateEditorModel.Instance.IsApproachDepartAdded = selecTemp.Enabled;
                 }
 
-                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveJ)
+                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach)
                 {
-                    var selectedtemp = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveJ);
+                    var selectedtemp = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Approach);
                     if (selectedtemp != null)
                         TemplateEditorModel.Instance.Motiontype = selectedtemp.MotionType;
                 }
-                else if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL)
+                else if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
                 {
-                    var selectedtemp = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.MoveL);
+                    var selectedtemp = TemplateEditorModel.Instance.SelectedTemplate.Instructions.FirstOrDefault(x => x.InstructionType == PpInstructionType.Depart);
                     if (selectedtemp != null)
                         TemplateEditorModel.Instance.Motiontype = selectedtemp.MotionType;
                 }
@@ -317,7 +318,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         }
         private void UpdateApproachDepart()
         {
-            if ((TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveJ && !TemplateEditorModel.Instance.IsApproachDepartAdded) || (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL && !TemplateEditorModel.Instance.IsApproachDepartAdded))
+            if ((TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach && !TemplateEditorModel.Instance.IsApproachDepartAdded) || (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart && !TemplateEditorModel.Instance.IsApproachDepartAdded))
             {
                 TemplateEditorModel.Instance.ApproachDepartEnabled = false;
             }
@@ -397,14 +398,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
 
             if (inst != null)
             {
-                if (inst.InstructionType == PpInstructionType.MoveJ)
+                if (inst.InstructionType == PpInstructionType.Approach)
                 {
                     inst.Enabled = TemplateEditorModel.Instance.IsApproachDepartAdded;
                     inst.MotionType = TemplateEditorModel.Instance.Motiontype;
                     var info = ArcHelperFunctions.GetInstructionParameters(TemplateEditorModel.Instance.SelectedTemplate.GetRsInstTemplates(RobotStudio.Stations.Station.ActiveStation.ActiveTask, inst).FirstOrDefault(), true);
                     inst.InstructionName = info.InstructionName;
                 }
-                else if (inst.InstructionType == PpInstructionType.MoveL)
+                else if (inst.InstructionType == PpInstructionType.Depart)
                 {
                     inst.Enabled = TemplateEditorModel.Instance.IsApproachDepartAdded;
                     inst.MotionType = TemplateEditorModel.Instance.Motiontype;
@@ -432,7 +433,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                             gendata = await _task.GetControllerDataByNameAndDataType(val.Value, val.InstData.DataType);
                             if (gendata != null)
                             {
-                                gendata.SetSyncToModuleSetting(SyncToModuleSetting.ExportToModule);
+                                gendata.SetSyncToModuleSetting(SyncToModuleSetting.DefinedModule);
                                 ArcHelperFunctions.WithUndo("Created station data " + gendata.DataType + " : " + gendata.Name, () => _task.DataDeclarations.Add(gendata));
                             }
                         }
@@ -449,9 +450,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                 inst.ToolPosition.Offset.x = TemplateEditorModel.Instance.PositionXYZ[0] / 1000;
                 inst.ToolPosition.Offset.y = TemplateEditorModel.Instance.PositionXYZ[1] / 1000;
                 inst.ToolPosition.Offset.z = TemplateEditorModel.Instance.PositionXYZ[2] / 1000;
-                inst.ToolPosition.Orientation.x = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[0]);
-                inst.ToolPosition.Orientation.y = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[1]);
-                inst.ToolPosition.Orientation.z = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[2]);
+                inst.ToolPosition.Orientation.x = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[0]);
+                inst.ToolPosition.Orientation.y = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[1]);
+                inst.ToolPosition.Orientation.z = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[2]);
             }
         }
 
@@ -460,17 +461,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
             inst.ToolPosition.Offset.x = TemplateEditorModel.Instance.PositionXYZ[0] / 1000;
             inst.ToolPosition.Offset.y = TemplateEditorModel.Instance.PositionXYZ[1] / 1000;
             inst.ToolPosition.Offset.z = TemplateEditorModel.Instance.PositionXYZ[2] / 1000;
-            inst.ToolPosition.Orientation.x = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[0]);
-            inst.ToolPosition.Orientation.y = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[1]);
-            inst.ToolPosition.Orientation.z = MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[2]);
+            inst.ToolPosition.Orientation.x = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[0]);
+            inst.ToolPosition.Orientation.y = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[1]);
+            inst.ToolPosition.Orientation.z = Common.MathHelper.ToRadians(TemplateEditorModel.Instance.OrientationXYZ[2]);
         }
 
         internal void OrientationVisible()
         {
             if (TemplateEditorModel.Instance.SelectedInstruction != null)
             {
-                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveJ ||
-                                    TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.MoveL)
+                if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach ||
+                                    TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
                 {
                     IsOrientationVisible = false;
                 }

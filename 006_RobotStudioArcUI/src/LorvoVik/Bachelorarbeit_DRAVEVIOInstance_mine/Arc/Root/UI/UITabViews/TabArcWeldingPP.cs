@@ -19,25 +19,16 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager;
-using DRAVEVIO.Robotics.RobotStudioArc.UI.SearchPath;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using System.Threading;
-using RobotStudio.API.Resolution;
-using RobotStudio.Environment.ElementCommands;
-using DRAVEVIO.Robotics.RobotStudioArc.Common.View_Mechanism;
 using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 using static DRAVEVIO.Robotics.RobotStudio.Selection;
 using Path = System.IO.Path;
-using DRAVEVIO.Robotics.Licensing.CoreLicensing;
 using DRAVEVIO.Robotics.RobotStudio.Controllers;
 using System.Diagnostics;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgrammingBrowser;
-using DRAVEVIO.Robotics.PowerPacComponents.TreeView.MultiPaneTreeview;
-using AvalonControlsLibrary.UiExtension;
-using DRAVEVIO.Robotics.RobApi.Controllers.RW;
 using DRAVEVIOInternal.GUISupport;
 using RobApi = global::RobotStudio.Services.RobApi;
-using StationsApiExtension = global::RobotStudio.API.Internal.StationsApiExtensionMethods;
 using ApiExtension = global::RobotStudio.API.Internal.ApiExtensionMethods;
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
@@ -478,7 +469,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             try
             {
-                PPUndo.UndoStepStart("Identify as Workpiece");
+                PPUndo.UndoStepStart("Identify as Workpiece", false);
                 GraphicComponent gc = (sender as CommandBarButton).Tag as GraphicComponent;
                 if (gc != null)
                 {
@@ -602,7 +593,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         private void cmd_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)
         {
 
-            CommandBarButton cmdVRToggle = CommandBarButton.FromID("Rbn_OnlineStream_ID");
+            CommandBarButton cmdVRToggle = CommandBarButton.FromID("VR_ID");
             if (!(sender is CommandBarButton))
             {
                 return;
@@ -1752,7 +1743,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 RsMoveInstruction priorMovetoInstruction = inst.GetPriorMoveInstruction();
                 if (priorMovetoInstruction != null)
                 {
-                    await MoveToHelper.JumpToMoveAsync(priorMovetoInstruction, cts, speedList[4]);
+                    await MoveToHelper.JumpToMoveAsync(priorMovetoInstruction, cts, speedList[4], false);
                 }
             }
 
@@ -1763,7 +1754,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             if (inst.GetMotionType() == MotionType.Joint)
             {
-                result = await MoveToHelper.JumpToMoveAsync(inst, cts, speedList[2]);
+                result = await MoveToHelper.JumpToMoveAsync(inst, cts, speedList[2], false);
             }
             else
             {
@@ -2176,32 +2167,32 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             }
             foreach (PpPathProcessTemplate processTemplate in ProcessCollection.Templates)
             {
-                var fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcDefinitionSmallPlain, false), DataName);
+                var fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.Approach, false), DataName);
 
                 if (fnd != string.Empty)
                 {
                     return (processTemplate + ", " + fnd);
                 }
 
-                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcDefinitionMedium, true), DataName);
+                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcStart, true), DataName);
                 if (fnd != string.Empty)
                 {
                     return (processTemplate + ", " + fnd);
                 }
 
-                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcDefinitionArc, true), DataName);
+                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcVia, true), DataName);
                 if (fnd != string.Empty)
                 {
                     return (processTemplate + ", " + fnd);
                 }
 
-                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcDefinitionLarge, true), DataName);
+                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcEnd, true), DataName);
                 if (fnd != string.Empty)
                 {
                     return (processTemplate + ", " + fnd);
                 }
 
-                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.ProcDefinitionConfigOnlyPlain, false), DataName);
+                fnd = FindFirstGenericDataReferenceInPathProcessDefinition(processTemplate.GetDefinition(PpInstructionType.Depart, false), DataName);
                 if (fnd != string.Empty)
                 {
                     return (processTemplate + ", " + fnd);

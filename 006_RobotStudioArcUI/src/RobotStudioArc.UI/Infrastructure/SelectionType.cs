@@ -1,0 +1,12 @@
+namespace DRAVEVIO.Robotics.RobotStudioArc.UI
+{
+    /// <summary>
+    /// What a context-menu command was started on.
+    /// </summary>
+    public enum SelectionType
+    {
+        Instruction,
+        PathProcedure,
+        ProcessSection
+    }
+}

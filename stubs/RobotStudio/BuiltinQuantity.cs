@@ -1,0 +1,10 @@
+// Stand-in for the RobotStudio host: the built-in quantities an input control shows its values in.
+namespace DRAVEVIO.Robotics.RobotStudio
+{
+    public enum BuiltinQuantity
+    {
+        None,
+        Distance,
+        Angle
+    }
+}

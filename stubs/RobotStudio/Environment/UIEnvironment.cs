@@ -1,0 +1,109 @@
+// Stand-in for the RobotStudio host: the host's user interface (ribbon tabs, windows, commands, context menus, events).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DRAVEVIO.Robotics.RobotStudio.Environment
+{
+    public static partial class UIEnvironment
+    {
+        private static readonly Dictionary<Type, CommandBarContextPopup> ContextMenus = new Dictionary<Type, CommandBarContextPopup>();
+        private static RibbonTab _activeRibbonTab;
+
+        static UIEnvironment()
+        {
+            HostCommands.Register();
+        }
+
+        /// <summary>True once the host's own commands are registered.</summary>
+        internal static bool Started => true;
+
+        public static RibbonTabCollection RibbonTabs { get; } = new RibbonTabCollection();
+        public static WindowCollection Windows { get; } = new WindowCollection();
+
+        /// <summary>The host's command list: adding a control registers it by id.</summary>
+        public static CommandBarControlCollection CommandBarControls { get; } = new CommandBarControlCollection();
+
+        public static CommandBarPopup QuickAccessToolBar { get; } = new CommandBarPopup();
+        public static StatusBar StatusBar { get; } = new StatusBar();
+        public static VisualStyle VisualStyle { get; } = new VisualStyle();
+        public static IWin32Window MainWindow { get; } = new MainWindowHandle();
+
+        public static RibbonTab ActiveRibbonTab
+        {
+            get => _activeRibbonTab;
+            set
+            {
+                if (_activeRibbonTab == value)
+                    return;
+                _activeRibbonTab = value;
+                ActiveRibbonTabChanged?.Invoke(null, EventArgs.Empty);
+            }
+        }
+
+        public static RibbonTab ActiveNonContextualRibbonTab => ActiveRibbonTab;
+
+        /// <summary>The notification the host shows (text and id), null when hidden.</summary>
+        public static string NotificationText { get; private set; }
+        public static string NotificationId { get; private set; }
+
+        /// <summary>The objects the last shown context menu was for.</summary>
+        public static object[] ContextMenuObjects { get; private set; }
+
+        /// <summary>The popup shown last (by a context menu of an add-in's own), null when none.</summary>
+        public static CommandBarPopup ShownPopup { get; internal set; }
+
+        public static event EventHandler ActiveRibbonTabChanged;
+        public static event EventHandler Idle;
+        public static event ExecutingCommandEventHandler ExecutingCommand;
+        public static event ExecutedCommandEventHandler ExecutedCommand;
+        public static event UpdateCommandUIEventHandler UpdateCommandUI;
+
+        /// <summary>The host's context menu for a type of object (created on first use).</summary>
+        public static CommandBarContextPopup GetContextMenu(object objectType)
+        {
+            Type type = objectType as Type ?? objectType.GetType();
+            if (!ContextMenus.TryGetValue(type, out var popup))
+            {
+                popup = new CommandBarContextPopup();
+                foreach (string id in HostCommands.ContextMenuIds(type))
+                    popup.Controls.Add(CommandBarControl.FromID(id));
+                ContextMenus[type] = popup;
+            }
+            return popup;
+        }
+
+        public static void ShowContextMenu(object[] objects, int x, int y)
+        {
+            ContextMenuObjects = objects;
+        }
+
+        public static void ShowNotificationArea(Image image, string text, EventHandler clicked, string id)
+            => ShowNotificationArea(image, text, clicked, id, null);
+
+        public static void ShowNotificationArea(Image image, string text, EventHandler clicked, string id, Window window)
+        {
+            NotificationText = text;
+            NotificationId = id;
+        }
+
+        public static void HideNotificationArea()
+        {
+            NotificationText = null;
+            NotificationId = null;
+        }
+
+        /// <summary>Raised by the host when it has nothing else to do.</summary>
+        public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
+
+        internal static void RaiseExecutingCommand(object sender, ExecutingCommandEventArgs e) => ExecutingCommand?.Invoke(sender, e);
+        internal static void RaiseExecutedCommand(object sender, ExecutedCommandEventArgs e) => ExecutedCommand?.Invoke(sender, e);
+        internal static void RaiseUpdateCommandUI(object sender, UpdateCommandUIEventArgs e) => UpdateCommandUI?.Invoke(sender, e);
+
+        private sealed class MainWindowHandle : IWin32Window
+        {
+            public IntPtr Handle => IntPtr.Zero;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the RobotStudio host: the highlight of what the VR picker points at.
+namespace RobotStudio.Services.Graphics.VR
+{
+    public partial class VrPickPreview
+    {
+        public PickData Shown { get; private set; }
+
+        public void Update(global::RobotStudio.API.Internal.VrSession session, PickData pick) { Shown = pick?.selectedObject != null ? pick : null; }
+
+        public void Clear(global::RobotStudio.API.Internal.VrSession session) { Shown = null; }
+    }
+}

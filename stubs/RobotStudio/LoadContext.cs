@@ -1,0 +1,13 @@
+// Stand-in for the RobotStudio host: what a saved custom project object is restored from.
+namespace DRAVEVIO.Robotics.RobotStudio
+{
+    public partial class LoadContext
+    {
+        public LoadContext(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}

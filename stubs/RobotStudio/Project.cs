@@ -1,0 +1,27 @@
+// Stand-in for the RobotStudio host: a project (station) document.
+using System;
+using System.Collections.Generic;
+
+namespace DRAVEVIO.Robotics.RobotStudio
+{
+    public partial class Project : ProjectObject
+    {
+        private static Project _active;
+
+        /// <summary>The project open in the host; setting it raises ActiveProjectChanged.</summary>
+        public static Project ActiveProject
+        {
+            get { return _active; }
+            set
+            {
+                if (_active == value) return;
+                _active = value;
+                ActiveProjectChanged?.Invoke(null, EventArgs.Empty);
+            }
+        }
+
+        public static event EventHandler ActiveProjectChanged;
+
+        public static UndoContext UndoContext { get; } = new UndoContext();
+    }
+}

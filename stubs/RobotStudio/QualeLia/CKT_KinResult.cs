@@ -1,0 +1,5 @@
+// Stand-in for the RobotStudio host: the result of an inverse kinematics solution.
+namespace QualeLia.AdditionalTools
+{
+    public partial class CKT_KinResult : KinResult { }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the RobotStudio host: a RAPID routine of a module.
+namespace DRAVEVIO.Robotics.Controllers.RapidDomain
+{
+    public partial class Routine
+    {
+        public Routine(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}

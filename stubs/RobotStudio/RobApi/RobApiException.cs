@@ -1,0 +1,20 @@
+// Stand-in for the RobotStudio host: an error reported by the controller.
+using System;
+
+namespace RobotStudio.Services.RobApi
+{
+    public partial class RobApiException : Exception
+    {
+        public RobApiException(RobApiHResult hResult, string message) : base(message)
+        {
+            RobHResult = hResult;
+        }
+
+        public RobApiHResult RobHResult { get; }
+    }
+
+    public enum RobApiHResult
+    {
+        NoTaskSelectedInEditor
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the RobotStudio host: a station (simulation) IO signal with its value.
+namespace DRAVEVIO.Robotics.RobotStudio.Stations
+{
+    public partial class IOSignal
+    {
+        public IOSignal(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; set; }
+
+        public double Value { get; set; }
+    }
+}

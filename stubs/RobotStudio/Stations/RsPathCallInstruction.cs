@@ -1,0 +1,14 @@
+// Stand-in for the RobotStudio host: a RAPID call of another path procedure, e.g. "Path_10;".
+namespace DRAVEVIO.Robotics.RobotStudio.Stations
+{
+    public partial class RsPathCallInstruction : RsInstruction
+    {
+        public RsPathCallInstruction(string procedureName)
+        {
+            Name = procedureName;
+        }
+
+        /// <summary>The called procedure of the task, or null.</summary>
+        public RsPathProcedure FindPathProcedure() => GetInternalParentOfType<RsTask>()?.FindPathProcedureFromModuleScope(Name);
+    }
+}

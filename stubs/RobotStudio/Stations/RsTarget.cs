@@ -1,0 +1,49 @@
+// Stand-in for the RobotStudio host: a target, the pair of a work object and a robtarget.
+using DRAVEVIO.Robotics.Math;
+
+namespace DRAVEVIO.Robotics.RobotStudio.Stations
+{
+    /// <summary>The target's global frame = work object global frame * reference frame * robtarget frame.</summary>
+    public partial class RsTarget : ProjectObject
+    {
+        public RsTarget() : this(new RsWorkObject(), new RsRobTarget()) { }
+
+        public RsTarget(RsWorkObject workObject, RsRobTarget robTarget)
+        {
+            WorkObject = workObject;
+            RobTarget = robTarget;
+            ReferenceFrame = new Transform(() => WorkObject?.GlobalMatrix ?? Matrix4.Identity);
+            Transform = new RsTargetTransform(this);
+        }
+
+        public RsWorkObject WorkObject { get; set; }
+        public RsRobTarget RobTarget { get; set; }
+        public Transform Transform { get; }
+        public bool Visible { get; set; } = true;
+        public double FrameSize { get; set; } = 0.1;
+        public bool Highlighted { get; private set; }
+        public void Highlight() { Highlighted = true; }
+        public void ResetHighlight() { Highlighted = false; }
+
+        /// <summary>The name of its robtarget.</summary>
+        public override string Name
+        {
+            get { return RobTarget?.Name ?? base.Name; }
+            set { if (RobTarget != null) RobTarget.Name = value; else base.Name = value; }
+        }
+
+        /// <summary>The frame the robtarget is expressed in, relative to the work object (identity by default).</summary>
+        public Transform ReferenceFrame { get; }
+
+        private sealed class RsTargetTransform : Transform
+        {
+            private readonly RsTarget _t;
+            public RsTargetTransform(RsTarget t) : base(() => t.ReferenceFrame.GlobalMatrix) { _t = t; }
+            public override Matrix4 Matrix
+            {
+                get { return _t.RobTarget?.Frame.Matrix ?? Matrix4.Identity; }
+                set { if (_t.RobTarget != null) _t.RobTarget.Frame.Matrix = value; }
+            }
+        }
+    }
+}
