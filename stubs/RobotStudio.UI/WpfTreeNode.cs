@@ -37,6 +37,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
         public WpfTreeNodeCollection Children { get; }
         public WpfTreeNode Parent { get; private set; }
         public object Tag { get; set; }
+        public WpfTreeHeader Header { get; set; }
         public bool StartExpanded { get; set; }
 
         /// <summary>The model of the tree this node is in (the root's model), null while outside a tree.</summary>

@@ -61,7 +61,7 @@ namespace RobotStudioArc.Tests.Business
             Assert.Equal(new[] { 1, 5, 1 }, arcPath.PathElements.Select(e => e.ArcStrokeContents.Count));
             var seam = arcPath.PathElements[1].ArcStrokeContents.Cast<ArcMoveInstruction>().ToList();
             Assert.Equal(new[] { MoveInstructionType.Move, MoveInstructionType.ArcL, MoveInstructionType.ArcL, MoveInstructionType.ArcL, MoveInstructionType.Move },
-                seam.Select(m => m.Type));
+                seam.Select(m => m.Type).ToArray());
             Assert.Same(path.Instructions[2], seam[1].MoveInstruction);
             Assert.Equal("Path_10_p2", seam[1].ToPoint.Name);
         }

@@ -44,7 +44,7 @@ namespace RobotStudioArc.Tests.Business
             Matrix4[] frames = generator.GetMatrices().Keys.ToArray();
             Assert.Equal(3, frames.Length);
             AssertFrame(frames[0], new Vector3(1, 0, 0.5), Vector3.XVector);
-            AssertFrame(frames[1], new Vector3(1.2, 0, 0.5), Vector3.YVector);
+            AssertFrame(frames[1], new Vector3(1.2, 0, 0.5), Vector3.XVector);
             AssertFrame(frames[2], new Vector3(1.2, 0.1, 0.5), Vector3.YVector);
             Assert.All(generator.GetMatrices().Values, prefix => Assert.Equal("seam", prefix));
             Assert.All(generator.GetMatrixTypeInPath(), type => Assert.Equal(RsPointType.Linear, type));

@@ -1,5 +1,6 @@
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.RobApi;
 
 namespace RobotStudioArc.Tests.Common
 {
@@ -32,6 +33,7 @@ namespace RobotStudioArc.Tests.Common
                 task.InstructionDescriptions.Add(d);
             }
 
+            task.GetTaskContext().RobControllerConnection = new RobControllerConnection(new RobControllerInfo { Name = "IRC5_1", Type = RobCtrlType.Virtual }, new System.Version(6, 13, 0));
             stn.ActiveTask = task;
             Project.ActiveProject = stn;
             return task;

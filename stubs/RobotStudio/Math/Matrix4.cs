@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.Math
         {
             Vector3 ax = new Vector3(x.x, y.x, z.x), ay = new Vector3(x.y, y.y, z.y), az = new Vector3(x.z, y.z, z.z);
             Vector3 tr = Translation;
-            return new Matrix4(ax, ay, az, -new Vector3(ax.Dot(tr), ay.Dot(tr), az.Dot(tr)));
+            return new Matrix4(ax, ay, az, -new Vector3(XVector.Dot(tr), YVector.Dot(tr), ZVector.Dot(tr)));
         }
 
         public void InvertRigid() { this = Inverse(); }

@@ -13,7 +13,18 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public static GraphicControl[] GetAllGraphicControls() => _all.ToArray();
 
         /// <summary>Redraws every view (nothing is drawn by this stand-in).</summary>
-        public static void UpdateAll() { foreach (GraphicControl g in _all) g.Invalidate(); }
+        public static void UpdateAll() { if (SuspendUpdate) return; foreach (GraphicControl g in _all) g.Invalidate(); }
+
+        /// <summary>While true, UpdateAll redraws nothing.</summary>
+        public static bool SuspendUpdate { get; set; }
+
+        /// <summary>The stereo modes the display offers (Mono always; others once added here by the host).</summary>
+        public static System.Collections.Generic.HashSet<GraphicStereoMode> AvailableStereoModes { get; } = new System.Collections.Generic.HashSet<GraphicStereoMode> { GraphicStereoMode.Mono };
+
+        public static bool IsStereoModeAvailable(GraphicStereoMode mode) => AvailableStereoModes.Contains(mode);
+
+        /// <summary>The picker of this view: what a pick selects and snaps to, and the last picked point.</summary>
+        public Picker Picker { get; } = new Picker();
 
         public GraphicStereoMode StereoMode { get; set; } = GraphicStereoMode.Mono;
 
@@ -22,6 +33,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public Math.Vector3 CameraTarget { get; private set; }
 
         public void FlyTo(Math.Vector3 position, Math.Vector3 target, float time) { CameraPosition = position; CameraTarget = target; }
+
+        /// <summary>Moves the camera so that it looks at center from the same offset as before.</summary>
+        public void ViewCenter(Math.Vector3 center, float time) { FlyTo(CameraPosition + (center - CameraTarget), center, time); }
 
         /// <summary>The object the view is zoomed onto, null when none.</summary>
         public object ExaminedObject { get; private set; }

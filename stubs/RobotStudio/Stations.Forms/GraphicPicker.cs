@@ -7,6 +7,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
 
     public partial class GraphicPickEventArgs : EventArgs
     {
+        public GraphicPickEventArgs(ProjectObject pickedObject, Math.Vector3 pickedPosition) { PickedObject = pickedObject; PickedPosition = pickedPosition; }
+
+        /// <summary>The station object under the pick, null when none.</summary>
+        public ProjectObject PickedObject { get; }
+
+        /// <summary>The picked point in world coordinates.</summary>
+        public Math.Vector3 PickedPosition { get; }
     }
 
     public static partial class GraphicPicker
@@ -15,6 +22,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public static event GraphicPickEventHandler GraphicPickPreview;
 
         /// <summary>Raises GraphicPick as the host does when the user picks.</summary>
-        public static void Pick(GraphicPickEventArgs e) { GraphicPick?.Invoke(null, e); }
+        public static void Pick(GraphicPickEventArgs e) { GraphicControl.ActiveGraphicControl.Picker.MarkerPosition = e.PickedPosition; GraphicPick?.Invoke(null, e); }
     }
 }

@@ -47,6 +47,19 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public IOSignalCollection IOSignals { get; } = new IOSignalCollection();
         public SimulationConfigurationCollection SimulationConfigurations { get; } = new SimulationConfigurationCollection();
 
+        /// <summary>The object of the station (at any depth) with the given unique id, null when there is none.</summary>
+        public ProjectObject GetObjectFromUniqueId(string uniqueId)
+        {
+            var queue = new Queue<ProjectObject>(Children);
+            while (queue.Count > 0)
+            {
+                var o = queue.Dequeue();
+                if (o.UniqueId == uniqueId) return o;
+                foreach (var c in o.Children) queue.Enqueue(c);
+            }
+            return null;
+        }
+
         /// <summary>Every graphic component of the station (nested ones too) that is of the given type.</summary>
         public GraphicComponent[] FindGraphicComponentsByType(Type type)
         {

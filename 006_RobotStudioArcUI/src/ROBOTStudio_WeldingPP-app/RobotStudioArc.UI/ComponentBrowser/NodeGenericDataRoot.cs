@@ -95,7 +95,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Instance.Children.Clear();
 
             var controller = (StationHelper.GetStation()?.ActiveTask).GetInternalParentOfType<RsIrc5Controller>();
-            var genDataTemplateCollection = MainClass.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
+            var genDataTemplateCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
 
             List<string> DataTypes = genDataTemplateCollection.GetDataTypesAsList();
             DataTypes.Sort();

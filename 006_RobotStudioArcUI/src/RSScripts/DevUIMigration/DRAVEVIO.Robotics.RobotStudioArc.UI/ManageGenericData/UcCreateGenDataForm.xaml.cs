@@ -172,7 +172,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 m_grNewObject.Visibility = Visibility.Visible;
                 m_grNewObject.Header = "New Object";
 
-                PpGenericDataTemplateCollection GenericDataCollection = MainClass.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
+                PpGenericDataTemplateCollection GenericDataCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
                 PpGenericDataTemplate template = GenericDataCollection.GetGenDataByDataType(_SelectedGenericDataType.Name);
 
                 m_ModuleName.Content = template.ModuleName;
@@ -476,7 +476,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         RsTask Task = _SelectedGenericDataType.GetInternalParentOfType<RsTask>();
                         string GenericDataDeclarationName = m_NewName.Text;
 
-                        PpGenericDataTemplateCollection GenericDataCollection = MainClass.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
+                        PpGenericDataTemplateCollection GenericDataCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
                         PpGenericDataTemplate template = GenericDataCollection.GetGenDataByDataType(_SelectedGenericDataType.Name);
 
                         string ModuleName = string.Empty;

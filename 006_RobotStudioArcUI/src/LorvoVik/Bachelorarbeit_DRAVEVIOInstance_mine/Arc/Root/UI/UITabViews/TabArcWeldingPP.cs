@@ -1864,7 +1864,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         // Delete Applicable Targets
                         if (selobject is RsMoveInstruction instruction)
                         {
-                            ProjectObjectCollection targets = Helper.GetTargetByInstruction(instruction);
+                            List<ProjectObject> targets = Helper.GetTargetByInstruction(instruction);
                             foreach (ProjectObject target in targets)
                             {
                                 if (target is RsTarget)
@@ -2031,7 +2031,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                             {
                                 ProgressPane.SetText("Synchronize: " + selectedObj.Name);
 
-                                HelperFunctions.WithUndoAppend("UpdateSyncReferences",
+                                ArcHelperFunctions.WithUndoAppend("UpdateSyncReferences",
                                 () =>
                                 {
                                     Helper.UpdateSyncReferences(selectedObj, procedureList);
@@ -2085,7 +2085,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             RsTask task = GenericDatas[0].GetInternalParentOfType<RsTask>();
 
-            HelperFunctions.WithUndoAppend("UpdateSyncReferences",
+            ArcHelperFunctions.WithUndoAppend("UpdateSyncReferences",
                         () =>
                         {
                             Helper.UpdateDataDeclarationSynchronizeSettings(task, GenericDatas);
@@ -2148,7 +2148,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             if ((instrFnd == string.Empty) && (templFnd == string.Empty) && (pathFnd == string.Empty))
             {
-                HelperFunctions.WithUndo(DeleataMessage, () =>
+                ArcHelperFunctions.WithUndo(DeleataMessage, () =>
                 {
                     task.DataDeclarations.Remove(GenericData);
                 });

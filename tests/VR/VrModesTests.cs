@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using DRAVEVIO.Robotics.Math;
+using DRAVEVIO.Robotics.ProcessPac;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudioArc.VR;
+using RobotStudio.API.Internal;
+using Xunit;
+
+namespace RobotStudioArc.Tests.VR
+{
+    /// <summary>The VR modes of 007 driven through the add-in's VR menu on the stand-in session and station.</summary>
+    public class VrModesTests
+    {
+        static readonly string[] ModeCaptions = { "Select Path", "Jog Utility", "Move To", "Move Instr", "Process", "Search Instr" };
+
+        internal static Station NewStation()
+        {
+            Station station = new Station();
+            Project.ActiveProject = station;
+            Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
+            Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.05);
+            AddController(station, "IRC5_1", "T_ROB1");
+            station.ActiveTask = station.Irc5Controllers[0].Tasks[0];
+            return station;
+        }
+
+        internal static RsTask AddController(Station station, string controllerName, string taskName)
+        {
+            RsIrc5Controller controller = new RsIrc5Controller(controllerName);
+            station.Irc5Controllers.Add(controller);
+            RsTask task = new RsTask(taskName) { Mechanism = new Mechanism(MechanismType.Robot, 6) };
+            station.GraphicComponents.Add(task.Mechanism);
+            controller.Tasks.Add(task);
+            RsToolData tool = new RsToolData { Name = "tool0" };
+            RsWorkObject wobj = new RsWorkObject { Name = "wobj0" };
+            task.DataDeclarations.Add(tool);
+            task.DataDeclarations.Add(wobj);
+            task.ActiveTool = tool;
+            task.ActiveWorkObject = wobj;
+            return task;
+        }
+
+        /// <summary>A process path with one linear move to a target at the given point.</summary>
+        internal static RsPathProcedure AddPath(RsTask task, string name, Vector3 at)
+        {
+            RsRobTarget robTarget = new RsRobTarget { Name = name + "_p10" };
+            task.DataDeclarations.Add(robTarget);
+            RsTarget target = new RsTarget(task.ActiveWorkObject, robTarget);
+            task.Targets.Add(target);
+            target.Transform.GlobalMatrix = new Matrix4(at);
+            RsPathProcedure path = new RsPathProcedure(name);
+            task.PathProcedures.Add(path);
+            path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", robTarget.Name, "tool0"));
+            path.SetPathProcedureType(PpPathProcedureType.ProcessPath);
+            return path;
+        }
+
+        internal static VrSession StartWithMenu(Station station)
+        {
+            VrPathInterface.InitInterface();
+            return VrEnvironment.StartSession(station);
+        }
+
+        internal static VrMenuInputModeButton ModeButton(VrSession session, string caption) =>
+            session.UserInterface.TabPane.MenuPanes.Single(p => p.Name == "Process").Items.OfType<VrMenuInputModeButton>().Single(b => b.Text == caption);
+
+        /// <summary>The menu item that follows the header with the given text in the mode's attached pane.</summary>
+        internal static T AfterHeader<T>(VrSession session, string header) where T : VrMenuItem
+        {
+            List<VrMenuItem> items = session.UserInterface.Panes.OfType<VrMenuPane>().Last().Items;
+            return items.Skip(items.FindIndex(i => i is VrMenuHeader && i.Text == header) + 1).OfType<T>().First();
+        }
+
+        [Fact]
+        public void StartingTheSessionAddsTheProcessTabWithAModeForEachButton()
+        {
+            VrSession session = StartWithMenu(NewStation());
+            try
+            {
+                VrTabMenuPane tab = session.UserInterface.TabPane.MenuPanes.Single(p => p.Name == "Process");
+                List<VrMenuInputModeButton> buttons = tab.Items.OfType<VrMenuInputModeButton>().ToList();
+                Assert.Equal(ModeCaptions, buttons.Select(b => b.Text).Take(ModeCaptions.Length));
+                Assert.Equal(buttons.Count, buttons.Select(b => b.Mode).Distinct().Count());
+                Assert.True(VrPathInterface.MenusAdded);
+            }
+            finally { VrEnvironment.EndSession(); }
+            Assert.False(VrPathInterface.InterfaceInitiated);
+            Assert.False(VrPathInterface.MenusAdded);
+        }
+
+        [Fact]
+        public void ASessionOnAnotherStationThanTheActiveOneAddsNoMenu()
+        {
+            Station other = new Station();
+            NewStation();
+            VrSession session = StartWithMenu(other);
+            try
+            {
+                Assert.Empty(session.UserInterface.TabPane.MenuPanes);
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void SelectPathModeSelectsTheControllerTheTaskAndThePath()
+        {
+            Station station = NewStation();
+            AddPath(station.ActiveTask, "Path_10", new Vector3(0.5, 0, 0.5));
+            RsTask task2 = AddController(station, "IRC5_2", "T_ROB2");
+            AddPath(task2, "Path_20", new Vector3(1, 0, 0.5));
+            RsPathProcedure path30 = AddPath(task2, "Path_30", new Vector3(1, 0.5, 0.5));
+            VrSession session = StartWithMenu(station);
+            try
+            {
+                ModeButton(session, "Select Path").Click();
+                session.Update();
+
+                AfterHeader<VrMenuSelector>(session, "Controller").Select("IRC5_2");
+                session.Update();
+                Assert.Same(task2, station.ActiveTask);
+
+                AfterHeader<VrMenuSelector>(session, "Task").Select("T_ROB2");
+                session.Update();
+                Assert.Same(task2, station.ActiveTask);
+
+                AfterHeader<VrMenuCommandButton>(session, "Mode").Click();
+                session.Update();
+                session.RightController.PointerTransform = new Matrix4(new Vector3(1, 0.49, 0.5));
+                session.RightController.SetPressed(VrHandControllerButton.Trigger, true);
+                session.Update();
+                Assert.Same(path30, task2.ActivePathProcedure);
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+    }
+}
