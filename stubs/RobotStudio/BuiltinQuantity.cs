@@ -5,6 +5,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
     {
         None,
         Distance,
-        Angle
+        Angle,
+        Length = Distance,
+        Pos = Distance
     }
 }

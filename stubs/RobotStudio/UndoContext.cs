@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace DRAVEVIO.Robotics.RobotStudio
 {
-    public enum CancelUndoStepType { Rollback, Keep, Undo = Rollback }
+    public enum CancelUndoStepType { Rollback, Keep, Undo = Rollback, RollBack = Rollback }
 
     public partial class UndoContext
     {

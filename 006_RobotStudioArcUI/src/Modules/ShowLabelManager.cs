@@ -160,18 +160,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             foreach (object obj in ob)
             {
                 if (obj is Part)
-                    AddLabel(obj as Part, (obj as Part).IsProsessSectionAvailable() ? MarkupWithProcessSection : null);
+                    AddLabel(obj as Part, Helper.IsProsessSectionAvailable(obj as Part) ? MarkupWithProcessSection : null);
                 if (obj is GraphicComponentGroup)
                 {
                     foreach (ProjectObject child in (obj as GraphicComponentGroup).Children)
                     {
                         if (child is Part)
-                            AddLabel(child as Part, (child as Part).IsProsessSectionAvailable() ? MarkupWithProcessSection : null);
+                            AddLabel(child as Part, Helper.IsProsessSectionAvailable(child as Part) ? MarkupWithProcessSection : null);
                         if (child is GraphicComponentGroup)
                         {
                             foreach (ProjectObject child2 in (child as GraphicComponentGroup).Children)
                             {
-                                AddLabel(child2 as Part, (child2 as Part).IsProsessSectionAvailable() ? MarkupWithProcessSection : null);
+                                AddLabel(child2 as Part, Helper.IsProsessSectionAvailable(child2 as Part) ? MarkupWithProcessSection : null);
                             }
                         }
                     }
@@ -436,7 +436,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 foreach (Part p in Markups)
                 {
-                    AddLabelItem(p, (p as Part).IsProsessSectionAvailable() ? MarkupWithProcessSection : new LabelSpec());
+                    AddLabelItem(p, Helper.IsProsessSectionAvailable(p as Part) ? MarkupWithProcessSection : new LabelSpec());
                 }
             }
             catch (Exception e)

@@ -10,7 +10,6 @@ using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
-using static DRAVEVIO.Robotics.RobotStudio.Project;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
@@ -21,6 +20,7 @@ using RobotStudio.API.Internal;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
+    using static DRAVEVIO.Robotics.RobotStudio.Project;
     /// <summary>
     /// This is singleton class
     /// </summary>
@@ -339,7 +339,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 List<string> usedToolNames = new List<string>();
 
                 ArcHelperFunctions.WithUndo("Activate Path" + SelectedPath.Name,
-                    () => lastMoveInstruction = ArcHelperFunctions.SetPathActive(SelectedPath, ref usedToolNames));
+                    () => lastMoveInstruction = ArcHelperFunctions.SetPathActive(SelectedPath, out usedToolNames));
 
                 ArcHelperFunctions.WithUndoAppend("Activate Path" + SelectedPath.Name,
                     () => ArcHelperFunctions.ShowToolMechanismsInList(task, usedToolNames, true), true);

@@ -3,7 +3,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public enum ConfigurationStatus
     {
-        NotInitialized, Valid, Executed, MovedTo, NotState, ServoEnabled, RobotConfiguration,
+        NotInitialized, Valid, Executed, MovedTo, NotState, ServoEnabled, RobotConfiguration, FromController,
         Unknown = NotInitialized, NoChange = Valid, Solution = Executed, Both = RobotConfiguration,
         NotApplicable = -1, Good = 100, Ok = Good, Error = 101
     }

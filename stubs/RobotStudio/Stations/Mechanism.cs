@@ -6,7 +6,7 @@ using DRAVEVIO.Robotics.Math;
 
 namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
-    public enum MechanismType { Robot, SerialKinematicsRobot, TrackMotion, Device, Tool, ExternalAxis, ClosedKinematicSystem, TcpRobot = Robot, SerialRobot = SerialKinematicsRobot, GantryRobot = ClosedKinematicSystem, GanttryRobot = ClosedKinematicSystem }
+    public enum MechanismType { Robot, SerialKinematicsRobot, TrackMotion, Device, Tool, ExternalAxis, ClosedKinematicSystem, OrientableDevice, TcpRobot = Robot, SerialRobot = SerialKinematicsRobot, GantryRobot = ClosedKinematicSystem, GanttryRobot = ClosedKinematicSystem }
     public enum ForwardKinematicsResult { Ok, NoError = Ok, Success = Ok, OutsideLimits, Failed }
 
     /// <summary>

@@ -3,6 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public enum RapidStorageType
     {
-        VariableValue, PersistentValue, ByReferenceParameter, ByValueParameter, AutomaticStorage
+        VariableValue, PersistentValue, ByReferenceParameter, ByValueParameter, AutomaticStorage, GlobalOrLocal, Local, Global
     }
 }

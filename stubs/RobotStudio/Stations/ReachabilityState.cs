@@ -13,6 +13,15 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         NotTested = Unknown,
         Attained = Reachable,
         NotAttained = Unreachable,
-        NotReachable = Unreachable
+        NotReachable = Unreachable,
+        ReachableNotOnPath,
+        NotReachableByMechanicalGroup,
+        NotReachableByRobot = Unreachable,
+        Untested = Unknown,
+        Warning = Near,
+        AVAILABLE = Reachable,
+        FAILED = Unreachable,
+        SAFE = Near,
+        UNSAFE = SignularityNear
     }
 }

@@ -30,6 +30,20 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             }
         }
 
+        /// <summary>A new instruction, in no path, of the same kind with the same name, process, arguments and attributes.</summary>
+        public virtual object Copy() => CopyInto((RsInstruction)System.Activator.CreateInstance(GetType(), true));
+
+        protected RsInstruction CopyInto(RsInstruction copy)
+        {
+            copy.Name = Name;
+            copy.ProcessDefinitionName = ProcessDefinitionName;
+            copy.ProcessTemplateName = ProcessTemplateName;
+            foreach (RsInstructionArgument a in InstructionArguments)
+                copy.InstructionArguments.Add(new RsInstructionArgument(a.Name, a.Value) { Enabled = a.Enabled, Optional = a.Optional, DataType = a.DataType });
+            foreach (System.Collections.Generic.KeyValuePair<string, object> kv in Attributes) copy.Attributes[kv.Key] = kv.Value;
+            return copy;
+        }
+
         /// <summary>Copies the arguments of the template (names, optional flags and default values).</summary>
         protected void ApplyTemplate(RsInstructionTemplate template)
         {

@@ -3,8 +3,8 @@ using System.Linq;
 
 namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
-    public enum MechanicalUnitActivationMode { Active, Inactive, OnlyDisabled, Activated, Deactivated }
-    public enum MechanicalUnitType { Robot, TrackMotion, ExternalAxis, RailTrack = TrackMotion, IRBP, IRBT }
+    public enum MechanicalUnitActivationMode { Active, Inactive, OnlyDisabled, Activated, Deactivated, Enabled = Active, Disabled = Inactive }
+    public enum MechanicalUnitType { Robot, TrackMotion, ExternalAxis, RailTrack = TrackMotion, IRBP, IRBT, ExternalRobot, ExternalAxisRail = TrackMotion, ExternalMechanicalUnit = ExternalAxis }
 
     public partial class RsMechanicalUnit : ProjectObject
     {

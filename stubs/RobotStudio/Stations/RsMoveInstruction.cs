@@ -12,6 +12,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         public RsMoveInstruction() { }
 
+        private RsMoveInstruction(RsTask task, MotionType motionType) { _task = task; _motionType = motionType; }
+
+        public override object Copy() => CopyInto(new RsMoveInstruction(Task, _motionType));
+
         /// <summary>A linear or joint move: ToPoint, Tool and WObj name the task's data.</summary>
         public RsMoveInstruction(RsTask task, string processDefinitionName, string processTemplateName, MotionType motionType, string workObjectName, string toPointName, string toolName)
         {

@@ -8,6 +8,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             Name = procedureName;
         }
 
+        public override object Copy() => CopyInto(new RsPathCallInstruction(Name));
+
         /// <summary>The called procedure of the task, or null.</summary>
         public RsPathProcedure FindPathProcedure() => GetInternalParentOfType<RsTask>()?.FindPathProcedureFromModuleScope(Name);
     }

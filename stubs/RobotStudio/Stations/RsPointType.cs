@@ -5,6 +5,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         Target, Via, Circular, ProcessStart, ProcessVia, ProcessCircle, ProcessCircleEnd,
         None, To, ToPoint, ToJoint, Cartesian, ArcStartPt, ArcEndPt, FineLinearPt,
-        Linear, RsPoint
+        Linear, RsPoint,
+        Joint = ToJoint, LINEAR = ProcessVia, ARC_MID = ProcessCircle, ARC_END = ProcessCircleEnd
     }
 }

@@ -17,6 +17,7 @@ using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
+    using Math = System.Math;
     public class UCPropertiesTargetViewModel : ViewBase
     {
         #region Variables
@@ -434,7 +435,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 Parallel.ForEach(LstTargetProp, tar =>
                 {
                     tar.TempToolPosition = CalcualteXYSPosition(tar.RsTarget, OrientZyx());
-                    tar.TempTool.Show(tar.TempToolPosition, ReachabilityState.Reachable);
+                    tar.TempTool.Show(tar.TempToolPosition, ReachabilityState.Reachable, "", false);
                 });
             });
             GraphicControl.ActiveGraphicControl.Update();
@@ -446,7 +447,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 Parallel.ForEach(LstTargetProp, tar =>
                 {
                     tar.TempToolPosition = GetUpdatedPosition(tar);
-                    tar.TempTool.Show(tar.TempToolPosition, ReachabilityState.Reachable);
+                    tar.TempTool.Show(tar.TempToolPosition, ReachabilityState.Reachable, "", false);
                 });
             });
             GraphicControl.ActiveGraphicControl.Update();

@@ -144,7 +144,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
         private double CalculateDistance()
         {
-            if (MathFunctions.ThreePointCircle(this.StartPoint, this.MidPoint, this.EndPoint, out radius, out CenterPoint, out normal))
+            if (MathFunctions.ThreePointCircle(this.StartPoint, this.MidPoint, this.EndPoint, ref radius, ref CenterPoint, ref normal))
             {
                 Vector3 forward = this.StartPoint - CenterPoint;
                 forward = forward.Cross(MidPoint - CenterPoint);

@@ -952,7 +952,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             try
             {
-                PPUndo.UndoStepStart(SelectedGC.Name + " - Properties");
+                PPUndo.UndoStepStart(SelectedGC.Name + " - Properties", false);
                 SaveToAttributes();
             }
             catch (Exception ex)

@@ -105,8 +105,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 posInputs[i] = new PosInput(i);
                 posInputs[i].Width = w;
                 posInputs[i].Anchor = AnchorStyles.Top | AnchorStyles.Left| AnchorStyles.Right;
-                posInputs[i].SelectPosInput += new DRAVEVIO.Robotics.RobotStudioArc.UI.Markup.PosInput.PosInputEventHandler(PosInput_SelectPosInput);
-                posInputs[i].ValueChanged += new DRAVEVIO.Robotics.RobotStudioArc.UI.Markup.PosInput.PosInputEventHandler(PosInput_ValueChanged);
+                posInputs[i].SelectPosInput += new DRAVEVIO.Robotics.RobotStudioArc.UI.PosInput.PosInputEventHandler(PosInput_SelectPosInput);
+                posInputs[i].ValueChanged += new DRAVEVIO.Robotics.RobotStudioArc.UI.PosInput.PosInputEventHandler(PosInput_ValueChanged);
                 groupBox2.Controls.Add(posInputs[i]);
 
                 posInputs[i].Location = LocationNextControl(ctlPrev, hSpacing, 0);
@@ -349,7 +349,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
             }
 
             m_ActivePosInput.ShowArrow = false;
-            m_ActivePosInput = (DRAVEVIO.Robotics.RobotStudioArc.UI.Markup.PosInput)r;
+            m_ActivePosInput = (DRAVEVIO.Robotics.RobotStudioArc.UI.PosInput)r;
             m_ActivePosInput.ShowArrow = true;
 
             if (pvAllDataEntered())
@@ -1329,7 +1329,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
                 if (p.Bodies.Count == 1)
                 {
-                    Part closestPart = Helper.FindClosestPartToWirePart(Stn, p, ref _CloseFaceColor);
+                    Part closestPart = Helper.FindClosestPartToWirePart(Stn, p, out _CloseFaceColor);
                     SetCloseStPart(closestPart, Stn, p, ref mPartOrigin, ref wirePartColor, ProcessMarkupGroup, _CloseFaceColor);
                     UpdateCloseStPart(closestPart, p, ref prevMatrix, ref mPartOrigin, ref wirePartColor);
                 }
@@ -1379,7 +1379,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
             
             if (s != null && p.Bodies.Count > 0)
             {
-                Part closestPart = Helper.FindClosestPartToWirePart(s, p, ref _CloseFaceColor);
+                Part closestPart = Helper.FindClosestPartToWirePart(s, p, out _CloseFaceColor);
                 SetCloseStPart(closestPart, s, p, ref mPartOrigin, ref wirePartColor, ProcessMarkupGroup, _CloseFaceColor);
                 UpdateCloseStPart(closestPart, p, ref originalPosition, ref mPartOrigin, ref wirePartColor);
             }

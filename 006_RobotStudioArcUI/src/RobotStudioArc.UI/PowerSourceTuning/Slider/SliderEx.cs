@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Slider
 {
+	using Math = System.Math;
 	/// <summary>
 	/// SliderEx is an enhanced Slider Control which have all the functionality
 	/// of the prebuilt slider class and more. This is a summary of the functionality

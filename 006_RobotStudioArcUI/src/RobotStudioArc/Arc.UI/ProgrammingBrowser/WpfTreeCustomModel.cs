@@ -291,7 +291,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                                              "NodeHelper.GetRsInstruction(tgtProcSection.RefProcessSection.ArcStrokeContents.LastOrDefault()?.ID)");
                     if (targetNode.Droppable && CanDrop(draggedObjects))
                     {
-                        PPUndo.UndoStepStart("Drag and Drop");
+                        PPUndo.UndoStepStart("Drag and Drop", false);
                         for (int i = 0; i < draggedObjects.ToList().Count; i++)
                         {
                             var source = draggedObjects[i] as NodeProcessSection;
@@ -353,7 +353,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     RsInstruction target1 = null;
                     if (targetNode1.Droppable && CanDrop(draggedObjects))
                     {
-                        PPUndo.UndoStepStart("Drag and Drop");
+                        PPUndo.UndoStepStart("Drag and Drop", false);
                         for (int i = 0; i < draggedObjects.ToList().Count; i++)
                         {
                             var source = draggedObjects[i] as ArcInstructionNode;

@@ -87,7 +87,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
                             if (relToolFunction.Valid)
                             {
-                                var updatedPos = relToolFunction.GetOffset();
+                                var updatedPos = relToolFunction.GetOffset(true);
                                 positionControl.Value = updatedPos.Translation;
                                 orientationControl.Value = updatedPos.EulerXYZ;
 
@@ -106,7 +106,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                             offsFunction.UpdateOffset(_referenceTarget.RobTarget, to.RobTarget);
                             if (offsFunction.Valid)
                             {
-                                var updatedPos = offsFunction.GetOffset();
+                                var updatedPos = offsFunction.GetOffset(true);
                                 positionControl.Value = updatedPos;
 
                                 //Set the visibility of the Orientation Control
@@ -356,7 +356,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 var relToolFunction = new RsTargetRelToolFunction(_moveInstruction.GetToTargetEmbeddedFunction());
                 if (relToolFunction.Valid)
                 {
-                    var updatedPos = relToolFunction.GetOffset();
+                    var updatedPos = relToolFunction.GetOffset(true);
                     positionControl.Value = updatedPos.Translation;
                     orientationControl.Value = updatedPos.EulerXYZ;
 
@@ -372,7 +372,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 var offsFunction = new RsTargetOffsFunction(_moveInstruction.GetToTargetEmbeddedFunction());
                 if (offsFunction.Valid)
                 {
-                    var updatedPos = offsFunction.GetOffset();
+                    var updatedPos = offsFunction.GetOffset(true);
                     positionControl.Value = updatedPos;
 
                     //Set the visibility of the Orientation Control

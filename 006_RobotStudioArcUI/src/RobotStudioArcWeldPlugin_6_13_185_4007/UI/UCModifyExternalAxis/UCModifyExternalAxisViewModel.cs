@@ -22,6 +22,7 @@ using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
+    using Math = System.Math;
     public class UCModifyExternalAxisViewModel : ViewBase
     {
         public ObservableCollection<double> Val { get; } = new ObservableCollection<double> { 0, 0, 0, 0, 0, 0 };

@@ -181,12 +181,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
 
         public void UpdateDefaultValues()
         {
-            TemplateEditorModel.Instance.SelectedTemplate.Air = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Air);
-            TemplateEditorModel.Instance.SelectedTemplate.Approach = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Approach);
-            TemplateEditorModel.Instance.SelectedTemplate.Start = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcStart);
-            TemplateEditorModel.Instance.SelectedTemplate.Via = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcVia);
-            TemplateEditorModel.Instance.SelectedTemplate.End = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.ProcEnd);
-            TemplateEditorModel.Instance.SelectedTemplate.Depart = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, PpInstructionType.Depart);
+            TemplateEditorModel.Instance.SelectedTemplate.Air = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.Air);
+            TemplateEditorModel.Instance.SelectedTemplate.Approach = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.Approach);
+            TemplateEditorModel.Instance.SelectedTemplate.Start = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.ProcStart);
+            TemplateEditorModel.Instance.SelectedTemplate.Via = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.ProcVia);
+            TemplateEditorModel.Instance.SelectedTemplate.End = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.ProcEnd);
+            TemplateEditorModel.Instance.SelectedTemplate.Depart = new Definition(_task, TemplateEditorModel.Instance.SelectedTemplate.Name, (int)PpInstructionType.Depart);
 
         }
         internal void GenerateInstArgumentData(object ob)
