@@ -19,13 +19,14 @@ namespace RobotStudioArc.Tests.VR
             Thread.Sleep(System.Environment.GetEnvironmentVariable("P7SLEEP") != null ? 4000 : 300);
             System.Console.Error.WriteLine("stepped " + string.Join(" | ", Logger.Messages.Select(m => m.Text + (m is DRAVEVIO.Robotics.RobotStudio.ExceptionLogMessage e ? e.Exception.ToString() : ""))));
             object mode = session.ActiveMode;
-            foreach (var f in mode.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static))
+            foreach (string n in new[] { "_CurrentWire", "_BlockUpdate", "_BlockJogMode", "_ActionButtonEnabled", "_TriggerPressed", "_LastMoveResult", "_ProcessPointsGenerated", "_PresentSnapPos", "_pickedPos", "_ToolIndicatorPosition", "_ParameterLast", "_SelectInstModeActive", "_SelectInstModeActiveLast", "_ResetSelection" })
             {
+                var f = mode.GetType().GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
                 object v = f.GetValue(mode);
                 if (v is bool[] ba) v = string.Join(",", ba);
-                if (f.Name.StartsWith("_Tip")) continue;
-                System.Console.Error.WriteLine("  " + f.Name + " = " + v);
+                System.Console.Error.WriteLine("  " + n + " = " + (v == null ? "null" : v.ToString().Replace("\r\n", " ")));
             }
+        }
         }
 
         [Fact]
