@@ -12,5 +12,8 @@ namespace RobotStudio.API.Internal
                 if (o == ancestor) return true;
             return false;
         }
+
+        /// <summary>The nearest ancestor (or the object itself) of type T; null for a null object.</summary>
+        public static T GetInternalParentOfType<T>(ProjectObject obj) where T : class => obj?.GetInternalParentOfType<T>();
     }
 }

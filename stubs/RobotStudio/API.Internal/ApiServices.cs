@@ -26,6 +26,9 @@ namespace RobotStudio.API.Internal
     public partial class GraphicsService
     {
         public AnimationService Animation { get; } = new AnimationService();
+
+        /// <summary>Redraws the 3D views (this stand-in has the same views for every station).</summary>
+        public void UpdateGraphics(DRAVEVIO.Robotics.RobotStudio.Stations.Station station, bool immediate) { DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.UpdateAll(); }
     }
 
     /// <summary>Runs an animation step function for t = 0 .. 1 in a fixed number of steps (no real-time wait).</summary>

@@ -12,6 +12,15 @@ namespace DRAVEVIO.Robotics.RobotStudio.Diagnostics
         public static void LogError(string text) => Entries.Add("Error: " + text);
         public static void LogException(Exception ex) => LogException(ex, true);
         public static void LogException(Exception ex, bool showMessage) => Entries.Add("Exception: " + ex?.Message);
+        /// <summary>Logs the exception unless one with the same type and message was logged before.</summary>
+        public static void LogExceptionOnce(Exception ex, bool showMessage)
+        {
+            if (!_once.Add(ex?.GetType().FullName + ": " + ex?.Message)) return;
+            LogException(ex, showMessage);
+        }
+
+        private static readonly HashSet<string> _once = new HashSet<string>();
+
         public static void LogException(string source, Exception ex) => Entries.Add("Exception in " + source + ": " + ex?.Message);
     }
 }

@@ -36,6 +36,14 @@ namespace DRAVEVIO.Robotics.Math
         public Vector3 Subtract(Vector3 v) => this - v;
         public Vector3 Multiply(double s) => this * s;
 
+        /// <summary>This vector rotated by angle (radians) about the axis (right hand rule).</summary>
+        public Vector3 Rotate(Vector3 axis, double angle)
+        {
+            Vector3 k = axis.Normalized();
+            double c = System.Math.Cos(angle), s = System.Math.Sin(angle);
+            return this * c + k.Cross(this) * s + k * (k.Dot(this) * (1 - c));
+        }
+
         /// <summary>The component 0 (x), 1 (y) or 2 (z).</summary>
         public double this[int index]
         {

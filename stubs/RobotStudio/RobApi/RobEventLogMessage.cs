@@ -7,6 +7,8 @@ namespace RobotStudio.Services.RobApi
     {
         public RobEventLogMessageType Type { get; set; }
         public string Text { get; set; }
+        /// <summary>The arguments filled into the message text, null when it has none.</summary>
+        public string[] Arguments { get; set; }
 
         public override string ToString() => Text;
     }

@@ -19,5 +19,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         /// <summary>The frame the values are given in.</summary>
         public Matrix4 ReferenceMatrix { get; set; } = Matrix4.Identity;
         public RefCoordSys RefCoordSys { get; set; }
+
+        /// <summary>Puts the focus on the x box.</summary>
+        public void SetFocus() { this[0].Focus(); }
     }
 }

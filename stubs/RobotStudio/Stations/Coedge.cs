@@ -11,6 +11,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public Edge Edge { get; }
         public bool Reversed { get; set; }
         public Wire Wire { get; internal set; }
+        /// <summary>The face whose loop holds the coedge, null for a wire's coedge.</summary>
+        internal Face Face { get; set; }
+        /// <summary>The wire or the face holding the coedge.</summary>
+        public ProjectObject Parent => (ProjectObject)Wire ?? Face;
         /// <summary>The coedge after this one in its wire (wrapping round on a closed wire), else null.</summary>
         public Coedge Next => Neighbour(1);
         public Coedge Previous => Neighbour(-1);

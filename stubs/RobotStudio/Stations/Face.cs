@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         private List<Loop> _loops;
         /// <summary>The boundary of the polygon: one loop along its corners.</summary>
-        public List<Loop> Loops => _loops ?? (_loops = new List<Loop> { new Loop(Corners) });
+        public List<Loop> Loops => _loops ?? (_loops = new List<Loop> { new Loop(Corners, this) });
 
         private readonly Gfx _gfx = new Gfx();
         public Gfx GetGfx() => _gfx;

@@ -20,6 +20,18 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public void Highlight(bool on, Color color) { Highlighted = on; }
         public void Highlight(bool on) { Highlight(on, Color); }
 
+        /// <summary>Records in the station that child is attached to (follows) this object.</summary>
+        public Attachment Attach(GraphicComponent child) => Attach(child, false, child.Transform.GlobalMatrix);
+
+        /// <summary>As Attach(child); with mount the child is first placed at the (global) offset frame.</summary>
+        public Attachment Attach(GraphicComponent child, bool mount, Math.Matrix4 offset)
+        {
+            if (mount) child.Transform.GlobalMatrix = offset;
+            Attachment a = new Attachment(this, child);
+            (GetInternalParentOfType<Station>() ?? child.GetInternalParentOfType<Station>() ?? Station.ActiveStation)?.Attachments.Add(a);
+            return a;
+        }
+
         /// <summary>A new component of the same type with the same name, colour and frame.</summary>
         public GraphicComponent CopyInstance()
         {

@@ -7,10 +7,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         public string FileName { get; private set; }
         public GraphicComponent RootComponent { get; private set; }
+        public bool ReadOnly { get; private set; }
 
         public static GraphicComponentLibrary Load(string fileName, bool readOnly)
         {
-            return new GraphicComponentLibrary { FileName = fileName, RootComponent = Part.Load(fileName) };
+            return new GraphicComponentLibrary { FileName = fileName, ReadOnly = readOnly, RootComponent = Part.Load(fileName) };
         }
     }
 }

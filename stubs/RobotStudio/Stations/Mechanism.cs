@@ -61,7 +61,23 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public event EventHandler JointValuesChanged;
 
         /// <summary>The flange frame for the present joint values.</summary>
-        public Transform GetFlange(int index = 0) => new Transform(() => Transform.GlobalMatrix * Local(_joints));
+        public Flange GetFlange(int index = 0) => new Flange(this, Local(_joints));
+
+        /// <summary>The task driving the mechanism: the task whose robot it is, else the task of its mechanical unit.</summary>
+        public RsTask Task
+        {
+            get
+            {
+                Station station = GetInternalParentOfType<Station>() ?? Station.ActiveStation;
+                if (station == null) return null;
+                foreach (RsIrc5Controller c in station.Irc5Controllers)
+                {
+                    RsTask t = c.Tasks.FirstOrDefault(k => k.Mechanism == this) ?? c.MechanicalUnits.FirstOrDefault(m => m.Mechanism == this)?.Task;
+                    if (t != null) return t;
+                }
+                return null;
+            }
+        }
 
         /// <summary>The attachment that holds this mechanism, or the one that holds the nearest parent that is attached.</summary>
         public Attachment FindAttachmentRecursiveUpwards()
@@ -73,12 +89,17 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             return null;
         }
 
-        public Task<bool> SetJointValuesAsync(double[] values, bool updateController = false) => Task.FromResult(SetJointValues(values, updateController));
+        public Task<bool> SetJointValuesAsync(double[] values, bool updateController = false) => System.Threading.Tasks.Task.FromResult(SetJointValues(values, updateController));
 
         public double[] GetHomePosition() => HomePosition ?? new double[_joints.Length];
 
         public JointType[] GetJointTypes() =>
             Enumerable.Range(0, _joints.Length).Select(i => IsRobot && i >= 3 || MechanismType != MechanismType.Robot && MechanismType != MechanismType.TrackMotion ? JointType.Revolute : JointType.Prismatic).ToArray();
+
+        public void GetJointLimits(out double[] lower, out double[] upper)
+        {
+            lower = (double[])LowerLimits.Clone(); upper = (double[])UpperLimits.Clone();
+        }
 
         public void GetJointLimits(double[] jointValues, ref double[] lower, ref double[] upper)
         {
@@ -139,7 +160,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         /// <summary>The same for a pose given in global coordinates when isGlobal, else in the base frame.</summary>
         public Task<double[]> CalculateInverseKinematicsAsync(Matrix4 pose, Matrix4 tool, bool isGlobal) =>
-            Task.FromResult(CalculateInverseKinematics(isGlobal ? Transform.GlobalMatrix.Inverse() * pose : pose, tool));
+            System.Threading.Tasks.Task.FromResult(CalculateInverseKinematics(isGlobal ? Transform.GlobalMatrix.Inverse() * pose : pose, tool));
+
+        /// <summary>The same for a pose given in the base frame.</summary>
+        public Task<double[]> CalculateInverseKinematicsAsync(Matrix4 poseInBase, Matrix4 tool) => CalculateInverseKinematicsAsync(poseInBase, tool, false);
 
         /// <summary>The same; the preferred joint values and arm angles do not change the single solution of the rule.</summary>
         public Task<double[]> CalculateInverseKinematicsAsync(Matrix4 pose, double[] preferredJointValues, double[] armAngles, Matrix4 tool, bool isGlobal) =>
@@ -158,12 +182,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         }
 
         /// <summary>The configurations of the present joint values (one, by the rule above).</summary>
-        public Task<ConfigurationData[]> GetAllConfigurationsAsync(bool useConfiguration) => Task.FromResult(new[] { GetConfiguration() });
+        public Task<ConfigurationData[]> GetAllConfigurationsAsync(bool useConfiguration) => System.Threading.Tasks.Task.FromResult(new[] { GetConfiguration() });
 
         public Task<ConfigurationData[]> GetAllConfigurationsAsync(RsMoveInstruction instruction, bool useConfiguration)
         {
             RsTarget t = instruction.GetToTarget();
-            return t == null ? Task.FromResult(new ConfigurationData[0]) : GetAllConfigurationsAsync(t, instruction.GetToolData(), useConfiguration);
+            return t == null ? System.Threading.Tasks.Task.FromResult(new ConfigurationData[0]) : GetAllConfigurationsAsync(t, instruction.GetToolData(), useConfiguration);
         }
 
         /// <summary>True when inverse kinematics finds joint values within the limits for the global pose.</summary>

@@ -13,14 +13,15 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     /// coordinates), at every vertex, or every ConstantDistance along it when ConstantLength is set (the end point
     /// always last), less StartOffsetLength at the start and EndOffsetLength at the end; each frame's Y axis is the
     /// direction of travel, its Z axis is square to it and as near the global Z as it can be, X = Y x Z.
-    /// The first point is a ProcessStart, the others ProcessVia (the edges are straight).
+    /// Every point is a ProcessVia (LINEAR: the edges are straight).
     /// UpdateGraphics draws the path as a cable in the active view; Preview draws the edge a pick there would add.
     /// </summary>
     public partial class PathGenerator
     {
         private sealed class PathEdge
         {
-            public Coedge Coedge; public Matrix4 ToGlobal; public bool Backwards;
+            public Coedge Coedge; public ProjectObject Owner; public bool Backwards;
+            public Matrix4 ToGlobal => GlobalOf(Owner);
             public Vector3 Start => ToGlobal.MultiplyPoint(Backwards ? Coedge.EndVertex.Position : Coedge.StartVertex.Position);
             public Vector3 End => ToGlobal.MultiplyPoint(Backwards ? Coedge.StartVertex.Position : Coedge.EndVertex.Position);
         }
@@ -49,28 +50,27 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public void AddWire(Wire wire)
         {
             if (wire == null) return;
-            Matrix4 g = GlobalOf(wire);
-            foreach (Coedge c in wire.Coedges) _path.Add(new PathEdge { Coedge = c, ToGlobal = g });
+            foreach (Coedge c in wire.Coedges) _path.Add(new PathEdge { Coedge = c, Owner = wire });
         }
 
         /// <summary>The coedges of the path in order.</summary>
         public IEnumerable<Coedge> GetCoedges() => _path.Select(e => e.Coedge).ToList();
 
-        public Coedge[] AddWireEdge(Wire wire, Vector3 pickedPosition, bool extendPath) => wire == null ? null : AddNearest(wire.Coedges, GlobalOf(wire), pickedPosition, extendPath);
+        public Coedge[] AddWireEdge(Wire wire, Vector3 pickedPosition, bool extendPath) => wire == null ? null : AddNearest(wire.Coedges, wire, pickedPosition, extendPath);
 
-        public Coedge[] AddFaceEdge(Face face, Vector3 pickedPosition, bool extendPath) => face == null ? null : AddNearest(face.Loops[0].Coedges, GlobalOf(face), pickedPosition, extendPath);
+        public Coedge[] AddFaceEdge(Face face, Vector3 pickedPosition, bool extendPath) => face == null ? null : AddNearest(face.Loops[0].Coedges, face, pickedPosition, extendPath);
 
         /// <summary>Adds the coedge nearest to the picked (global) point, and with extendPath the rest of the chain after it;
         /// null when it is already in the path.</summary>
-        private Coedge[] AddNearest(List<Coedge> chain, Matrix4 g, Vector3 pickedPosition, bool extendPath)
+        private Coedge[] AddNearest(List<Coedge> chain, ProjectObject owner, Vector3 pickedPosition, bool extendPath)
         {
-            Coedge nearest = Nearest(chain, g, pickedPosition);
+            Coedge nearest = Nearest(chain, GlobalOf(owner), pickedPosition);
             if (nearest == null || _path.Any(e => e.Coedge == nearest)) return null;
             List<Coedge> added = new List<Coedge>();
             for (int i = chain.IndexOf(nearest); i < (extendPath ? chain.Count : chain.IndexOf(nearest) + 1); i++)
             {
                 if (_path.Any(e => e.Coedge == chain[i])) break;
-                PathEdge pe = new PathEdge { Coedge = chain[i], ToGlobal = g };
+                PathEdge pe = new PathEdge { Coedge = chain[i], Owner = owner };
                 if (_path.Count > 0)
                 {
                     Vector3 end = _path[_path.Count - 1].End;
@@ -192,7 +192,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
                 if (z.Length() < 1e-9) z = Vector3.XVector - dir * dir.Dot(Vector3.XVector);
                 z.Normalize();
                 _matrices.Add(new Matrix4(dir.Cross(z), dir, z, pts[i]));
-                _types.Add(i == 0 ? RsPointType.ProcessStart : RsPointType.ProcessVia);
+                _types.Add(RsPointType.ProcessVia);
             }
         }
 

@@ -3,12 +3,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsInstruction : ProjectObject
     {
-        public RsInstruction() { }
+        public RsInstruction() { InstructionArguments = new RsInstructionArgumentCollection(this); }
 
         /// <summary>The description of this instruction in its task.</summary>
         public RsInstructionDescription GetInstructionDescription() => GetInternalParentOfType<RsTask>()?.InstructionDescriptions[Name];
 
-        public RsInstructionArgumentCollection InstructionArguments { get; } = new RsInstructionArgumentCollection();
+        public RsInstructionArgumentCollection InstructionArguments { get; }
 
         public string ProcessDefinitionName { get; set; } = string.Empty;
         public string ProcessTemplateName { get; set; } = string.Empty;

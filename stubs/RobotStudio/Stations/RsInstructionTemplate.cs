@@ -7,6 +7,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public RsInstructionTemplate(string name, MotionType motionType) { Name = name; MotionType = motionType; }
 
         public MotionType MotionType { get; set; }
+        /// <summary>Whether the template is offered in the user interface.</summary>
+        public bool UIVisible { get; set; } = true;
         public RsInstructionArgumentCollection InstructionArguments { get; } = new RsInstructionArgumentCollection();
     }
 }

@@ -18,7 +18,16 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// <summary>The system id as the host writes it: a braced upper-case GUID string.</summary>
         public string SystemId { get; set; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
         public ProjectObjectCollection<RsTask> Tasks { get; }
-        public SystemState SystemState { get; set; } = SystemState.Started;
+        private SystemState _systemState = SystemState.Started;
+
+        /// <summary>Setting another state raises SystemStateChanged.</summary>
+        public SystemState SystemState
+        {
+            get { return _systemState; }
+            set { if (_systemState == value) return; _systemState = value; SystemStateChanged?.Invoke(this, EventArgs.Empty); }
+        }
+
+        public event EventHandler SystemStateChanged;
         public ProjectObjectCollection<RsMechanicalUnit> MechanicalUnits { get; }
 
         /// <summary>The mechanical units that belong to the task.</summary>

@@ -22,6 +22,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public ExternalAxisValues GetExternalAxes(bool useSIUnits) => _eax.Clone();
         public void SetExternalAxes(ExternalAxisValues values, bool useSIUnits) { _eax = values.Clone(); }
 
+        /// <summary>Sets the robot of the jointtarget's task to its joint values; false when there is none or they are refused.</summary>
+        public System.Threading.Tasks.Task<bool> JumpToAsync(bool updateController)
+        {
+            Mechanism robot = GetInternalParentOfType<RsTask>()?.Mechanism;
+            return robot == null ? System.Threading.Tasks.Task.FromResult(false) : robot.SetJointValuesAsync(GetJointValues(robot, true), updateController);
+        }
+
         /// <summary>The joint values for the mechanism: its first joints from the robot axes.</summary>
         public double[] GetJointValues(Mechanism mechanism, bool useSIUnits)
         {

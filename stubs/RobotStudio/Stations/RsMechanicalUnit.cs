@@ -26,6 +26,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         public int[] GetLogicalAxis() => LogicalAxes;
 
+        /// <summary>The flange of the unit's mechanism, null when it has none.</summary>
+        public Flange? GetDefaultFlange() => Mechanism?.GetFlange(0);
+
         /// <summary>The mechanism joints this unit drives (base 1).</summary>
         public int[] GetActiveJoints() => Enumerable.Range(1, LogicalAxes.Length).ToArray();
 

@@ -11,6 +11,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public Transform Frame { get; } = new Transform();
         public ConfigurationData ConfigurationData { get; set; } = new ConfigurationData();
         public ConfigurationStatus ConfigurationStatus { get; set; } = ConfigurationStatus.NotInitialized;
+
+        /// <summary>Sets the configuration values (no joint values known); the status becomes Valid.</summary>
+        public void SetConfiguration(int cf1, int cf4, int cf6, int cfx)
+        {
+            ConfigurationData = new ConfigurationData(cf1, cf4, cf6, cfx, null);
+            ConfigurationStatus = ConfigurationStatus.Valid;
+        }
         /// <summary>True when the robtarget is written inline in the instruction instead of as a declaration.</summary>
         public bool IsInline { get; set; }
 

@@ -32,6 +32,16 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             set { if (RobTarget != null) RobTarget.Name = value; else base.Name = value; }
         }
 
+        /// <summary>Moves the robot of the target's task so that the tool reaches the target (its configuration first, then any);
+        /// false when it cannot.</summary>
+        public async System.Threading.Tasks.Task<bool> JumpToAsync(RsToolData tool, bool updateController)
+        {
+            Mechanism robot = GetInternalParentOfType<RsTask>()?.Mechanism;
+            if (robot == null) return false;
+            double[] joints = await robot.CalculateInverseKinematicsAsync(this, tool, true) ?? await robot.CalculateInverseKinematicsAsync(this, tool, false);
+            return joints != null && await robot.SetJointValuesAsync(joints, updateController);
+        }
+
         /// <summary>The frame the robtarget is expressed in, relative to the work object (identity by default).</summary>
         public Transform ReferenceFrame { get; }
 

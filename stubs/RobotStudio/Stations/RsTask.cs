@@ -26,6 +26,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public ProjectObjectCollection<RsInstructionDescription> InstructionDescriptions { get; }
         public RsProcessDefinitionCollection ProcessDefinitions { get; }
 
+        /// <summary>Whether the task's paths and targets are shown in the 3D view.</summary>
+        public bool Visible { get; set; } = true;
+
+        /// <summary>A RAPID name: a letter, then letters, digits or underscores, 32 characters at most.</summary>
+        public static bool IsValidRapidName(string name) => name != null && System.Text.RegularExpressions.Regex.IsMatch(name, "^[A-Za-z][A-Za-z0-9_]{0,31}$");
+
         public RsPathProcedure ActivePathProcedure
         {
             get => _activePathProcedure;
@@ -67,7 +73,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// Writes the named procedures ("module/name") and data to the task's controller. This stand-in's virtual
         /// controller keeps no program: each name not found in the task is logged as a message and fails the sync.
         /// </summary>
-        public System.Threading.Tasks.Task<bool> SynchronizeAsync(string[] procedures, IEnumerable<string> data, SyncDirection direction, List<SyncLogMessage> messages, Action<double> progress)
+        public System.Threading.Tasks.Task<bool> SynchronizeAsync(IEnumerable<string> procedures, IEnumerable<string> data, SyncDirection direction, List<SyncLogMessage> messages, Action<double> progress)
         {
             foreach (string p in procedures)
                 if (FindPathProcedureFromModuleScope(p.Substring(p.IndexOf('/') + 1)) == null) messages.Add(new SyncLogMessage("Procedure not found: " + p));

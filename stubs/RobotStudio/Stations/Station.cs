@@ -6,7 +6,7 @@ using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
-    public partial class Station : Project
+    public partial class Station : Project, IHasGraphicComponents
     {
         public Station()
         {

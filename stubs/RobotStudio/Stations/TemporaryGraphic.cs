@@ -14,7 +14,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public TemporaryGraphicCollection Owner { get; private set; }
         public string Kind { get; }
         public Matrix4 Frame { get; }
-        public Color Color { get; }
+        public Color Color { get; set; }
         public bool Visible { get; set; } = true;
         /// <summary>Where the graphic is now (moving it does not change Frame, where it was drawn).</summary>
         public Matrix4 Matrix { get; set; }

@@ -26,11 +26,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
 
         public TemporaryGraphic DrawCylinder(Matrix4 frame, double bottomRadius, double topRadius, double length, Color color) => Draw("Cylinder", frame, color);
 
+        public TemporaryGraphic DrawCone(Matrix4 frame, double radius, double height, Color color) => Draw("Cone", frame, color);
+
         public TemporaryGraphic DrawBox(Matrix4 frame, Vector3 size, Color color) => Draw("Box", frame, color);
 
         public TemporaryGraphic DrawMesh(Matrix4 frame, Mesh mesh, bool useMeshColor) => Draw("Mesh", frame, Color.Empty);
 
-        public TemporaryGraphic DrawLine(Vector3 start, Vector3 end, int lineWidth, Color color) => Draw("Line", new Matrix4(start), color);
+        public TemporaryGraphic DrawLine(Vector3 start, Vector3 end, double lineWidth, Color color) => Draw("Line", new Matrix4(start), color);
 
         public TemporaryGraphic DrawSurfaceCircle(Matrix4 frame, double radius, Color color) => Draw("SurfaceCircle", frame, color);
 
@@ -52,7 +54,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public TemporaryGraphic DrawText(Vector3 position, string text) => DrawText(position, text, Color.Black);
 
         /// <summary>The three axes of a frame.</summary>
-        public TemporaryGraphic DrawFrame(Matrix4 frame, double size, int lineWidth) => Draw("Frame", frame, Color.Empty);
+        public TemporaryGraphic DrawFrame(Matrix4 frame, double size, double lineWidth) => Draw("Frame", frame, Color.Empty);
 
         /// <summary>A tube of the radius along the points.</summary>
         public TemporaryGraphic DrawCable(Matrix4 frame, double radius, Vector3[] points, Color color)

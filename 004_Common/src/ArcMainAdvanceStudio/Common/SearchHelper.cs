@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         public string DefinitionName;
         public string TemplateName;        
         public PpSearchType SearchType;
-        public MotionType MotionType = MotionType.Joint;
+        public MotionType MotionType = MotionType.Linear;
         public string ViaPointArgName = string.Empty;
         public bool IsGasCupSearch = true;       // search with or without wire
         public List<PpExtendedInstructionArgument> EnabledInstructionArguments = new List<PpExtendedInstructionArgument>();

@@ -1,3 +1,4 @@
+using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using RobotStudio.API.Internal;
@@ -45,7 +46,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
         /// </summary>
         public async Task<bool> InitMessageCollector()
         {
-            var connection = Irc5Controller.GetControllerConnection();
+            var connection = Irc5Controller.GetControllerConnectionXX();
             var retained = connection.GetRetained();
             var elog = await retained.EventLog;
             elog.MessageAdded += Elog_MessageAdded;
@@ -58,7 +59,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
         /// </summary>
         public async Task<bool> DisableMessageCollector()
         {
-            var connection = Irc5Controller.GetControllerConnection();
+            var connection = Irc5Controller.GetControllerConnectionXX();
             var retained = connection.GetRetained();
             var elog = await retained.EventLog;
             elog.MessageAdded -= Elog_MessageAdded;
@@ -141,7 +142,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
             {
                 if (TemporaryModule != null)
                 {
-                    var connection = Irc5Controller.GetControllerConnection();
+                    var connection = Irc5Controller.GetControllerConnectionXX();
                     await connection.MastershipHelper.ExecuteWithResourceAsync(RobMastershipResource.Database, async () =>
                     {
                         int iRetry = 4;

@@ -1,0 +1,119 @@
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Math;
+using DRAVEVIO.Robotics.ProcessPac;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudioArc.Common;
+using RobotStudio.API.Internal;
+using RobotStudioArc.Tests.Common;
+using Xunit;
+
+namespace RobotStudioArc.Tests.VR
+{
+    /// <summary>
+    /// The "Process" and "Search Instr" modes of 007 on the station of tests/Common (process definitions Move, ArcL, Search)
+    /// with a plate, run as the host runs them: on a UI thread whose message loop brings the modes' awaits back.
+    /// </summary>
+    public class CreateModesTests
+    {
+        /// <summary>The station of tests/Common with a plate and a seam wire on its top face.</summary>
+        static RsTask OpenStation()
+        {
+            RsTask task = CommonStation.Open();
+            Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
+            Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.05);
+            Part plate = new Part { Name = "Plate" };
+            Station.ActiveStation.GraphicComponents.Add(plate);
+            plate.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.5, -0.1, -0.01)), new Vector3(0.4, 0.2, 0.01)));
+            plate.Bodies.Add(Body.CreateLine(new Vector3(0.6, 0, 0), new Vector3(0.8, 0, 0)));
+            return task;
+        }
+
+        /// <summary>Starts the session with the mode active on a WinForms synchronization context, as on the host's UI thread.</summary>
+        static VrSession Start(string mode, Vector3 pointer)
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            VrSession session = VrModesTests.StartWithMenu(Station.ActiveStation);
+            VrModesTests.ModeButton(session, mode).Click();
+            session.RightController.PointerTransform = new Matrix4(pointer);
+            return session;
+        }
+
+        /// <summary>One update, then the message loop runs the rest of the mode's awaited update.</summary>
+        static void Step(VrSession session, bool trigger = false)
+        {
+            session.RightController.SetPressed(VrHandControllerButton.Trigger, trigger);
+            session.Update();
+            for (int i = 0; i < 30; i++) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        static void Click(VrSession session, string button) =>
+            session.UserInterface.Panes.OfType<VrMenuPane>().Last().Items.OfType<VrMenuButton>().Single(b => b.Text == button).Click();
+
+        [Fact]
+        public void ProcessModeWeldsThePickedSeamIntoANewPath()
+        {
+            RsTask task = OpenStation();
+            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, new PpPathProcessCollection(ProcessTemplateTests.Fillet()), AppSettings.GetPathProcessListDocName(task));
+            VrSession session = Start("Process", new Vector3(0.7, 0.02, 0.03));
+            try
+            {
+                Step(session);          // wire selection mode
+                Step(session);          // picks the seam
+                Step(session);          // shows the tool on it
+                Step(session, true);    // moves the robot there
+                Step(session);          // generates the process points
+                Click(session, "Create Process");
+
+                RsMoveInstruction[] moves = task.ActivePathProcedure.Instructions.OfType<RsMoveInstruction>().ToArray();
+                Assert.Equal("Approach,ProcStart,ProcEnd,Depart", string.Join(",", moves.Select(m => m.GetToTarget().GetInstructionType())));
+                Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
+                Assert.Equal(new[] { 0.6, 0.8 }, moves.Skip(1).Take(2).Select(m => System.Math.Round(m.GetToTarget().Transform.GlobalMatrix.Translation.x, 3)));
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void SearchModeInsertsASearchBetweenPDispOffAndPDispSet()
+        {
+            RsTask task = OpenStation();
+            task.ProcessDefinitions["Search"].Name = "Search_1D";   // the search process the mode asks for
+            RsMoveInstructionDescription searchL = new RsMoveInstructionDescription("SearchL");
+            foreach (RsInstructionParameter p in new[]
+            {
+                new RsInstructionParameter("ToPoint", "robtarget") { PointType = RsPointType.To },
+                new RsInstructionParameter("SearchPoint", "robtarget") { PointType = RsPointType.Via },
+                new RsInstructionParameter("Wire", "switch") { Optional = true },
+                new RsInstructionParameter("Speed", "speeddata"),
+                new RsInstructionParameter("Tool", "tooldata"),
+            })
+            {
+                RsInstructionParameterGroup g = new RsInstructionParameterGroup();
+                g.InstructionParameters.Add(p);
+                searchL.InstructionParameterGroups.Add(g);
+            }
+            task.InstructionDescriptions.Add(searchL);
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("v100", "speeddata"));
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("peSearch", "pose"));
+            task.ActivePathProcedure = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0, 0.2));
+            VrSession session = Start("Search Instr", new Vector3(0.7, 0.05, 0.02));
+            try
+            {
+                Step(session);          // picks the plate's top face
+                Step(session, true);    // moves the robot to the hit point
+                Click(session, "Create Inst");
+
+                RsInstruction[] instructions = task.ActivePathProcedure.Instructions.ToArray();
+                Assert.Equal(new[] { "MoveL", "PDispOff", "SearchL", "PDispSet" }, instructions.Select(i => i.Name));
+                RsMoveInstruction search = (RsMoveInstruction)instructions[2];
+                Assert.True(search.GetToTarget().Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0)));
+                RsTarget start = task.Targets.Single(t => t.Name == search.InstructionArguments["SearchPoint"].Value);
+                Assert.True(start.Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0.03)));
+                Assert.Equal("peSearch", instructions[3].InstructionArguments["Frame"].Value);
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+    }
+}
