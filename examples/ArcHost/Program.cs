@@ -8,6 +8,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
@@ -38,6 +40,13 @@ namespace ArcHost
             Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 1.0);
 
             Project.ActiveProject = _station = BuildStation();
+            // the station's virtual controller runs a RobotWare system with the arc welding options
+            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
+            {
+                Controller virtualController = Controller.Connect(info, ConnectionType.Standalone, true);
+                virtualController.RobotWare.Options.Add(new RobotWareOption("633-4 Arc"));
+                virtualController.RobotWare.Options.Add(new RobotWareOption("657-1 SmarTac"));
+            }
             Console.WriteLine("station " + _station.Name + " opened; starting the add-in");
             Try(ArcWeldingAddin.AddinMain);
             PrintLog();
@@ -158,7 +167,7 @@ namespace ArcHost
                 case "set" when w.Length > 1: Try(() => Set(w[1], w.Length > 2 ? w[2] : "")); break;
                 case "click" when w.Length > 1: Try(() => Click(rest)); break;
                 case "wait" when w.Length > 1: _waitUntil = Environment.TickCount + int.Parse(w[1]); break;
-                default: Try(() => Command(w[0])); break;
+                default: Try(() => Command(line.Trim())); break;
             }
             SyncWindows();
         }
@@ -206,16 +215,17 @@ namespace ArcHost
 
         private static void Select(string name)
         {
-            ProjectObject found = All(_station).FirstOrDefault(o => o.Name == name)
-                                  ?? All(_station).FirstOrDefault(o => string.Equals(o.Name, name, StringComparison.OrdinalIgnoreCase));
+            // by name, or an instruction by its RAPID text's start (e.g. "MoveL Target_20"); targets and instructions before their data and templates
+            ProjectObject found = All(_station).Where(o => o.Name == name || o is RsInstruction && o.DisplayName.StartsWith(name + ","))
+                .OrderBy(o => o is RsDataDeclaration || o is RsInstructionTemplate).FirstOrDefault();
             if (found == null)
             {
                 Console.WriteLine("  no station object " + name);
                 return;
             }
+            Console.WriteLine("  selecting " + found.GetType().Name + " " + found.Name);
             Selection.SelectedObjects.Clear();
             Selection.SelectedObjects.Add(found);
-            Console.WriteLine("  selected " + found.GetType().Name + " " + found.Name);
         }
 
         private static IEnumerable<ProjectObject> All(ProjectObject o) => new[] { o }.Concat(o.Children.SelectMany(All));

@@ -19,5 +19,19 @@ namespace DRAVEVIO.Robotics.RobotStudio
             Messages.Add(message);
             MessageAdded?.Invoke(null, message);
         }
+
+        /// <summary>Runs each handler of a host event on its own, as the host does with add-ins' handlers: one that throws is logged and the others still run.</summary>
+        internal static void RunEach(Delegate handlers, params object[] args)
+        {
+            foreach (Delegate handler in handlers?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { handler.DynamicInvoke(args); }
+                catch (Exception ex)
+                {
+                    Exception error = ex is System.Reflection.TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                    AddMessage(new ExceptionLogMessage(error.Message, handler.Method.Name, error));
+                }
+            }
+        }
     }
 }

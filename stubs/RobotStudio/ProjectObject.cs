@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
         internal static void RaiseProjectObjectChanged(ProjectObject changed, ProjectObjectChangeType changeType = ProjectObjectChangeType.Unknown)
         {
-            ProjectObjectChanged?.Invoke(changed, new ProjectObjectChangedEventArgs(changed, changeType));
+            Logger.RunEach(ProjectObjectChanged, changed, new ProjectObjectChangedEventArgs(changed, changeType));
         }
 
         public virtual string DisplayName => Name;

@@ -260,7 +260,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             LeftTW.VisibleChanged += LeftTW_VisibleChanged;
 
             //Dock the tool window alongside the PowerPac tool window
-            UIEnvironment.Windows.AddDocked(LeftTW, DockStyle.Top, PowerPacPathBrowser.BrowserToolWindow);
+            UIEnvironment.Windows.AddDocked(LeftTW, DockStyle.Top, PowerPacPathBrowser?.BrowserToolWindow);
 
             LeftTW.Visible = false;
             LeftTW.SetTabVisibility(TabArcPP.RibbonTabArcWelding.Id, true);

@@ -97,9 +97,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         /// <summary>Raised by the host when it has nothing else to do.</summary>
         public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
 
-        internal static void RaiseExecutingCommand(object sender, ExecutingCommandEventArgs e) => ExecutingCommand?.Invoke(sender, e);
-        internal static void RaiseExecutedCommand(object sender, ExecutedCommandEventArgs e) => ExecutedCommand?.Invoke(sender, e);
-        internal static void RaiseUpdateCommandUI(object sender, UpdateCommandUIEventArgs e) => UpdateCommandUI?.Invoke(sender, e);
+        internal static void RaiseExecutingCommand(object sender, ExecutingCommandEventArgs e) => Logger.RunEach(ExecutingCommand, sender, e);
+        internal static void RaiseExecutedCommand(object sender, ExecutedCommandEventArgs e) => Logger.RunEach(ExecutedCommand, sender, e);
+        internal static void RaiseUpdateCommandUI(object sender, UpdateCommandUIEventArgs e) => Logger.RunEach(UpdateCommandUI, sender, e);
 
         private sealed class MainWindowHandle : IWin32Window
         {

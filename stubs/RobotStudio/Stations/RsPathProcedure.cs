@@ -5,6 +5,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         public RsPathProcedure() { Instructions = new ProjectObjectCollection<RsInstruction>(this); }
         public RsPathProcedure(string name) : this() { Name = name; }
+        public override string TypeDisplayName => "Path";
 
         public ProjectObjectCollection<RsInstruction> Instructions { get; }
         public string ModuleName { get; set; } = string.Empty;

@@ -624,8 +624,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             if (!string.IsNullOrEmpty(controllerlist.ToString()))
             {
-                System.Windows.MessageBox.Show($"{ResManager.GetString("MSG_ArcOption_Part1")} {controllerlist} {ResManager.GetString("MSG_ArcOption_Part2")}\n{ResManager.GetString("MSG_ArcOption_Part3")}",
-                    ResManager.GetString("Title_ArcWelding2"), MessageBoxButton.OK, MessageBoxImage.Warning);
+                System.Windows.Forms.MessageBox.Show($"{ResManager.GetString("MSG_ArcOption_Part1")} {controllerlist} {ResManager.GetString("MSG_ArcOption_Part2")}\n{ResManager.GetString("MSG_ArcOption_Part3")}",
+                    ResManager.GetString("Title_ArcWelding2"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             }
         }
 

@@ -126,6 +126,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 Vector3 start = part.Transform.GlobalMatrix.MultiplyPoint(wire.StartVertex.Position);
                 PpProcessPathSectionList sections = new PpProcessPathSectionList();
                 sections.InitProcessPathSections(wire, start, processSide, m_ReversePath.Checked, template.Parameters.CordaFault, template.Parameters.MinDistance);
+                sections.GenerateProcessPoints(_activeTask.Mechanism, template.Parameters.MaxAngleBetweenLinearSegments, template.Parameters.DistanceToCornerForInsertedPoints,
+                    false, false, Helper.GetExcludedPartList(Station.ActiveStation));
 
                 ToolPosition startPosition = template.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition;
                 ToolPosition viaPosition = template.GetDefinition(PpInstructionType.ProcVia, false).ToolPosition;

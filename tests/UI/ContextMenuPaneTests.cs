@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Controllers.Discovery;
+using DRAVEVIO.Robotics.Math;
+using DRAVEVIO.Robotics.ProcessPac;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudioArc.Common;
+using DRAVEVIO.Robotics.RobotStudioArc.UI;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
+using RobotStudioArc.Tests.Common;
+using Xunit;
+
+namespace RobotStudioArc.Tests.UI
+{
+    /// <summary>The add-in started on a station whose virtual controller has the arc welding option; afterwards the add-in no longer follows the station changes of the other tests.</summary>
+    public class ContextMenuPaneTests : IDisposable
+    {
+        private readonly RsPathProcedure _path;
+
+        public ContextMenuPaneTests()
+        {
+            RsTask task = CommonStation.Open();
+            Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.1);
+            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
+                Controller.Connect(info, ConnectionType.Standalone, true).RobotWare.Options.Add(new RobotWareOption("633-4 Arc"));
+            Station stn = Station.ActiveStation;
+            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(stn, new PpPathProcessCollection(ProcessTemplateTests.Fillet()), AppSettings.GetPathProcessListDocName(task));
+            Part seam = new Part { Name = "Seam" };
+            stn.GraphicComponents.Add(seam);
+            seam.Bodies.Add(Body.CreatePolyLine(new[] { new Vector3(0.5, 0, 0.1), new Vector3(0.7, 0, 0.1) }));
+            _path = ArcHelperFunctions.CreateProcessPath(task, "Weld", false, "");
+            task.ActivePathProcedure = _path;
+            ArcWeldingAddin.AddinMain();
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(_path);
+        }
+
+        public void Dispose()
+        {
+            FieldInfo handlers = typeof(Project).GetField("ActiveProjectChanged", BindingFlags.Static | BindingFlags.NonPublic);
+            foreach (Delegate d in ((Delegate)handlers.GetValue(null))?.GetInvocationList() ?? new Delegate[0])
+                if (d.Method.DeclaringType == typeof(ArcWeldingAddin))
+                    Project.ActiveProjectChanged -= (EventHandler)d;
+        }
+
+        [Fact]
+        public void AddProcessPathOpensItsPaneWhoseCreateButtonWeldsTheSeam()
+        {
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateProcessPathTool"];
+
+            Assert.True(command.Update().Enabled);
+            command.Execute();
+
+            ToolWindow window = UIManager.Instance.RightTW;
+            ucCreateProcessPath pane = Assert.IsType<ucCreateProcessPath>(window.Control);
+            Assert.True(window.Visible);
+            Assert.Equal("Fillet", pane.Controls["m_ProcessList"].Text);
+            Assert.Equal("Seam", pane.Controls["m_SeamPart"].Text);
+
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+
+            RsMoveInstruction[] moves = _path.Instructions.OfType<RsMoveInstruction>().ToArray();
+            Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
+            Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7 }, moves.Select(m => System.Math.Round(m.GetToTarget().Transform.GlobalMatrix.Translation.x, 6)));
+        }
+    }
+}
