@@ -1,6 +1,7 @@
 // Stand-in for the RobotStudio host: the base tree model, holding the items (TreeNodeEx) of the nodes shown.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.ComponentModel;
 using DRAVEVIO.Robotics.RobotStudio.UI;
 
@@ -15,11 +16,8 @@ namespace RobotStudio.API.Internal
 
         public event PropertyChangedEventHandler NodePropertyChanged;
 
-        /// <summary>Whether the root's children show expanded when the tree is (re)built.</summary>
-        public bool ExpandRootNodes { get; set; } = true;
-
         /// <summary>The selected nodes.</summary>
-        public virtual IEnumerable<object> GetSelectedObjects() => new object[0];
+        public virtual IEnumerable<object> GetSelectedObjects() => ExpandedNodes.Where(n => n.IsSelected).Select(n => (object)n.Object).ToList();
 
         internal void RaiseNodePropertyChanged(WpfTreeNode node, string propertyName)
             => NodePropertyChanged?.Invoke(node, new PropertyChangedEventArgs(propertyName));

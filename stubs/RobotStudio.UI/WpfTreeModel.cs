@@ -30,15 +30,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
 
         public override IEnumerable<object> GetSelectedObjects() => SelectedNodes.Cast<object>().ToList();
 
-        /// <summary>Drops the dragged nodes on the target when the model's rule allows it; returns the feedback.</summary>
-        public DropTargetFeedback DragDrop(object target, object[] draggedObjects, bool copy)
-        {
-            var feedback = GetDropTargetFeedback(target, draggedObjects, copy);
-            if (feedback == DropTargetFeedback.Move || feedback == DropTargetFeedback.Copy)
-                Drop(target, draggedObjects, feedback == DropTargetFeedback.Copy);
-            return feedback;
-        }
-
         protected virtual DropTargetFeedback GetDropTargetFeedback(object target, object[] draggedObjects, bool copy)
             => DropTargetFeedback.None;
 

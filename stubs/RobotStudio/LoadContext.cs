@@ -3,11 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
 {
     public partial class LoadContext
     {
-        public LoadContext(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; }
     }
 }

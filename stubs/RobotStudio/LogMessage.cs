@@ -6,7 +6,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
     public partial class LogMessage : EventArgs
     {
         public LogMessage(string text) : this(text, string.Empty, LogMessageSeverity.Information) { }
-        public LogMessage(string text, string category) : this(text, category, LogMessageSeverity.Information) { }
         public LogMessage(string text, LogMessageSeverity severity) : this(text, string.Empty, severity) { }
 
         public LogMessage(string text, string category, LogMessageSeverity severity)

@@ -19,8 +19,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
         public int Count => _objects.Count;
 
-        public ProjectObject this[int index] => _objects[index];
-
         /// <summary>The selected object when exactly one is selected, else null.</summary>
         public ProjectObject SingleSelectedObject => _objects.Count == 1 ? _objects[0] : null;
 
@@ -35,12 +33,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
                 return;
             _objects.Add(obj);
             ObjectAdded?.Invoke(this, new SelectionEventArgs(obj));
-        }
-
-        public void Add(IEnumerable<ProjectObject> objects)
-        {
-            foreach (var obj in objects)
-                Add(obj);
         }
 
         public bool Remove(ProjectObject obj)

@@ -17,7 +17,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
         public string CurrentUndoStepName => _open.Count > 0 ? _open.Peek() : null;
 
         public void BeginUndoStep(string name) => _open.Push(name ?? string.Empty);
-        public void BeginUndoStep() => BeginUndoStep(string.Empty);
 
         public void EndUndoStep()
         {
@@ -43,26 +42,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
         /// <summary>Forgets every step.</summary>
         public void Clear() { Steps.Clear(); _open.Clear(); _suspended.Clear(); }
 
-        private readonly Stack<string> _undone = new Stack<string>();
-
         public event EventHandler Undone;
         public event EventHandler Redone;
-
-        /// <summary>The user's Undo: the last finished step moves to the redo list and Undone is raised.</summary>
-        public void Undo()
-        {
-            if (Steps.Count == 0) return;
-            _undone.Push(Steps[Steps.Count - 1]); Steps.RemoveAt(Steps.Count - 1);
-            Undone?.Invoke(this, EventArgs.Empty);
-        }
-
-        /// <summary>The user's Redo: the last undone step comes back and Redone is raised.</summary>
-        public void Redo()
-        {
-            if (_undone.Count == 0) return;
-            Steps.Add(_undone.Pop());
-            Redone?.Invoke(this, EventArgs.Empty);
-        }
 
         public void CancelUndoStep(CancelUndoStepType type)
         {

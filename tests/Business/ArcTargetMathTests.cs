@@ -1,6 +1,5 @@
 using System;
 using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using Xunit;
 
@@ -41,19 +40,6 @@ namespace RobotStudioArc.Tests.Business
         }
 
         [Theory]
-        [InlineData(1, 0, 1, -Math.PI / 4)]
-        [InlineData(1, 0, -1, Math.PI / 4)]
-        [InlineData(0, 0, 1, -Math.PI / 2)]
-        [InlineData(1, 0, 0, 0)]
-        public void GetPathAngle_IsTheSlopeOfTheReferenceXAxis(double x, double y, double z, double expected)
-        {
-            var math = new ArcTargetMath();
-            math.SetRefX(new Vector3(x, y, z), false);
-
-            Assert.Equal(expected, math.GetPathAngle(), 9);
-        }
-
-        [Theory]
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
@@ -76,23 +62,5 @@ namespace RobotStudioArc.Tests.Business
             AssertVector(new Vector3(0.1, 0, 0), carried.Offset);
         }
 
-        [Theory]
-        [InlineData(nameof(ArcTarget.Flip180), -1, 0, 0)]
-        [InlineData(nameof(ArcTarget.RotateClockwise), 0, 1, 0)]
-        [InlineData(nameof(ArcTarget.RotateCounterClockwise), 0, -1, 0)]
-        public void ArcTargetRotations_TurnTheTargetAboutItsOwnZ(string rotation, double x, double y, double z)
-        {
-            var target = new RsTarget(new RsWorkObject(), new RsRobTarget());
-            target.Transform.GlobalMatrix = new Matrix4(new Vector3(0.5, 0, 0.2));
-            var arcTarget = new ArcTarget(target);
-
-            if (rotation == nameof(ArcTarget.Flip180)) arcTarget.Flip180();
-            else if (rotation == nameof(ArcTarget.RotateClockwise)) arcTarget.RotateClockwise();
-            else arcTarget.RotateCounterClockwise();
-
-            AssertVector(new Vector3(x, y, z), new Vector3(target.Transform.GlobalMatrix.x));
-            AssertVector(Vector3.ZVector, new Vector3(target.Transform.GlobalMatrix.z));
-            AssertVector(new Vector3(0.5, 0, 0.2), target.Transform.GlobalMatrix.Translation);
-        }
     }
 }

@@ -1,28 +1,26 @@
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
-using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
+using RobotStudioArc.Tests.Common;
 
 namespace RobotStudioArc.Tests.Business
 {
-    /// <summary>A station with one controller (motion task T_ROB1 and IO task T_IO), wobj0 and a weld tool, opened as the active project.</summary>
+    /// <summary>The station of tests/Common with an IO task T_IO beside the motion task T_ROB1, and a new arc station on it.</summary>
     internal sealed class BusinessStation
     {
-        public readonly Station Station = new Station { Name = "WeldCell" };
-        public readonly RsIrc5Controller Controller = new RsIrc5Controller("IRC5_1");
-        public readonly RsTask Task = new RsTask("T_ROB1");
-        public readonly RsWorkObject WorkObject = new RsWorkObject { Name = "wobj0" };
+        public readonly Station Station;
+        public readonly RsIrc5Controller Controller;
+        public readonly RsTask Task;
+        public readonly RsWorkObject WorkObject;
 
         public BusinessStation()
         {
-            Station.Irc5Controllers.Add(Controller);
-            Controller.Tasks.Add(Task);
+            Task = CommonStation.Open();
+            Station = Station.ActiveStation;
+            Controller = Station.Irc5Controllers[0];
+            WorkObject = Task.ActiveWorkObject;
             Controller.Tasks.Add(new RsTask("T_IO") { IsMotionTask = false });
-            Task.DataDeclarations.Add(WorkObject);
-            Task.DataDeclarations.Add(new RsToolData { Name = "tWeldGun" });
-            Station.ActiveTask = Task;
-            Project.ActiveProject = Station;
             ArcStation.InitializeArcStation();
         }
 

@@ -10,16 +10,7 @@ namespace RobotStudioArc.Tests.Common
         public static RsTask Open()
         {
             Station stn = new Station { Name = "Station" };
-            RsIrc5Controller ctrl = new RsIrc5Controller("IRC5_1");
-            stn.Irc5Controllers.Add(ctrl);
-            RsTask task = new RsTask("T_ROB1") { Mechanism = new Mechanism(MechanismType.Robot, 6) { Name = "IRB" } };
-            ctrl.Tasks.Add(task);
-            RsToolData tool = new RsToolData { Name = "tWeldGun" };
-            RsWorkObject wobj = new RsWorkObject { Name = "wobj0" };
-            task.DataDeclarations.Add(tool);
-            task.DataDeclarations.Add(wobj);
-            task.ActiveTool = tool;
-            task.ActiveWorkObject = wobj;
+            RsTask task = AddController(stn, "IRC5_1", "T_ROB1");
 
             AddDefinition(task, "Move", "Default", Move("MoveL", MotionType.Linear), Move("MoveJ", MotionType.Joint));
             AddDefinition(task, "ArcL", "Default", Move("ArcL", MotionType.Linear, "SeamName", "Weld"));
@@ -36,6 +27,23 @@ namespace RobotStudioArc.Tests.Common
             task.GetTaskContext().RobControllerConnection = new RobControllerConnection(new RobControllerInfo { Name = "IRC5_1", Type = RobCtrlType.Virtual }, new System.Version(6, 13, 0));
             stn.ActiveTask = task;
             Project.ActiveProject = stn;
+            return task;
+        }
+
+        /// <summary>A controller with a motion task whose robot is on the station, with the active tool tWeldGun and work object wobj0.</summary>
+        public static RsTask AddController(Station stn, string controllerName, string taskName)
+        {
+            RsIrc5Controller ctrl = new RsIrc5Controller(controllerName);
+            stn.Irc5Controllers.Add(ctrl);
+            RsTask task = new RsTask(taskName) { Mechanism = new Mechanism(MechanismType.Robot, 6) { Name = "IRB" } };
+            stn.GraphicComponents.Add(task.Mechanism);
+            ctrl.Tasks.Add(task);
+            RsToolData tool = new RsToolData { Name = "tWeldGun" };
+            RsWorkObject wobj = new RsWorkObject { Name = "wobj0" };
+            task.DataDeclarations.Add(tool);
+            task.DataDeclarations.Add(wobj);
+            task.ActiveTool = tool;
+            task.ActiveWorkObject = wobj;
             return task;
         }
 

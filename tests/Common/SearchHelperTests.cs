@@ -7,7 +7,8 @@ namespace RobotStudioArc.Tests.Common
 {
     public class SearchHelperTests
     {
-        private static RsInstructionTemplate SearchTemplate(RsTask task, bool withWire)
+        /// <summary>The RAPID description of SearchL, with the Wire switch or another one.</summary>
+        internal static void AddSearchL(RsTask task, bool withWire)
         {
             RsMoveInstructionDescription d = new RsMoveInstructionDescription("SearchL");
             foreach (RsInstructionParameter p in new[]
@@ -25,6 +26,11 @@ namespace RobotStudioArc.Tests.Common
                 d.InstructionParameterGroups.Add(g);
             }
             task.InstructionDescriptions.Add(d);
+        }
+
+        private static RsInstructionTemplate SearchTemplate(RsTask task, bool withWire)
+        {
+            AddSearchL(task, withWire);
             return task.ProcessDefinitions["Search"].ProcessTemplates["Default"].InstructionTemplates["SearchL"];
         }
 

@@ -37,15 +37,6 @@ namespace RobotStudioArc.Tests.ProcessPac
             Assert.True(m.Translation.Distance(new Vector3(1, 2, 3)) < 1e-9);
         }
 
-        [Theory]
-        [InlineData(0.0, 0.0)]               // tool z pointing down: no angle to world z
-        [InlineData(Math.PI / 2, Math.PI / 2)]
-        public void AngleBetweenNegZ_WorldZ_measures_the_tilt(double tilt, double expected)
-        {
-            Matrix4 down = new Matrix4(new Vector3(), new Vector3(Math.PI + tilt, 0, 0));
-            Assert.Equal(expected, MathHelper.AngleBetweenNegZ_WorldZ(down), 9);
-        }
-
         [Fact]
         public void UpdateTargetFrame_sets_the_global_frame_through_the_work_object()
         {

@@ -9,7 +9,7 @@ namespace RobotStudioArc.Tests.ProcessPac
     public class ProcessPathSectionTests
     {
         /// <summary>A part at x = 1 holding an L-shaped seam: 0.3 m along X, then 0.1 m along Y.</summary>
-        private static Wire LSeam()
+        internal static Wire LSeam()
         {
             Station station = new Station();
             Project.ActiveProject = station;
@@ -45,16 +45,6 @@ namespace RobotStudioArc.Tests.ProcessPac
             section.ReverseDirection();
 
             Assert.True(section.GetPointOnWire(0.0).Distance(new Vector3(1.3, 0.1, 0)) < 1e-9);
-        }
-
-        [Fact]
-        public void A_new_section_is_in_preview_until_process_points_are_generated()
-        {
-            Wire wire = LSeam();
-            PpProcessPathSection section = new PpProcessPathSection(wire);
-
-            Assert.True(section.InPreviewMode(wire));
-            Assert.False(section.ProcessPointsGenerated());
         }
     }
 }

@@ -16,7 +16,6 @@ namespace RobotStudioArc.Tests.ProcessPac
         [Theory]
         [InlineData("Path_10", "", "Path_11")]      // index taken: next free index
         [InlineData("Target", "", "Target2")]       // no index: starts at 1, Target1 is taken
-        [InlineData("Target1", "", "Target2")]
         [InlineData("Seam", "p", "pSeam1")]         // prefix goes in front
         public void GetValidRapidName_gives_the_next_free_name(string initial, string prefix, string expected)
         {

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
-using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
@@ -24,10 +21,8 @@ namespace RobotStudioArc.Tests.UI
 
         public ContextMenuPaneTests()
         {
-            RsTask task = CommonStation.Open();
+            RsTask task = StartTests.OpenArcWeldingStation();
             Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.1);
-            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
-                Controller.Connect(info, ConnectionType.Standalone, true).RobotWare.Options.Add(new RobotWareOption("633-4 Arc"));
             Station stn = Station.ActiveStation;
             ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(stn, new PpPathProcessCollection(ProcessTemplateTests.Fillet()), AppSettings.GetPathProcessListDocName(task));
             Part seam = new Part { Name = "Seam" };
@@ -40,13 +35,7 @@ namespace RobotStudioArc.Tests.UI
             Selection.SelectedObjects.Add(_path);
         }
 
-        public void Dispose()
-        {
-            FieldInfo handlers = typeof(Project).GetField("ActiveProjectChanged", BindingFlags.Static | BindingFlags.NonPublic);
-            foreach (Delegate d in ((Delegate)handlers.GetValue(null))?.GetInvocationList() ?? new Delegate[0])
-                if (d.Method.DeclaringType == typeof(ArcWeldingAddin))
-                    Project.ActiveProjectChanged -= (EventHandler)d;
-        }
+        public void Dispose() => StartTests.UnhookAddin();
 
         [Fact]
         public void AddProcessPathOpensItsPaneWhoseCreateButtonWeldsTheSeam()

@@ -18,11 +18,8 @@ namespace RobotStudioArc.Tests.UI
         [Fact]
         public void AddinMain_AddsTheArcTabLoadsTheStationAndLeavesPremiumCommandsDisabled()
         {
-            RsTask task = CommonStation.Open();
+            RsTask task = OpenArcWeldingStation();
             task.PathProcedures.Add(new RsPathProcedure("Path_10") { ModuleName = "m1" });
-            // an arc welding system: without its option the add-in warns in a message box
-            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
-                Controller.Connect(info, ConnectionType.Standalone, true).RobotWare.Options.Add(new RobotWareOption("633-4 Arc"));
             ArcStation.InitializeArcStation(); // not the arc station another test left
             try
             {
@@ -45,8 +42,17 @@ namespace RobotStudioArc.Tests.UI
             }
         }
 
+        /// <summary>The station of tests/Common on an arc welding system: without its option the add-in warns in a message box.</summary>
+        internal static RsTask OpenArcWeldingStation()
+        {
+            RsTask task = CommonStation.Open();
+            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
+                Controller.Connect(info, ConnectionType.Standalone, true).RobotWare.Options.Add(new RobotWareOption("633-4 Arc"));
+            return task;
+        }
+
         /// <summary>As the host unloading the add-in: the add-in's handlers leave the host's events, so that they reach no other test.</summary>
-        private static void UnhookAddin()
+        internal static void UnhookAddin()
         {
             Assembly addin = typeof(ArcWeldingAddin).Assembly;
             var events = typeof(Project).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)

@@ -21,11 +21,10 @@ namespace RobotStudioArc.Tests.VR
         /// <summary>The station of tests/Common with a plate and a seam wire on its top face.</summary>
         static RsTask OpenStation()
         {
-            RsTask task = CommonStation.Open();
-            Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
-            Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.05);
+            Station station = VrModesTests.NewStation();
+            RsTask task = station.ActiveTask;
             Part plate = new Part { Name = "Plate" };
-            Station.ActiveStation.GraphicComponents.Add(plate);
+            station.GraphicComponents.Add(plate);
             plate.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.5, -0.1, -0.01)), new Vector3(0.4, 0.2, 0.01)));
             plate.Bodies.Add(Body.CreateLine(new Vector3(0.6, 0, 0), new Vector3(0.8, 0, 0)));
             return task;
@@ -79,22 +78,8 @@ namespace RobotStudioArc.Tests.VR
         public void SearchModeInsertsASearchBetweenPDispOffAndPDispSet()
         {
             RsTask task = OpenStation();
+            SearchHelperTests.AddSearchL(task, true);
             task.ProcessDefinitions["Search"].Name = "Search_1D";   // the search process the mode asks for
-            RsMoveInstructionDescription searchL = new RsMoveInstructionDescription("SearchL");
-            foreach (RsInstructionParameter p in new[]
-            {
-                new RsInstructionParameter("ToPoint", "robtarget") { PointType = RsPointType.To },
-                new RsInstructionParameter("SearchPoint", "robtarget") { PointType = RsPointType.Via },
-                new RsInstructionParameter("Wire", "switch") { Optional = true },
-                new RsInstructionParameter("Speed", "speeddata"),
-                new RsInstructionParameter("Tool", "tooldata"),
-            })
-            {
-                RsInstructionParameterGroup g = new RsInstructionParameterGroup();
-                g.InstructionParameters.Add(p);
-                searchL.InstructionParameterGroups.Add(g);
-            }
-            task.InstructionDescriptions.Add(searchL);
             task.DataDeclarations.Add(new RsGenericDataDeclaration("v100", "speeddata"));
             task.DataDeclarations.Add(new RsGenericDataDeclaration("peSearch", "pose"));
             task.ActivePathProcedure = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0, 0.2));

@@ -7,6 +7,7 @@ using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.VR;
 using RobotStudio.API.Internal;
+using RobotStudioArc.Tests.Common;
 using Xunit;
 
 namespace RobotStudioArc.Tests.VR
@@ -16,31 +17,13 @@ namespace RobotStudioArc.Tests.VR
     {
         static readonly string[] ModeCaptions = { "Select Path", "Jog Utility", "Move To", "Move Instr", "Process", "Search Instr" };
 
+        /// <summary>The station of tests/Common with the animation speed and frame size the modes read.</summary>
         internal static Station NewStation()
         {
-            Station station = new Station();
-            Project.ActiveProject = station;
+            CommonStation.Open();
             Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
             Options.SetValue("RobotStudio", "Graphics.FrameSize.Current", 0.05);
-            AddController(station, "IRC5_1", "T_ROB1");
-            station.ActiveTask = station.Irc5Controllers[0].Tasks[0];
-            return station;
-        }
-
-        internal static RsTask AddController(Station station, string controllerName, string taskName)
-        {
-            RsIrc5Controller controller = new RsIrc5Controller(controllerName);
-            station.Irc5Controllers.Add(controller);
-            RsTask task = new RsTask(taskName) { Mechanism = new Mechanism(MechanismType.Robot, 6) };
-            station.GraphicComponents.Add(task.Mechanism);
-            controller.Tasks.Add(task);
-            RsToolData tool = new RsToolData { Name = "tool0" };
-            RsWorkObject wobj = new RsWorkObject { Name = "wobj0" };
-            task.DataDeclarations.Add(tool);
-            task.DataDeclarations.Add(wobj);
-            task.ActiveTool = tool;
-            task.ActiveWorkObject = wobj;
-            return task;
+            return Station.ActiveStation;
         }
 
         /// <summary>A process path with one linear move to a target at the given point.</summary>
@@ -53,7 +36,7 @@ namespace RobotStudioArc.Tests.VR
             target.Transform.GlobalMatrix = new Matrix4(at);
             RsPathProcedure path = new RsPathProcedure(name);
             task.PathProcedures.Add(path);
-            path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", robTarget.Name, "tool0"));
+            path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", robTarget.Name, task.ActiveTool.Name));
             path.SetPathProcedureType(PpPathProcedureType.ProcessPath);
             return path;
         }
@@ -109,7 +92,7 @@ namespace RobotStudioArc.Tests.VR
         {
             Station station = NewStation();
             AddPath(station.ActiveTask, "Path_10", new Vector3(0.5, 0, 0.5));
-            RsTask task2 = AddController(station, "IRC5_2", "T_ROB2");
+            RsTask task2 = CommonStation.AddController(station, "IRC5_2", "T_ROB2");
             AddPath(task2, "Path_20", new Vector3(1, 0, 0.5));
             RsPathProcedure path30 = AddPath(task2, "Path_30", new Vector3(1, 0.5, 0.5));
             VrSession session = StartWithMenu(station);

@@ -1,4 +1,4 @@
-// Stand-in for the RobotStudio host: a VR hand controller whose pose, buttons and thumbstick the caller sets.
+// Stand-in for the RobotStudio host: a VR hand controller whose pose and buttons the caller sets.
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Math;
 
@@ -35,14 +35,6 @@ namespace RobotStudio.API.Internal
             if (pressed) { Pressed.Add(button); Touched.Add(button); }
             else Pressed.Remove(button);
         }
-
-        public void SetTouched(VrHandControllerButton button, bool touched)
-        {
-            if (touched) Touched.Add(button); else { Touched.Remove(button); Pressed.Remove(button); }
-        }
-
-        /// <summary>The thumbstick/touchpad position, each axis in [-1, 1] (v up).</summary>
-        public void SetPosition(VrHandControllerButton button, double u, double v) { Positions[button] = new Vector2(u, v); }
 
         internal void EndFrame() { PressedBefore = new HashSet<VrHandControllerButton>(Pressed); }
     }

@@ -6,8 +6,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 {
     public partial class CommandBarComboBoxItem
     {
-        public CommandBarComboBoxItem(string text) { Text = text; }
-
         public CommandBarComboBoxItem(string text, object tag)
         {
             Text = text;
@@ -16,7 +14,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
         public string Text { get; set; }
         public object Tag { get; set; }
-        public System.Drawing.Image Image { get; set; }
 
         public override string ToString() => Text;
     }
@@ -24,8 +21,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
     public partial class CommandBarComboBox : CommandBarControl
     {
         private int _selectedIndex = -1;
-
-        public CommandBarComboBox(string id) : base(id) { }
 
         public CommandBarComboBox(string id, string caption) : base(id)
         {

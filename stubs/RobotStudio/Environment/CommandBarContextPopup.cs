@@ -5,8 +5,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
     {
         public CommandBarContextPopup() { }
 
-        public CommandBarContextPopup(string id) : base(id) { }
-
         /// <summary>Shows the popup at a screen position.</summary>
         public void Show(int x, int y) => UIEnvironment.ShownPopup = this;
     }

@@ -33,7 +33,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
             if (control?.Id != null)
                 Registered[control.Id] = control;
         }
-
-        internal static IEnumerable<CommandBarControl> All => Registered.Values;
     }
 }

@@ -5,8 +5,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 {
     public partial class CommandBarGalleryPopup : CommandBarPopup
     {
-        public CommandBarGalleryPopup(string id) : base(id) { }
-
         public CommandBarGalleryPopup(string id, string caption) : base(id, caption) { }
 
         public CommandBarControlCollection GalleryControls { get; } = new CommandBarControlCollection();

@@ -22,7 +22,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
     {
         public ExecutingCommandEventArgs(CommandBarControl control) { Control = control; }
         public CommandBarControl Control { get; }
-        public string Id => Control?.Id;
         public bool Cancel { get; set; }
     }
 
@@ -30,7 +29,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
     {
         public ExecutedCommandEventArgs(CommandBarControl control) { Control = control; }
         public CommandBarControl Control { get; }
-        public string Id => Control?.Id;
     }
 
     public delegate void ExecutingCommandEventHandler(object sender, ExecutingCommandEventArgs e);

@@ -26,8 +26,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public CommandBarControlCollection Controls { get; } = new CommandBarControlCollection();
 
         public void SetControlLayout(CommandBarControl control, params RibbonControlLayout[] layout) => _layouts[control] = layout;
-
-        public RibbonControlLayout[] GetControlLayout(CommandBarControl control)
-            => _layouts.TryGetValue(control, out var layout) ? layout : null;
     }
 }

@@ -8,8 +8,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
     {
         private readonly Dictionary<string, bool> _tabVisibility = new Dictionary<string, bool>();
 
-        public ToolWindow(string id) : base(id, new Control(), id) { }
-
         public ToolWindow(string id, Control control, string caption) : base(id, control, caption) { }
 
         public System.Drawing.Size PreferredSize { get; set; }
@@ -19,9 +17,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public bool Docked { get; internal set; }
 
         public void SetTabVisibility(string ribbonTabId, bool visible) => _tabVisibility[ribbonTabId] = visible;
-
-        /// <summary>Whether the window shows while the given ribbon tab is active.</summary>
-        public bool GetTabVisibility(string ribbonTabId)
-            => _tabVisibility.TryGetValue(ribbonTabId, out bool visible) ? visible : DefaultTabVisibility;
     }
 }

@@ -17,7 +17,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         }
 
         /// <summary>True once the host's own commands are registered.</summary>
-        internal static bool Started => true;
+        internal static bool Started => CommandBarControls.Count > 0;
 
         public static RibbonTabCollection RibbonTabs { get; } = new RibbonTabCollection();
         public static WindowCollection Windows { get; } = new WindowCollection();
@@ -94,15 +94,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
             NotificationId = null;
         }
 
-        /// <summary>Raised by the host when it has nothing else to do.</summary>
-        public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
-
         internal static void RaiseExecutingCommand(object sender, ExecutingCommandEventArgs e) => Logger.RunEach(ExecutingCommand, sender, e);
         internal static void RaiseExecutedCommand(object sender, ExecutedCommandEventArgs e) => Logger.RunEach(ExecutedCommand, sender, e);
         internal static void RaiseUpdateCommandUI(object sender, UpdateCommandUIEventArgs e) => Logger.RunEach(UpdateCommandUI, sender, e);
 
         private sealed class MainWindowHandle : IWin32Window
         {
+            // There is no native main window here, so its handle is none.
             public IntPtr Handle => IntPtr.Zero;
         }
     }

@@ -3,12 +3,6 @@ namespace DRAVEVIO.Robotics.Controllers.IOSystemDomain
 {
     public partial class Signal
     {
-        public Signal(string name, SignalType type)
-        {
-            Name = name;
-            Type = type;
-        }
-
         public string Name { get; }
 
         public SignalType Type { get; }

@@ -12,22 +12,11 @@ namespace DRAVEVIO.Robotics.Math
 
         public Quaternion(double q1, double q2, double q3, double q4) { this.q1 = q1; this.q2 = q2; this.q3 = q3; this.q4 = q4; }
 
-        public static Quaternion Identity => new Quaternion(1, 0, 0, 0);
-
         public void Normalize()
         {
             double l = System.Math.Sqrt(q1 * q1 + q2 * q2 + q3 * q3 + q4 * q4);
             if (l > 0) { q1 /= l; q2 /= l; q3 /= l; q4 /= l; }
         }
-
-        public Quaternion Conjugate() => new Quaternion(q1, -q2, -q3, -q4);
-        public Quaternion Inverse() => Conjugate();
-
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
-            a.q1 * b.q1 - a.q2 * b.q2 - a.q3 * b.q3 - a.q4 * b.q4,
-            a.q1 * b.q2 + a.q2 * b.q1 + a.q3 * b.q4 - a.q4 * b.q3,
-            a.q1 * b.q3 - a.q2 * b.q4 + a.q3 * b.q1 + a.q4 * b.q2,
-            a.q1 * b.q4 + a.q2 * b.q3 - a.q3 * b.q2 + a.q4 * b.q1);
 
         /// <summary>Spherical linear interpolation from this rotation (t = 0) to q (t = 1).</summary>
         public Quaternion Interpolate(Quaternion q, double t)
@@ -43,13 +32,6 @@ namespace DRAVEVIO.Robotics.Math
             Quaternion r = new Quaternion(a * q1 + b * q.q1, a * q2 + b * q.q2, a * q3 + b * q.q3, a * q4 + b * q.q4);
             r.Normalize();
             return r;
-        }
-
-        /// <summary>The rotation as Euler angles Z-Y-X (x = rotation about X, applied last).</summary>
-        public Vector3 EulerZYX
-        {
-            get { return new Matrix4(new Vector3(), this).EulerZYX; }
-            set { this = new Matrix4(new Vector3(), value).Quaternion; }
         }
 
         public override string ToString() => $"[{q1},{q2},{q3},{q4}]";

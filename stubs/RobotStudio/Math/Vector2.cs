@@ -6,8 +6,6 @@ namespace DRAVEVIO.Robotics.Math
         public double u;
         public double v;
 
-        public Vector2(double u, double v) { this.u = u; this.v = v; }
-
         public double SquareLength() => u * u + v * v;
     }
 }

@@ -10,7 +10,6 @@ namespace DRAVEVIO.Robotics.Math
         public double z;
 
         public Vector3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(Vector3 v) : this(v.x, v.y, v.z) { }
         public Vector3(Vector4 v) : this(v.x, v.y, v.z) { }
 
         public static Vector3 ZeroVector => new Vector3(0, 0, 0);

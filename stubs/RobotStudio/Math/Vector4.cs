@@ -15,7 +15,6 @@ namespace DRAVEVIO.Robotics.Math
 
         public static Vector4 operator -(Vector4 v) => new Vector4(-v.x, -v.y, -v.z, -v.w);
         public Vector4 Multiply(double s) => new Vector4(x * s, y * s, z * s, w * s);
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
         public override string ToString() => $"[{x},{y},{z},{w}]";
     }
 }

@@ -6,11 +6,6 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 {
     public partial class Module
     {
-        public Module(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; }
 
         public List<RapidData> Data { get; } = new List<RapidData>();

@@ -3,13 +3,6 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 {
     public partial class RapidData
     {
-        public RapidData(string name, string rapidType, object value)
-        {
-            Name = name;
-            RapidType = rapidType;
-            Value = value;
-        }
-
         public string Name { get; }
 
         public string RapidType { get; }

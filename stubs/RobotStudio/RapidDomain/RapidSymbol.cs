@@ -30,11 +30,6 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 
     public partial class RapidSymbol
     {
-        public RapidSymbol(string name, string dataType, SymbolTypes type, SymbolSearchMethod scope)
-        {
-            Name = name; DataType = dataType; Type = type; Scope = scope;
-        }
-
         public string Name { get; }
         public string DataType { get; }
         public SymbolTypes Type { get; }

@@ -3,11 +3,5 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 {
     public partial class Routine
     {
-        public Routine(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 }

@@ -13,7 +13,6 @@ namespace RobotStudio.Services.RapidLanguage
             return i < p.Length ? p[i] : null;
         }
 
-        public string TaskName => Part(1);
         public string ModuleName => Part(3) != null ? Part(2) : null;
 
         public static explicit operator RapidUrl(string url) => new RapidUrl(url);

@@ -5,11 +5,6 @@ namespace RobotStudio.Services.RobApi
 {
     public partial class RobApiException : Exception
     {
-        public RobApiException(RobApiHResult hResult, string message) : base(message)
-        {
-            RobHResult = hResult;
-        }
-
         public RobApiHResult RobHResult { get; }
     }
 

@@ -40,26 +40,6 @@ namespace RobotStudio.Services.RobApi
             return Task.FromResult(_mode);
         }
 
-        /// <summary>Sets the controller (motors) state; a change is raised to the subscribers.</summary>
-        public void SetControllerState(RobControllerState state)
-        {
-            if (state == _state)
-                return;
-            _state = state;
-            foreach (var callback in _stateSubscribers.ToArray())
-                callback(state);
-        }
-
-        /// <summary>Sets the operating mode (the key switch); a change is raised to the subscribers.</summary>
-        public void SetOperatingMode(RobControllerOperatingMode mode)
-        {
-            if (mode == _mode)
-                return;
-            _mode = mode;
-            foreach (var callback in _modeSubscribers.ToArray())
-                callback(mode);
-        }
-
         public Task<uint> SubscribeOnModeChange(Action<RobControllerOperatingMode> callback)
         {
             return Task.FromResult(_conn.AddSubscription(_modeSubscribers, callback));

@@ -7,8 +7,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
 
     public partial class GraphicPickEventArgs : EventArgs
     {
-        public GraphicPickEventArgs(ProjectObject pickedObject, Math.Vector3 pickedPosition) { PickedObject = pickedObject; PickedPosition = pickedPosition; }
-
         /// <summary>The station object under the pick, null when none.</summary>
         public ProjectObject PickedObject { get; }
 
@@ -20,8 +18,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
     {
         public static event GraphicPickEventHandler GraphicPick;
         public static event GraphicPickEventHandler GraphicPickPreview;
-
-        /// <summary>Raises GraphicPick as the host does when the user picks.</summary>
-        public static void Pick(GraphicPickEventArgs e) { GraphicControl.ActiveGraphicControl.Picker.MarkerPosition = e.PickedPosition; GraphicPick?.Invoke(null, e); }
     }
 }

@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class Attachment : ProjectObject
     {
-        public Attachment() { }
         public Attachment(ProjectObject parent, ProjectObject child) { AttachmentParent = parent; AttachmentChild = child; }
 
         public ProjectObject AttachmentParent { get; set; }

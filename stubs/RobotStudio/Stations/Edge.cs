@@ -34,6 +34,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// <summary>The body of the first wire that uses the edge.</summary>
         public Body Body => System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Select(Uses, c => c.Body), b => b != null);
 
+        // Every edge of this stand-in is straight.
         public EdgeType EdgeType => EdgeType.Line;
 
         public double GetParameterAtLength(double length) => length;

@@ -15,7 +15,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public BoundingBox GetBoundingBox() => new BoundingBox(Points);
 
         public void AddRenderState(GfxRenderStateUsage usage, Color color, int priority) { RenderStates[usage] = color; }
-        public void RemoveRenderState(GfxRenderStateUsage usage) { RenderStates.Remove(usage); }
         public void RemoveRenderState(GfxRenderStateUsage usage, int priority) { RenderStates.Remove(usage); }
     }
 }

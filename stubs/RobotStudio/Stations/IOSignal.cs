@@ -3,11 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class IOSignal
     {
-        public IOSignal(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; set; }
 
         public double Value { get; set; }

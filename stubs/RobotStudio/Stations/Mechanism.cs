@@ -19,8 +19,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         private double[] _joints;
 
-        public Mechanism() : this(MechanismType.Robot, 6) { }
-
         public Mechanism(MechanismType type, int joints)
         {
             MechanismType = type;

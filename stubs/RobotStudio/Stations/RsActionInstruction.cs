@@ -3,8 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsActionInstruction : RsInstruction
     {
-        public RsActionInstruction() { }
-
         /// <summary>An action instruction from the task's instruction description and template of those names.</summary>
         public RsActionInstruction(RsTask task, string instructionName, string templateName)
         {

@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsActionInstructionDescription : RsInstructionDescription
     {
-        public RsActionInstructionDescription() { }
         public RsActionInstructionDescription(string name) : base(name) { }
     }
 }

@@ -52,11 +52,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             foreach (RsInstructionArgument a in template.InstructionArguments)
                 InstructionArguments.Add(new RsInstructionArgument(a.Name, a.Value) { Enabled = a.Enabled, Optional = a.Optional, DataType = a.DataType });
         }
-
-        protected static RsInstructionTemplate FindTemplate(RsTask task, string definition, string template)
-        {
-            RsProcessTemplate pt = task?.ProcessDefinitions[definition]?.ProcessTemplates[template];
-            return pt?.InstructionTemplates.Count > 0 ? pt.InstructionTemplates[0] : null;
-        }
     }
 }

@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsInstructionArgument : ProjectObject
     {
-        public RsInstructionArgument() { }
         public RsInstructionArgument(string name, string value) { Name = name; Value = value; }
 
         public override string Name { get; set; } = string.Empty;

@@ -5,7 +5,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsInstructionParameter
     {
-        public RsInstructionParameter() { }
         public RsInstructionParameter(string name, string dataType) { Name = name; DataType = dataType; }
 
         public string Name { get; set; } = string.Empty;

@@ -8,7 +8,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
     public partial class RsMechanicalUnit : ProjectObject
     {
-        public RsMechanicalUnit() { }
         public RsMechanicalUnit(string name, Mechanism mechanism, RsTask task) { Name = name; Mechanism = mechanism; Task = task; }
 
         public Mechanism Mechanism { get; set; }

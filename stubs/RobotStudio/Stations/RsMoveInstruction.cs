@@ -10,8 +10,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         private readonly RsTask _task;
         private MotionType _motionType;
 
-        public RsMoveInstruction() { }
-
         private RsMoveInstruction(RsTask task, MotionType motionType) { _task = task; _motionType = motionType; }
 
         public override object Copy() => CopyInto(new RsMoveInstruction(Task, _motionType));

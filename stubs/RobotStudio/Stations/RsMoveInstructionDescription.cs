@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class RsMoveInstructionDescription : RsInstructionDescription
     {
-        public RsMoveInstructionDescription() { }
         public RsMoveInstructionDescription(string name) : base(name) { }
 
         public MotionType MotionType { get; set; }

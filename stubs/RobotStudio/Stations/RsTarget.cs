@@ -6,8 +6,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     /// <summary>The target's global frame = work object global frame * reference frame * robtarget frame.</summary>
     public partial class RsTarget : ProjectObject
     {
-        public RsTarget() : this(new RsWorkObject(), new RsRobTarget()) { }
-
         public RsTarget(RsWorkObject workObject, RsRobTarget robTarget)
         {
             WorkObject = workObject;

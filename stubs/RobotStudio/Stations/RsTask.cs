@@ -60,8 +60,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// <summary>The task frame (global): the base of the task's mechanism, else the station origin.</summary>
         public Matrix4 Frame => Mechanism?.Transform.GlobalMatrix ?? Matrix4.Identity;
 
-        public RsIrc5Controller Controller => Parent as RsIrc5Controller;
-
         /// <summary>The data declaration of that name visible from the module (task-global or local to the module).</summary>
         public RsDataDeclaration FindDataDeclarationFromModuleScope(string name, string moduleName = "")
         {

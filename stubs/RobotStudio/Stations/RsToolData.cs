@@ -8,6 +8,5 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public Transform Frame { get; } = new Transform();
         public bool Visible { get; set; } = true;
         public bool RobotHold { get; set; } = true;
-        public double Mass { get; set; } = 1;
     }
 }

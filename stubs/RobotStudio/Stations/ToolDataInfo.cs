@@ -5,9 +5,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         private readonly Frame _frame;
 
-        public ToolDataInfo(string name, Frame frame) { Name = name; _frame = frame; }
-
-        public string Name { get; }
+        public ToolDataInfo(Frame frame) { _frame = frame; }
 
         public Frame GetFrame() { return _frame; }
     }

@@ -6,8 +6,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public partial class Wire : ProjectObject
     {
-        public Wire() { }
-
         public bool Visible { get; set; } = true;
 
         public Wire(IEnumerable<Coedge> coedges)

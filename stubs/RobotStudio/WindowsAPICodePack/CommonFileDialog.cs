@@ -57,7 +57,5 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 return CommonFileDialogResult.Ok;
             }
         }
-
-        public CommonFileDialogResult ShowDialog() => ShowDialog(IntPtr.Zero);
     }
 }

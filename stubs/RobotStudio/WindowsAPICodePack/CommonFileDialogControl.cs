@@ -8,24 +8,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs.Controls
     {
         public string Text { get; set; } = string.Empty;
         public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
     }
 
     public partial class CommonFileDialogLabel : CommonFileDialogControl { }
     public partial class CommonFileDialogTextBox : CommonFileDialogControl { }
     public partial class CommonFileDialogGroupBox : CommonFileDialogControl { }
 
-    public partial class CommonFileDialogComboBox : CommonFileDialogControl
-    {
-        public Collection<CommonFileDialogComboBoxItem> Items { get; } = new Collection<CommonFileDialogComboBoxItem>();
-        public int SelectedIndex { get; set; } = -1;
-    }
-
-    public partial class CommonFileDialogComboBoxItem
-    {
-        public CommonFileDialogComboBoxItem(string text) { Text = text; }
-        public string Text { get; set; }
-    }
+    public partial class CommonFileDialogComboBox : CommonFileDialogControl { }
 
     public partial class CommonFileDialogCheckBox : CommonFileDialogControl
     {

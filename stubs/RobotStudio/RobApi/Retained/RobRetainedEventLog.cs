@@ -9,11 +9,5 @@ namespace RobotStudio.Services.RobApi.Retained
         public List<RobRetainedEventLogMessage> Messages { get; } = new List<RobRetainedEventLogMessage>();
 
         public event Action<RobRetainedEventLogMessage> MessageAdded;
-
-        public void Add(RobRetainedEventLogMessage message)
-        {
-            Messages.Add(message);
-            MessageAdded?.Invoke(message);
-        }
     }
 }
