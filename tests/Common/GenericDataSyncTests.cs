@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
@@ -8,6 +9,26 @@ namespace RobotStudioArc.Tests.Common
 {
     public class GenericDataSyncTests
     {
+        [Theory]
+        [InlineData(SyncToModuleSetting.ProcDataModule, "ProcessData")]
+        [InlineData(SyncToModuleSetting.CalibDataModule, "CalibData")]
+        public void NewGenericDataSyncedToRapidGoesToItsModuleOnce(SyncToModuleSetting setting, string module)
+        {
+            RsTask task = CommonStation.Open();
+            RsGenericDataDeclaration weld1 = new RsGenericDataDeclaration("weld1", "welddata") { InitialExpression = "[10,0.5]" };
+            RsGenericDataDeclaration weld2 = new RsGenericDataDeclaration("weld2", "welddata") { ModuleName = "ProcessData" };
+            weld1.SetSyncToModuleSetting(setting);
+            task.DataDeclarations.Add(weld1);
+            task.DataDeclarations.Add(weld2);
+
+            Helper.UpdateDataDeclarationSynchronizeSettings(task, new List<RsGenericDataDeclaration> { weld1, weld2 });
+            string[] data = task.DataDeclarations.Where(d => d.Synchronize && (d.ModuleName.Length > 0)).Select(d => $"{d.ModuleName}/{d.Name}").ToArray();
+
+            Assert.Equal(new[] { module + "/weld1" }, data);
+            Assert.True(task.SynchronizeAsync(Enumerable.Empty<string>(), data, SyncDirection.ToController, new List<SyncLogMessage>(), null).Result);
+            Assert.Equal(new[] { "weld1", "weld2" }, task.GetControllerDataNamesByDataType("welddata"));
+        }
+
         [Theory]
         [InlineData("ProcessData", SyncToModuleSetting.ProcDataModule)]
         [InlineData("CalibData", SyncToModuleSetting.CalibDataModule)]

@@ -57,5 +57,65 @@ namespace RobotStudioArc.Tests.UI
             Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
             Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7 }, moves.Select(m => System.Math.Round(m.GetToTarget().Transform.GlobalMatrix.Translation.x, 6)));
         }
+
+        [Fact]
+        public void AddAirMoveOpensItsPane()
+        {
+            Station.ActiveStation.ActiveTask.DataDeclarations.Add(new RsGenericDataDeclaration("v1000", "speeddata"));
+            Station.ActiveStation.ActiveTask.DataDeclarations.Add(new RsGenericDataDeclaration("z10", "zonedata"));
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateAirMovePathTool"];
+
+            command.Execute();
+
+            Assert.IsType<ucCreateAirMove>(UIManager.Instance.RightTW.Control);
+            Assert.True(UIManager.Instance.RightTW.Visible);
+        }
+
+        [Fact]
+        public void SyncWithFunctionsWritesTheTargetsAsFunctionsAndSyncsThePath()
+        {
+            RsMoveInstruction[] moves = Weld();
+            RsTask task = _path.GetInternalParentOfType<RsTask>();
+            task.ActivePathProcedure = ArcHelperFunctions.CreateProcessPath(task, "Other", false, "");
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowUpdateTargetFunctions"];
+
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(_path);
+            Assert.True(command.Update().Enabled);
+            command.Execute();
+
+            Assert.Equal("RelTool(Target_20,0,0,0)", moves[0].GetToPointArgument().Value);
+            Assert.Contains(Logger.Messages, m => m.Text == "Synchronizing: T_ROB1  [mWeld/Weld]");
+        }
+
+        [Fact]
+        public void ModifyToolXAxisTurnsTheSelectedTargetsToTheToolsXAxis()
+        {
+            RsMoveInstruction[] moves = Weld();
+            Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix = new Matrix4(new Vector3(), new Vector3(0, 0, System.Math.PI / 2));
+            StartTests.UnhookAddin(); // its selection handlers need the WPF path browser
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(moves[1]);
+
+            CommandBarButton.FromID("ModifyToolXAxis").Execute();
+
+            Assert.True(moves[1].GetToTarget().Transform.GlobalMatrix.XVector.Distance(new Vector3(0, 1, 0)) < 1e-9);
+            Assert.False(moves[2].GetToTarget().Transform.GlobalMatrix.XVector.Distance(new Vector3(0, 1, 0)) < 1e-9);
+        }
+
+        [Fact]
+        public void RemoveWorkpieceIsDisabledWithoutALicence()
+        {
+            Selection.SelectedObjects.Clear();
+            Assert.False(CommandBarButton.FromID("RemoveWorkpiece_ID").Update().Enabled);
+        }
+
+        /// <summary>The seam welded through the add process path pane.</summary>
+        private RsMoveInstruction[] Weld()
+        {
+            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateProcessPathTool"]).Execute();
+            ((Button)UIManager.Instance.RightTW.Control.Controls["m_Create"]).PerformClick();
+            return _path.Instructions.OfType<RsMoveInstruction>().ToArray();
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace RobotStudioArc.Tests.VR
     public class CreateModesTests
     {
         /// <summary>The station of tests/Common with a plate and a seam wire on its top face.</summary>
-        static RsTask OpenStation()
+        internal static RsTask OpenStation()
         {
             Station station = VrModesTests.NewStation();
             RsTask task = station.ActiveTask;
@@ -31,7 +31,7 @@ namespace RobotStudioArc.Tests.VR
         }
 
         /// <summary>Starts the session with the mode active on a WinForms synchronization context, as on the host's UI thread.</summary>
-        static VrSession Start(string mode, Vector3 pointer)
+        internal static VrSession Start(string mode, Vector3 pointer)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             VrSession session = VrModesTests.StartWithMenu(Station.ActiveStation);
@@ -41,14 +41,14 @@ namespace RobotStudioArc.Tests.VR
         }
 
         /// <summary>One update, then the message loop runs the rest of the mode's awaited update.</summary>
-        static void Step(VrSession session, bool trigger = false)
+        internal static void Step(VrSession session, bool trigger = false)
         {
             session.RightController.SetPressed(VrHandControllerButton.Trigger, trigger);
             session.Update();
             for (int i = 0; i < 30; i++) { Application.DoEvents(); Thread.Sleep(10); }
         }
 
-        static void Click(VrSession session, string button) =>
+        internal static void Click(VrSession session, string button) =>
             session.UserInterface.Panes.OfType<VrMenuPane>().Last().Items.OfType<VrMenuButton>().Single(b => b.Text == button).Click();
 
         [Fact]
@@ -97,6 +97,28 @@ namespace RobotStudioArc.Tests.VR
                 RsTarget start = task.Targets.Single(t => t.Name == search.InstructionArguments["SearchPoint"].Value);
                 Assert.True(start.Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0.03)));
                 Assert.Equal("peSearch", instructions[3].InstructionArguments["Frame"].Value);
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void AirMoveModeMovesTheRobotToThePickedSurfaceAndInsertsAMoveThere()
+        {
+            RsTask task = OpenStation();
+            task.ActiveProcessDefinition = task.ProcessDefinitions["Move"];
+            task.ActiveProcessDefinition.ActiveProcessTemplate = task.ActiveProcessDefinition.ProcessTemplates.First();
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("v1000", "speeddata"));
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("z10", "zonedata"));
+            VrSession session = Start("Move Instr", new Vector3(0.7, 0.05, 0.03));
+            try
+            {
+                Step(session);          // picks the plate's top face
+                Step(session, true);    // moves the robot onto it
+                Click(session, "Create Inst");
+
+                Assert.Equal(new[] { 0.7, 0.05, 0 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+                RsMoveInstruction move = Assert.IsType<RsMoveInstruction>(Assert.Single(task.ActivePathProcedure.Instructions));
+                Assert.True(move.GetToTarget().Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0)));
             }
             finally { VrEnvironment.EndSession(); }
         }

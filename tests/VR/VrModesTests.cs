@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.VR;
+using DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes;
 using RobotStudio.API.Internal;
 using RobotStudioArc.Tests.Common;
 using Xunit;
@@ -117,6 +120,70 @@ namespace RobotStudioArc.Tests.VR
                 Assert.Same(path30, task2.ActivePathProcedure);
             }
             finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void JogModeMovesTheRobotAlongTheDraggedAxis()
+        {
+            Station station = NewStation();
+            Vector3 axes = new Vector3(0.5, 0, 0.55);   // where the jog tool's axes cross: 5 cm ahead of the pointer
+            VrSession session = CreateModesTests.Start("Jog Utility", new Vector3(0.5, 0, 0.5));
+            try
+            {
+                CreateModesTests.Step(session, true);   // shows the jog tool at the pointer
+                session.RightController.PointerTransform = new Matrix4(axes + new Vector3(0.1, 0, 0));
+                CreateModesTests.Step(session, true);   // grabs its X axis
+                session.RightController.PointerTransform = new Matrix4(axes + new Vector3(0.15, 0, 0));
+                CreateModesTests.Step(session, true);   // drags it 5 cm
+
+                Assert.Equal(0.05, System.Math.Round(station.ActiveTask.Mechanism.GetJointValues()[0], 3));
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void MoveToModeMovesTheRobotToThePointedInstruction()
+        {
+            Station station = NewStation();
+            AddPath(station.ActiveTask, "Path_10", new Vector3(0.5, 0.2, 0.4));
+            VrSession session = CreateModesTests.Start("Move To", new Vector3(0.5, 0.19, 0.4));
+            try
+            {
+                CreateModesTests.Step(session);         // points at the move
+                CreateModesTests.Step(session, true);   // moves there
+
+                Assert.Equal(new[] { 0.5, 0.2, 0.4 }, station.ActiveTask.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void SpectatorViewModeFliesTheFlatViewToTheSetCamera()
+        {
+            NewStation();
+            GraphicControl view = new GraphicControl();
+            Form form = new Form();
+            form.Controls.Add(view);
+            form.Show();
+            Window window = new Window("View", view, "View");
+            UIEnvironment.Windows.Add(window);
+            VrSession session = CreateModesTests.Start("Set View", new Vector3(1, 0, 1));
+            try
+            {
+                AfterHeader<VrMenuCommandButton>(session, "Distance to Camera (m)").Click();   // turns the spectator view on
+                CreateModesTests.Step(session);
+                CreateModesTests.Step(session, true);   // sets the camera at the pointer, looking at the headset
+
+                Assert.True(view.CameraPosition.AlmostEquals(new Vector3(1, 0, 1)));
+                Assert.NotEqual(view.CameraPosition, view.CameraTarget);
+            }
+            finally
+            {
+                VrEnvironment.EndSession();
+                UIEnvironment.Windows.Remove(window);
+                form.Dispose();
+                SpectatorData._ActivateSpectView = false;
+            }
         }
     }
 }

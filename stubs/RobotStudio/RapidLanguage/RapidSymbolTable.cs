@@ -1,4 +1,5 @@
 // Stand-in for the RobotStudio host: the RAPID symbols of a task, read from its data declarations and procedures.
+// Rule: the controller holds a data declaration once it has a module (data not yet synchronized has none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +18,7 @@ namespace RobotStudio.Services.RapidLanguage
 
         private IEnumerable<RapidSymbol> Symbols()
         {
-            foreach (RsDataDeclaration d in _task.DataDeclarations)
+            foreach (RsDataDeclaration d in _task.DataDeclarations.Where(d => !string.IsNullOrEmpty(d.ModuleName)))
                 yield return new RapidSymbolDataDeclaration(d.Name, (RapidUrl)Url(d.ModuleName, d.Name), d.DataType,
                     d.StorageType == RapidStorageType.VariableValue ? RapidSymbolDataDeclarationKind.Variable : RapidSymbolDataDeclarationKind.TaskPersistent);
             foreach (RsPathProcedure p in _task.PathProcedures)

@@ -27,7 +27,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             return null;
         }
 
-        /// <summary>The template new instructions of this definition use.</summary>
-        public RsProcessTemplate ActiveProcessTemplate { get; set; }
+        /// <summary>The template new instructions of this definition use: the first until another is set.</summary>
+        public RsProcessTemplate ActiveProcessTemplate { get => _activeProcessTemplate ?? System.Linq.Enumerable.FirstOrDefault(ProcessTemplates); set => _activeProcessTemplate = value; }
+        private RsProcessTemplate _activeProcessTemplate;
     }
 }

@@ -45,8 +45,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         }
         private RsPathProcedure _activePathProcedure;
         public event ProjectObjectPropertyChangedEventHandler ActivePathProcedureChanged;
-        /// <summary>The process definition new move instructions use.</summary>
-        public RsProcessDefinition ActiveProcessDefinition { get; set; }
+        /// <summary>The process definition new move instructions use: the task's first until another is set.</summary>
+        public RsProcessDefinition ActiveProcessDefinition { get => _activeProcessDefinition ?? ProcessDefinitions.FirstOrDefault(); set => _activeProcessDefinition = value; }
+        private RsProcessDefinition _activeProcessDefinition;
 
         /// <summary>The targets that use the robtarget.</summary>
         public RsTarget[] FindTargetsByRobTarget(RsRobTarget robTarget) => Targets.Where(t => t.RobTarget == robTarget).ToArray();
