@@ -50,6 +50,16 @@ namespace DRAVEVIO.Robotics.RobotStudio
             RaiseProjectObjectChanged(this, ProjectObjectChangeType.Removed);
         }
 
+        /// <summary>The objects below this one at any depth, each before its own children.</summary>
+        internal IEnumerable<ProjectObject> Descendants()
+        {
+            foreach (ProjectObject child in _children)
+            {
+                yield return child;
+                foreach (ProjectObject d in child.Descendants()) yield return d;
+            }
+        }
+
         /// <summary>The nearest ancestor (or this object) of the given type.</summary>
         public T GetInternalParentOfType<T>() where T : class
         {

@@ -1,6 +1,7 @@
 // Stand-in for the RobotStudio host: the controllers the host is connected to and their transfer relations.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RobotStudio.API.Internal;
 
 namespace DRAVEVIO.Robotics.RobotStudio.Controllers
@@ -22,18 +23,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Controllers
         public static event ControllerReferenceChangedEventHandler ControllerRemoved;
 
         /// <summary>True when a controller of the open station has that system id.</summary>
-        public static bool IsStationController(Guid systemId)
-        {
-            if (Project.ActiveProject is Stations.Station station)
-            {
-                foreach (Stations.RsIrc5Controller controller in station.Irc5Controllers)
-                {
-                    if (string.Equals(controller.SystemId, systemId.ToString("B"), StringComparison.OrdinalIgnoreCase))
-                        return true;
-                }
-            }
-            return false;
-        }
+        public static bool IsStationController(Guid systemId) => FindStationController(systemId) != null;
+
+        /// <summary>The controller of the open station with that system id, null when there is none.</summary>
+        internal static Stations.RsIrc5Controller FindStationController(Guid systemId) =>
+            (Project.ActiveProject as Stations.Station)?.Irc5Controllers.FirstOrDefault(c => Guid.TryParse(c.SystemId, out Guid id) && id == systemId);
 
         public static void AddControllerReference(ControllerObjectReference reference)
         {

@@ -12,8 +12,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public CommandBarControl(string id)
         {
             Id = id;
-            if (id != null)
-                Registered[id] = this;
+            Register(this);
         }
 
         public string Id { get; }

@@ -82,5 +82,13 @@ namespace RobotStudio.Services.RobApi
             _unsubscribers[cookie] = () => subscribers.Remove(callback);
             return cookie;
         }
+
+        /// <summary>The same for the subscribers of one key (a signal, a resource).</summary>
+        internal uint AddSubscription<TKey, T>(Dictionary<TKey, List<T>> subscribers, TKey key, T callback)
+        {
+            if (!subscribers.TryGetValue(key, out var list))
+                subscribers[key] = list = new List<T>();
+            return AddSubscription(list, callback);
+        }
     }
 }

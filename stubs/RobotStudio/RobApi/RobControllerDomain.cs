@@ -1,4 +1,5 @@
 // Stand-in for the RobotStudio host: the controller side of a connection (operating mode and motors state).
+// The device's rule: it stands in Auto with its motors off; nothing on this machine turns its key or its motors.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

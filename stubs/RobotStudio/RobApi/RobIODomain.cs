@@ -44,9 +44,7 @@ namespace RobotStudio.Services.RobApi
 
         public Task<uint> SubscribeOnIOSignal(string name, bool raiseNow, Action<string, RobIOSignalValue, RobIOSignalLogicalState> callback)
         {
-            if (!_subscribers.TryGetValue(name, out var list))
-                _subscribers[name] = list = new List<Action<string, RobIOSignalValue, RobIOSignalLogicalState>>();
-            var cookie = _conn.AddSubscription(list, callback);
+            var cookie = _conn.AddSubscription(_subscribers, name, callback);
             if (raiseNow && _signals.TryGetValue(name, out var signal))
                 callback(name, signal.LogicalValue.Copy(), default(RobIOSignalLogicalState));
             return Task.FromResult(cookie);

@@ -45,12 +45,7 @@ namespace RobotStudio.Services.RobApi
 
         public Task<uint[]> Subscribe(RobMastershipResource[] resources, Action<RobMastershipResource, RobMastershipStatus, uint, bool> callback)
         {
-            return Task.FromResult(resources.Select(r =>
-            {
-                if (!_subscribers.TryGetValue(r, out var list))
-                    _subscribers[r] = list = new List<Action<RobMastershipResource, RobMastershipStatus, uint, bool>>();
-                return _conn.AddSubscription(list, callback);
-            }).ToArray());
+            return Task.FromResult(resources.Select(r => _conn.AddSubscription(_subscribers, r, callback)).ToArray());
         }
 
         private void Change(RobMastershipResource resource, bool heldByMe)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
-using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 
 namespace DRAVEVIO.Robotics.Controllers
@@ -22,17 +21,8 @@ namespace DRAVEVIO.Robotics.Controllers
         {
             ControllerInfo = info;
             OperatingMode = info.IsVirtual ? ControllerOperatingMode.Auto : ControllerOperatingMode.ManualReducedSpeed;
-            if (Project.ActiveProject is Station station)
-            {
-                foreach (RsIrc5Controller rsController in station.Irc5Controllers)
-                {
-                    if (string.Equals(rsController.SystemId, info.SystemId.ToString(), StringComparison.OrdinalIgnoreCase))
-                    {
-                        foreach (RsTask task in rsController.Tasks)
-                            Rapid.Tasks.Add(new Task(task.Name));
-                    }
-                }
-            }
+            foreach (RsTask task in RobotStudio.Controllers.ControllerManager.FindStationController(info.SystemId)?.Tasks ?? new RsTask[0])
+                Rapid.Tasks.Add(new Task(task.Name));
         }
 
         public static Controller Connect(ControllerInfo info, ConnectionType type, bool supressEvents)

@@ -1,6 +1,7 @@
 // Stand-in for the RobotStudio host: unique names for new station objects.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DRAVEVIO.Robotics.RobotStudio;
 
 namespace DRAVEVIOInternal.StationLogic
@@ -12,16 +13,9 @@ namespace DRAVEVIOInternal.StationLogic
         {
             string prefix = type.Name.StartsWith("Rs") ? type.Name.Substring(2) : type.Name;
             HashSet<string> used = new HashSet<string>();
-            Collect(scope, used);
+            if (scope != null) { used.Add(scope.Name); used.UnionWith(scope.Descendants().Select(o => o.Name)); }
             for (int i = 1; ; i++)
                 if (!used.Contains(prefix + "_" + i)) return prefix + "_" + i;
-        }
-
-        private static void Collect(ProjectObject owner, HashSet<string> used)
-        {
-            if (owner == null) return;
-            used.Add(owner.Name);
-            foreach (ProjectObject child in owner.Children) Collect(child, used);
         }
     }
 }

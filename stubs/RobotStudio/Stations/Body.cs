@@ -53,7 +53,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// <summary>The frame of the part that owns the body.</summary>
         public Transform Transform => (Parent as GraphicComponent)?.Transform ?? new Transform();
 
-        /// <summary>A box with a corner at the origin of the frame and the given size along its axes: six faces, and one wire per face.</summary>
         /// <summary>A body with one wire of one straight edge from start to end.</summary>
         public static Body CreateLine(Vector3 start, Vector3 end)
         {
@@ -147,6 +146,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             return bodies.ToArray();
         }
 
+        /// <summary>A box with a corner at the origin of the frame and the given size along its axes: six faces, and one wire per face.</summary>
         public static Body CreateSolidBox(Matrix4 origin, Vector3 size)
         {
             Vector3 P(double i, double j, double k) => origin.MultiplyPoint(new Vector3(i * size.x, j * size.y, k * size.z));

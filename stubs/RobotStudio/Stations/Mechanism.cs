@@ -99,10 +99,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             lower = (double[])LowerLimits.Clone(); upper = (double[])UpperLimits.Clone();
         }
 
-        public void GetJointLimits(double[] jointValues, ref double[] lower, ref double[] upper)
-        {
-            lower = (double[])LowerLimits.Clone(); upper = (double[])UpperLimits.Clone();
-        }
+        public void GetJointLimits(double[] jointValues, ref double[] lower, ref double[] upper) => GetJointLimits(out lower, out upper);
 
         private bool InLimits(double[] j) => j.Select((v, i) => v >= LowerLimits[i] - 1e-9 && v <= UpperLimits[i] + 1e-9).All(b => b);
 

@@ -44,8 +44,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public bool IsEmpty => _path.Count == 0;
         public bool IsClosed => _path.Count > 0 && _path[0].Start.Distance(_path[_path.Count - 1].End) < 1e-9;
 
-        private static Matrix4 GlobalOf(ProjectObject o) =>
-            (o as Wire)?.Body?.Transform.GlobalMatrix ?? (o as Face)?.Body?.Transform.GlobalMatrix ?? o?.GetInternalParentOfType<GraphicComponent>()?.Transform.GlobalMatrix ?? Matrix4.Identity;
+        private static Matrix4 GlobalOf(ProjectObject o) => o?.GetInternalParentOfType<GraphicComponent>()?.Transform.GlobalMatrix ?? Matrix4.Identity;
 
         public void AddWire(Wire wire)
         {

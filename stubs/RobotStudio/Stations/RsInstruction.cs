@@ -38,8 +38,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             copy.Name = Name;
             copy.ProcessDefinitionName = ProcessDefinitionName;
             copy.ProcessTemplateName = ProcessTemplateName;
-            foreach (RsInstructionArgument a in InstructionArguments)
-                copy.InstructionArguments.Add(new RsInstructionArgument(a.Name, a.Value) { Enabled = a.Enabled, Optional = a.Optional, DataType = a.DataType });
+            foreach (RsInstructionArgument a in InstructionArguments) copy.InstructionArguments.Add(CopyOf(a));
             foreach (System.Collections.Generic.KeyValuePair<string, object> kv in Attributes) copy.Attributes[kv.Key] = kv.Value;
             return copy;
         }
@@ -49,8 +48,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         {
             if (template == null) return;
             InstructionArguments.Clear();
-            foreach (RsInstructionArgument a in template.InstructionArguments)
-                InstructionArguments.Add(new RsInstructionArgument(a.Name, a.Value) { Enabled = a.Enabled, Optional = a.Optional, DataType = a.DataType });
+            foreach (RsInstructionArgument a in template.InstructionArguments) InstructionArguments.Add(CopyOf(a));
         }
+
+        private static RsInstructionArgument CopyOf(RsInstructionArgument a) => new RsInstructionArgument(a.Name, a.Value) { Enabled = a.Enabled, Optional = a.Optional, DataType = a.DataType };
     }
 }

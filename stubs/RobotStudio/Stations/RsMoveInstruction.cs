@@ -52,13 +52,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         private void SetArg(string name, string value)
         {
-            if (InstructionArguments.TryGetInstructionArgument(name, out RsInstructionArgument a)) a.Value = value;
+            if (InstructionArguments[name] is RsInstructionArgument a) a.Value = value;
             else InstructionArguments.Add(new RsInstructionArgument(name, value));
         }
 
         private RsTask Task => GetInternalParentOfType<RsTask>() ?? _task;
 
-        private string ArgValue(string name) => InstructionArguments.TryGetInstructionArgument(name, out RsInstructionArgument a) && a.Enabled ? a.Value : null;
+        private string ArgValue(string name) => InstructionArguments[name] is RsInstructionArgument a && a.Enabled ? a.Value : null;
 
         private T Data<T>(string argument) where T : RsDataDeclaration
         {
@@ -71,13 +71,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public ReachabilityState Reachable { get; set; } = ReachabilityState.Unknown;
         public bool Visible { get; set; } = true;
 
-        public RsInstructionArgument GetToPointArgument() => InstructionArguments.TryGetInstructionArgument("ToPoint", out RsInstructionArgument a) ? a : null;
-        public RsInstructionArgument GetToolArgument() => InstructionArguments.TryGetInstructionArgument("Tool", out RsInstructionArgument a) ? a : null;
-        public RsInstructionArgument GetCirPointArgument() => InstructionArguments.TryGetInstructionArgument("CirPoint", out RsInstructionArgument a) ? a : null;
+        public RsInstructionArgument GetToPointArgument() => InstructionArguments["ToPoint"];
+        public RsInstructionArgument GetToolArgument() => InstructionArguments["Tool"];
+        public RsInstructionArgument GetCirPointArgument() => InstructionArguments["CirPoint"];
         /// <summary>The via point of a circular move is its CirPoint.</summary>
         public RsInstructionArgument GetViaPointArgument() => GetCirPointArgument();
-        public RsInstructionArgument GetToJointPosArgument() => InstructionArguments.TryGetInstructionArgument("ToJointPos", out RsInstructionArgument a) ? a : null;
-        public RsInstructionArgument GetWObjArgument() => InstructionArguments.TryGetInstructionArgument("WObj", out RsInstructionArgument a) ? a : null;
+        public RsInstructionArgument GetToJointPosArgument() => InstructionArguments["ToJointPos"];
+        public RsInstructionArgument GetWObjArgument() => InstructionArguments["WObj"];
 
         public RsRobTarget GetToRobTarget() => Data<RsRobTarget>("ToPoint");
         public RsRobTarget GetCirRobTarget() => Data<RsRobTarget>("CirPoint");

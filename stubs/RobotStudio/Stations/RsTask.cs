@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public bool Visible { get; set; } = true;
 
         /// <summary>A RAPID name: a letter, then letters, digits or underscores, 32 characters at most.</summary>
-        public static bool IsValidRapidName(string name) => name != null && System.Text.RegularExpressions.Regex.IsMatch(name, "^[A-Za-z][A-Za-z0-9_]{0,31}$");
+        public static bool IsValidRapidName(string name) => name != null && System.Text.RegularExpressions.Regex.IsMatch(name, @"^[A-Za-z][A-Za-z0-9_]{0,31}\z");
 
         public RsPathProcedure ActivePathProcedure
         {
@@ -98,20 +98,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             Targets.Where(t => t.WorkObject == workObject && t.RobTarget == robTarget).ToArray();
 
         /// <summary>True when the name is a valid RAPID identifier not yet used by data or a procedure of the task.</summary>
-        public bool IsValidRapidNameInTaskScope(string name, string moduleName = "")
-        {
-            if (string.IsNullOrEmpty(name) || name.Length > 32 || !char.IsLetter(name[0])) return false;
-            if (!name.All(c => c < 128 && (char.IsLetterOrDigit(c) || c == '_'))) return false;
-            return FindDataDeclarationFromModuleScope(name) == null && FindPathProcedureFromModuleScope(name) == null;
-        }
-
+        public bool IsValidRapidNameInTaskScope(string name, string moduleName = "") => IsValidRapidNameInModuleScope("", name);
 
         /// <summary>True when the name is a valid RAPID identifier not yet used by data or a procedure seen from the module.</summary>
         public bool IsValidRapidNameInModuleScope(string moduleName, string name)
         {
-            if (string.IsNullOrEmpty(name) || name.Length > 32 || !char.IsLetter(name[0])) return false;
-            if (!name.All(c => c < 128 && (char.IsLetterOrDigit(c) || c == '_'))) return false;
-            return FindDataDeclarationFromModuleScope(name, moduleName) == null && FindPathProcedureFromModuleScope(name, moduleName) == null;
+            return IsValidRapidName(name) && FindDataDeclarationFromModuleScope(name, moduleName) == null && FindPathProcedureFromModuleScope(name, moduleName) == null;
         }
 
         public RsMechanicalUnit[] GetMechanicalUnitsOfMode(MechanicalUnitActivationMode mode) =>

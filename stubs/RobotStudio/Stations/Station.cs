@@ -1,6 +1,7 @@
 // Stand-in for the RobotStudio host: a station (the project holding controllers and graphic components).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DRAVEVIO.Robotics.Math;
 
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
@@ -12,6 +13,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         {
             Irc5Controllers = new ProjectObjectCollection<RsIrc5Controller>(this);
             GraphicComponents = new ProjectObjectCollection<GraphicComponent>(this);
+            Attachments = new ProjectObjectCollection<Attachment>(this);
             Transform = new Transform();
         }
 
@@ -39,8 +41,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         private RsTask _activeTask;
         public event ProjectObjectPropertyChangedEventHandler ActiveTaskChanged;
 
-        public ProjectObjectCollection<Attachment> Attachments => _attachments ?? (_attachments = new ProjectObjectCollection<Attachment>(this));
-        private ProjectObjectCollection<Attachment> _attachments;
+        public ProjectObjectCollection<Attachment> Attachments { get; }
         public TemporaryGraphicCollection TemporaryGraphics { get; } = new TemporaryGraphicCollection();
         /// <summary>The documents saved with the station.</summary>
         public List<ProjectDocument> Documents { get; } = new List<ProjectDocument>();
@@ -48,33 +49,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public SimulationConfigurationCollection SimulationConfigurations { get; } = new SimulationConfigurationCollection();
 
         /// <summary>The object of the station (at any depth) with the given unique id, null when there is none.</summary>
-        public ProjectObject GetObjectFromUniqueId(string uniqueId)
-        {
-            var queue = new Queue<ProjectObject>(Children);
-            while (queue.Count > 0)
-            {
-                var o = queue.Dequeue();
-                if (o.UniqueId == uniqueId) return o;
-                foreach (var c in o.Children) queue.Enqueue(c);
-            }
-            return null;
-        }
+        public ProjectObject GetObjectFromUniqueId(string uniqueId) => Descendants().FirstOrDefault(o => o.UniqueId == uniqueId);
 
         /// <summary>Every graphic component of the station (nested ones too) that is of the given type.</summary>
-        public GraphicComponent[] FindGraphicComponentsByType(Type type)
-        {
-            List<GraphicComponent> found = new List<GraphicComponent>();
-            Collect(this, type, found);
-            return found.ToArray();
-        }
-
-        private static void Collect(ProjectObject owner, Type type, List<GraphicComponent> found)
-        {
-            foreach (ProjectObject child in owner.Children)
-            {
-                if (child is GraphicComponent gc && type.IsInstanceOfType(gc)) found.Add(gc);
-                Collect(child, type, found);
-            }
-        }
+        public GraphicComponent[] FindGraphicComponentsByType(Type type) => Descendants().OfType<GraphicComponent>().Where(type.IsInstanceOfType).ToArray();
     }
 }

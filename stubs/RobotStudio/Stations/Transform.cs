@@ -40,7 +40,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         private void SetEuler(int i, double value)
         {
             Matrix4 m = Matrix; Vector3 e = m.EulerZYX;
-            if (i == 0) e.x = value; else if (i == 1) e.y = value; else e.z = value;
+            e[i] = value;
             m.EulerZYX = e; Matrix = m;
         }
 

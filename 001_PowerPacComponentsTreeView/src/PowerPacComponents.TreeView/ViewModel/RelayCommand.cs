@@ -36,14 +36,5 @@ namespace DRAVEVIO.Robotics.PowerPacComponents.TreeView
             if (_execute != null) _execute(parameter);
             else _executeTwo(parameter, null);
         }
-
-        /// <summary>Runs a drag and drop command with the dragged object and the target.</summary>
-        public void Execute(object dragged, object target)
-        {
-            if (_executeTwo != null) _executeTwo(dragged, target);
-            else _execute(dragged);
-        }
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

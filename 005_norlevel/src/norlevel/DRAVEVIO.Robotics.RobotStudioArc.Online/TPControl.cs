@@ -18,7 +18,6 @@ public class TPControl : UserControl
 	private readonly Label _Mode = new Label { AutoSize = true, Text = "-" };
 	private readonly Label _Execution = new Label { AutoSize = true, Text = "-" };
 	private readonly Label _Mastership = new Label { AutoSize = true, Text = "-" };
-	private bool _ControllerInAuto;
 
 	public TPControl(RobControllerConnection Controller, ControllerStatusInfo StatusInfo, bool FollowExecution)
 	{
@@ -35,13 +34,8 @@ public class TPControl : UserControl
 
 	public bool ControllerInAuto
 	{
-		get
-		{
-			return _ControllerInAuto;
-		}
 		set
 		{
-			_ControllerInAuto = value;
 			OnUi(() => _Mode.Text = value ? "Auto" : "Manual");
 			ShowMastership();
 		}

@@ -31,8 +31,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
     {
         private readonly List<TemporaryGraphic> _labels = new List<TemporaryGraphic>();
 
-        public int Count => _labels.Count;
-
         /// <summary>
         /// Labels without a part: nothing to show.
         /// </summary>
@@ -56,7 +54,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 foreach (Wire wire in body.Wires)
                 {
-                    _labels.Add(control.TemporaryGraphics.DrawText(part.Transform.GlobalMatrix.Translation, part.Name, (spec ?? new LabelSpec()).TextColor));
+                    _labels.Add(control.TemporaryGraphics.DrawText(part.Transform.GlobalMatrix.Translation, part.Name, spec.TextColor));
                 }
             }
         }

@@ -20,7 +20,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Name = "UCHost";
             AutoScroll = true;
             elementHost1.Child = childControl;
-            ChildControl = childControl;
 
             System.Drawing.Size size = new System.Drawing.Size(ToPixels(preferredSize.Width, 320), ToPixels(preferredSize.Height, 657));
             Size = size;
@@ -33,11 +32,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             BackColor = UIHelper.GetBackGroundColor();
             ControlHeaderText = caption;
         }
-
-        /// <summary>
-        /// The hosted WPF control.
-        /// </summary>
-        public System.Windows.Controls.UserControl ChildControl { get; }
 
         // a WPF control without a set size reports NaN: the host's default size stands then
         private static int ToPixels(double value, int fallback)

@@ -1,17 +1,12 @@
-using System.ComponentModel;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
     /// <summary>
     /// Base of the view models: tells the bound views which property changed.
     /// </summary>
-    public class ViewBase : INotifyPropertyChanged
+    public class ViewBase : ViewModelBase
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void NotifyPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
+        protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
     }
 }
