@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using DRAVEVIO.Robotics.Math;
+using DRAVEVIO.Robotics.ProcessPac;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Controllers;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudioArc.Business;
+using DRAVEVIO.Robotics.RobotStudioArc.Common;
+using DRAVEVIO.Robotics.RobotStudioArc.UI;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
+using RobotStudio.API.Internal;
+using RobotStudioArc.Tests.VR;
+using Xunit;
+
+namespace RobotStudioArc.Tests.UI
+{
+    /// <summary>
+    /// Arc tab commands whose handler (TabArcWeldingPP.cmd_ExecuteCommand) cannot be JIT-compiled under Mono:
+    /// the public pieces each handler case calls, in the handler's order.
+    /// </summary>
+    public class ArcTabJobsTests
+    {
+        [Fact]
+        public void MoveToMovesTheRobotToTheInstructionAndRemembersIt()
+        {
+            RsTask task = VrModesTests.NewStation().ActiveTask;
+            RsMoveInstruction move = (RsMoveInstruction)VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4)).Instructions[0];
+            ArcStation.InitializeArcStation();
+
+            SegmentMoveResult result = MoveToHelper.MoveToInstruction(move, CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
+            ArcStation.Instance.RemoveLastExecutedInstruction(task);
+            ArcStation.Instance.SetLastExecutedInstruction(task, move);
+
+            Assert.True(result.Complete);
+            Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+            Assert.Same(move, ArcStation.Instance.GetLastExecutedInstruction(task));
+        }
+
+        [Fact]
+        public void SyncAndPlaySyncsTheActivePathAndSimulatesIt()
+        {
+            StartTests.OpenArcWeldingStation();
+            Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
+            RsTask task = Station.ActiveStation.ActiveTask;
+            RsPathProcedure path = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4));
+            path.ModuleName = "mPath";
+            task.ActivePathProcedure = path;
+            ArcStation.InitializeArcStation();
+            var ctrl = task.GetInternalParentOfType<RsIrc5Controller>();
+            // the station's virtual controller, connected in the host as a started station's controller is
+            var reference = new ControllerObjectReference(new Guid(ctrl.SystemId), ControllerType.RobotController, task.GetTaskContext().RobControllerConnection);
+            ControllerManager.AddControllerReference(reference);
+            try
+            {
+                ArcWeldingAddin.AddinMain();
+                CommandBarComboBox programs = CommandBarComboBox.FromID("RBN_PROGRAM_COMBO_BOX_ID");
+                Assert.Equal(1, programs.SelectedIndex);
+                Assert.Same(path, programs.Items[1].Tag);
+
+                Helper.ResetAllPathsSynchronizeFlag(task);
+                List<string> taskList = path.GetSyncTasksList(true).GetAwaiter().GetResult();
+                if (taskList.Count == 0) taskList.Add(task.Name);
+                MoveToHelper.MoveToInstruction(path.GetFirstMoveInstruction(), CancellationToken.None, 10, true, true).GetAwaiter().GetResult();
+                Helper.UpdateSyncReferences(task, new List<RsPathProcedure> { path });
+                var messages = new List<SyncLogMessage>();
+                Assert.True(task.SynchronizeAsync(task.PathProcedures.Where(p => p.Synchronize).Select(p => $"{p.ModuleName}/{p.Name}").ToArray(),
+                    Enumerable.Empty<string>(), SyncDirection.ToController, messages, null).GetAwaiter().GetResult());
+                PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, taskList, 1.0, 0.024, false, true, false, true).GetAwaiter().GetResult();
+                cleanup.InitMessageCollector().GetAwaiter().GetResult();
+                int runs = Simulator.RunCount;
+                UIHelper.GetCmdBarSimulatePlay().Execute();
+                cleanup.DisableMessageCollector().GetAwaiter().GetResult();
+
+                Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+                Assert.Equal("  [T_ROB1:Path_10]", cleanup.TaskListDisplayString());
+                Assert.Equal("Path_10", Simulator.ActiveConfiguration.ControllerConfigurations[ctrl].TaskConfigurations[task].EntryPoint);
+                Assert.Equal(runs + 1, Simulator.RunCount);
+                Assert.Equal(false, CommandBarButton.FromID("Rbn_Full_Simulation_ID").Tag); // set by Simulator_StateChanged (its clean-up step, PostMotionCleanupPP.TryRestoreAllObjects, is internal)
+            }
+            finally
+            {
+                ControllerManager.RemoveControllerReference(reference);
+                Project.ActiveProject = null;
+                StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void MarkupShowsTheMarkupToolAndShowsAndClearsTheMarkupLabels()
+        {
+            StartTests.OpenArcWeldingStation();
+            ArcStation.InitializeArcStation();
+            try
+            {
+                ArcWeldingAddin.AddinMain();
+                UIManager.Instance.ShowUCIntoRightTW(new UCMarkupTool()); // LaunchMarkup
+                Assert.IsType<UCMarkupTool>(UIManager.Instance.RightTW.Control);
+                Assert.True(UIManager.Instance.RightTW.Visible);
+
+                Part markup = new Part { Name = "Markup_1" };
+                Station.ActiveStation.GraphicComponents.Add(markup);
+                WorkPieceManager.Instance.DisposeOnStationClose();
+                var gcg = new ArcMarkupGCG();
+                gcg.AddMarkupRef(new ArcMarkUpPart { PartUniqueId = markup.UniqueId });
+                var workpiece = new ArcWorkpiece();
+                workpiece.AddMarkupRef(gcg);
+                WorkPieceManager.Instance.WorkPieceCollection.AddWorkpieceRef(workpiece);
+
+                ShowLabelManager.Instance.ShowAllMarkupLabels();   // "ShowMarkups"
+                Assert.Equal(new[] { markup.UniqueId }, ShowLabelManager.Instance.ListParts.Keys);
+                ShowLabelManager.Instance.RemoveAllLabel();         // "ClearMarkups"
+                Assert.Empty(ShowLabelManager.Instance.ListParts);
+            }
+            finally
+            {
+                WorkPieceManager.Instance.DisposeOnStationClose();
+                Project.ActiveProject = null;
+                StartTests.UnhookAddin();
+            }
+        }
+    }
+}
