@@ -9,8 +9,12 @@ namespace DRAVEVIO.Robotics.PowerPacComponents.TreeView
     public class MultiMoveBrowserViewModel : GenericTreeViewModel
     {
         public static ObservableCollection<ITreeNode> AllTaskNodes { get; set; } = new ObservableCollection<ITreeNode>();
-        public static ObservableCollection<ITreeNode> SelectedTaskNodes { get; set; } = new ObservableCollection<ITreeNode>();
+        /// <summary>Null until the multi-move browser is opened.</summary>
+        public static ObservableCollection<ITreeNode> SelectedTaskNodes { get; set; }
 
-        public MultiMoveBrowserViewModel(ITreeNode rootNode, List<ITreeNode> treeNodes) : base(rootNode, treeNodes) { }
+        public MultiMoveBrowserViewModel(ITreeNode rootNode, List<ITreeNode> treeNodes) : base(rootNode)
+        {
+            RobotTaskList = treeNodes;
+        }
     }
 }
