@@ -15,11 +15,23 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 return;
             }
-            foreach (System.Windows.Forms.Control control in browser.Controls)
+            ShowToolBar(browser.Controls, show);
+        }
+
+        /// <summary>
+        /// The element hosts anywhere below the controls, except inside the host of the tree itself.
+        /// </summary>
+        private static void ShowToolBar(System.Windows.Forms.Control.ControlCollection controls, bool show)
+        {
+            foreach (System.Windows.Forms.Control control in controls)
             {
                 if (control is System.Windows.Forms.Integration.ElementHost)
                 {
                     control.Visible = show;
+                }
+                else if (!(control is UCTreeHost))
+                {
+                    ShowToolBar(control.Controls, show);
                 }
             }
         }
