@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
@@ -31,6 +33,22 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             base.InitDragDropProperties();
             Droppable = true;
             Draggable = true;
+        }
+
+        internal override CommandBarContextPopup CreateContextMenuItems(List<object> types)
+        {
+            CommandBarContextPopup popup = null;
+            if (types.Count == 1)
+            {
+                popup = UIEnvironment.GetContextMenu(types[0]);
+                popup.Controls.Clear();
+                foreach (CommandBarControl command in UIManager.Instance.MenuHandler.ProcessSectionNodeCommands)
+                {
+                    if (!popup.Controls.Contains(command.Id))
+                        popup.Controls.Add(command);
+                }
+            }
+            return popup;
         }
     }
 }
