@@ -8,6 +8,7 @@ using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Controllers;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
@@ -121,6 +122,26 @@ namespace RobotStudioArc.Tests.UI
                 WorkPieceManager.Instance.DisposeOnStationClose();
                 Project.ActiveProject = null;
                 StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void MarkupLabelStandsAtTheStartOfEachWireInTheWorld()
+        {
+            Part markup = new Part { Name = "Markup_2" };
+            markup.Transform.GlobalMatrix = new Matrix4(new Vector3(1, 0, 0), new Vector3(0, 0, System.Math.PI / 2));
+            markup.Bodies.Add(Body.CreateLine(new Vector3(0.1, 0, 0), new Vector3(0.2, 0, 0)));
+            markup.Bodies.Add(Body.CreateLine(new Vector3(0.2, 0, 0), new Vector3(0.2, 0.3, 0)));
+            try
+            {
+                ShowLabelManager.Instance.AddLabel(markup, null); // as UCMarkupTool.CreateCurve labels a new markup
+                var labels = GraphicControl.ActiveGraphicControl.TemporaryGraphics.Where(g => g.Kind == "Text:Markup_2").ToList();
+                Assert.Equal(new[] { "1 0.1 0", "1 0.2 0" }, labels.Select(g => string.Join(" ", new[] { g.Frame.Translation.x, g.Frame.Translation.y, g.Frame.Translation.z }.Select(c => System.Math.Round(c, 6)))));
+                Assert.All(labels, g => Assert.Equal(new LabelSpec().TextColor, g.Color));
+            }
+            finally
+            {
+                ShowLabelManager.Instance.RemoveLabel(markup);
             }
         }
     }

@@ -49,7 +49,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public TemporaryGraphic DrawPart(Matrix4 frame, Part part) => Draw("Part", frame, part.Color);
 
         /// <summary>A text label at a position.</summary>
-        public TemporaryGraphic DrawText(Vector3 position, string text, Color color) => Draw("Text:" + text, new Matrix4(position), color);
+        private TemporaryGraphic DrawText(Vector3 position, string text, Color color) => Draw("Text:" + text, new Matrix4(position), color);
         public TemporaryGraphic DrawText(Vector3 position, string text, float fontSize, Color color, Color backgroundColor) => DrawText(position, text, color);
         public TemporaryGraphic DrawText(Vector3 position, string text) => DrawText(position, text, Color.Black);
 

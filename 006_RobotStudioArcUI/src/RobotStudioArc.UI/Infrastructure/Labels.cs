@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 
@@ -40,7 +41,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
 
         /// <summary>
-        /// One label with the part's name for each of its wires, at the part's position.
+        /// One label with the part's name for each of its wires, at the wire's start (world coordinates), in the spec's size and colours.
         /// </summary>
         public void ShowLabels(Part part, LabelSpec spec)
         {
@@ -54,7 +55,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 foreach (Wire wire in body.Wires)
                 {
-                    _labels.Add(control.TemporaryGraphics.DrawText(part.Transform.GlobalMatrix.Translation, part.Name, spec.TextColor));
+                    Vector3 start = part.Transform.GlobalMatrix.MultiplyPoint(wire.StartVertex.Position);
+                    _labels.Add(control.TemporaryGraphics.DrawText(start, part.Name, spec.FontSize, spec.TextColor, spec.BackgroundColor));
                 }
             }
         }
