@@ -1332,6 +1332,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                     Part closestPart = Helper.FindClosestPartToWirePart(Stn, p, out _CloseFaceColor);
                     SetCloseStPart(closestPart, Stn, p, ref mPartOrigin, ref wirePartColor, ProcessMarkupGroup, _CloseFaceColor);
                     UpdateCloseStPart(closestPart, p, ref prevMatrix, ref mPartOrigin, ref wirePartColor);
+                    WirePart = p;
                 }
 
             }
