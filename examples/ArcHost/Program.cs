@@ -382,6 +382,8 @@ namespace ArcHost
             }
             foreach (GraphicComponent component in _station.GraphicComponents)
                 Console.WriteLine("component " + component.GetType().Name + " " + component.Name);
+            foreach (ProjectDocument document in _station.Documents)
+                Console.WriteLine("document " + document.Name);
             Console.WriteLine("selected: " + string.Join(", ", Selection.SelectedObjects.Select(o => o.Name)));
         }
 

@@ -1,12 +1,15 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.Discovery;
+using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
+using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using RobotStudioArc.Tests.Common;
 using Xunit;
@@ -34,6 +37,37 @@ namespace RobotStudioArc.Tests.UI
                 Assert.Equal(new[] { "m1.Path_10" }, ArcStation.Instance.ActiveTask.Programs.SelectMany(p => p.PathCollection.Select(x => p.Name + "." + x.Name)));
                 Assert.False(UIManager.Instance.IsLicensePremium());
                 Assert.False(CommandBarButton.FromID("Rbn_SimulationGroup_RecordViewer_ID").Update().Enabled);
+            }
+            finally
+            {
+                Project.ActiveProject = null;
+                UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void AddinMain_WritesTheTemplateAndGenericDataListsOnlyOnAStationWithoutThem()
+        {
+            RsTask task = OpenArcWeldingStation();
+            try
+            {
+                ArcWeldingAddin.AddinMain();
+
+                PpPathProcessCollection templates = ArcHelperFunctions.LoadProcessPathsCollectionProjectDocument(Station.ActiveStation, AppSettings.GetPathProcessListDocName(task));
+                Assert.Equal(new[] { "Arc", "Move" }, templates.GetAllNamesAsList(true));
+                Assert.Equal(new[] { "Move", "ArcL", "ArcL", "ArcL", "Move" }, templates.GetProcessPath("Arc").Instructions.Select(i => i.DefinitionName));
+                Assert.Equal(new[] { "welddata", "weavedata", "seamdata", "trackdata" },
+                    ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName).GetDataTypesAsList());
+
+                UnhookAddin();
+                task = OpenArcWeldingStation();
+                ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, new PpPathProcessCollection(ProcessTemplateTests.Fillet()), AppSettings.GetPathProcessListDocName(task));
+                Station.ActiveStation.Documents.Add(new ProjectDocument(AppSettings.SupportedGenDataListDocName, Encoding.UTF8.GetBytes("<PpGenericDataTemplateCollection />")));
+                var held = Station.ActiveStation.Documents.Select(d => d.Name + " " + Convert.ToBase64String(d.GetData())).ToList();
+
+                ArcWeldingAddin.AddinMain();
+
+                Assert.Equal(held, Station.ActiveStation.Documents.Select(d => d.Name + " " + Convert.ToBase64String(d.GetData())));
             }
             finally
             {
