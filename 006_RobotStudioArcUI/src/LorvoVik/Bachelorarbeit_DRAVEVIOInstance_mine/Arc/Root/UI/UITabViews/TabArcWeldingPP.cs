@@ -593,7 +593,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         private void cmd_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)
         {
 
-            CommandBarButton cmdVRToggle = CommandBarButton.FromID("VR_ID");
+            CommandBarButton cmdVRToggle = CommandBarButton.FromID("Rbn_OnlineStream_ID");
             if (!(sender is CommandBarButton))
             {
                 return;
