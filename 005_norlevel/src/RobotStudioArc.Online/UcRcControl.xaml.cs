@@ -685,6 +685,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 }    
             }
             else if ((ActionType == SYSSIG_IN_Action.Start)          || 
+                     (ActionType == SYSSIG_IN_Action.Start_CONT)     || 
                      (ActionType == SYSSIG_IN_Action.StartMain_CYCLE) || 
                      (ActionType == SYSSIG_IN_Action.StartMain_CONT))
             {
@@ -783,6 +784,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 }
             }
             if ((ActionType == SYSSIG_IN_Action.Start)          ||
+                (ActionType == SYSSIG_IN_Action.Start_CONT)     ||
                 (ActionType == SYSSIG_IN_Action.StartMain_CYCLE)||
                 (ActionType == SYSSIG_IN_Action.StartMain_CONT))
             {
@@ -793,6 +795,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                         ioName = _IOs.GetSystemInIOByAction(SYSSIG_IN_Action.StartMain_CONT).Name;
                     else if (ActionType == SYSSIG_IN_Action.Start)
                         ioName = _IOs.GetSystemInIOByAction(SYSSIG_IN_Action.Start).Name;
+                    else if (ActionType == SYSSIG_IN_Action.Start_CONT)
+                        ioName = _IOs.GetSystemInIOByAction(SYSSIG_IN_Action.Start_CONT).Name;
                     var opResult =
                         await _SelectedRobCtrlCon.IO.TryWriteIOSignal(ioName, RobIOSignalWriteMode.Pulse,
                             DigitalHigh, this.pulseWriteArg);
