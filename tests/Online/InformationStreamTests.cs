@@ -18,6 +18,9 @@ namespace RobotStudioArc.Tests.Online
             return stream;
         }
 
+        private static void Pulse(OnlineController cell, string signal) =>
+            cell.Real.IO.TryWriteIOSignal(signal, RobIOSignalWriteMode.Pulse, High, new RobIOSignalWriteArguments { PulseNo = 1 }).Wait();
+
         private static void FeedRobot(OnlineController cell, uint time, double value)
         {
             for (var axis = 0; axis < 6; axis++)
@@ -87,10 +90,17 @@ namespace RobotStudioArc.Tests.Online
                 var stream = Streaming(cell, status);
                 stream.ControllerExecutionStateChange += (r, e) => executing.Add(e);
                 stream.RunDuringExecution = true;
+                // the cell's default soCtrl* outputs are cross-connected to its system inputs; the RC control pulses them
+                foreach (var input in new[] { ("soCtrlMotorsOn", RobSystemInput.MotorsOn), ("soCtrlStart", RobSystemInput.Start), ("soCtrlStop", RobSystemInput.Stop) })
+                {
+                    cell.Real.IO.AddSignal(input.Item1, RobIOSignalType.DigitalOutput);
+                    cell.Real.IO.SystemInputs[input.Item1] = input.Item2;
+                }
 
-                cell.Real.Rapid.SetControllerExecutionState(RobControllerExecutionState.Running);
+                Pulse(cell, "soCtrlMotorsOn");
+                Pulse(cell, "soCtrlStart");
                 var startedWhileRunning = cell.Real.InfoStream.IsStarted;
-                cell.Real.Rapid.SetControllerExecutionState(RobControllerExecutionState.Stopped);
+                Pulse(cell, "soCtrlStop");
 
                 Assert.True(startedWhileRunning);
                 Assert.False(cell.Real.InfoStream.IsStarted);

@@ -9,8 +9,8 @@ namespace RobotStudio.Services.RobApi
     /// <summary>
     /// Signals live in memory. A write sets the value; a pulse sets it for ActivePulseLength ms and then
     /// back, PulseNo times, before the write returns. Each change is raised to that signal's subscribers and
-    /// handed to the info stream. A signal cross-connected to a system input (SystemInputs) runs its action
-    /// when it goes high. Writing an unknown signal gives Status -1.
+    /// handed to the info stream. A signal cross-connected to a system input (SystemInputs) has the controller
+    /// run that input when it goes high. Writing an unknown signal gives Status -1.
     /// </summary>
     public partial class RobIODomain
     {
@@ -24,8 +24,8 @@ namespace RobotStudio.Services.RobApi
             _conn = conn;
         }
 
-        /// <summary>System inputs cross-connected to signals: signal name, action run when it goes high.</summary>
-        public Dictionary<string, Action> SystemInputs { get; } = new Dictionary<string, Action>();
+        /// <summary>System inputs cross-connected to signals: signal name, the input it drives.</summary>
+        public Dictionary<string, RobSystemInput> SystemInputs { get; } = new Dictionary<string, RobSystemInput>();
 
         /// <summary>Adds a signal to the controller's IO configuration.</summary>
         public void AddSignal(string name, RobIOSignalType type, uint digitalValue = 0)
@@ -83,7 +83,7 @@ namespace RobotStudio.Services.RobApi
                     callback(signal.Name, signal.LogicalValue.Copy(), default(RobIOSignalLogicalState));
             _conn.InfoStream.SignalChanged(signal.Name, digitalValue);
             if (digitalValue != 0 && SystemInputs.TryGetValue(signal.Name, out var systemInput))
-                systemInput();
+                _conn.Controller.RunSystemInput(systemInput);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace RobotStudio.Services.RobApi
         }
 
         /// <summary>Sets the execution state; a change is raised to the subscribers.</summary>
-        public void SetControllerExecutionState(RobControllerExecutionState state)
+        internal void SetControllerExecutionState(RobControllerExecutionState state)
         {
             if (state == _executionState)
                 return;

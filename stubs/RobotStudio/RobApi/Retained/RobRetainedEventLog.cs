@@ -9,5 +9,12 @@ namespace RobotStudio.Services.RobApi.Retained
         public List<RobRetainedEventLogMessage> Messages { get; } = new List<RobRetainedEventLogMessage>();
 
         public event Action<RobRetainedEventLogMessage> MessageAdded;
+
+        /// <summary>The controller logs a message: it is kept and raised to MessageAdded.</summary>
+        public void Add(RobRetainedEventLogMessage message)
+        {
+            Messages.Add(message);
+            MessageAdded?.Invoke(message);
+        }
     }
 }
