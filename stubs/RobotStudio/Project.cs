@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
     {
         private static Project _active;
 
-        /// <summary>The project open in the host; setting it raises ActiveProjectChanged.</summary>
+        /// <summary>The project open in the host; setting it connects the host to its controllers and raises ActiveProjectChanged.</summary>
         public static Project ActiveProject
         {
             get { return _active; }
@@ -16,6 +16,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
             {
                 if (_active == value) return;
                 _active = value;
+                Controllers.ControllerManager.OpenStation(value as Stations.Station);
                 ActiveProjectChanged?.Invoke(null, EventArgs.Empty);
             }
         }

@@ -5,7 +5,6 @@ using System.Threading;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Controllers;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
@@ -14,6 +13,8 @@ using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
 using RobotStudio.API.Internal;
+using RobotStudio.Services.RobApi;
+using RobotStudio.Services.RobApi.Retained;
 using RobotStudioArc.Tests.VR;
 using Xunit;
 
@@ -52,9 +53,6 @@ namespace RobotStudioArc.Tests.UI
             task.ActivePathProcedure = path;
             ArcStation.InitializeArcStation();
             var ctrl = task.GetInternalParentOfType<RsIrc5Controller>();
-            // the station's virtual controller, connected in the host as a started station's controller is
-            var reference = new ControllerObjectReference(new Guid(ctrl.SystemId), ControllerType.RobotController, task.GetTaskContext().RobControllerConnection);
-            ControllerManager.AddControllerReference(reference);
             try
             {
                 ArcWeldingAddin.AddinMain();
@@ -74,17 +72,19 @@ namespace RobotStudioArc.Tests.UI
                 cleanup.InitMessageCollector().GetAwaiter().GetResult();
                 int runs = Simulator.RunCount;
                 UIHelper.GetCmdBarSimulatePlay().Execute();
+                task.GetTaskContext().RobControllerConnection.GetRetained().EventLog.Result.Add(
+                    new RobRetainedEventLogMessage { Title = "Joint Out of Range", Message = { Type = RobEventLogMessageType.Error } });
                 cleanup.DisableMessageCollector().GetAwaiter().GetResult();
 
                 Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
                 Assert.Equal("  [T_ROB1:Path_10]", cleanup.TaskListDisplayString());
                 Assert.Equal("Path_10", Simulator.ActiveConfiguration.ControllerConfigurations[ctrl].TaskConfigurations[task].EntryPoint);
                 Assert.Equal(runs + 1, Simulator.RunCount);
+                Assert.Equal("Joint Out of Range", cleanup.GetControllerErrorText());
                 Assert.Equal(false, CommandBarButton.FromID("Rbn_Full_Simulation_ID").Tag); // set by Simulator_StateChanged (its clean-up step, PostMotionCleanupPP.TryRestoreAllObjects, is internal)
             }
             finally
             {
-                ControllerManager.RemoveControllerReference(reference);
                 Project.ActiveProject = null;
                 StartTests.UnhookAddin();
             }
