@@ -40,6 +40,9 @@ namespace ArcHost
             Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 1.0);
 
             Project.ActiveProject = _station = BuildStation();
+            // the station's 3D view, and a VR headset plugged in
+            UIEnvironment.Windows.Add(new DocumentWindow("GraphicView", new DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl(), _station.Name));
+            global::RobotStudio.API.Internal.VrEnvironment.HeadsetPresent = true;
             // the station's virtual controller runs a RobotWare system with the arc welding options
             foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
             {

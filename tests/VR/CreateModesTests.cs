@@ -34,7 +34,7 @@ namespace RobotStudioArc.Tests.VR
         internal static VrSession Start(string mode, Vector3 pointer)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            VrSession session = VrModesTests.StartWithMenu(Station.ActiveStation);
+            VrSession session = VrModesTests.StartWithMenu();
             VrModesTests.ModeButton(session, mode).Click();
             session.RightController.PointerTransform = new Matrix4(pointer);
             return session;

@@ -44,10 +44,13 @@ namespace RobotStudioArc.Tests.VR
             return path;
         }
 
-        internal static VrSession StartWithMenu(Station station)
+        /// <summary>VR_ID's steps with a headset present: the add-in's VR interface, then the host's VR toggle on the open station.</summary>
+        internal static VrSession StartWithMenu()
         {
+            VrEnvironment.HeadsetPresent = true;
             VrPathInterface.InitInterface();
-            return VrEnvironment.StartSession(station);
+            CommandBarButton.FromID("VirtualRealityToggle").Execute();
+            return VrEnvironment.Session;
         }
 
         internal static VrMenuInputModeButton ModeButton(VrSession session, string caption) =>
@@ -63,7 +66,8 @@ namespace RobotStudioArc.Tests.VR
         [Fact]
         public void StartingTheSessionAddsTheProcessTabWithAModeForEachButton()
         {
-            VrSession session = StartWithMenu(NewStation());
+            NewStation();
+            VrSession session = StartWithMenu();
             try
             {
                 VrTabMenuPane tab = session.UserInterface.TabPane.MenuPanes.Single(p => p.Name == "Process");
@@ -82,7 +86,8 @@ namespace RobotStudioArc.Tests.VR
         {
             Station other = new Station();
             NewStation();
-            VrSession session = StartWithMenu(other);
+            VrPathInterface.InitInterface();
+            VrSession session = VrEnvironment.StartSession(other);
             try
             {
                 Assert.Empty(session.UserInterface.TabPane.MenuPanes);
@@ -98,7 +103,7 @@ namespace RobotStudioArc.Tests.VR
             RsTask task2 = CommonStation.AddController(station, "IRC5_2", "T_ROB2");
             AddPath(task2, "Path_20", new Vector3(1, 0, 0.5));
             RsPathProcedure path30 = AddPath(task2, "Path_30", new Vector3(1, 0.5, 0.5));
-            VrSession session = StartWithMenu(station);
+            VrSession session = StartWithMenu();
             try
             {
                 ModeButton(session, "Select Path").Click();
@@ -167,6 +172,7 @@ namespace RobotStudioArc.Tests.VR
             form.Show();
             Window window = new Window("View", view, "View");
             UIEnvironment.Windows.Add(window);
+            new GraphicControl();   // the station's view, which the headset takes
             VrSession session = CreateModesTests.Start("Set View", new Vector3(1, 0, 1));
             try
             {

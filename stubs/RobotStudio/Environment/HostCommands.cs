@@ -29,6 +29,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
             CommandBarButton.FromID("SimulationPlay").ExecuteCommand += (s, e) => Simulator.Start(false);
             CommandBarButton.FromID("SimulationRecord").ExecuteCommand += (s, e) => Simulator.Start(true);
             CommandBarButton.FromID("SimulationStop").ExecuteCommand += (s, e) => Simulator.Stop();
+            // the VR toggle starts or ends the headset session
+            CommandBarButton.FromID("VirtualRealityToggle").ExecuteCommand += (s, e) => global::RobotStudio.API.Internal.VrEnvironment.Toggle();
         }
 
         internal static IEnumerable<string> ContextMenuIds(Type type)

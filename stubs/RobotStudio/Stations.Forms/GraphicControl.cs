@@ -18,10 +18,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         /// <summary>While true, UpdateAll redraws nothing.</summary>
         public static bool SuspendUpdate { get; set; }
 
-        /// <summary>The stereo modes the display offers (Mono always; others once added here by the host).</summary>
-        public static System.Collections.Generic.HashSet<GraphicStereoMode> AvailableStereoModes { get; } = new System.Collections.Generic.HashSet<GraphicStereoMode> { GraphicStereoMode.Mono };
-
-        public static bool IsStereoModeAvailable(GraphicStereoMode mode) => AvailableStereoModes.Contains(mode);
+        /// <summary>The display offers Mono, and the interleaved mode (the headset's) while a VR headset is present.</summary>
+        public static bool IsStereoModeAvailable(GraphicStereoMode mode) =>
+            mode == GraphicStereoMode.Mono || (mode == GraphicStereoMode.Interleaved && global::RobotStudio.API.Internal.VrEnvironment.HeadsetPresent);
 
         /// <summary>The picker of this view: what a pick selects and snaps to, and the last picked point.</summary>
         public Picker Picker { get; } = new Picker();
