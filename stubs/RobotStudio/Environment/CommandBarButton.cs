@@ -37,7 +37,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public UpdateCommandUIEventArgs Update()
         {
             var e = new UpdateCommandUIEventArgs(Id) { Enabled = DefaultEnabled, Checked = DefaultChecked, Visible = Visible };
-            UpdateCommandUI?.Invoke(this, e);
+            Logger.RunEach(UpdateCommandUI, this, e); // a handler that throws keeps what it had set
             UIEnvironment.RaiseUpdateCommandUI(this, e);
             _enabled = e.Enabled;
             _checked = e.Checked;

@@ -1,5 +1,7 @@
 // Stand-in for the RobotStudio host: a ribbon tab and its groups.
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace DRAVEVIO.Robotics.RobotStudio.Environment
 {
@@ -19,8 +21,16 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public override string ToString() => Caption;
     }
 
-    public partial class RibbonTabCollection : List<RibbonTab>
+    /// <summary>The host's tabs: a tab added while none is active becomes the active one.</summary>
+    public partial class RibbonTabCollection : Collection<RibbonTab>
     {
-        public RibbonTab this[string id] => Find(t => t.Id == id);
+        public RibbonTab this[string id] => this.FirstOrDefault(t => t.Id == id);
+
+        protected override void InsertItem(int index, RibbonTab item)
+        {
+            base.InsertItem(index, item);
+            if (UIEnvironment.ActiveRibbonTab == null)
+                UIEnvironment.ActiveRibbonTab = item;
+        }
     }
 }
