@@ -91,6 +91,42 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void WorkpieceIdentifiedFromTheStationIsStillOneWhenTheStationIsReopened()
+        {
+            StartTests.OpenArcWeldingStation();
+            Station stn = Station.ActiveStation;
+            var table = new GraphicComponentGroup { Name = "Table" };
+            stn.GraphicComponents.Add(table);
+            stn.GraphicComponents.Add(new GraphicComponentGroup { Name = "Fixture" });
+            stn.GraphicComponents.Add(new Part { Name = "Plate" });
+            ArcStation.InitializeArcStation();
+            try
+            {
+                ArcWeldingAddin.AddinMain();
+                var selectFromStation = (CommandBarGalleryPopup)CommandBarControl.FromID("Rbn_Import_SelectFromStation_ID");
+                selectFromStation.RaiseUpdateContent();
+                Assert.Equal(new[] { "Table", "Fixture" }, selectFromStation.GalleryControls.Select(c => c.Caption));
+
+                // picking Table (its handler names the WPF workpiece tree): the ref WorkPieceManager.AddToComponentsBrowser adds, as WorkpieceHelper.CreateWorkpieces makes it
+                var workpiece = new ArcWorkpiece { IdentifyAsWorkpiece = true, WorkPieceUniqueId = table.UniqueId, Name = table.Name };
+                workpiece.SetParent(stn);
+                WorkPieceManager.Instance.WorkPieceCollection.AddWorkpieceRef(workpiece);
+                Project.ActiveProject = null;
+                Project.ActiveProject = stn;
+
+                Assert.Equal(new[] { table.UniqueId }, WorkPieceManager.Instance.WorkPieceCollection.WorkpieceRefs.Select(w => w.WorkPieceUniqueId));
+                Assert.Single(stn.ArcWorkpiecesExt());
+                selectFromStation.RaiseUpdateContent();
+                Assert.Equal(new[] { "Fixture" }, selectFromStation.GalleryControls.Select(c => c.Caption));
+            }
+            finally
+            {
+                Project.ActiveProject = null;
+                StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
         public void MarkupShowsTheMarkupToolAndShowsAndClearsTheMarkupLabels()
         {
             StartTests.OpenArcWeldingStation();

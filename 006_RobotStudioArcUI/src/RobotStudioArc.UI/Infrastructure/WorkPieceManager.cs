@@ -40,8 +40,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 if (workPieceCollection == null)
                 {
                     CustomProjectObject.RegisterType<ArcWorkpieces>("ArcWorkpieces");
-                    workPieceCollection = new ArcWorkpieces() { Name = "ArcWorkpieces" };
-                    workPieceCollection.SetParent(Station.ActiveStation);
+                    // the station's own when it was saved with one
+                    workPieceCollection = Station.ActiveStation?.ArcWorkpiecesExt().FirstOrDefault();
+                    if (workPieceCollection == null)
+                    {
+                        workPieceCollection = new ArcWorkpieces() { Name = "ArcWorkpieces" };
+                        workPieceCollection.SetParent(Station.ActiveStation);
+                    }
                 }
                 return workPieceCollection;
             }

@@ -78,7 +78,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             AddCmdBarBtnIntoCmdBarPopup(NewButton(TabArcWeldingDef.Rbn_Help_About_ID, ResManager.GetString("RIBBON_ABOUT_CAPTION"), "RIBBON_ABOUT_HELPTEXT", RibbonImages.ArcWeldingPowerPac), helpPopup);
             AddCmdBarPopUpBtnIntoGroup(helpPopup, help, large);
 
-            // the workpiece tab's "select from station" popup: one button per graphic component of the station
+            // the workpiece tab's "select from station" popup: one button per component group of the station not yet a workpiece
             CommandBarGalleryPopup selectFromStation = new CommandBarGalleryPopup(TabArcWeldingDef.Rbn_Import_SelectFromStation_ID, ResManager.GetString("RIBBON_SELECTFROMSTATION"))
             {
                 HelpText = ResManager.GetString("RIBBON_SELECTFROMSTATION_HELPTEXT"),
@@ -112,7 +112,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 return;
             }
-            foreach (GraphicComponent gc in station.GraphicComponents.Where(g => !WorkpieceHelper.IsIdentifiedAsWorkpiece(g)))
+            // the groups: UCComponentsBrowser.CreateWorkpieceNode turns a part on its own into no workpiece, and an import takes only parts and groups
+            foreach (GraphicComponent gc in station.GraphicComponents.OfType<GraphicComponentGroup>().Where(g => !WorkpieceHelper.IsIdentifiedAsWorkpiece(g)))
             {
                 CommandBarButton button = new CommandBarButton("Rbn_Import_SelectFromStation_" + gc.UniqueId, gc.Name)
                 {
