@@ -7,6 +7,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         public ProjectObjectCollection<GraphicComponent> GraphicComponents { get; }
 
+        public override string TypeDisplayName => "Group";
+
         /// <summary>The library the group stands for, null when it is none.</summary>
         public GraphicComponentLibrary Library { get; set; }
     }
