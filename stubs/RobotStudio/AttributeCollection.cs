@@ -6,6 +6,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
     public partial class AttributeCollection : Dictionary<string, object>
     {
         public bool ContainsAttributeKey(string key) => ContainsKey(key);
+        /// <summary>Stores the value under the key, replacing the value already there.</summary>
+        public new void Add(string key, object value) => this[key] = value;
         /// <summary>The value stored under the key when it is of type T.</summary>
         public bool TryGetValue<T>(string key, out T value)
         {

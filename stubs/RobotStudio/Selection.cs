@@ -49,7 +49,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
                 Remove(obj);
         }
 
-        public IEnumerator<ProjectObject> GetEnumerator() => _objects.GetEnumerator();
+        /// <summary>Walks the objects selected when the walk begins (the walker may change the selection).</summary>
+        public IEnumerator<ProjectObject> GetEnumerator() => new List<ProjectObject>(_objects).GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -1,14 +1,19 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Controllers;
+using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.MultiPane;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Properties;
 using RobotStudioArc.Tests.Common;
 using Xunit;
 
@@ -30,6 +35,7 @@ namespace RobotStudioArc.Tests.UI
             seam.Bodies.Add(Body.CreatePolyLine(new[] { new Vector3(0.5, 0, 0.1), new Vector3(0.7, 0, 0.1) }));
             _path = ArcHelperFunctions.CreateProcessPath(task, "Weld", false, "");
             task.ActivePathProcedure = _path;
+            ArcStation.InitializeArcStation(); // not the arc station another test left
             ArcWeldingAddin.AddinMain();
             Selection.SelectedObjects.Clear();
             Selection.SelectedObjects.Add(_path);
@@ -72,6 +78,43 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void AddSearchInstructionSearchesWithWireThenGasCupBetweenPDispOffAndPDispSet()
+        {
+            RsTask task = Station.ActiveStation.ActiveTask;
+            SearchHelperTests.AddSearchL(task, true);
+            RsProcessDefinition search = task.ProcessDefinitions["Search"];
+            search.Name = "Search_1D"; // the search process the command asks for, with its joint template
+            search.ProcessTemplates["Default"].InstructionTemplates.Add(new RsInstructionTemplate("MoveJ", MotionType.Joint));
+            Weld();
+
+            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"]).Execute();
+            ucCreateSearchPanelHost pane = Assert.IsType<ucCreateSearchPanelHost>(UIManager.Instance.RightTW.Control);
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+            ((ComboBox)pane.Controls["m_SearchTemplate"]).SelectedItem = "Search_1D : GasCup Search";
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+
+            Assert.Equal(new[] { "MoveL", "PDispOff", "SearchL", "SearchL", "PDispSet" }, _path.Instructions.Skip(3).Select(i => i.Name));
+            Assert.True(task.ActiveTool.GetGeometryProperties().GasCupSearchActive);
+        }
+
+        [Fact]
+        public void EachClickOfAddSearchInstructionActsOnce()
+        {
+            foreach (ControllerInfo info in new NetworkScanner().GetControllers(NetworkScannerSearchCriterias.Virtual))
+                Controller.Connect(info, ConnectionType.Standalone, true).RobotWare.Options.Add(new RobotWareOption("657-1 SmarTac"));
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"];
+            int logged = Logger.Messages.Count;
+
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(command.Update().Enabled);
+                command.Execute(); // the station has no Search_1D process
+            }
+
+            Assert.Equal(3, Logger.Messages.Skip(logged).Count(m => m.Text == MessageText.Msg_Import_Search_1D));
+        }
+
+        [Fact]
         public void SyncWithFunctionsWritesTheTargetsAsFunctionsAndSyncsThePath()
         {
             RsMoveInstruction[] moves = Weld();
@@ -101,6 +144,21 @@ namespace RobotStudioArc.Tests.UI
 
             Assert.True(moves[1].GetToTarget().Transform.GlobalMatrix.XVector.Distance(new Vector3(0, 1, 0)) < 1e-9);
             Assert.False(moves[2].GetToTarget().Transform.GlobalMatrix.XVector.Distance(new Vector3(0, 1, 0)) < 1e-9);
+        }
+
+        [Fact]
+        public void DeleteRemovesEverySelectedInstruction()
+        {
+            RsMoveInstruction[] moves = Weld();
+            StartTests.UnhookAddin(); // its selection handlers need the WPF path browser
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(moves[1]);
+            Selection.SelectedObjects.Add(moves[2]);
+
+            // the "Delete" case of the WPF-bound cmdButton_ExecuteCommand; its last step, refreshing the WPF browsers, fails under Mono
+            Record.Exception(() => Commands.DeleteSelectedInstructions());
+
+            Assert.Equal(new[] { moves[0], moves[3] }, _path.Instructions);
         }
 
         [Fact]

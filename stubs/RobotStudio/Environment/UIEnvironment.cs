@@ -14,6 +14,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         static UIEnvironment()
         {
             HostCommands.Register();
+            Application.Idle += (s, e) => Logger.RunEach(Idle, null, EventArgs.Empty);
         }
 
         /// <summary>True once the host's own commands are registered.</summary>

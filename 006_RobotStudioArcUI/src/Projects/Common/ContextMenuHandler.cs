@@ -878,10 +878,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 {
                     cmdCreateSearchInstructionTool.HelpText = ResManager.GetString(helpText);
                 }
+                cmdCreateSearchInstructionTool.ExecuteCommand += AddSearchInstruction_ExecuteCommand;
+                cmdCreateSearchInstructionTool.UpdateCommandUI += _ShowAddProcessPathTool_UpdateCommandUI;
             }
             cmdCreateSearchInstructionTool.Caption = ResManager.GetString("MENU_ADD_SEARCH_INSTRUCTION");
-            cmdCreateSearchInstructionTool.ExecuteCommand += AddSearchInstruction_ExecuteCommand;
-            cmdCreateSearchInstructionTool.UpdateCommandUI += _ShowAddProcessPathTool_UpdateCommandUI;
             return cmdCreateSearchInstructionTool;
         }
 
