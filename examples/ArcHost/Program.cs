@@ -80,7 +80,8 @@ namespace ArcHost
             timer.Start();
         }
 
-        /// <summary>IRC5_1 with motion task T_ROB1 and its robot, tWeldGun, wobj0, a box workpiece and Path_10 of four moves along its top.</summary>
+        /// <summary>IRC5_1 with motion task T_ROB1 running the arc welding system (its data, instructions and process definitions),
+        /// its robot, tWeldGun, wobj0, a box workpiece with a weld markup on its top, Path_10 of four moves along it and Path_20.</summary>
         private static Station BuildStation()
         {
             var station = new Station { Name = "ArcStation" };
@@ -96,13 +97,26 @@ namespace ArcHost
             task.DataDeclarations.Add(wobj);
             task.ActiveTool = tool;
             task.ActiveWorkObject = wobj;
-            AddProcess(task, "Move", Move("MoveL", MotionType.Linear), Move("MoveJ", MotionType.Joint));
-            AddProcess(task, "ArcL", Move("ArcL", MotionType.Linear, "SeamName"));
-            AddProcess(task, "Search", Move("SearchL", MotionType.Linear, "SearchPoint"));
+            foreach (string data in new[] { "v100 speeddata BASE", "v1000 speeddata BASE", "z1 zonedata BASE", "fine zonedata BASE", "peSearch1 pose Module1" })
+                task.DataDeclarations.Add(new RsGenericDataDeclaration(data.Split(' ')[0], data.Split(' ')[1]) { ModuleName = data.Split(' ')[2] });
+            // the system's instructions: "Name datatype [point type]" per parameter, \ before an optional one
+            const string move = "Speed speeddata,Zone zonedata,Tool tooldata,\\WObj wobjdata";
+            Describe(task, new RsMoveInstructionDescription("MoveJ") { MotionType = MotionType.Joint }, "ToPoint robtarget To," + move);
+            Describe(task, new RsMoveInstructionDescription("MoveL") { MotionType = MotionType.Linear }, "ToPoint robtarget To," + move);
+            Describe(task, new RsMoveInstructionDescription("ArcL") { MotionType = MotionType.Linear }, "ToPoint robtarget To,\\SeamName string," + move);
+            Describe(task, new RsMoveInstructionDescription("SearchL") { MotionType = MotionType.Linear }, "ToPoint robtarget To,SearchPoint robtarget Via,\\Wire switch," + move);
+            Describe(task, new RsActionInstructionDescription("PDispOff"), "");
+            Describe(task, new RsActionInstructionDescription("PDispSet"), "DispFrame pose");
+            AddProcess(task, "Move", "MoveJ", "MoveL");
+            AddProcess(task, "ArcL", "ArcL");
+            AddProcess(task, "Search_1D", "MoveJ", "SearchL");
 
             var part = new Part { Name = "Workpiece" };
             part.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.8, -0.2, 0.2)), new Vector3(0.4, 0.4, 0.1)));
             station.GraphicComponents.Add(part);
+            var markup = new Part { Name = "Weld_1" };
+            markup.Bodies.Add(Body.CreatePolyLine(new[] { new Vector3(0.85, 0.2, 0.3), new Vector3(1.15, 0.2, 0.3) }));
+            station.GraphicComponents.Add(markup);
 
             var path = new RsPathProcedure("Path_10") { ModuleName = "Module1" };
             task.PathProcedures.Add(path);
@@ -114,31 +128,47 @@ namespace ArcHost
                 task.Targets.Add(new RsTarget(wobj, robTarget));
                 path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", i == 0 ? MotionType.Joint : MotionType.Linear, "wobj0", robTarget.Name, "tWeldGun"));
             }
+            var path20 = new RsPathProcedure("Path_20") { ModuleName = "Module1" };
+            task.PathProcedures.Add(path20);
+            path20.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Joint, "wobj0", "Target_40", "tWeldGun"));
             task.GetTaskContext().RobControllerConnection = new RobControllerConnection(new RobControllerInfo { Name = "IRC5_1", Type = RobCtrlType.Virtual }, new Version(6, 13, 0));
             station.ActiveTask = task;
             task.ActivePathProcedure = path;
             return station;
         }
 
-        private static RsInstructionTemplate Move(string name, MotionType motionType, string extra = null)
+        /// <summary>Adds the instruction's description to the task; an action instruction gets its one template.</summary>
+        private static void Describe(RsTask task, RsInstructionDescription description, string parameters)
         {
-            var t = new RsInstructionTemplate(name, motionType);
-            t.InstructionArguments.Add(new RsInstructionArgument("ToPoint", ""));
-            if (extra != null)
-                t.InstructionArguments.Add(new RsInstructionArgument(extra, "") { Optional = true, Enabled = false });
-            t.InstructionArguments.Add(new RsInstructionArgument("Speed", "v100"));
-            t.InstructionArguments.Add(new RsInstructionArgument("Zone", "z1"));
-            t.InstructionArguments.Add(new RsInstructionArgument("Tool", "tool0"));
-            t.InstructionArguments.Add(new RsInstructionArgument("WObj", "wobj0") { Optional = true });
+            foreach (string[] w in parameters.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(' ')))
+            {
+                var group = new RsInstructionParameterGroup();
+                group.InstructionParameters.Add(new RsInstructionParameter(w[0].TrimStart('\\'), w[1])
+                    { Optional = w[0][0] == '\\', PointType = w.Length > 2 ? (RsPointType)Enum.Parse(typeof(RsPointType), w[2]) : RsPointType.None });
+                description.InstructionParameterGroups.Add(group);
+            }
+            task.InstructionDescriptions.Add(description);
+            if (description is RsActionInstructionDescription)
+                description.InstructionTemplates.Add(Template(task, description.Name));
+        }
+
+        /// <summary>An instruction template of the described instruction, with the system's default data; its optional arguments off but WObj.</summary>
+        private static RsInstructionTemplate Template(RsTask task, string name)
+        {
+            RsInstructionDescription d = task.InstructionDescriptions[name];
+            var t = new RsInstructionTemplate(name, (d as RsMoveInstructionDescription)?.MotionType ?? MotionType.Joint);
+            foreach (RsInstructionParameter p in d.InstructionParameterGroups.SelectMany(g => g.InstructionParameters))
+                t.InstructionArguments.Add(new RsInstructionArgument(p.Name, p.DataType == "speeddata" ? "v100" : p.DataType == "zonedata" ? "z1" : p.DataType == "tooldata" ? "tool0" : p.DataType == "wobjdata" ? "wobj0" : "")
+                    { Optional = p.Optional, Enabled = !p.Optional || p.Name == "WObj" });
             return t;
         }
 
-        private static void AddProcess(RsTask task, string definition, params RsInstructionTemplate[] templates)
+        private static void AddProcess(RsTask task, string definition, params string[] instructions)
         {
             var d = new RsProcessDefinition(definition);
             var t = new RsProcessTemplate("Default");
-            foreach (RsInstructionTemplate it in templates)
-                t.InstructionTemplates.Add(it);
+            foreach (string instruction in instructions)
+                t.InstructionTemplates.Add(Template(task, instruction));
             d.ProcessTemplates.Add(t);
             task.ProcessDefinitions.Add(d);
         }
