@@ -56,7 +56,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         /// <summary>A body with one wire of one straight edge from start to end.</summary>
         public static Body CreateLine(Vector3 start, Vector3 end)
         {
-            Body b = new Body();
+            Body b = new Body { BodyType = BodyType.Wire };
             b.Wires.Add(new Wire(new[] { new Coedge(new Edge(start, end), false) }));
             return b;
         }
@@ -92,7 +92,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
                 coedges.Add(new Coedge(new Edge(prev, next), false));
                 prev = next;
             }
-            Body b = new Body();
+            Body b = new Body { BodyType = BodyType.Wire };
             b.Wires.Add(new Wire(coedges));
             return b;
         }
@@ -139,7 +139,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
                         grown = true;
                     }
                 }
-                Body b = new Body();
+                Body b = new Body { BodyType = BodyType.Wire };
                 b.Wires.Add(new Wire(chain));
                 bodies.Add(b);
             }
