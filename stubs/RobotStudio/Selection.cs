@@ -49,6 +49,9 @@ namespace DRAVEVIO.Robotics.RobotStudio
                 Remove(obj);
         }
 
+        /// <summary>The selected objects as plain objects.</summary>
+        public List<object> ToList() => new List<object>(_objects);
+
         public IEnumerator<ProjectObject> GetEnumerator() => _objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

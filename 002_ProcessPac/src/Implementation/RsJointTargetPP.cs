@@ -19,11 +19,10 @@ namespace DRAVEVIO.Robotics.ProcessPac
             if (mechanism != null)
             {
                 double[] jointValues = JointTarget.GetJointValues(mechanism, true);
-                ForwardKinematicsResult result = ForwardKinematicsResult.Ok; Matrix4 rsJointMatrix = mechanism.CalculateForwardKinematics(jointValues, ref result);
+                Matrix4 rsJointMatrix = mechanism.CalculateForwardKinematics(jointValues, out var result);
                 bool isReachable = result == ForwardKinematicsResult.Ok;
 
-                Matrix4 rsTrackOffsetMatrix = Matrix4.Identity;
-                if (mechanism.GetTrackAndOffset(ref rsTrackOffsetMatrix) is Mechanism rsMecTracker &&
+                if (mechanism.GetTrackAndOffset(out Matrix4 rsTrackOffsetMatrix) is Mechanism rsMecTracker &&
                     rsTask.Parent is RsIrc5Controller rsIrc5Controller)
                 {
                     foreach (RsMechanicalUnit rsMechanicalUnit in rsIrc5Controller.MechanicalUnits)
@@ -40,7 +39,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             if (logicalAxes.Length == trackValues.Length)
                             {
                                 jointValues = JointTarget.GetExternalAxes(true).GetAxisValues(logicalAxes);
-                                Matrix4 rsTrackMatrix = rsMecTracker.CalculateForwardKinematics(jointValues, ref result);
+                                Matrix4 rsTrackMatrix = rsMecTracker.CalculateForwardKinematics(jointValues, out result);
                                 if (result == ForwardKinematicsResult.Ok)
                                     rsJointMatrix = rsTrackMatrix * rsTrackOffsetMatrix * rsJointMatrix;
                             }

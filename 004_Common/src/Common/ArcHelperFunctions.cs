@@ -124,8 +124,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         }
                     }
 
-                    var offset = Matrix4.Identity;
-                    Mechanism Track = mech.GetTrackAndOffset(ref offset);
+                    Mechanism Track = mech.GetTrackAndOffset(out var offset);
                     if(jvTo == null && Track!=null)
                     {
 
@@ -135,8 +134,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         var JointTypes = Track.GetJointTypes();
                         var jvStartT = Track.GetJointValues();
                         double[] jvToT = Track.GetJointValues();
-                        double[] RotLower = null, RotUpper = null;
-                        Track.GetJointLimits(jvTo, ref RotLower, ref RotUpper);
+                        Track.GetJointLimits(jvTo, out double[] RotLower, out double[] RotUpper);
                         for (int t = 0; t < JointTypes.Length; t++)
                         {
                             if (JointTypes[t] == JointType.Prismatic)
@@ -2544,9 +2542,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             var closestPnt2 = double.MaxValue;
             var Direction = End.Subtract(Start).Normalized();
             var closestPnt = Start;
-            Vector3 ClosestPointOnPlane = new Vector3();
+            Vector3 ClosestPointOnPlane;
 
-            DRAVEVIO.Robotics.RobotStudio.Stations.Face ClosestFaceOnPlane = null;
+            DRAVEVIO.Robotics.RobotStudio.Stations.Face ClosestFaceOnPlane;
 
             HitNormal = Start;
             HitPoint = Start;
@@ -2557,7 +2555,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 {
                     try
                     {
-                        if (item.IntersectRay(Start, Direction, ref ClosestPointOnPlane, ref ClosestFaceOnPlane))
+                        if (item.IntersectRay(Start, Direction, out ClosestPointOnPlane, out ClosestFaceOnPlane))
                         {
                             if (Start.Distance(ClosestPointOnPlane) < closestPnt2)
                             {
@@ -2572,10 +2570,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 }
             }
 
-            DRAVEVIO.Robotics.RobotStudio.Stations.Face Face = null;
+            DRAVEVIO.Robotics.RobotStudio.Stations.Face Face;
             if (FoundPart.HasGeometry)
             {
-                result = FoundPart.TryGetNormalToSurface(closestPnt, ref HitPoint, ref HitNormal, ref Face);
+                result = FoundPart.TryGetNormalToSurface(closestPnt, out HitPoint, out HitNormal, out Face);
             }
 
             return result;

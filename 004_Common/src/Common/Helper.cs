@@ -900,15 +900,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             Part closestPart = null;
             Vector3 wirePosition = WirePart.Bodies[0].Wires[0].GetVertices()[0].Position;
             double distace = double.MaxValue;
-            Face closestFace = null;
+            Face closestFace;
 
             foreach (Part P in Stn.FindGraphicComponentsByType(typeof(Part)))
             {
                 if (P.HasGeometry && P.Bodies.Count > 0 && (P.Bodies[0].Wires.Count == 0))
                 {
-                    Vector3 pointOnSuface = new Vector3();
-                    Vector3 outNormal = new Vector3();
-                    if (P.TryGetNormalToSurface(wirePosition, ref pointOnSuface, ref outNormal, ref closestFace))
+                    Vector3 pointOnSuface;
+                    Vector3 outNormal;
+                    if (P.TryGetNormalToSurface(wirePosition, out pointOnSuface, out outNormal, out closestFace))
                     {
                         if (wirePosition.Distance(pointOnSuface) < distace)
                         {

@@ -129,7 +129,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
         private void UpdateSelectedObjects()
         {
-            List<object> lstSelections = Selection.SelectedObjects.ToList<object>();
+            List<object> lstSelections = Selection.SelectedObjects.ToList();
 
             RemoveLabelFromCollection(deselectedobjects);
 

@@ -1131,8 +1131,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 							if (retTarget == null)
 								retTarget = target;
 
-							if ((target.GetInstructionType() == PpInstructionType.ProcStart) ||
-								(target.GetInstructionType() == PpInstructionType.ProcVia))
+							if ((((RsMoveInstruction)path.Instructions[i]).GetMotionType() == MotionType.Linear) ||
+								(((RsMoveInstruction)path.Instructions[i]).GetMotionType() == MotionType.Circular))
 							{
 								retTarget = target;
 								break;

@@ -1,4 +1,6 @@
-// Stand-in for the RobotStudio host: Mechanism.GetJointLimits also called with out arguments.
+// Stand-in for the RobotStudio host: Mechanism's methods also called with out arguments.
+using DRAVEVIO.Robotics.Math;
+
 namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public static partial class MechanismExtensions
@@ -8,6 +10,18 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             lower = null;
             upper = null;
             mechanism.GetJointLimits(jointValues, ref lower, ref upper);
+        }
+
+        public static Mechanism GetTrackAndOffset(this Mechanism mechanism, out Matrix4 offset)
+        {
+            offset = Matrix4.Identity;
+            return mechanism.GetTrackAndOffset(ref offset);
+        }
+
+        public static Matrix4 CalculateForwardKinematics(this Mechanism mechanism, double[] jointValues, out ForwardKinematicsResult result)
+        {
+            result = ForwardKinematicsResult.Ok;
+            return mechanism.CalculateForwardKinematics(jointValues, ref result);
         }
     }
 }

@@ -779,10 +779,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 								tmesh = selObject as DRAVEVIO.Robotics.RobotStudio.Stations.Face;
 								Vector3 wpPosition = DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl.Picker.MarkerPosition;
-								Vector3 theNormal = new Vector3();
-								Vector3 theNormalY = new Vector3();
+								Vector3 theNormal;
+								Vector3 theNormalY;
 
-								if (tmesh.GetNormalToSurface(wpPosition, ref theNormal, ref theNormalY))
+								if (tmesh.GetNormalToSurface(wpPosition, out theNormal, out theNormalY))
 								{
 									string partName = GetPartName(tmesh.GetInternalParentOfType<DRAVEVIO.Robotics.RobotStudio.Stations.Part>());
 
