@@ -15,11 +15,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
             }
         }
 
-        /// <summary>The node whose label the user is editing, null when none.</summary>
-        public WpfTreeNode EditedNode { get; private set; }
-
         /// <summary>Starts the label edit of the selected node.</summary>
-        public void RenameSelectedNode() => EditedNode = TreeModel?.SelectedNode;
+        public void RenameSelectedNode() { }
 
         /// <summary>Rebuilds the shown items from the model.</summary>
         public void Refresh(bool keepExpanded)

@@ -14,10 +14,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
             Name = ctx.Name;
         }
 
-        /// <summary>The custom types registered with the host (their type and name), so they load with the station.</summary>
-        public static System.Collections.Generic.Dictionary<string, System.Type> RegisteredTypes { get; } = new System.Collections.Generic.Dictionary<string, System.Type>();
-
-        public static void RegisterType<T>(string name) where T : CustomProjectObject => RegisteredTypes[name] = typeof(T);
+        public static void RegisterType<T>(string name) where T : CustomProjectObject { }
 
         protected ProjectObject InternalParent
         {

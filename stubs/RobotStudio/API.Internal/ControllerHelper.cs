@@ -6,13 +6,7 @@ namespace RobotStudio.API.Internal
 {
     public static partial class ControllerHelper
     {
-        /// <summary>The arm plane of a multi-axis robot; this stand-in's robots have none, so it is found only for a MultiAxisRobot (at its base).</summary>
-        public static bool GetArmPlaneInfo(Mechanism mechanism, ref Matrix4 baseToShoulder, ref Matrix4 shoulderToWrist, ref double baseToWristDistance, ref double wristLength, ref int armAngleMode)
-        {
-            if (mechanism == null || !mechanism.MultiAxisRobot) return false;
-            baseToShoulder = Matrix4.Identity; shoulderToWrist = Matrix4.Identity;
-            baseToWristDistance = 0; wristLength = 0; armAngleMode = 0;
-            return true;
-        }
+        /// <summary>The arm plane of a multi-axis robot; this stand-in's robots have none, so none is found.</summary>
+        public static bool GetArmPlaneInfo(Mechanism mechanism, ref Matrix4 baseToShoulder, ref Matrix4 shoulderToWrist, ref double baseToWristDistance, ref double wristLength, ref int armAngleMode) => false;
     }
 }

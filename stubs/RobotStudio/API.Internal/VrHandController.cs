@@ -25,9 +25,8 @@ namespace RobotStudio.API.Internal
         public VrHandControllerType ControllerType { get; set; } = VrHandControllerType.Vive;
         /// <summary>The tip of the pointer ray; picking takes place there.</summary>
         public Matrix4 PointerTransform { get; set; } = Matrix4.Identity;
-        public int HapticPulses { get; private set; }
 
-        public void HapticFeedback(double strength, double duration = 1) { HapticPulses++; }
+        public void HapticFeedback(double strength, double duration = 1) { }
 
         /// <summary>Presses (and touches) or releases a button.</summary>
         public void SetPressed(VrHandControllerButton button, bool pressed)

@@ -1,4 +1,4 @@
-// Stand-in for the RobotStudio host: the application's diagnostic log (kept in memory).
+// Stand-in for the RobotStudio host: the application's diagnostic log (nothing is kept here).
 using System;
 using System.Collections.Generic;
 
@@ -6,12 +6,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Diagnostics
 {
     public static partial class ApplicationLogger
     {
-        public static List<string> Entries { get; } = new List<string>();
-
-        public static void LogInfo(string text) => Entries.Add("Info: " + text);
-        public static void LogError(string text) => Entries.Add("Error: " + text);
+        public static void LogInfo(string text) { }
+        public static void LogError(string text) { }
         public static void LogException(Exception ex) => LogException(ex, true);
-        public static void LogException(Exception ex, bool showMessage) => Entries.Add("Exception: " + ex?.Message);
+        public static void LogException(Exception ex, bool showMessage) { }
         /// <summary>Logs the exception unless one with the same type and message was logged before.</summary>
         public static void LogExceptionOnce(Exception ex, bool showMessage)
         {
@@ -21,6 +19,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Diagnostics
 
         private static readonly HashSet<string> _once = new HashSet<string>();
 
-        public static void LogException(string source, Exception ex) => Entries.Add("Exception in " + source + ": " + ex?.Message);
+        public static void LogException(string source, Exception ex) { }
     }
 }

@@ -6,6 +6,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
         public CommandBarContextPopup() { }
 
         /// <summary>Shows the popup at a screen position.</summary>
-        public void Show(int x, int y) => UIEnvironment.ShownPopup = this;
+        public void Show(int x, int y) { }
     }
 }

@@ -44,16 +44,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
         public static RibbonTab ActiveNonContextualRibbonTab => ActiveRibbonTab;
 
-        /// <summary>The notification the host shows (text and id), null when hidden.</summary>
-        public static string NotificationText { get; private set; }
-        public static string NotificationId { get; private set; }
-
-        /// <summary>The objects the last shown context menu was for.</summary>
-        public static object[] ContextMenuObjects { get; private set; }
-
-        /// <summary>The popup shown last (by a context menu of an add-in's own), null when none.</summary>
-        public static CommandBarPopup ShownPopup { get; internal set; }
-
         public static event EventHandler ActiveRibbonTabChanged;
         public static event EventHandler Idle;
         public static event ExecutingCommandEventHandler ExecutingCommand;
@@ -76,7 +66,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
         public static void ShowContextMenu(object[] objects, int x, int y)
         {
-            ContextMenuObjects = objects;
         }
 
         public static void ShowNotificationArea(Image image, string text, EventHandler clicked, string id)
@@ -84,14 +73,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
         public static void ShowNotificationArea(Image image, string text, EventHandler clicked, string id, Window window)
         {
-            NotificationText = text;
-            NotificationId = id;
         }
 
         public static void HideNotificationArea()
         {
-            NotificationText = null;
-            NotificationId = null;
         }
 
         internal static void RaiseExecutingCommand(object sender, ExecutingCommandEventArgs e) => Logger.RunEach(ExecutingCommand, sender, e);

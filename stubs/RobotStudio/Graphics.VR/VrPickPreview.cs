@@ -3,10 +3,8 @@ namespace RobotStudio.Services.Graphics.VR
 {
     public partial class VrPickPreview
     {
-        public PickData Shown { get; private set; }
+        public void Update(global::RobotStudio.API.Internal.VrSession session, PickData pick) { }
 
-        public void Update(global::RobotStudio.API.Internal.VrSession session, PickData pick) { Shown = pick?.selectedObject != null ? pick : null; }
-
-        public void Clear(global::RobotStudio.API.Internal.VrSession session) { Shown = null; }
+        public void Clear(global::RobotStudio.API.Internal.VrSession session) { }
     }
 }

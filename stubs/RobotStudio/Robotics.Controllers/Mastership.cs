@@ -12,8 +12,6 @@ namespace DRAVEVIO.Robotics.Controllers
 
         public Controller Controller { get; }
 
-        public bool IsMaster { get; private set; } = true;
-
         /// <summary>Granted in auto mode only, as the callers check before asking.</summary>
         public static Mastership Request(Controller controller)
         {
@@ -24,7 +22,6 @@ namespace DRAVEVIO.Robotics.Controllers
 
         public void Dispose()
         {
-            IsMaster = false;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the RobotStudio host: the graphics of a station object (render states are kept, nothing is drawn).
+// Stand-in for the RobotStudio host: the graphics of a station object (nothing is drawn).
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -8,13 +8,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
     public partial class Gfx
     {
-        public Dictionary<GfxRenderStateUsage, Color> RenderStates { get; } = new Dictionary<GfxRenderStateUsage, Color>();
         /// <summary>The global points the graphics are drawn through.</summary>
         public List<Math.Vector3> Points { get; } = new List<Math.Vector3>();
 
         public BoundingBox GetBoundingBox() => new BoundingBox(Points);
 
-        public void AddRenderState(GfxRenderStateUsage usage, Color color, int priority) { RenderStates[usage] = color; }
-        public void RemoveRenderState(GfxRenderStateUsage usage, int priority) { RenderStates.Remove(usage); }
+        public void AddRenderState(GfxRenderStateUsage usage, Color color, int priority) { }
+        public void RemoveRenderState(GfxRenderStateUsage usage, int priority) { }
     }
 }

@@ -15,9 +15,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public System.Collections.Generic.IEnumerable<GraphicComponent> ChildInstances => System.Linq.Enumerable.OfType<GraphicComponent>(Children);
         public bool Visible { get; set; } = true;
         public Color Color { get; set; } = Color.Gray;
-        public bool Highlighted { get; private set; }
 
-        public void Highlight(bool on, Color color) { Highlighted = on; }
+        public void Highlight(bool on, Color color) { }
         public void Highlight(bool on) { Highlight(on, Color); }
 
         /// <summary>Records in the station that child is attached to (follows) this object.</summary>

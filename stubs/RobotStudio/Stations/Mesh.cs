@@ -1,4 +1,4 @@
-// Stand-in for the RobotStudio host: a graphics mesh loaded from a model file, and its shape's material effects.
+// Stand-in for the RobotStudio host: a graphics mesh loaded from a model file, and its shape.
 using System.Collections.Generic;
 using System.IO;
 
@@ -31,9 +31,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
     public partial class MeshShape
     {
-        /// <summary>The material of each part (-1: all parts).</summary>
-        public Dictionary<int, Material> Effects { get; } = new Dictionary<int, Material>();
-
-        public void SetEffect(int part, GfxMaterialFilter filter, Material material) { Effects[part] = material; }
+        public void SetEffect(int part, GfxMaterialFilter filter, Material material) { }
     }
 }

@@ -10,9 +10,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 
         public bool Visible { get; set; } = true;
         public double FrameSize { get; set; } = 0.1;
-        public bool Highlighted { get; private set; }
-        public void Highlight() { Highlighted = true; }
-        public void ResetHighlight() { Highlighted = false; }
+        public void Highlight() { }
+        public void ResetHighlight() { }
 
         public RobotAxisValues GetRobotAxes(bool useSIUnits) => _rax.Clone();
         public void SetRobotAxes(RobotAxisValues values, bool useSIUnits) { _rax = values.Clone(); }

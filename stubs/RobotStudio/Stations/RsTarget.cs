@@ -19,9 +19,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public Transform Transform { get; }
         public bool Visible { get; set; } = true;
         public double FrameSize { get; set; } = 0.1;
-        public bool Highlighted { get; private set; }
-        public void Highlight() { Highlighted = true; }
-        public void ResetHighlight() { Highlighted = false; }
+        public void Highlight() { }
+        public void ResetHighlight() { }
 
         /// <summary>The name of its robtarget.</summary>
         public override string Name

@@ -20,10 +20,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public Matrix4 Matrix { get; set; }
         public string Text { get; set; }
 
-        /// <summary>The points of a trace, in the order they were drawn.</summary>
-        public System.Collections.Generic.List<Vector3> TracePoints { get; } = new System.Collections.Generic.List<Vector3>();
-
-        public void ContinueTrace(Vector3 point, Color color, bool newSegment) { TracePoints.Add(point); }
+        public void ContinueTrace(Vector3 point, Color color, bool newSegment) { }
 
         /// <summary>Removes the graphic from its collection.</summary>
         public void Delete()

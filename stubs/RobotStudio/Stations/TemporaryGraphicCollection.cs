@@ -38,13 +38,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
 
         public TemporaryGraphic DrawArrow(Vector3 start, Vector3 tip, double radius, double lineWidth, Color color) => DrawArrow(start, tip, radius, (float)lineWidth, color);
 
-        /// <summary>A trace starting at the point; ContinueTrace adds its next points.</summary>
-        public TemporaryGraphic DrawTrace(Vector3 start, double lineWidth, double maxLength)
-        {
-            TemporaryGraphic g = Draw("Trace", new Matrix4(start), Color.Empty);
-            g.TracePoints.Add(start);
-            return g;
-        }
+        /// <summary>A trace starting at the point.</summary>
+        public TemporaryGraphic DrawTrace(Vector3 start, double lineWidth, double maxLength) => Draw("Trace", new Matrix4(start), Color.Empty);
 
         public TemporaryGraphic DrawPart(Matrix4 frame, Part part) => Draw("Part", frame, part.Color);
 
@@ -57,12 +52,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
         public TemporaryGraphic DrawFrame(Matrix4 frame, double size, double lineWidth) => Draw("Frame", frame, Color.Empty);
 
         /// <summary>A tube of the radius along the points.</summary>
-        public TemporaryGraphic DrawCable(Matrix4 frame, double radius, Vector3[] points, Color color)
-        {
-            TemporaryGraphic g = Draw("Cable", frame, color);
-            g.TracePoints.AddRange(points);
-            return g;
-        }
+        public TemporaryGraphic DrawCable(Matrix4 frame, double radius, Vector3[] points, Color color) => Draw("Cable", frame, color);
 
         public TemporaryGraphic DrawMesh(Matrix4 frame, Mesh mesh) => DrawMesh(frame, mesh, false);
     }

@@ -16,12 +16,8 @@ namespace Microsoft.WindowsAPICodePack.Taskbar
 
         public static TaskbarManager Instance { get; } = new TaskbarManager();
 
-        public int ProgressValue { get; private set; }
-        public int ProgressMaximum { get; private set; }
-        public TaskbarProgressBarStatus ProgressState { get; private set; }
+        public void SetProgressValue(int currentValue, int maximumValue) { }
 
-        public void SetProgressValue(int currentValue, int maximumValue) { ProgressValue = currentValue; ProgressMaximum = maximumValue; }
-
-        public void SetProgressState(TaskbarProgressBarStatus state) { ProgressState = state; }
+        public void SetProgressState(TaskbarProgressBarStatus state) { }
     }
 }
