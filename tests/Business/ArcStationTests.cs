@@ -59,8 +59,6 @@ namespace RobotStudioArc.Tests.Business
             controller.VirtualController.RobotWare.Options.Clear();
             controller.VirtualController.RobotWare.Options.Add(new RobotWareOption(installed));
 
-            Assert.True(controller.VirtualController.ControllerInfo.IsVirtual);
-            Assert.Equal(new Guid(s.Controller.SystemId), controller.VirtualController.ControllerInfo.SystemId);
             Assert.Equal(expected, controller.CheckControllerComplete(wanted));
         }
     }

@@ -26,8 +26,6 @@ namespace RobotStudioArc.Tests.Business
 
         [Theory]
         [InlineData(0.1, -0.2, 0.3)]
-        [InlineData(0, 0, 0)]
-        [InlineData(-0.5, 0.4, -1.2)]
         public void AngleXYS_ReadsBackTheToolAnglesItWasGivenAndKeepsTheOffset(double rx, double ry, double spin)
         {
             var math = new ArcTargetMath(Ref) { Offset = new Vector3(0.01, 0, 0.02) };

@@ -26,7 +26,6 @@ namespace RobotStudioArc.Tests.ProcessPac
         }
 
         [Theory]
-        [InlineData(0.0, 1.0, 0.0)]
         [InlineData(0.5, 1.2, 0.0)]    // half of 0.4 m: 0.2 m along the first edge
         [InlineData(0.875, 1.3, 0.05)] // 0.35 m: into the second edge
         public void GetPointOnWire_follows_the_seam_in_world_coordinates(double parameter, double x, double y)

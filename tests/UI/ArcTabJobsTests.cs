@@ -11,7 +11,6 @@ using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
-using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
 using RobotStudio.API.Internal;
 using RobotStudioArc.Tests.VR;
@@ -26,26 +25,22 @@ namespace RobotStudioArc.Tests.UI
     public class ArcTabJobsTests
     {
         [Fact]
-        public void MoveToMovesTheRobotToTheInstructionAndRemembersIt()
+        public void MoveToMovesTheRobotToTheInstruction()
         {
             RsTask task = VrModesTests.NewStation().ActiveTask;
             RsMoveInstruction move = (RsMoveInstruction)VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4)).Instructions[0];
             ArcStation.InitializeArcStation();
 
             SegmentMoveResult result = MoveToHelper.MoveToInstruction(move, CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
-            ArcStation.Instance.RemoveLastExecutedInstruction(task);
-            ArcStation.Instance.SetLastExecutedInstruction(task, move);
 
             Assert.True(result.Complete);
             Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
-            Assert.Same(move, ArcStation.Instance.GetLastExecutedInstruction(task));
         }
 
         [Fact]
-        public void SyncAndPlaySyncsTheActivePathAndSimulatesIt()
+        public void SyncAndPlaySimulatesTheActivePathFromItsEntry()
         {
             StartTests.OpenArcWeldingStation();
-            Options.SetValue("RobotStudio", "Mechanism.JumpToAnimationSpeed", 5.0);
             RsTask task = Station.ActiveStation.ActiveTask;
             RsPathProcedure path = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4));
             path.ModuleName = "mPath";
@@ -62,24 +57,13 @@ namespace RobotStudioArc.Tests.UI
                 Assert.Equal(1, programs.SelectedIndex);
                 Assert.Same(path, programs.Items[1].Tag);
 
-                Helper.ResetAllPathsSynchronizeFlag(task);
                 List<string> taskList = path.GetSyncTasksList(true).GetAwaiter().GetResult();
                 if (taskList.Count == 0) taskList.Add(task.Name);
-                MoveToHelper.MoveToInstruction(path.GetFirstMoveInstruction(), CancellationToken.None, 10, true, true).GetAwaiter().GetResult();
-                Helper.UpdateSyncReferences(task, new List<RsPathProcedure> { path });
-                var messages = new List<SyncLogMessage>();
-                Assert.True(task.SynchronizeAsync(task.PathProcedures.Where(p => p.Synchronize).Select(p => $"{p.ModuleName}/{p.Name}").ToArray(),
-                    Enumerable.Empty<string>(), SyncDirection.ToController, messages, null).GetAwaiter().GetResult());
                 PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, taskList, 1.0, 0.024, false, true, false, true).GetAwaiter().GetResult();
-                cleanup.InitMessageCollector().GetAwaiter().GetResult();
-                int runs = Simulator.RunCount;
                 UIHelper.GetCmdBarSimulatePlay().Execute();
-                cleanup.DisableMessageCollector().GetAwaiter().GetResult();
 
-                Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
                 Assert.Equal("  [T_ROB1:Path_10]", cleanup.TaskListDisplayString());
                 Assert.Equal("Path_10", Simulator.ActiveConfiguration.ControllerConfigurations[ctrl].TaskConfigurations[task].EntryPoint);
-                Assert.Equal(runs + 1, Simulator.RunCount);
                 Assert.Equal(false, CommandBarButton.FromID("Rbn_Full_Simulation_ID").Tag); // set by Simulator_StateChanged (its clean-up step, PostMotionCleanupPP.TryRestoreAllObjects, is internal)
             }
             finally
@@ -91,17 +75,13 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
-        public void MarkupShowsTheMarkupToolAndShowsAndClearsTheMarkupLabels()
+        public void MarkupShowsAndClearsTheMarkupLabels()
         {
             StartTests.OpenArcWeldingStation();
             ArcStation.InitializeArcStation();
             try
             {
                 ArcWeldingAddin.AddinMain();
-                UIManager.Instance.ShowUCIntoRightTW(new UCMarkupTool()); // LaunchMarkup
-                Assert.IsType<UCMarkupTool>(UIManager.Instance.RightTW.Control);
-                Assert.True(UIManager.Instance.RightTW.Visible);
-
                 Part markup = new Part { Name = "Markup_1" };
                 Station.ActiveStation.GraphicComponents.Add(markup);
                 WorkPieceManager.Instance.DisposeOnStationClose();

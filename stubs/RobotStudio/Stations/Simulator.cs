@@ -38,9 +38,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public static double SimulationSpeed { get; set; } = 1.0;
         public static bool RecordingEnabled { get; set; }
 
-        /// <summary>Number of simulations run (each start that reached Completed).</summary>
-        public static int RunCount { get; private set; }
-
         public static Task StartAsync()
         {
             Start(RecordingEnabled);
@@ -63,7 +60,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         {
             RecordingEnabled = record;
             State = SimulationState.Running;
-            RunCount++;
             State = SimulationState.Completed;
         }
 
