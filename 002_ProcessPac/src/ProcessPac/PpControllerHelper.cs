@@ -9,6 +9,7 @@ using RobotStudio.Services.Rapid;
 using RobotStudio.Services.RapidLanguage;
 using RobotStudio.Services.RapidLanguage.Symbols;
 
+using RobotStudio.Services.Controller;
 
 namespace DRAVEVIO.Robotics.ProcessPac
 {

@@ -19,6 +19,7 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 
 using RobotStudio.Services.Rapid;
+using RobotStudio.Services.Controller;
 using RobotStudio.Services.RapidLanguage;
 using RobotStudio.Services.RapidLanguage.Symbols;
 

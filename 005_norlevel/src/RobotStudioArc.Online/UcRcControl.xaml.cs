@@ -3,6 +3,7 @@ using DRAVEVIO.Robotics.RobotStudioArc.Online;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Controller;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;

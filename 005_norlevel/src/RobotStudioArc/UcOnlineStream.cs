@@ -8,6 +8,7 @@ using DRAVEVIO.Robotics.Math;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.Rapid;
+using RobotStudio.Services.Controller;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -5,6 +5,7 @@ using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 
 using RobotStudio.API.Internal;
+using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.Rapid;
 using RobotStudio.Services.RapidLanguage.Symbols;
@@ -115,7 +116,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public static RobControllerConnection GetControllerConnection(this RsTask Task)
         {
-            return ((RsIrc5Controller)Task.Parent).GetControllerConnectionXX();
+            return ((RsIrc5Controller)Task.Parent).GetControllerConnection();
         }
 
         public static RsGenericDataDeclaration FindGenericDataDeclarationsByTypeAndName(this RsTask Task, string DataType, string Name)

@@ -1,8 +1,8 @@
-using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi.Retained;
 
 using System;
@@ -46,7 +46,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
         /// </summary>
         public async Task<bool> InitMessageCollector()
         {
-            var connection = Irc5Controller.GetControllerConnectionXX();
+            var connection = Irc5Controller.GetControllerConnection();
             var retained = connection.GetRetained();
             var elog = await retained.EventLog;
             elog.MessageAdded += Elog_MessageAdded;
@@ -59,7 +59,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
         /// </summary>
         public async Task<bool> DisableMessageCollector()
         {
-            var connection = Irc5Controller.GetControllerConnectionXX();
+            var connection = Irc5Controller.GetControllerConnection();
             var retained = connection.GetRetained();
             var elog = await retained.EventLog;
             elog.MessageAdded -= Elog_MessageAdded;
@@ -142,7 +142,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation
             {
                 if (TemporaryModule != null)
                 {
-                    var connection = Irc5Controller.GetControllerConnectionXX();
+                    var connection = Irc5Controller.GetControllerConnection();
                     await connection.MastershipHelper.ExecuteWithResourceAsync(RobMastershipResource.Database, async () =>
                     {
                         int iRetry = 4;

@@ -1,0 +1,17 @@
+// Stand-in for the RobotStudio host: the connection to a station controller, as the host holds it among its controller references.
+using System;
+using System.Linq;
+using DRAVEVIO.Robotics.RobotStudio.Controllers;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.RobApi;
+
+namespace RobotStudio.Services.Controller
+{
+    public static partial class ControllerConnectionExtensions
+    {
+        /// <summary>The connection of the host's robot controller reference with the controller's system id, null when there is none.</summary>
+        public static RobControllerConnection GetControllerConnection(this RsIrc5Controller controller) =>
+            ControllerManager.ControllerReferences.FirstOrDefault(r => r.ControllerType == ControllerType.RobotController
+                && Guid.TryParse(controller.SystemId, out Guid id) && id == r.SystemId)?.RobControllerConnection;
+    }
+}
