@@ -27,7 +27,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		#endregion
 
 		#region Controls
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label m_SelectedInstruction;
 		private System.Windows.Forms.Label m_lbProcess;
 		private System.Windows.Forms.ComboBox m_ProcessList;
@@ -175,15 +174,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 		#region Component Designer generated code
 
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
 		private void InitializeComponent()
 		{
 			this.m_SelectedInstruction = new System.Windows.Forms.Label();
@@ -201,14 +191,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SelectedInstruction.Location = new System.Drawing.Point(4, 4);
 			this.m_SelectedInstruction.Name = "m_SelectedInstruction";
 			this.m_SelectedInstruction.Size = new System.Drawing.Size(292, 20);
-			this.m_SelectedInstruction.TabIndex = 0;
 			// 
 			// m_lbProcess
 			// 
 			this.m_lbProcess.Location = new System.Drawing.Point(4, 30);
 			this.m_lbProcess.Name = "m_lbProcess";
 			this.m_lbProcess.Size = new System.Drawing.Size(292, 18);
-			this.m_lbProcess.TabIndex = 1;
 			this.m_lbProcess.Text = ResManager.GetString("Templates");
 			// 
 			// m_ProcessList
@@ -217,14 +205,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_ProcessList.Location = new System.Drawing.Point(4, 50);
 			this.m_ProcessList.Name = "m_ProcessList";
 			this.m_ProcessList.Size = new System.Drawing.Size(292, 24);
-			this.m_ProcessList.TabIndex = 2;
 			// 
 			// m_lbSeam
 			// 
 			this.m_lbSeam.Location = new System.Drawing.Point(4, 80);
 			this.m_lbSeam.Name = "m_lbSeam";
 			this.m_lbSeam.Size = new System.Drawing.Size(292, 18);
-			this.m_lbSeam.TabIndex = 3;
 			this.m_lbSeam.Text = ResManager.GetString("WELD_MARKUP");
 			// 
 			// m_SeamPart
@@ -233,14 +219,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SeamPart.Location = new System.Drawing.Point(4, 100);
 			this.m_SeamPart.Name = "m_SeamPart";
 			this.m_SeamPart.Size = new System.Drawing.Size(292, 24);
-			this.m_SeamPart.TabIndex = 4;
 			// 
 			// m_ReversePath
 			// 
 			this.m_ReversePath.Location = new System.Drawing.Point(4, 130);
 			this.m_ReversePath.Name = "m_ReversePath";
 			this.m_ReversePath.Size = new System.Drawing.Size(292, 22);
-			this.m_ReversePath.TabIndex = 5;
 			this.m_ReversePath.Text = ResManager.GetString("REVERSE");
 			// 
 			// m_Create
@@ -248,7 +232,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_Create.Location = new System.Drawing.Point(140, 162);
 			this.m_Create.Name = "m_Create";
 			this.m_Create.Size = new System.Drawing.Size(75, 23);
-			this.m_Create.TabIndex = 6;
 			this.m_Create.Text = ResManager.GetString("CREATE");
 			this.m_Create.Click += new System.EventHandler(this.m_Create_Click);
 			// 
@@ -257,7 +240,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_Close.Location = new System.Drawing.Point(221, 162);
 			this.m_Close.Name = "m_Close";
 			this.m_Close.Size = new System.Drawing.Size(75, 23);
-			this.m_Close.TabIndex = 7;
 			this.m_Close.Text = ResManager.GetString("BTN_CLOSE");
 			this.m_Close.Click += new System.EventHandler(this.m_Close_Click);
 			// 

@@ -27,7 +27,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		#endregion
 
 		#region Controls
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label m_SelectedInstruction;
 		private System.Windows.Forms.Label m_lbSearchTemplate;
 		private System.Windows.Forms.ComboBox m_SearchTemplate;
@@ -179,15 +178,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 		#region Component Designer generated code
 
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
 		private void InitializeComponent()
 		{
 			this.m_SelectedInstruction = new System.Windows.Forms.Label();
@@ -206,14 +196,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SelectedInstruction.Location = new System.Drawing.Point(4, 4);
 			this.m_SelectedInstruction.Name = "m_SelectedInstruction";
 			this.m_SelectedInstruction.Size = new System.Drawing.Size(292, 20);
-			this.m_SelectedInstruction.TabIndex = 0;
 			// 
 			// m_lbSearchTemplate
 			// 
 			this.m_lbSearchTemplate.Location = new System.Drawing.Point(4, 30);
 			this.m_lbSearchTemplate.Name = "m_lbSearchTemplate";
 			this.m_lbSearchTemplate.Size = new System.Drawing.Size(292, 18);
-			this.m_lbSearchTemplate.TabIndex = 1;
 			this.m_lbSearchTemplate.Text = ResManager.GetString("Templates");
 			// 
 			// m_SearchTemplate
@@ -222,7 +210,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SearchTemplate.Location = new System.Drawing.Point(4, 50);
 			this.m_SearchTemplate.Name = "m_SearchTemplate";
 			this.m_SearchTemplate.Size = new System.Drawing.Size(292, 24);
-			this.m_SearchTemplate.TabIndex = 2;
 			this.m_SearchTemplate.SelectedIndexChanged += new System.EventHandler(this.m_SearchTemplate_SelectedIndexChanged);
 			// 
 			// m_lbSearchDistance
@@ -230,7 +217,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_lbSearchDistance.Location = new System.Drawing.Point(4, 80);
 			this.m_lbSearchDistance.Name = "m_lbSearchDistance";
 			this.m_lbSearchDistance.Size = new System.Drawing.Size(292, 18);
-			this.m_lbSearchDistance.TabIndex = 3;
 			this.m_lbSearchDistance.Text = ResManager.GetString("LENGTH") + " (mm)";
 			// 
 			// m_SearchDistance
@@ -238,7 +224,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SearchDistance.Location = new System.Drawing.Point(4, 100);
 			this.m_SearchDistance.Name = "m_SearchDistance";
 			this.m_SearchDistance.Size = new System.Drawing.Size(292, 24);
-			this.m_SearchDistance.TabIndex = 4;
 			this.m_SearchDistance.Text = "30";
 			// 
 			// m_lbPoseData
@@ -246,7 +231,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_lbPoseData.Location = new System.Drawing.Point(4, 130);
 			this.m_lbPoseData.Name = "m_lbPoseData";
 			this.m_lbPoseData.Size = new System.Drawing.Size(292, 18);
-			this.m_lbPoseData.TabIndex = 5;
 			this.m_lbPoseData.Text = "pose";
 			// 
 			// m_PoseData
@@ -255,14 +239,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_PoseData.Location = new System.Drawing.Point(4, 150);
 			this.m_PoseData.Name = "m_PoseData";
 			this.m_PoseData.Size = new System.Drawing.Size(292, 24);
-			this.m_PoseData.TabIndex = 6;
 			// 
 			// m_Create
 			// 
 			this.m_Create.Location = new System.Drawing.Point(140, 184);
 			this.m_Create.Name = "m_Create";
 			this.m_Create.Size = new System.Drawing.Size(75, 23);
-			this.m_Create.TabIndex = 7;
 			this.m_Create.Text = ResManager.GetString("CREATE");
 			this.m_Create.Click += new System.EventHandler(this.m_Create_Click);
 			// 
@@ -271,7 +253,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_Close.Location = new System.Drawing.Point(221, 184);
 			this.m_Close.Name = "m_Close";
 			this.m_Close.Size = new System.Drawing.Size(75, 23);
-			this.m_Close.TabIndex = 8;
 			this.m_Close.Text = ResManager.GetString("BTN_CLOSE");
 			this.m_Close.Click += new System.EventHandler(this.m_Close_Click);
 			// 

@@ -21,7 +21,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		#endregion
 
 		#region Controls
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label m_SelectedInstruction;
 		private System.Windows.Forms.ComboBox m_Configuration;
 		private System.Windows.Forms.Button m_Apply;
@@ -91,15 +90,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 		#region Component Designer generated code
 
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
 		private void InitializeComponent()
 		{
 			this.m_SelectedInstruction = new System.Windows.Forms.Label();
@@ -113,7 +103,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_SelectedInstruction.Location = new System.Drawing.Point(4, 4);
 			this.m_SelectedInstruction.Name = "m_SelectedInstruction";
 			this.m_SelectedInstruction.Size = new System.Drawing.Size(292, 40);
-			this.m_SelectedInstruction.TabIndex = 0;
 			// 
 			// m_Configuration
 			// 
@@ -121,14 +110,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_Configuration.Location = new System.Drawing.Point(4, 50);
 			this.m_Configuration.Name = "m_Configuration";
 			this.m_Configuration.Size = new System.Drawing.Size(292, 24);
-			this.m_Configuration.TabIndex = 1;
 			// 
 			// m_Apply
 			// 
 			this.m_Apply.Location = new System.Drawing.Point(140, 84);
 			this.m_Apply.Name = "m_Apply";
 			this.m_Apply.Size = new System.Drawing.Size(75, 23);
-			this.m_Apply.TabIndex = 2;
 			this.m_Apply.Text = ResManager.GetString("APPLY");
 			this.m_Apply.Click += new System.EventHandler(this.m_Apply_Click);
 			// 
@@ -137,7 +124,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			this.m_Close.Location = new System.Drawing.Point(221, 84);
 			this.m_Close.Name = "m_Close";
 			this.m_Close.Size = new System.Drawing.Size(75, 23);
-			this.m_Close.TabIndex = 3;
 			this.m_Close.Text = ResManager.GetString("BTN_CLOSE");
 			this.m_Close.Click += new System.EventHandler(this.m_Close_Click);
 			// 

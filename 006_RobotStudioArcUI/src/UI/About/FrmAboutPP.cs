@@ -9,7 +9,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.About
 	public class FrmAboutPP : Form
 	{
 		#region Controls
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label m_ProductName;
 		private System.Windows.Forms.Label m_Version;
 		private System.Windows.Forms.Label m_License;
@@ -29,15 +28,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.About
 
 		#region Windows Form Designer generated code
 
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
 		private void InitializeComponent()
 		{
 			this.m_ProductName = new System.Windows.Forms.Label();
@@ -53,21 +43,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.About
 			this.m_ProductName.Location = new System.Drawing.Point(8, 8);
 			this.m_ProductName.Name = "m_ProductName";
 			this.m_ProductName.Size = new System.Drawing.Size(380, 24);
-			this.m_ProductName.TabIndex = 0;
 			// 
 			// m_Version
 			// 
 			this.m_Version.Location = new System.Drawing.Point(8, 36);
 			this.m_Version.Name = "m_Version";
 			this.m_Version.Size = new System.Drawing.Size(380, 18);
-			this.m_Version.TabIndex = 1;
 			// 
 			// m_License
 			// 
 			this.m_License.Location = new System.Drawing.Point(8, 56);
 			this.m_License.Name = "m_License";
 			this.m_License.Size = new System.Drawing.Size(380, 18);
-			this.m_License.TabIndex = 2;
 			// 
 			// m_AboutText
 			// 
@@ -77,7 +64,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.About
 			this.m_AboutText.ReadOnly = true;
 			this.m_AboutText.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this.m_AboutText.Size = new System.Drawing.Size(380, 180);
-			this.m_AboutText.TabIndex = 3;
 			// 
 			// m_OK
 			// 
@@ -85,7 +71,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.About
 			this.m_OK.Location = new System.Drawing.Point(313, 268);
 			this.m_OK.Name = "m_OK";
 			this.m_OK.Size = new System.Drawing.Size(75, 23);
-			this.m_OK.TabIndex = 4;
 			this.m_OK.Text = ResManager.GetString("BTN_OK");
 			// 
 			// FrmAboutPP

@@ -61,7 +61,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_lbNewName.Location = new System.Drawing.Point(8, 8);
 			this.m_lbNewName.Name = "m_lbNewName";
 			this.m_lbNewName.Size = new System.Drawing.Size(300, 18);
-			this.m_lbNewName.TabIndex = 0;
 			this.m_lbNewName.Text = ResManager.GetString("PROCESS_TEMPLATE_COPY_PROCESS_NAME");
 			// 
 			// m_NewName
@@ -69,7 +68,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_NewName.Location = new System.Drawing.Point(8, 28);
 			this.m_NewName.Name = "m_NewName";
 			this.m_NewName.Size = new System.Drawing.Size(300, 24);
-			this.m_NewName.TabIndex = 1;
 			this.m_ToolTip.SetToolTip(this.m_NewName, ResManager.GetString("PROCESS_TEMPLATE_COPY_PROCESS_NAME_TOOL_TIP"));
 			// 
 			// m_lbDescription
@@ -77,7 +75,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_lbDescription.Location = new System.Drawing.Point(8, 58);
 			this.m_lbDescription.Name = "m_lbDescription";
 			this.m_lbDescription.Size = new System.Drawing.Size(300, 18);
-			this.m_lbDescription.TabIndex = 2;
 			this.m_lbDescription.Text = ResManager.GetString("PROCESS_TEMPLATE_COPY_DESCRIPTION");
 			// 
 			// m_Description
@@ -86,7 +83,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_Description.Multiline = true;
 			this.m_Description.Name = "m_Description";
 			this.m_Description.Size = new System.Drawing.Size(300, 60);
-			this.m_Description.TabIndex = 3;
 			// 
 			// m_OK
 			// 
@@ -94,7 +90,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_OK.Location = new System.Drawing.Point(152, 148);
 			this.m_OK.Name = "m_OK";
 			this.m_OK.Size = new System.Drawing.Size(75, 23);
-			this.m_OK.TabIndex = 4;
 			this.m_OK.Text = ResManager.GetString("BTN_OK");
 			// 
 			// m_Cancel
@@ -103,7 +98,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 			this.m_Cancel.Location = new System.Drawing.Point(233, 148);
 			this.m_Cancel.Name = "m_Cancel";
 			this.m_Cancel.Size = new System.Drawing.Size(75, 23);
-			this.m_Cancel.TabIndex = 5;
 			this.m_Cancel.Text = ResManager.GetString("CANCEL");
 			// 
 			// CopyProcess
