@@ -12,7 +12,6 @@ using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
-using RobotStudio.API.Internal;
 using RobotStudioArc.Tests.VR;
 using Xunit;
 
@@ -20,7 +19,7 @@ namespace RobotStudioArc.Tests.UI
 {
     /// <summary>
     /// Arc tab commands whose handler (TabArcWeldingPP.cmd_ExecuteCommand) cannot be JIT-compiled under Mono:
-    /// the public pieces each handler case calls, in the handler's order.
+    /// the rules of the code each handler case calls.
     /// </summary>
     public class ArcTabJobsTests
     {
