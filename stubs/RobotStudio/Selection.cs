@@ -49,6 +49,9 @@ namespace DRAVEVIO.Robotics.RobotStudio
                 Remove(obj);
         }
 
+        /// <summary>The selected objects as plain objects.</summary>
+        public List<object> ToList() => new List<object>(_objects);
+
         /// <summary>Walks the objects selected when the walk begins (the walker may change the selection).</summary>
         public IEnumerator<ProjectObject> GetEnumerator() => new List<ProjectObject>(_objects).GetEnumerator();
 
