@@ -46,6 +46,10 @@ namespace RobotStudioArc.Tests.UI
         [Fact]
         public void AddProcessPathOpensItsPaneWhoseCreateButtonWeldsTheSeam()
         {
+            PpPathProcessTemplate fillet = ProcessTemplateTests.Fillet();
+            fillet.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition.Offset = new Vector3(0, 0, 0.01);
+            fillet.GetDefinition(PpInstructionType.ProcVia, false).ToolPosition = new ToolPosition(new Vector3(0, 0, 0.002), new Vector3(System.Math.PI / 6, 0, 0));
+            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, new PpPathProcessCollection(fillet), AppSettings.GetPathProcessListDocName(Station.ActiveStation.ActiveTask));
             CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateProcessPathTool"];
 
             Assert.True(command.Update().Enabled);
@@ -59,9 +63,15 @@ namespace RobotStudioArc.Tests.UI
 
             ((Button)pane.Controls["m_Create"]).PerformClick();
 
+            ((CheckBox)pane.Controls["m_ReversePath"]).Checked = true;
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+
             RsMoveInstruction[] moves = _path.Instructions.OfType<RsMoveInstruction>().ToArray();
-            Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
-            Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7 }, moves.Select(m => System.Math.Round(m.GetToTarget().Transform.GlobalMatrix.Translation.x, 6)));
+            Matrix4[] frames = moves.Select(m => m.GetToTarget().Transform.GlobalMatrix).ToArray();
+            Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL", "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
+            Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7, 0.7, 0.7, 0.5, 0.5 }, frames.Select(f => System.Math.Round(f.Translation.x, 6)));
+            Assert.Equal(new[] { 0.102, 0.102, 0.102, 0.102 }, new[] { 1, 2, 5, 6 }.Select(i => System.Math.Round(frames[i].Translation.z, 6)));
+            Assert.True(frames[1].ZVector.Distance(frames[5].ZVector) < 1e-9, frames[1].ZVector + " reversed " + frames[5].ZVector);
         }
 
         [Fact]

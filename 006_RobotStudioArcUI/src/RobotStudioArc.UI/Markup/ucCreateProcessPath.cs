@@ -132,24 +132,28 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 				Wire wire = part.GetWireList()[0];
 				double processSide = part.GetBasePlateSearchSide() == 0 ? 1.0 : part.GetBasePlateSearchSide();
+				if (m_ReversePath.Checked)
+					processSide *= -1;
 				Vector3 start = part.Transform.GlobalMatrix.MultiplyPoint(wire.StartVertex.Position);
 				PpProcessPathSectionList sections = new PpProcessPathSectionList();
 				sections.InitProcessPathSections(wire, start, processSide, m_ReversePath.Checked, template.Parameters.CordaFault, template.Parameters.MinDistance);
 				sections.GenerateProcessPoints(_ActiveTask.Mechanism, template.Parameters.MaxAngleBetweenLinearSegments, template.Parameters.DistanceToCornerForInsertedPoints,
-					false, false, Helper.GetExcludedPartList(Station.ActiveStation));
+					template.Parameters.SetAll_RCS_Z_Normal | template.Parameters.SetAll_RCS_Z_To_Center, template.Parameters.SetAll_RCS_Z_To_Center, Helper.GetExcludedPartList(Station.ActiveStation));
 
-				ToolPosition startPosition = template.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition;
 				ToolPosition viaPosition = template.GetDefinition(PpInstructionType.ProcVia, false).ToolPosition;
 				Vector3 orientXYS = new Vector3(viaPosition.Orientation.x * -processSide, viaPosition.Orientation.y, viaPosition.Orientation.z);
 				Vector3 toolX = new Vector3(_ActiveTask.ActiveTool.Frame.GlobalMatrix.x);
 
-				last = ArcHelperFunctions.CreateProcessPathsAfter(before, sections, template, startPosition.Offset, orientXYS, toolX,
+				last = ArcHelperFunctions.CreateProcessPathsAfter(before, sections, template, viaPosition.Offset, orientXYS, toolX,
 					template.Parameters.Tool_X_FixedInWorld, _elementNameServices);
 				sections.ClearTemporaryGraphics();
 			});
 
 			if (last != null)
 			{
+				RsMoveInstruction firstAdded = (RsMoveInstruction)last.GetInternalParentOfType<RsPathProcedure>().Instructions[before != null ? before.GetPathInstructionIndex() + 1 : 0];
+				ConfigurationData referenceConfig = _ActiveTask.Mechanism.GetConfiguration();
+				ArcHelperFunctions.WithUndoAppend(undoName, () => MoveToHelper.SetToPointConfiguration(firstAdded, referenceConfig, ConfigurationStatus.Executed));
 				ArcHelperFunctions.SetAsSelectedObject(last);
 				Helper.OutputLog(LogMessageSeverity.Information, undoName);
 			}
