@@ -110,9 +110,10 @@ namespace ArcHost
             Describe(task, new RsMoveInstructionDescription("SearchL") { MotionType = MotionType.Linear }, "ToPoint robtarget To,SearchPoint robtarget Via,\\Wire switch," + move);
             Describe(task, new RsActionInstructionDescription("PDispOff"), "");
             Describe(task, new RsActionInstructionDescription("PDispSet"), "DispFrame pose");
-            AddProcess(task, "Move", "MoveJ", "MoveL");
-            AddProcess(task, "ArcL", "ArcL");
-            AddProcess(task, "Search_1D", "MoveJ", "SearchL");
+            AddProcess(task, "Move", "Default", "MoveJ", "MoveL");
+            AddProcess(task, "ArcL", "Default", "ArcL");
+            AddProcess(task, "Search_1D", "Default", "MoveJ");
+            AddProcess(task, "Search_1D", "SearchL", "SearchL");
 
             var part = new Part { Name = "Workpiece" };
             part.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.8, -0.2, 0.2)), new Vector3(0.4, 0.4, 0.1)));
@@ -166,14 +167,16 @@ namespace ArcHost
             return t;
         }
 
-        private static void AddProcess(RsTask task, string definition, params string[] instructions)
+        /// <summary>Adds a process template of the instructions to the process definition (added if the task has none of that name).</summary>
+        private static void AddProcess(RsTask task, string definition, string template, params string[] instructions)
         {
-            var d = new RsProcessDefinition(definition);
-            var t = new RsProcessTemplate("Default");
+            var d = task.ProcessDefinitions[definition];
+            if (d == null)
+                task.ProcessDefinitions.Add(d = new RsProcessDefinition(definition));
+            var t = new RsProcessTemplate(template);
             foreach (string instruction in instructions)
                 t.InstructionTemplates.Add(Template(task, instruction));
             d.ProcessTemplates.Add(t);
-            task.ProcessDefinitions.Add(d);
         }
 
         private static void Tick()

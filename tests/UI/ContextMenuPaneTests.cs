@@ -93,18 +93,23 @@ namespace RobotStudioArc.Tests.UI
             RsTask task = Station.ActiveStation.ActiveTask;
             SearchHelperTests.AddSearchL(task, true);
             RsProcessDefinition search = task.ProcessDefinitions["Search"];
-            search.Name = "Search_1D"; // the search process the command asks for, with its joint template
-            search.ProcessTemplates["Default"].InstructionTemplates.Add(new RsInstructionTemplate("MoveJ", MotionType.Joint));
+            search.Name = "Search_1D"; // the search process the command asks for, with a joint template
+            search.ProcessTemplates.Add(new RsProcessTemplate(new RsInstructionTemplate("MoveJ", MotionType.Joint), null, null) { Name = "Move" });
             Weld();
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"];
 
-            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"]).Execute();
+            command.Execute();
             ucCreateSearchPanelHost pane = Assert.IsType<ucCreateSearchPanelHost>(UIManager.Instance.RightTW.Control);
             ((Button)pane.Controls["m_Create"]).PerformClick();
             ((ComboBox)pane.Controls["m_SearchTemplate"]).SelectedItem = "Search_1D : GasCup Search";
+            pane.Controls["m_SearchDistance"].Text = "20";
             ((Button)pane.Controls["m_Create"]).PerformClick();
 
             Assert.Equal(new[] { "MoveL", "PDispOff", "SearchL", "SearchL", "PDispSet" }, _path.Instructions.Skip(3).Select(i => i.Name));
             Assert.True(task.ActiveTool.GetGeometryProperties().GasCupSearchActive);
+            command.Execute(); // opened again: the gas-cup tool's search, the length last used
+            Assert.Equal("Search_1D : GasCup Search", UIManager.Instance.RightTW.Control.Controls["m_SearchTemplate"].Text);
+            Assert.Equal("20", UIManager.Instance.RightTW.Control.Controls["m_SearchDistance"].Text);
         }
 
         [Fact]

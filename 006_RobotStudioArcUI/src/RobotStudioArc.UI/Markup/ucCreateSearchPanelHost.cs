@@ -49,18 +49,24 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			_ActiveTask = station.ActiveTask;
 			ControlHeaderText = ResManager.GetString("TITLE_ADD_SEARCH_INSTRUCTION") + " (" + _ActiveTask.DisplayName + ")";
 
+			bool tcpIsGasCupTool = _ActiveTask.ActiveTool.GetGeometryProperties().GasCupSearchActive;
+			int defaultTypeIndex = -1;
 			foreach (RsProcessDefinition processDefinition in _ActiveTask.ProcessDefinitions)
 			{
+				if (processDefinition.Name.Contains("Ext"))
+					continue;
 				foreach (RsProcessTemplate processTemplate in processDefinition.ProcessTemplates)
 				{
 					RsInstructionTemplate moveLInstruction = processTemplate.GetTemplate(MotionType.Linear);
-					if (moveLInstruction == null)
+					if (moveLInstruction == null || processTemplate.GetTemplate(MotionType.Joint) != null || processTemplate.GetTemplate(MotionType.Circular) != null)
 						continue;
 					foreach (bool addWireArgument in new[] { true, false })
 					{
 						PpSearchInstructionTemplate template = SearchHelper.GetSearchMoveInstruction(_ActiveTask, moveLInstruction, addWireArgument);
 						if (template != null && template.ViaPointArgName.Length > 0 && !_SearchTemplates.Any(t => t.ToString() == template.ToString()))
 						{
+							if (addWireArgument != tcpIsGasCupTool && defaultTypeIndex == -1)
+								defaultTypeIndex = _SearchTemplates.Count;
 							_SearchTemplates.Add(template);
 							m_SearchTemplate.Items.Add(template.ToString());
 						}
@@ -68,7 +74,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 				}
 			}
 			if (m_SearchTemplate.Items.Count > 0)
-				m_SearchTemplate.SelectedIndex = 0;
+			{
+				m_SearchTemplate.SelectedIndex = defaultTypeIndex == -1 ? 0 : defaultTypeIndex;
+				PpSearchInstructionTemplate selectedTemplate = _SearchTemplates[m_SearchTemplate.SelectedIndex];
+				RsProcessTemplate procTemplate = _ActiveTask.GetRsProcessTemplate(selectedTemplate.DefinitionName, selectedTemplate.TemplateName);
+				if (procTemplate != null)
+					m_SearchDistance.Text = procTemplate.GetDefaultSearchLength(30).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			}
 
 			m_PoseData.Items.AddRange(_ActiveTask.GetAllDataNamesByDataType("pose", true, true).Where(n => n != "peSearchResult").ToArray());
 			if (m_PoseData.Items.Count > 0)
