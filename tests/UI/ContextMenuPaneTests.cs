@@ -46,6 +46,10 @@ namespace RobotStudioArc.Tests.UI
         [Fact]
         public void AddProcessPathOpensItsPaneWhoseCreateButtonWeldsTheSeam()
         {
+            PpPathProcessTemplate fillet = ProcessTemplateTests.Fillet();
+            fillet.GetDefinition(PpInstructionType.ProcStart, false).ToolPosition.Offset = new Vector3(0, 0, 0.01);
+            fillet.GetDefinition(PpInstructionType.ProcVia, false).ToolPosition = new ToolPosition(new Vector3(0, 0, 0.002), new Vector3(System.Math.PI / 6, 0, 0));
+            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, new PpPathProcessCollection(fillet), AppSettings.GetPathProcessListDocName(Station.ActiveStation.ActiveTask));
             CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateProcessPathTool"];
 
             Assert.True(command.Update().Enabled);
@@ -59,9 +63,15 @@ namespace RobotStudioArc.Tests.UI
 
             ((Button)pane.Controls["m_Create"]).PerformClick();
 
+            ((CheckBox)pane.Controls["m_ReversePath"]).Checked = true;
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+
             RsMoveInstruction[] moves = _path.Instructions.OfType<RsMoveInstruction>().ToArray();
-            Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
-            Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7 }, moves.Select(m => System.Math.Round(m.GetToTarget().Transform.GlobalMatrix.Translation.x, 6)));
+            Matrix4[] frames = moves.Select(m => m.GetToTarget().Transform.GlobalMatrix).ToArray();
+            Assert.Equal(new[] { "MoveJ", "ArcL", "ArcL", "MoveL", "MoveJ", "ArcL", "ArcL", "MoveL" }, moves.Select(m => m.Name));
+            Assert.Equal(new[] { 0.5, 0.5, 0.7, 0.7, 0.7, 0.7, 0.5, 0.5 }, frames.Select(f => System.Math.Round(f.Translation.x, 6)));
+            Assert.Equal(new[] { 0.102, 0.102, 0.102, 0.102 }, new[] { 1, 2, 5, 6 }.Select(i => System.Math.Round(frames[i].Translation.z, 6)));
+            Assert.True(frames[1].ZVector.Distance(frames[5].ZVector) < 1e-9, frames[1].ZVector + " reversed " + frames[5].ZVector);
         }
 
         [Fact]
@@ -83,18 +93,23 @@ namespace RobotStudioArc.Tests.UI
             RsTask task = Station.ActiveStation.ActiveTask;
             SearchHelperTests.AddSearchL(task, true);
             RsProcessDefinition search = task.ProcessDefinitions["Search"];
-            search.Name = "Search_1D"; // the search process the command asks for, with its joint template
-            search.ProcessTemplates["Default"].InstructionTemplates.Add(new RsInstructionTemplate("MoveJ", MotionType.Joint));
+            search.Name = "Search_1D"; // the search process the command asks for, with a joint template
+            search.ProcessTemplates.Add(new RsProcessTemplate(new RsInstructionTemplate("MoveJ", MotionType.Joint), null, null) { Name = "Move" });
             Weld();
+            CommandBarButton command = (CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"];
 
-            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateSearchInstructionTool"]).Execute();
+            command.Execute();
             ucCreateSearchPanelHost pane = Assert.IsType<ucCreateSearchPanelHost>(UIManager.Instance.RightTW.Control);
             ((Button)pane.Controls["m_Create"]).PerformClick();
             ((ComboBox)pane.Controls["m_SearchTemplate"]).SelectedItem = "Search_1D : GasCup Search";
+            pane.Controls["m_SearchDistance"].Text = "20";
             ((Button)pane.Controls["m_Create"]).PerformClick();
 
             Assert.Equal(new[] { "MoveL", "PDispOff", "SearchL", "SearchL", "PDispSet" }, _path.Instructions.Skip(3).Select(i => i.Name));
             Assert.True(task.ActiveTool.GetGeometryProperties().GasCupSearchActive);
+            command.Execute(); // opened again: the gas-cup tool's search, the length last used
+            Assert.Equal("Search_1D : GasCup Search", UIManager.Instance.RightTW.Control.Controls["m_SearchTemplate"].Text);
+            Assert.Equal("20", UIManager.Instance.RightTW.Control.Controls["m_SearchDistance"].Text);
         }
 
         [Fact]
