@@ -1,6 +1,4 @@
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
-using System.Windows.Forms;
-using System.Windows.Forms.Integration;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.Online
 {
@@ -8,15 +6,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
     /// Tool-window host of the RC control screen (UcRcControl); its controller events and IO list are set up
     /// when it is first shown.
     /// </summary>
-    public class UcRcControlPaneHost : UCBase
+    public partial class UcRcControlPaneHost : UCBase
     {
         private readonly UcRcControl _RcControl = new UcRcControl();
         private bool _Initialized;
 
         public UcRcControlPaneHost()
         {
+            InitializeComponent();
+            elementHost1.Child = _RcControl;
             this.ControlHeaderText = "RC Control";
-            this.Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = _RcControl });
         }
 
         public override async void ActivateControl()
