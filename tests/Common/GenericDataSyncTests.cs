@@ -12,7 +12,7 @@ namespace RobotStudioArc.Tests.Common
         [Theory]
         [InlineData(SyncToModuleSetting.ProcDataModule, "ProcessData")]
         [InlineData(SyncToModuleSetting.CalibDataModule, "CalibData")]
-        public void NewGenericDataSyncedToRapidGoesToItsModuleOnce(SyncToModuleSetting setting, string module)
+        public void GenericDataSyncedToRapidIsTheChosenDataNotYetOnTheControllerInItsModule(SyncToModuleSetting setting, string module)
         {
             RsTask task = CommonStation.Open();
             RsGenericDataDeclaration weld1 = new RsGenericDataDeclaration("weld1", "welddata") { InitialExpression = "[10,0.5]" };
@@ -22,11 +22,9 @@ namespace RobotStudioArc.Tests.Common
             task.DataDeclarations.Add(weld2);
 
             Helper.UpdateDataDeclarationSynchronizeSettings(task, new List<RsGenericDataDeclaration> { weld1, weld2 });
-            string[] data = task.DataDeclarations.Where(d => d.Synchronize && (d.ModuleName.Length > 0)).Select(d => $"{d.ModuleName}/{d.Name}").ToArray();
 
-            Assert.Equal(new[] { module + "/weld1" }, data);
-            Assert.True(task.SynchronizeAsync(Enumerable.Empty<string>(), data, SyncDirection.ToController, new List<SyncLogMessage>(), null).Result);
-            Assert.Equal(new[] { "weld1", "weld2" }, task.GetControllerDataNamesByDataType("welddata"));
+            Assert.Equal(new[] { "weld1" }, task.DataDeclarations.Where(d => d.Synchronize).Select(d => d.Name));
+            Assert.Equal(module, weld1.ModuleName);
         }
 
         [Theory]

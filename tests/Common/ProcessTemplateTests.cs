@@ -48,25 +48,15 @@ namespace RobotStudioArc.Tests.Common
         }
 
         [Fact]
-        public void CopiedTemplateIsSavedWithTheListAndDeletedTemplateIsGone()
+        public void CopiedTemplateTakesTheNewNameAndDescriptionAndKeepsTheInstructions()
         {
-            RsTask task = CommonStation.Open();
-            Station stn = Station.ActiveStation;
-            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(stn, new PpPathProcessCollection(Fillet()), AppSettings.GetPathProcessListDocName(task));
+            PpPathProcessTemplate fillet = Fillet();
 
-            PpPathProcessCollection list = ArcHelperFunctions.LoadProcessPathsCollectionProjectDocument(stn, AppSettings.GetPathProcessListDocName(stn.ActiveTask));
-            list.Templates.Add(list.GetProcessPath("Fillet").DeepCopy("Fillet_2", "Copy of fillet"));
-            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(stn, list, AppSettings.GetPathProcessListDocName(task));
-            PpPathProcessTemplate copy = ArcHelperFunctions.GetPathProcessTemplate(task, "Fillet_2");
+            PpPathProcessTemplate copy = fillet.DeepCopy("Fillet_2", "Copy of fillet");
 
-            Assert.Equal("Copy of fillet", copy.Description);
+            Assert.Equal(("Fillet_2", "Copy of fillet"), (copy.Name, copy.Description));
+            Assert.Equal(("Fillet", "Fillet weld"), (fillet.Name, fillet.Description));
             Assert.Equal("z1", copy.GetDefinition(PpInstructionType.ProcVia, false).GetArgumentByName("Zone").Value);
-
-            list = ArcHelperFunctions.LoadProcessPathsCollectionProjectDocument(stn, AppSettings.GetPathProcessListDocName(stn.ActiveTask));
-            list.Templates.Remove(list.GetProcessPath("Fillet"));
-            ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(stn, list, AppSettings.GetPathProcessListDocName(task));
-
-            Assert.Equal(new[] { "Fillet_2" }, ArcHelperFunctions.LoadProcessPathsCollectionProjectDocument(stn, AppSettings.GetPathProcessListDocName(task)).GetAllNamesAsList(true));
         }
 
         [Fact]

@@ -56,9 +56,7 @@ namespace RobotStudioArc.Tests.UI
                 Assert.Equal(1, programs.SelectedIndex);
                 Assert.Same(path, programs.Items[1].Tag);
 
-                List<string> taskList = path.GetSyncTasksList(true).GetAwaiter().GetResult();
-                if (taskList.Count == 0) taskList.Add(task.Name);
-                PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, taskList, 1.0, 0.024, false, true, false, true).GetAwaiter().GetResult();
+                PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, new List<string> { "T_ROB1" }, 1.0, 0.024, false, true, false, true).GetAwaiter().GetResult();
                 cleanup.InitMessageCollector().GetAwaiter().GetResult();
                 UIHelper.GetCmdBarSimulatePlay().Execute();
                 task.GetTaskContext().RobControllerConnection.GetRetained().EventLog.Result.Add(
@@ -94,10 +92,9 @@ namespace RobotStudioArc.Tests.UI
                 selectFromStation.RaiseUpdateContent();
                 Assert.Equal(new[] { "Table", "Fixture" }, selectFromStation.GalleryControls.Select(c => c.Caption));
 
-                // picking Table (its handler names the WPF workpiece tree): the ref WorkPieceManager.AddToComponentsBrowser adds, as WorkpieceHelper.CreateWorkpieces makes it
-                var workpiece = new ArcWorkpiece { IdentifyAsWorkpiece = true, WorkPieceUniqueId = table.UniqueId, Name = table.Name };
-                workpiece.SetParent(stn);
-                WorkPieceManager.Instance.WorkPieceCollection.AddWorkpieceRef(workpiece);
+                // picking Table (its handler reaches the WPF workpiece tree): the workpiece WorkpieceHelper.CreateWorkpieces makes, kept by the station's workpieces
+                Type helper = typeof(WorkPieceManager).Assembly.GetType("DRAVEVIO.Robotics.RobotStudioArc.UI.WorkpieceHelper");
+                WorkPieceManager.Instance.WorkPieceCollection.AddWorkpieceRef((ArcWorkpiece)helper.GetMethod("CreateWorkpieces").Invoke(null, new object[] { table, true }));
                 Project.ActiveProject = null;
                 Project.ActiveProject = stn;
 
