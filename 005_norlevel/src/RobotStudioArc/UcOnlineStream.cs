@@ -256,7 +256,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 return;
             this._BlockAnimation = true;
             int charOffsetToFirstContent;
-            this.m_Motion.Selection.Start.GetLineStartPosition(int.MaxValue, out charOffsetToFirstContent);
+            this.m_Motion.Selection.Start.GetLineStartPosition(int.MinValue, out charOffsetToFirstContent);
             int resultIndex = -charOffsetToFirstContent;
             if (resultIndex < 0)
                 resultIndex = 0;
@@ -310,7 +310,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 return;
             this._BlockAnimation = true;
             int charOffsetToFirstContent;
-            this.m_Events.Selection.Start.GetLineStartPosition(int.MaxValue, out charOffsetToFirstContent);
+            this.m_Events.Selection.Start.GetLineStartPosition(int.MinValue, out charOffsetToFirstContent);
             int resultIndex = -charOffsetToFirstContent;
             if (resultIndex < 0)
                 resultIndex = 0;
