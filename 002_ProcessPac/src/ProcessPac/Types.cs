@@ -52,6 +52,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         ProcessPath = 11,
         ServicePath = 14,
         SetupPath = 16,
+        Student_MarkUpGroup = 17,
     }
 
     public enum SyncToModuleSetting

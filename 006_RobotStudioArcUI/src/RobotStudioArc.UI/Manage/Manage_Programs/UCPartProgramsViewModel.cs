@@ -36,6 +36,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
            PpPathProcedureType.Part,
            PpPathProcedureType.ProcessPath,
            PpPathProcedureType.Unknown,
+           PpPathProcedureType.Student_MarkUpGroup
         };
 
         private GraphicComponent _selectedCmbItem;
