@@ -49,5 +49,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             this.Background = (Brush)UIHelper.GetRSBackGroundColor();
         }
+
+        private void cbTypeSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((UCPartProgramsViewModel)this.DataContext).RegionChangedCmd.Execute(null);
+        }
+
+        private void cbPartComponent_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((UCPartProgramsViewModel)this.DataContext).WorkPieceChanged.Execute(null);
+        }
     }
 }
