@@ -9,7 +9,7 @@ namespace RobotStudioArc.Tests.ProcessPac
     public class ControllerModuleTests
     {
         [Fact]
-        public void Create_Program_offers_the_task_modules_a_program_can_be_written_to()
+        public void CreateProgramOffersTheTaskModulesAProgramCanBeWrittenTo()
         {
             RsTask task = CommonStation.Open();
             RobRapidDomain rapid = task.GetTaskContext().RobControllerConnection.Rapid;
