@@ -147,6 +147,24 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void EachModifySpecialItemActsOnceAfterTheMenusAreCustomisedAgain()
+        {
+            RsMoveInstruction[] moves = Weld();
+            UIManager.Instance.CustomizeContextMenuCommands();
+            StartTests.UnhookAddin(); // its selection handlers need the WPF path browser
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(moves[1]);
+            var popup = (CommandBarPopup)UIEnvironment.GetContextMenu(typeof(RsMoveInstruction)).Controls["ShowModifySpecial"];
+            string[] items = popup.Controls.OfType<CommandBarButton>().Select(c => c.Id).Where(id => id != "Function").ToArray(); // Function shows a dialog
+            int steps = Project.UndoContext.Steps.Count;
+
+            foreach (string id in items)
+                CommandBarButton.FromID(id).Execute();
+
+            Assert.Equal(items, Project.UndoContext.Steps.Skip(steps));
+        }
+
+        [Fact]
         public void DeleteRemovesEverySelectedInstruction()
         {
             RsMoveInstruction[] moves = Weld();

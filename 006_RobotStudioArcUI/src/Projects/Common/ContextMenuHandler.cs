@@ -1037,11 +1037,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 return;
             }
 
-            var command = CommandBarButton.FromID(id) ?? new CommandBarButton(id, caption);
+            var command = CommandBarButton.FromID(id);
+            if (command == null)
+            {
+                command = new CommandBarButton(id, caption);
+                command.ExecuteCommand += ModifySpecialCommands_ExecuteCommand;
+                command.UpdateCommandUI += ModifySpecialCommands_UpdateCommandUI;
+            }
             command.HelpText = helpText;
             command.DefaultEnabled = true;
-            command.ExecuteCommand += ModifySpecialCommands_ExecuteCommand;
-            command.UpdateCommandUI += ModifySpecialCommands_UpdateCommandUI;
             popupCommandBar.Controls.Add(command);
         }
 
