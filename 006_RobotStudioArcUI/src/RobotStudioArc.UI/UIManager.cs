@@ -152,6 +152,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             PowerPacComponentsBrowser._componentsBrowserToolWindow.Visible = true;
             PowerPacPathBrowser.BrowserToolWindow.Visible = true;
+            TreeViewHelper.ShowToolBar(true);
         }
 
         internal void InitControllersAndArcObjects()
