@@ -49,6 +49,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Run(ui.InitControllersAndArcObjects);
             Run(() => ui.PowerPacPathBrowser.LoadPathBrowser());
             Run(() => TemplateManager.Instance.LoadTemplates());
+            Run(() => ui.PowerPacPathBrowser.SubscribeSelectionEvents());
+            Run(() => ui.PowerPacComponentsBrowser.SubscribeSelectionEvents());
             Run(ui.CustomizeContextMenuCommands);
         }
 
@@ -116,6 +118,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             _stationOpen = false;
             var ui = UIManager.Instance;
+            Run(() => ui.PowerPacPathBrowser.UnsubscribeSelectionEvents());
+            Run(() => ui.PowerPacComponentsBrowser.UnsubscribeSelectionEvents());
             Run(ui.ClearUIContents);
             Run(ui.ResetContextMenuCommands);
             Run(() => ArcStation.Instance?.Dispose());

@@ -672,6 +672,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             }
         }
 
+        internal void SubscribeSelectionEvents()
+        {
+            pathTreeView.WpfTree.SubscribeSelectionEvents();
+        }
+
         internal void UnsubscribeSelectionEvents()
         {
             pathTreeView.WpfTree.TreeModel.ExpandedNodes.CollectionChanged -= ExpandedNodes_CollectionChanged;

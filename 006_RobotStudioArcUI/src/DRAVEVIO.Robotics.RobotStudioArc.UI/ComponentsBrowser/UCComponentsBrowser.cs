@@ -272,6 +272,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
 
         /// <summary>
+        /// Method to subscribe treeview events
+        /// </summary>
+        internal void SubscribeSelectionEvents()
+        {
+            ComponentsTreeView.WorkpieceTree.SubscribeSelectionEvents();
+            ComponentsTreeView.WorkpieceTree.SubscribeNodePropertyChanged();
+        }
+
+        /// <summary>
         /// Method to unsubscribe treeview events
         /// </summary>
         internal void UnsubscribeSelectionEvents()
