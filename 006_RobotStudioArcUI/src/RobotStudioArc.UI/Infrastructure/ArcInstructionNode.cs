@@ -82,8 +82,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             }
         }
 
+        /// <summary>
+        /// The programming browser's node of the UID: the multi-move browser's nodes carry the same UIDs but hang in no
+        /// node's Children (only in ChildNodes), so they are not found here.
+        /// </summary>
         public static ArcInstructionNode FindArcNode(string uid)
-            => ArcNodeCollection.LastOrDefault(x => x.UID == uid)?.ArcNode;
+            => ArcNodeCollection.LastOrDefault(x => x.UID == uid && x.ArcNode.Parent != null)?.ArcNode;
 
         protected virtual void Init()
         {
