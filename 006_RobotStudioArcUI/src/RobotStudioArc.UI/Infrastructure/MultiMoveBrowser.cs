@@ -51,6 +51,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 panes.Children.Add(tree);
             }
             Content = panes;
+            // the multi-selection, shared by the panes, exists while SelectedTaskNodes does, even with no pane
+            GenericTreeViewModel.MultiSelectedElements = new ObservableCollection<ITreeNode>();
         }
     }
 }
