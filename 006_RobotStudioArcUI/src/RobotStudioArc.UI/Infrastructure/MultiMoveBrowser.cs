@@ -5,7 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
 using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
+using DRAVEVIO.Robotics.RobotStudio;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 {
@@ -22,6 +25,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             var itemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("ChildNodes") };
             var text = new FrameworkElementFactory(typeof(TextBlock));
             text.SetBinding(TextBlock.TextProperty, new Binding("InstanceName"));
+            text.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Node_MouseDown));
             itemTemplate.VisualTree = text;
 
             // each node's own context menu (ContextMenus: text, icon, command, sub menus), selection and expansion
@@ -53,6 +57,62 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Content = panes;
             // the multi-selection, shared by the panes, exists while SelectedTaskNodes does, even with no pane
             GenericTreeViewModel.MultiSelectedElements = new ObservableCollection<ITreeNode>();
+            GenericTreeViewModel.MultiSelectedElements.CollectionChanged += (sender, e) =>
+            {
+                foreach (System.Windows.Controls.TreeView tree in panes.Children)
+                {
+                    ((GenericTreeViewModel)tree.DataContext).SelectedNodes.Clear();
+                    ShowSelection(tree, (GenericTreeViewModel)tree.DataContext);
+                }
+            };
+        }
+
+        /// <summary>
+        /// A click on a node selects it alone; with Ctrl it adds the node to the selection of all panes or takes it out.
+        /// A right click on a selected node keeps the selection, so that the node's menu acts on it. Handled here, the
+        /// click does not reach the host's handler that clears the selection (a click beside the nodes).
+        /// </summary>
+        private static void Node_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount > 1)
+                return; // a double click expands the node, as in any tree
+            var node = (ITreeNode)((FrameworkElement)sender).DataContext;
+            ObservableCollection<ITreeNode> selected = GenericTreeViewModel.MultiSelectedElements;
+            e.Handled = true;
+            if (e.ChangedButton == MouseButton.Right && selected.Contains(node))
+                return;
+            List<ITreeNode> nodes = Keyboard.Modifiers.HasFlag(ModifierKeys.Control) ? selected.ToList() : new List<ITreeNode>();
+            if (!nodes.Remove(node))
+                nodes.Add(node);
+
+            // selected again one by one: the first one goes to the station's selection, the next ones make the multi-selection
+            selected.Clear();
+            Selection.SelectedObjects.Clear();
+            foreach (ITreeNode selectedNode in nodes)
+            {
+                selected.Add(selectedNode);
+                selectedNode.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// Shows the nodes of the multi-selection in a pane and puts them in the pane's SelectedNodes.
+        /// </summary>
+        private static void ShowSelection(ItemsControl parent, GenericTreeViewModel viewModel)
+        {
+            foreach (ITreeNode node in parent.Items)
+            {
+                if (!(parent.ItemContainerGenerator.ContainerFromItem(node) is TreeViewItem item))
+                    continue;
+                if (GenericTreeViewModel.MultiSelectedElements.Contains(node))
+                {
+                    viewModel.SelectedNodes.Add(node);
+                    item.Background = new SolidColorBrush(GenericTreeViewModel.SelectedItemBackColor);
+                }
+                else
+                    item.ClearValue(Control.BackgroundProperty);
+                ShowSelection(item, viewModel);
+            }
         }
     }
 }
