@@ -27,16 +27,19 @@ namespace RobotStudioArc.Tests.UI
     public class ArcTabJobsTests
     {
         [Fact]
-        public void MoveToMovesTheRobotToTheInstruction()
+        public void MoveToMovesTheRobotAlongALinearMoveAfterAnotherMove()
         {
             RsTask task = VrModesTests.NewStation().ActiveTask;
-            RsMoveInstruction move = (RsMoveInstruction)VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4)).Instructions[0];
+            RsPathProcedure path = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4), new Vector3(0.6, 0.1, 0.4));
             ArcStation.InitializeArcStation();
 
-            SegmentMoveResult result = MoveToHelper.MoveToInstruction(move, CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
+            // as ExecuteMoveToAnimated moves to each selected instruction
+            Assert.True(MoveToHelper.MoveToInstruction((RsMoveInstruction)path.Instructions[0], CancellationToken.None, 5, false, true).GetAwaiter().GetResult().Complete);
+            SegmentMoveResult result = MoveToHelper.MoveToInstruction((RsMoveInstruction)path.Instructions[1], CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
 
             Assert.True(result.Complete);
-            Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+            Assert.Equal(MotionType.Linear, result.MoveToResultEnd.MotionType);
+            Assert.Equal(new[] { 0.6, 0.1, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
         }
 
         [Fact]

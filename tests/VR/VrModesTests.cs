@@ -29,17 +29,20 @@ namespace RobotStudioArc.Tests.VR
             return Station.ActiveStation;
         }
 
-        /// <summary>A process path with one linear move to a target at the given point.</summary>
-        internal static RsPathProcedure AddPath(RsTask task, string name, Vector3 at)
+        /// <summary>A process path with a linear move to a target at each given point in turn.</summary>
+        internal static RsPathProcedure AddPath(RsTask task, string name, params Vector3[] at)
         {
-            RsRobTarget robTarget = new RsRobTarget { Name = name + "_p10" };
-            task.DataDeclarations.Add(robTarget);
-            RsTarget target = new RsTarget(task.ActiveWorkObject, robTarget);
-            task.Targets.Add(target);
-            target.Transform.GlobalMatrix = new Matrix4(at);
             RsPathProcedure path = new RsPathProcedure(name);
             task.PathProcedures.Add(path);
-            path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", robTarget.Name, task.ActiveTool.Name));
+            for (int i = 0; i < at.Length; i++)
+            {
+                RsRobTarget robTarget = new RsRobTarget { Name = name + "_p" + (i + 1) * 10 };
+                task.DataDeclarations.Add(robTarget);
+                RsTarget target = new RsTarget(task.ActiveWorkObject, robTarget);
+                task.Targets.Add(target);
+                target.Transform.GlobalMatrix = new Matrix4(at[i]);
+                path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", robTarget.Name, task.ActiveTool.Name));
+            }
             path.SetPathProcedureType(PpPathProcedureType.ProcessPath);
             return path;
         }
@@ -158,6 +161,27 @@ namespace RobotStudioArc.Tests.VR
                 CreateModesTests.Step(session, true);   // moves there
 
                 Assert.Equal(new[] { 0.5, 0.2, 0.4 }, station.ActiveTask.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void SelectPathModeStartAnimatesTheRobotAlongTheActivePath()
+        {
+            Station station = NewStation();
+            RsTask task = station.ActiveTask;
+            task.ActivePathProcedure = AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4), new Vector3(0.6, 0.1, 0.4));
+            VrSession session = CreateModesTests.Start("Select Path", new Vector3(1, 1, 1));
+            try
+            {
+                CreateModesTests.Step(session);         // the active path's instruction pane
+                CreateModesTests.Click(session, "Start");
+                CreateModesTests.Step(session);         // the animation runs on
+
+                Assert.Equal(new[] { 0.6, 0.1, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+                // each target keeps the configuration the robot reached it with
+                Assert.Equal(new[] { "0.5 0.2 0.4", "0.6 0.1 0.4" }, task.ActivePathProcedure.Instructions.Select(i =>
+                    string.Join(" ", ((RsMoveInstruction)i).GetToRobTarget().ConfigurationData.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)))));
             }
             finally { VrEnvironment.EndSession(); }
         }

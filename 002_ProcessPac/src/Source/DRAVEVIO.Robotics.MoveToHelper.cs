@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             }
                             else
                             {
-                                mainSegment = await MathHelper.GetAnimationLinCircPathSegment(mv, mvBefore, default(ConfigurationData));
+                                mainSegment = await MathHelper.GetAnimationLinCircPathSegment(mv, mvBefore, default(ConfigurationData), true);
                             }
                             if (mainSegment.ValueCount > 1)
                             {
