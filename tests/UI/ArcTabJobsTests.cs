@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
@@ -11,6 +12,7 @@ using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
@@ -76,6 +78,36 @@ namespace RobotStudioArc.Tests.UI
             finally
             {
                 Project.ActiveProject = null;
+                StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void MarkupToolAddsTheNewMarkupToTheStationOnTheWorkpieceUnderIt()
+        {
+            Station stn = VrModesTests.NewStation();
+            Part plate = new Part { Name = "Plate" };
+            stn.GraphicComponents.Add(plate);
+            plate.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.5, -0.1, -0.01)), new Vector3(0.4, 0.2, 0.01)));
+            MethodInfo Method(string name) => typeof(UCMarkupTool).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                var tool = new UCMarkupTool();   // as LaunchMarkup opens it
+
+                // what its pick of an edge of the plate's top face does (GraphicPicker_GraphicPick), then the Mono-compiled
+                // steps of its Create button (m_CreateCurve_Click names the WPF tree node NodeWorkpieces)
+                Method("HandleSelection").Invoke(tool, new object[] { plate.Bodies[0].Faces[1], new Vector3(0.7, -0.1, 0), false });
+                object group = Method("GetActiveProcessMarkupGroup").Invoke(tool, new object[2]);
+                Method("CreateCurve").Invoke(tool, new[] { group });
+
+                Part markup = stn.FindGraphicComponentsByType(typeof(Part)).OfType<Part>().Single(p => p != plate);
+                Assert.Same(group, markup.Parent);
+                Assert.Same(stn, ((ProjectObject)group).Parent.Parent);
+                ShowLabelManager.Instance.RemoveLabel(markup);
+            }
+            finally
+            {
+                WorkPieceManager.Instance.DisposeOnStationClose();
                 StartTests.UnhookAddin();
             }
         }

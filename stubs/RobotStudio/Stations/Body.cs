@@ -146,7 +146,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             return bodies.ToArray();
         }
 
-        /// <summary>A box with a corner at the origin of the frame and the given size along its axes: six faces, and one wire per face.</summary>
+        /// <summary>A box with a corner at the origin of the frame and the given size along its axes: six faces (a solid has no wires).</summary>
         public static Body CreateSolidBox(Matrix4 origin, Vector3 size)
         {
             Vector3 P(double i, double j, double k) => origin.MultiplyPoint(new Vector3(i * size.x, j * size.y, k * size.z));
@@ -158,12 +158,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
             };
             Body b = new Body();
             foreach (Vector3[] q in quads)
-            {
                 b.Faces.Add(new Face(q));
-                Coedge[] ce = new Coedge[4];
-                for (int i = 0; i < 4; i++) ce[i] = new Coedge(new Edge(q[i], q[(i + 1) % 4]), false);
-                b.Wires.Add(new Wire(ce));
-            }
             return b;
         }
     }
