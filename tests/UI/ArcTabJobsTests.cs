@@ -83,6 +83,18 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void PlayingAPathNotYetSynchronizedFindsNoValidSimulationObjects()
+        {
+            RsTask task = VrModesTests.NewStation().ActiveTask;
+            task.ActivePathProcedure = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4));   // in no module yet
+            RsIrc5Controller ctrl = task.GetInternalParentOfType<RsIrc5Controller>();
+
+            PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, new List<string> { task.Name }, 1.0, 0.024).GetAwaiter().GetResult();   // Play: no synchronize
+
+            Assert.Equal("No valid simulation objects found", cleanup.SyncErrorMessage);
+        }
+
+        [Fact]
         public void MarkupToolAddsTheNewMarkupToTheStationOnTheWorkpieceUnderIt()
         {
             Station stn = VrModesTests.NewStation();

@@ -1,5 +1,5 @@
 // Stand-in for the RobotStudio host: the RAPID symbols of a task, read from its data declarations and procedures.
-// Rule: the controller holds a data declaration once it has a module (data not yet synchronized has none).
+// Rule: the controller holds a data declaration or a procedure once it has a module (one not yet synchronized has none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace RobotStudio.Services.RapidLanguage
             foreach (RsDataDeclaration d in _task.DataDeclarations.Where(d => !string.IsNullOrEmpty(d.ModuleName)))
                 yield return new RapidSymbolDataDeclaration(d.Name, (RapidUrl)Url(d.ModuleName, d.Name), d.DataType,
                     d.StorageType == RapidStorageType.VariableValue ? RapidSymbolDataDeclarationKind.Variable : RapidSymbolDataDeclarationKind.TaskPersistent);
-            foreach (RsPathProcedure p in _task.PathProcedures)
+            foreach (RsPathProcedure p in _task.PathProcedures.Where(p => !string.IsNullOrEmpty(p.ModuleName)))
                 yield return new RapidSymbol(p.Name, (RapidUrl)Url(p.ModuleName, p.Name));
         }
 
