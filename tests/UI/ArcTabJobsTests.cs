@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
@@ -11,6 +12,7 @@ using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.RobotStudioArc.Business;
 using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
+using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
@@ -27,16 +29,19 @@ namespace RobotStudioArc.Tests.UI
     public class ArcTabJobsTests
     {
         [Fact]
-        public void MoveToMovesTheRobotToTheInstruction()
+        public void MoveToMovesTheRobotAlongALinearMoveAfterAnotherMove()
         {
             RsTask task = VrModesTests.NewStation().ActiveTask;
-            RsMoveInstruction move = (RsMoveInstruction)VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4)).Instructions[0];
+            RsPathProcedure path = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4), new Vector3(0.6, 0.1, 0.4));
             ArcStation.InitializeArcStation();
 
-            SegmentMoveResult result = MoveToHelper.MoveToInstruction(move, CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
+            // as ExecuteMoveToAnimated moves to each selected instruction
+            Assert.True(MoveToHelper.MoveToInstruction((RsMoveInstruction)path.Instructions[0], CancellationToken.None, 5, false, true).GetAwaiter().GetResult().Complete);
+            SegmentMoveResult result = MoveToHelper.MoveToInstruction((RsMoveInstruction)path.Instructions[1], CancellationToken.None, 5, false, true).GetAwaiter().GetResult();
 
             Assert.True(result.Complete);
-            Assert.Equal(new[] { 0.5, 0.2, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+            Assert.Equal(MotionType.Linear, result.MoveToResultEnd.MotionType);
+            Assert.Equal(new[] { 0.6, 0.1, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
         }
 
         [Fact]
@@ -71,6 +76,48 @@ namespace RobotStudioArc.Tests.UI
             finally
             {
                 Project.ActiveProject = null;
+                StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void PlayingAPathNotYetSynchronizedFindsNoValidSimulationObjects()
+        {
+            RsTask task = VrModesTests.NewStation().ActiveTask;
+            task.ActivePathProcedure = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4));   // in no module yet
+            RsIrc5Controller ctrl = task.GetInternalParentOfType<RsIrc5Controller>();
+
+            PostMotionCleanupPP cleanup = TabArcWeldingPP.SetupSimulation(ctrl, new List<string> { task.Name }, 1.0, 0.024).GetAwaiter().GetResult();   // Play: no synchronize
+
+            Assert.Equal("No valid simulation objects found", cleanup.SyncErrorMessage);
+        }
+
+        [Fact]
+        public void MarkupToolAddsTheNewMarkupToTheStationOnTheWorkpieceUnderIt()
+        {
+            Station stn = VrModesTests.NewStation();
+            Part plate = new Part { Name = "Plate" };
+            stn.GraphicComponents.Add(plate);
+            plate.Bodies.Add(Body.CreateSolidBox(new Matrix4(new Vector3(0.5, -0.1, -0.01)), new Vector3(0.4, 0.2, 0.01)));
+            MethodInfo Method(string name) => typeof(UCMarkupTool).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                var tool = new UCMarkupTool();   // as LaunchMarkup opens it
+
+                // what its pick of an edge of the plate's top face does (GraphicPicker_GraphicPick), then the Mono-compiled
+                // steps of its Create button (m_CreateCurve_Click names the WPF tree node NodeWorkpieces)
+                Method("HandleSelection").Invoke(tool, new object[] { plate.Bodies[0].Faces[1], new Vector3(0.7, -0.1, 0), false });
+                object group = Method("GetActiveProcessMarkupGroup").Invoke(tool, new object[2]);
+                Method("CreateCurve").Invoke(tool, new[] { group });
+
+                Part markup = stn.FindGraphicComponentsByType(typeof(Part)).OfType<Part>().Single(p => p != plate);
+                Assert.Same(group, markup.Parent);
+                Assert.Same(stn, ((ProjectObject)group).Parent.Parent);
+                ShowLabelManager.Instance.RemoveLabel(markup);
+            }
+            finally
+            {
+                WorkPieceManager.Instance.DisposeOnStationClose();
                 StartTests.UnhookAddin();
             }
         }
