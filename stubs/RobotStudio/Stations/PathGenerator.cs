@@ -13,7 +13,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     /// coordinates), at every vertex, or every ConstantDistance along it when ConstantLength is set (the end point
     /// always last), less StartOffsetLength at the start and EndOffsetLength at the end; each frame's Y axis is the
     /// direction of travel, its Z axis is square to it and as near the global Z as it can be, X = Y x Z.
-    /// Every point is a ProcessVia (LINEAR: the edges are straight).
+    /// Every point is a ProcessVia (LINEAR: the edges are straight). A whole wire added gives its frames at once (the
+    /// markup tool's templates read them without generating them); an edge added waits for GenerateMatrices.
     /// UpdateGraphics draws the path as a cable in the active view; Preview draws the edge a pick there would add.
     /// </summary>
     public partial class PathGenerator
@@ -50,6 +51,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         {
             if (wire == null) return;
             foreach (Coedge c in wire.Coedges) _path.Add(new PathEdge { Coedge = c, Owner = wire });
+            GenerateMatrices();
         }
 
         /// <summary>The coedges of the path in order.</summary>
