@@ -287,7 +287,7 @@ namespace ArcHost
                 case RadioButton radio: radio.Checked = true; break;
                 case NumericUpDown number: number.Value = decimal.Parse(value, CultureInfo.InvariantCulture); break;
                 case ListBox list: list.SelectedIndex = list.FindStringExact(value); break;
-                default: c.Text = value; break;
+                default: c.Text = value; Leave(c); break;
             }
             Console.WriteLine("  " + name + " = " + Describe(c));
         }
@@ -302,10 +302,23 @@ namespace ArcHost
             else
             {
                 // Control.OnClick dispatches to the control's own override (a dialog button also sets the dialog's result)
-                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+                Raise(c, "OnClick", EventArgs.Empty);
                 Console.WriteLine("  clicked " + name);
             }
         }
+
+        /// <summary>Leaves the control as a user does: Leave, Validating, and Validated unless the typed text is refused.</summary>
+        private static void Leave(Control c)
+        {
+            var validating = new System.ComponentModel.CancelEventArgs();
+            Raise(c, "OnLeave", EventArgs.Empty);
+            Raise(c, "OnValidating", validating);
+            if (!validating.Cancel)
+                Raise(c, "OnValidated", EventArgs.Empty);
+        }
+
+        private static void Raise(Control c, string method, EventArgs e) =>
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
 
         /// <summary>A control of the shown tool windows or open dialogs, by name, or a button by its text.</summary>
         private static Control Find(string name)

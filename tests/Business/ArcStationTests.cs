@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.RobotStudio;

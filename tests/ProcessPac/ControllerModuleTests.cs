@@ -9,7 +9,7 @@ namespace RobotStudioArc.Tests.ProcessPac
     public class ControllerModuleTests
     {
         [Fact]
-        public void CreateProgramOffersTheTaskModulesAProgramCanBeWrittenTo()
+        public void GetOpenProgramModuleNamesInController_offers_the_task_modules_a_program_can_be_written_to()
         {
             RsTask task = CommonStation.Open();
             RobRapidDomain rapid = task.GetTaskContext().RobControllerConnection.Rapid;

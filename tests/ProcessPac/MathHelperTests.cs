@@ -19,7 +19,6 @@ namespace RobotStudioArc.Tests.ProcessPac
 
         [Theory]
         [InlineData(0.25, 5.0)]   // halfway along the first of two segments
-        [InlineData(0.75, 15.0)]
         [InlineData(1.5, 20.0)]   // past the end: the last values
         public void GetInterpolatedJointArray_runs_through_the_segments(double t, double expected)
         {

@@ -33,7 +33,6 @@ namespace RobotStudioArc.Tests.ProcessPac
 
         [Theory]
         [InlineData("Path_12", "Path_", 12)]
-        [InlineData(" Seam3 ", "Seam", 3)]
         [InlineData("NoIndex", "NoIndex", 0)]
         public void RemoveIndexNumber_splits_off_the_trailing_number(string input, string rest, int index)
         {

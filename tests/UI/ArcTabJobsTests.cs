@@ -14,7 +14,6 @@ using DRAVEVIO.Robotics.RobotStudioArc.Common;
 using DRAVEVIO.Robotics.RobotStudioArc.UI;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Markup;
 using DRAVEVIO.Robotics.RobotStudioArc.UI.Simulation;
-using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.RobApi.Retained;
 using RobotStudioArc.Tests.VR;

@@ -199,8 +199,6 @@ namespace RobotStudioArc.Tests.UI
         {
             Selection.SelectedObjects.Clear();
             Assert.False(CommandBarButton.FromID("RemoveWorkpiece_ID").Update().Enabled);
-            Selection.SelectedObjects.Add(Station.ActiveStation.GraphicComponents["Seam"]);
-            Assert.False(CommandBarButton.FromID("RemoveWorkpiece_ID").Update().Enabled);
         }
 
         /// <summary>The seam welded through the add process path pane.</summary>

@@ -19,10 +19,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations.Forms
             get => _value;
             set
             {
+                Text = value.ToString(CultureInfo.InvariantCulture); // the box always shows its value
                 if (_value == value)
                     return;
                 _value = value;
-                Text = value.ToString(CultureInfo.InvariantCulture);
                 ValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
