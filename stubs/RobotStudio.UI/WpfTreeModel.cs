@@ -30,10 +30,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
 
         public override IEnumerable<object> GetSelectedObjects() => SelectedNodes.Cast<object>().ToList();
 
-        protected virtual DropTargetFeedback GetDropTargetFeedback(object target, object[] draggedObjects, bool copy)
+        protected internal virtual DropTargetFeedback GetDropTargetFeedback(object target, object[] draggedObjects, bool copy)
             => DropTargetFeedback.None;
 
-        protected virtual void Drop(object target, object[] draggedObjects, bool copy)
+        protected internal virtual void Drop(object target, object[] draggedObjects, bool copy)
         {
         }
 
