@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace DRAVEVIO.Robotics.RobotStudio.UI
@@ -16,6 +17,21 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
         public WpfTreeView()
         {
             AllowDrop = true;
+            // each node shows its image and text over its children; the item follows the node's selection and expansion
+            var row = new FrameworkElementFactory(typeof(StackPanel));
+            row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, new Binding("Image"));
+            row.AppendChild(image);
+            var text = new FrameworkElementFactory(typeof(TextBlock));
+            text.SetBinding(TextBlock.TextProperty, new Binding("Text"));
+            row.AppendChild(text);
+            ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("Children"), VisualTree = row };
+            var item = new Style(typeof(TreeViewItem));
+            item.Setters.Add(new Setter(TreeViewItem.IsSelectedProperty, new Binding("IsSelected") { Mode = BindingMode.TwoWay }));
+            item.Setters.Add(new Setter(TreeViewItem.IsExpandedProperty, new Binding("IsExpanded") { Mode = BindingMode.TwoWay }));
+            item.Setters.Add(new Setter(ToolTipProperty, new Binding("ToolTip")));
+            ItemContainerStyle = item;
         }
 
         public WpfTreeModel TreeModel
@@ -36,6 +52,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
             if (!(ItemOf(node) is TreeViewItem item))
                 return;
             object header = item.Header;
+            DataTemplate template = item.HeaderTemplate;
             TextBox box = _editBox = new TextBox { Text = node.Text };
             void End(bool commit)
             {
@@ -45,6 +62,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
                 if (commit && box.Text != node.Text)
                     node.Text = box.Text;
                 item.Header = header;
+                item.HeaderTemplate = template;
                 item.Focus();
             }
             box.KeyUp += (s, e) =>
@@ -55,6 +73,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.UI
             };
             box.LostKeyboardFocus += (s, e) => End(true);
             box.Loaded += (s, e) => { box.Focus(); box.SelectAll(); };
+            item.HeaderTemplate = null;
             item.Header = box;
         }
 
