@@ -14,5 +14,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
                 foreach (RsInstructionTemplate t in d.InstructionTemplates)
                     if (t.Name == templateName) { ApplyTemplate(t); break; }
         }
+
+        public override object Copy() => CopyInto(new RsActionInstruction(null, Name, ProcessTemplateName));
     }
 }
