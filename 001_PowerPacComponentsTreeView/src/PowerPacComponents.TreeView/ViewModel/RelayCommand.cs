@@ -31,10 +31,13 @@ namespace DRAVEVIO.Robotics.PowerPacComponents.TreeView
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
         /// <summary>Runs the command; a two-object command gets the parameter as its first object.</summary>
-        public void Execute(object parameter)
+        public void Execute(object parameter) => Execute(parameter, null);
+
+        /// <summary>Runs the command with the dragged object and the object it is over; a one-object command gets the dragged one.</summary>
+        public void Execute(object dragged, object target)
         {
-            if (_execute != null) _execute(parameter);
-            else _executeTwo(parameter, null);
+            if (_execute != null) _execute(dragged);
+            else _executeTwo(dragged, target);
         }
     }
 }

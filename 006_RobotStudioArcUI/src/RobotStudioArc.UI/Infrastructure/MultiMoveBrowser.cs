@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView.Interfaces;
 using DRAVEVIO.Robotics.RobotStudio;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
@@ -52,6 +53,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 var viewModel = new MultiMoveBrowserViewModel(taskNode, allTasks);
                 var tree = new System.Windows.Controls.TreeView { DataContext = viewModel, ItemTemplate = itemTemplate, ItemContainerStyle = nodeStyle };
                 tree.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("BrowserItemSource"));
+                // drag and drop of a node, within a pane or to another: over a node, the node checks the drop
+                tree.AllowDrop = true;
+                tree.MouseMove += (sender, e) => DragNode(tree, e, taskNode);
+                tree.DragOver += (sender, e) =>
+                {
+                    if (NodeAt(e) is IDragDrop target)
+                        target.DragOverItemCommand.Execute(GenericTreeViewModel.SourceNode, target);
+                };
+                tree.Drop += (sender, e) => DropNode(e, taskNode);
                 panes.Children.Add(tree);
             }
             Content = panes;
@@ -94,6 +104,37 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 selectedNode.IsSelected = true;
             }
         }
+
+        /// <summary>
+        /// Dragging a node with the left button held makes it the source node, its pane's task node the source root.
+        /// </summary>
+        private static void DragNode(System.Windows.Controls.TreeView tree, MouseEventArgs e, ITreeNode paneRoot)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || !(NodeAt(e) is IDragDrop node))
+                return;
+            GenericTreeViewModel.SourceNode = (ITreeNode)node;
+            GenericTreeViewModel.SourceRootNode = paneRoot;
+            DragDrop.DoDragDrop(tree, node, DragDropEffects.Move);
+        }
+
+        /// <summary>
+        /// Dropping on a node makes it the target node, its pane's task node the target root, runs the dragged node's drop
+        /// (which moves the instruction in the station) and builds the panes' nodes again from the station. A node dropped on
+        /// itself (a click that moved a little) changes nothing.
+        /// </summary>
+        private static void DropNode(DragEventArgs e, ITreeNode paneRoot)
+        {
+            ITreeNode target = NodeAt(e);
+            if (target == null || target == GenericTreeViewModel.SourceNode || !(GenericTreeViewModel.SourceNode is IDragDrop dragged))
+                return;
+            GenericTreeViewModel.TargetNode = target;
+            GenericTreeViewModel.TargetRootNode = paneRoot;
+            dragged.DropItemCommand.Execute(dragged, target);
+            UIManager.Instance.RefreshProjectBrowser();
+        }
+
+        /// <summary>The node under the pointer, or null beside the nodes.</summary>
+        private static ITreeNode NodeAt(RoutedEventArgs e) => (e.OriginalSource as FrameworkElement)?.DataContext as ITreeNode;
 
         /// <summary>
         /// Shows the nodes of the multi-selection in a pane and puts them in the pane's SelectedNodes.
