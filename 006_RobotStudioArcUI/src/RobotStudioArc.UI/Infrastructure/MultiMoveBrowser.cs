@@ -23,11 +23,26 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             MultiMoveBrowserViewModel.SelectedTaskNodes = selectedTaskNodes ?? new ObservableCollection<ITreeNode>();
             MultiMoveBrowserViewModel.AllTaskNodes = allTaskNodes ?? new ObservableCollection<ITreeNode>();
 
+            Width = 360;
+            Height = 560;
+
+            // each node's image (the program pointer after Move To), name in its font weight and colour (the active task
+            // and path in bold) and tool tip
             var itemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("ChildNodes") };
+            var item = new FrameworkElementFactory(typeof(StackPanel));
+            item.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            item.SetBinding(FrameworkElement.ToolTipProperty, new Binding("ToolTipText"));
+            item.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Node_MouseDown));
+            var image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, new Binding("NodeImage"));
+            image.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 3, 0));
+            item.AppendChild(image);
             var text = new FrameworkElementFactory(typeof(TextBlock));
             text.SetBinding(TextBlock.TextProperty, new Binding("InstanceName"));
-            text.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Node_MouseDown));
-            itemTemplate.VisualTree = text;
+            text.SetBinding(TextBlock.FontWeightProperty, new Binding("ItemFontWeight"));
+            text.SetBinding(TextBlock.ForegroundProperty, new Binding("ItemForeGround"));
+            item.AppendChild(text);
+            itemTemplate.VisualTree = item;
 
             // each node's own context menu (ContextMenus: text, icon, command, sub menus), selection and expansion
             var menuTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("SubMenus") };
