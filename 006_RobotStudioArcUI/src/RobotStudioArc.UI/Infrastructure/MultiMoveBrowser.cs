@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using DRAVEVIO.Robotics.PowerPacComponents.TreeView;
+using DRAVEVIO.Robotics.PowerPacComponents.TreeView.Interfaces;
 using DRAVEVIO.Robotics.RobotStudio;
 
 namespace DRAVEVIO.Robotics.RobotStudioArc.UI
@@ -22,11 +23,26 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             MultiMoveBrowserViewModel.SelectedTaskNodes = selectedTaskNodes ?? new ObservableCollection<ITreeNode>();
             MultiMoveBrowserViewModel.AllTaskNodes = allTaskNodes ?? new ObservableCollection<ITreeNode>();
 
+            Width = 360;
+            Height = 560;
+
+            // each node's image (the program pointer after Move To), name in its font weight and colour (the active task
+            // and path in bold) and tool tip
             var itemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("ChildNodes") };
+            var item = new FrameworkElementFactory(typeof(StackPanel));
+            item.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            item.SetBinding(FrameworkElement.ToolTipProperty, new Binding("ToolTipText"));
+            item.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Node_MouseDown));
+            var image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, new Binding("NodeImage"));
+            image.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 3, 0));
+            item.AppendChild(image);
             var text = new FrameworkElementFactory(typeof(TextBlock));
             text.SetBinding(TextBlock.TextProperty, new Binding("InstanceName"));
-            text.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Node_MouseDown));
-            itemTemplate.VisualTree = text;
+            text.SetBinding(TextBlock.FontWeightProperty, new Binding("ItemFontWeight"));
+            text.SetBinding(TextBlock.ForegroundProperty, new Binding("ItemForeGround"));
+            item.AppendChild(text);
+            itemTemplate.VisualTree = item;
 
             // each node's own context menu (ContextMenus: text, icon, command, sub menus), selection and expansion
             var menuTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("SubMenus") };
@@ -52,6 +68,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 var viewModel = new MultiMoveBrowserViewModel(taskNode, allTasks);
                 var tree = new System.Windows.Controls.TreeView { DataContext = viewModel, ItemTemplate = itemTemplate, ItemContainerStyle = nodeStyle };
                 tree.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("BrowserItemSource"));
+                // drag and drop of a node, within a pane or to another: over a node, the node checks the drop
+                tree.AllowDrop = true;
+                tree.MouseMove += (sender, e) => DragNode(tree, e, taskNode);
+                tree.DragOver += (sender, e) =>
+                {
+                    if (NodeAt(e) is IDragDrop target)
+                        target.DragOverItemCommand.Execute(GenericTreeViewModel.SourceNode, target);
+                };
+                tree.Drop += (sender, e) => DropNode(e, taskNode);
                 panes.Children.Add(tree);
             }
             Content = panes;
@@ -94,6 +119,37 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 selectedNode.IsSelected = true;
             }
         }
+
+        /// <summary>
+        /// Dragging a node with the left button held makes it the source node, its pane's task node the source root.
+        /// </summary>
+        private static void DragNode(System.Windows.Controls.TreeView tree, MouseEventArgs e, ITreeNode paneRoot)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || !(NodeAt(e) is IDragDrop node))
+                return;
+            GenericTreeViewModel.SourceNode = (ITreeNode)node;
+            GenericTreeViewModel.SourceRootNode = paneRoot;
+            DragDrop.DoDragDrop(tree, node, DragDropEffects.Move);
+        }
+
+        /// <summary>
+        /// Dropping on a node makes it the target node, its pane's task node the target root, runs the dragged node's drop
+        /// (which moves the instruction in the station) and builds the panes' nodes again from the station. A node dropped on
+        /// itself (a click that moved a little) changes nothing.
+        /// </summary>
+        private static void DropNode(DragEventArgs e, ITreeNode paneRoot)
+        {
+            ITreeNode target = NodeAt(e);
+            if (target == null || target == GenericTreeViewModel.SourceNode || !(GenericTreeViewModel.SourceNode is IDragDrop dragged))
+                return;
+            GenericTreeViewModel.TargetNode = target;
+            GenericTreeViewModel.TargetRootNode = paneRoot;
+            dragged.DropItemCommand.Execute(dragged, target);
+            UIManager.Instance.RefreshProjectBrowser();
+        }
+
+        /// <summary>The node under the pointer, or null beside the nodes.</summary>
+        private static ITreeNode NodeAt(RoutedEventArgs e) => (e.OriginalSource as FrameworkElement)?.DataContext as ITreeNode;
 
         /// <summary>
         /// Shows the nodes of the multi-selection in a pane and puts them in the pane's SelectedNodes.
