@@ -150,7 +150,7 @@ namespace DRAVEVIO.Robotics.PowerPacComponents.TreeView
                     {
                         result = FindAndInsertNode(item, selectedNode, addedNode, NodeLocation.after);
                     }
-                    if(depth > 10 || result == 0)
+                    if(result == 0)
                     {
                         return 0;
                     }
@@ -225,7 +225,7 @@ namespace DRAVEVIO.Robotics.PowerPacComponents.TreeView
                     var result = 1;
                     depth++;
                     result = FindAndRemoveNode(item, removeNode);
-                    if (depth > 10 || result == 0)
+                    if (result == 0)
                     {
                         return 0;
                     }
