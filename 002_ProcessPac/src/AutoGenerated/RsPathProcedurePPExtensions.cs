@@ -308,7 +308,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 		{
 			var LstInstructions = new List<RsMoveInstruction>();
             int foundIndex = 0;
-			if(StartIndex > 0)
+			if(StartIndex >= 0)
 			{
 				
 				for(int i = StartIndex; i >= 0; i--)
