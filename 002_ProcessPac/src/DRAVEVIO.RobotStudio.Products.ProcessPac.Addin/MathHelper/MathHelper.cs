@@ -294,7 +294,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         {
             const double UnreachableArray = 9e9;
             double[] InitialValues = Item.Value[0];
-            double[] InterpolatedValues = new double[InitialValues.Length];
+            double[] InterpolatedValues = (double[])InitialValues.Clone();
             if (Item.Value.Count > 1)
             {
                 double[] FinalValues = Item.Value[1];
