@@ -52,5 +52,19 @@ namespace RobotStudioArc.Tests.Common
             Assert.True(moves[2].GetToTarget().Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.6, 0, 0.1)));
             Assert.Equal("tWeldGun", moves[2].GetToolArgument().Value);
         }
+
+        [Fact]
+        public void ActivatingAPathWhoseMoveGoesToAPointNamedLikeAFunctionShowsOnlyThatPath()
+        {
+            RsTask task = CommonStation.Open();
+            RsPathProcedure other = ArcHelperFunctions.CreateProcessPath(task, "Other", false, "");
+            RsPathProcedure path = ArcHelperFunctions.CreateProcessPath(task, "Weld", false, "");
+            path.Instructions.Add(new RsMoveInstruction(task, "Move", "Default", MotionType.Linear, "wobj0", "pOffset10", "tWeldGun"));
+
+            ArcHelperFunctions.SetPathActive(path, out _);
+
+            Assert.True(path.ShowName);
+            Assert.False(other.Visible);
+        }
     }
 }

@@ -890,6 +890,11 @@ namespace DRAVEVIO.Robotics.ProcessPac
 			int iIdxFuncName = sFuncName.ToLower().IndexOf( functionName );
 			int iLen = functionName.Length;
 			int iIdxFirstBrack = sFuncName.IndexOf( "(", 1 );
+			if( iIdxFirstBrack < 0 )
+			{
+				FunctionText = string.Empty;
+				return string.Empty;
+			}
 			int iIdxLastBrack = sFuncName.IndexOf( ")", iIdxFirstBrack );
 
 			FunctionText = sFuncName.Substring( iIdxFirstBrack + 1, sFuncName.Length - 2 - iIdxFirstBrack ).Trim();
