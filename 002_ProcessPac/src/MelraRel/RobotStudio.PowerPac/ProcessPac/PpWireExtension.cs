@@ -247,7 +247,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                                 {
                                     Vector3 tangent = e.GetTangent(paramAtPos);
                                     double length = w.GetLengthAtPoint(testPoint);
-                                    if (w.Coedges[0].Reversed || IsClosed == true)
+                                    if (ce.Reversed || IsClosed == true)
                                         tangent = tangent.Multiply(-1);
                                     PathVector = bg.MultiplyVector(tangent);                                    
                                     res = true;
