@@ -518,7 +518,26 @@ namespace DRAVEVIO.Robotics.ProcessPac
         {
             data = RapidDataHelper.GetInternalData(data.Trim());
 
-            values = data.Split(',');
+            values = SplitOutsideQuotes(data);
+        }
+
+        private static string[] SplitOutsideQuotes(string data)
+        {
+            System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+            bool inQuotes = false;
+            int start = 0;
+            for (int i = 0; i < data.Length; i++)
+            {
+                if (data[i] == '"')
+                    inQuotes = !inQuotes;
+                else if (data[i] == ',' && !inQuotes)
+                {
+                    parts.Add(data.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(data.Substring(start));
+            return parts.ToArray();
         }
 
         public static string GetInternalData(string data)
