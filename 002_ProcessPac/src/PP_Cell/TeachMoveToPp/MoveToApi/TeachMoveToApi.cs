@@ -125,7 +125,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                     double[] TempJointValues = ThisConfigdata.ConfigurationData.GetJointValues();
                     Rating += (Math.Abs(RJval[2] - TempJointValues[2]) < 0.001) ? 0 : 10000;
                     Rating += Priority1 * Math.Abs(_ReferenceConfig.Cf4 - ThisConfigdata.ConfigurationData.Cf4);                    
-                    Rating += (Math.Sign(SignAxis5Ref) == Math.Sign(SignAxis5)) ? 0 : -Priority2; // Sign of flip
+                    Rating += (Math.Sign(SignAxis5Ref) == Math.Sign(SignAxis5)) ? 0 : Priority2; // Sign of flip
                     Rating += Math.Abs(_ReferenceConfig.Cf6 - ThisConfigdata.ConfigurationData.Cf6);
 
                     ThisConfigdata.Rating = Rating;
@@ -158,7 +158,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                     }
                     else
                     {
-                        Rating += (Math.Sign(SignAxis5Ref) == Math.Sign(SignAxis5)) ? 0 : -Priority2; // Sign of flip
+                        Rating += (Math.Sign(SignAxis5Ref) == Math.Sign(SignAxis5)) ? 0 : Priority2; // Sign of flip
                     }
                     Rating += Math.Abs(_ReferenceConfig.Cf6 - ThisConfigdata.ConfigurationData.Cf6);
 
