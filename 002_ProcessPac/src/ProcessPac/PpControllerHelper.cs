@@ -129,11 +129,17 @@ namespace DRAVEVIO.Robotics.ProcessPac
             try
             {
                 await ControllerConnection.Mastership.Request(RobMastershipResource.Motion);
-                if ((await ControllerConnection.Mastership.GetInfo(RobMastershipResource.Motion)).HeldByMe)
+                try
                 {
-                    retVal = await ControllerConnection.RobData.TrySetValue(SymbolUrl, Value, false);
+                    if ((await ControllerConnection.Mastership.GetInfo(RobMastershipResource.Motion)).HeldByMe)
+                    {
+                        retVal = await ControllerConnection.RobData.TrySetValue(SymbolUrl, Value, false);
+                    }
                 }
-                await ControllerConnection.Mastership.TryRelease(RobMastershipResource.Motion);
+                finally
+                {
+                    await ControllerConnection.Mastership.TryRelease(RobMastershipResource.Motion);
+                }
             }
             catch
             {
