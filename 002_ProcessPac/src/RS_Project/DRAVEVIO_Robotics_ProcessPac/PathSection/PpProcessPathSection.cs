@@ -373,7 +373,7 @@ public class PpProcessPathSection
 					if (!edge.GetParameterRange(ref range1))
 						continue;
 					double num2 = (edge.Length - (lengthToPoint - num)) / edge.Length;
-					double parameter = (range1.End - range1.Start) * num2;
+					double parameter = range1.Start + (range1.End - range1.Start) * num2;
 					pointOnWire = edge.GetPointAtParameter(parameter);
 				}
 				else
@@ -382,7 +382,7 @@ public class PpProcessPathSection
 					if (!edge.GetParameterRange(ref range2))
 						continue;
 					double num2 = (lengthToPoint - num) / edge.Length;
-					double parameter = (range2.End - range2.Start) * num2;
+					double parameter = range2.Start + (range2.End - range2.Start) * num2;
 					pointOnWire = edge.GetPointAtParameter(parameter);
 				}
 
@@ -1379,6 +1379,7 @@ public class PpProcessPathSection
 			if (this.GetPathVectorAtTestPoint(PointOnWire, out R1, out Param))
 			{
 				this.LastPathTangent = R1;
+				retVal = true;
 				Matrix4 sm = Matrix4.FromTwoPointXZ(this.LastPointOnWire, this.LastPointOnWire.Add(this.LastPathTangent), this.LastPointOnWire.Add(NormalVector));
 				Vector3 workpoint = sm.Inverse().MultiplyPoint(HitPoint);
 				this.ProcessSide = workpoint.y < 0 ? -1 : 1;
@@ -1560,6 +1561,7 @@ public class PpProcessPathSection
 			{
 				this.NormalOtherSide = nBaseNormalOtherSide;
 				this.BasePlateNormalSide2Valid = true;
+				retValue = true;
 			}
 			else
 			{
