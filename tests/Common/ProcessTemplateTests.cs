@@ -81,6 +81,23 @@ namespace RobotStudioArc.Tests.Common
         }
 
         [Fact]
+        public void InstructionTemplateFillsAnEmptyArgumentWithTheControllersDataOfItsType()
+        {
+            RsTask task = CommonStation.Open();
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("weld1", "welddata") { ModuleName = "ProcessData" });
+            RsInstructionParameterGroup group = new RsInstructionParameterGroup();
+            group.InstructionParameters.Add(new RsInstructionParameter("Weld", "welddata"));
+            RsMoveInstructionDescription arcL = new RsMoveInstructionDescription("ArcL");
+            arcL.InstructionParameterGroups.Add(group);
+            task.InstructionDescriptions.Add(arcL);
+            ArcHelperFunctions.GetRsInstructionTemplate(task, "ArcL", "Default", MotionType.Linear).InstructionArguments["Weld"].Enabled = true;
+
+            PpInstructionTemplate weld = new PpInstructionTemplate(task, PpInstructionType.ProcStart, "ArcL", "Default", MotionType.Linear);
+
+            Assert.Equal("weld1", weld.GetArgumentByName("Weld").Value);
+        }
+
+        [Fact]
         public void GenericDataListIsLoadedFromTheStationDocument()
         {
             CommonStation.Open();

@@ -239,7 +239,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                 RapidSymbolDataDeclaration controllerData = taskCtx.SymbolTable.GetVisibleDataDeclarations(taskCtx.TaskUrl, dataType).FirstOrDefault();
 
                 if (controllerData is RapidSymbolDataDeclaration)
-                    s = controllerData.Name + " " + controllerData.ModuleDocumentId;
+                    s = controllerData.Name;
             }
 
             return s;
