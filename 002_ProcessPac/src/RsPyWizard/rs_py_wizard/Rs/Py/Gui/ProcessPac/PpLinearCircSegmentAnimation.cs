@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         return;
                     }
                     
-                    result.AnimationPointEnd = _StoredNewStartPoint + t;
+                    result.AnimationPointEnd = _StoredNewStartPoint + (1.0 - _StoredNewStartPoint) * t;
                     foreach (var PathSegment in _Segments)
                     {
                         foreach (KeyValuePair<Mechanism, List<double[]>> smechs in PathSegment.MechanismList)
