@@ -423,7 +423,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             {
                                 armAngle = ExtAxSI.Eax_a;
                             }
-                            await task.Mechanism.CalculateInverseKinematicsAsync(matPose, presentJointValues, new double[] { armAngle }, matTool, false);
+                            moveToJointValues = await task.Mechanism.CalculateInverseKinematicsAsync(matPose, presentJointValues, new double[] { armAngle }, matTool, false);
                         }
                     }
                     else
@@ -612,7 +612,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public static double GetUpdatedJointValue(Vector3 AxisDirection, double PresentValue, double Min, double Max, Vector3 Translation)
         {
-            double updatedValue = 0;
+            double updatedValue = PresentValue;
             if (AxisDirection.Angle(new Vector3(1, 0, 0)) < 0.1)
             {
                 updatedValue = PresentValue + Translation.x;
@@ -1225,7 +1225,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         if (dOffset[j] < 7 || dIndex[j] >= jVal.Length) continue;
                         if (ConvertToRapid)
                         {
-                            extAxisValues[dOffset[j] - 7] = ConvertToRapidUnit(jVal[dIndex[j]], tVal[j]);
+                            extAxisValues[dOffset[j] - 7] = ConvertToRapidUnit(jVal[dIndex[j]], tVal[dIndex[j]]);
                         }
                         else
                         {

@@ -225,7 +225,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
         private static double GetUpdatedJointValue(Vector3 AxisDirection, double PresentValue, double Min, double Max, Vector3 Translation)
         {
-            var NewValue = 0.0;
+            var NewValue = PresentValue;
             double ang1 = AxisDirection.Angle(new Vector3(1, 0, 0));
             double ang2 = AxisDirection.Angle(new Vector3(-1, 0, 0));
             if (ang1 < 0.1 || ang2 < 0.1)

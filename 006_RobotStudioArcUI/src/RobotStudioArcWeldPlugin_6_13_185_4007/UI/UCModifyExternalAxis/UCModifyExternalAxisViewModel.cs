@@ -736,7 +736,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 if (logicalAxis[i] >= 7)
                 {
-                    if (jointTypes[i] == JointType.Prismatic)
+                    if (jointTypes[jointIndex[i]] == JointType.Prismatic)
                     {
                         m_quantity[logicalAxis[i] - 7] = Quantity.Length;
                     }

@@ -1432,7 +1432,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         }
         double GetUpdatedJointValue(Vector3 AxisDirection, double PresentValue, double Min, double Max, Vector3 Translation)
         {
-            double returnValue = 0;
+            double returnValue = PresentValue;
             if (AxisDirection.Angle(new Vector3(1, 0, 0)) < 0.1 | AxisDirection.Angle(new Vector3(-1, 0, 0)) < 0.1)
             {
                 returnValue = PresentValue + Translation.x;
