@@ -708,15 +708,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
                 {
                     newToPointArg.Value = toPoint;
                 }
-                if (toJointPos != string.Empty)
+                if (toJointPos != string.Empty && newToJointPosArg != null)
                 {
                     newToJointPosArg.Value = toJointPos;
                 }
-                if (cirPoint != string.Empty)
+                if (cirPoint != string.Empty && newcirPointArg != null)
                 {
                     newcirPointArg.Value = cirPoint;
                 }
-                if (viaPoint != string.Empty)
+                if (viaPoint != string.Empty && newViaPointArg != null)
                 {
                     newViaPointArg.Value = viaPoint;
                 }
