@@ -47,5 +47,20 @@ namespace RobotStudioArc.Tests.Business
             AssertFrame(frames[0], new Vector3(1.3, 0.05, 0), -Vector3.YVector);
             AssertFrame(frames[1], new Vector3(1.15, 0, 0), -Vector3.XVector);
         }
+
+        [Fact]
+        public void AddWireEdge_StartsTheSeamAgainAfterAllEdgesWereRemovedWithAnEndOffset()
+        {
+            var generator = new PathGeneratorArcPP();
+            generator.AddWireEdge(ProcessPathSectionTests.LSeam(), "seam");
+            generator.EndOffsetLength = 0.05;
+            generator.RemoveLast();
+            generator.RemoveLast();
+
+            generator.AddWireEdge(ProcessPathSectionTests.LSeam(), "seam");
+            generator.GenerateMatrices();
+
+            Assert.Equal(2, generator.GetMatrices().Count);
+        }
     }
 }

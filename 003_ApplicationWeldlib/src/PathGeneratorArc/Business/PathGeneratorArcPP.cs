@@ -556,7 +556,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 
             PathSegment prevLastSegment = LastSegment;
             ps.Draw();
-            if (EndOffsetLength != 0 || (StartOffsetLength != 0 && prevLastSegment != null))
+            if ((EndOffsetLength != 0 || StartOffsetLength != 0) && prevLastSegment != null)
             {
                 prevLastSegment.Clear();
                 prevLastSegment.Draw();
