@@ -1025,7 +1025,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
         {
             Vector3 Origin = new Vector3(TargetFrame.Translation.x, TargetFrame.Translation.y, TargetFrame.Translation.z);
             Vector3 yAxis = new Vector3(TargetFrame.y.x, TargetFrame.y.y, TargetFrame.y.z);
-            Matrix4 newMat = RefFrame;
+            Matrix4 newMat = TargetFrame;
             newMat.Rotate(Origin, yAxis, angl);
             return newMat;
         }
