@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
                     else
                         lengths.Add(0.0);
 
-                    if (target1 != null && j > 0 && target2 == null)
+                    if (target1 != null && target2 == null)
                         hookTarget = target; // if startpoint & Not targetpoint2.
                     else
                         hookTarget = null;
@@ -235,7 +235,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 
                 for (var j = 0; j < targets.Count; j++)
                 {
-                    if (path.Instructions[j] is RsMoveInstruction)
+                    if (targets[j] != null)
                     {
                         var target = targets[j];
                         var diffAngle = 0.0;
