@@ -75,7 +75,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
                     ArcMoveInstruction moveInstruction = projectObject as ArcMoveInstruction;
                     arcStrokeTargets.Add(moveInstruction.ToPoint);
                 }
+            }
 
+            if (arcStrokeTargets.Count == 0)
+            {
+                return;
+            }
+
+            {
                 RsTarget lastPoint = arcStrokeTargets[arcStrokeTargets.Count - 1];
                 RsTarget firstPoint = arcStrokeTargets[0];
                 Vector3 lastPointPosition = lastPoint.Transform.GlobalMatrix.Translation;
