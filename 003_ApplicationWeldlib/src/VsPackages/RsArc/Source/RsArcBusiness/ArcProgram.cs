@@ -125,7 +125,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
                     {
                         if (line.ToUpper(CultureInfo.InvariantCulture).Contains("MODULE"))
                         {
-                            moduleName = line.Split(' ').ToList().SkipWhile(word => word.ToUpper(CultureInfo.InvariantCulture).Contains("MODULE")).FirstOrDefault();
+                            moduleName = line.Split(' ').ToList().SkipWhile(word => !word.ToUpper(CultureInfo.InvariantCulture).Equals("MODULE")).Skip(1).FirstOrDefault();
                             break;
                         }
                     }
