@@ -44,6 +44,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 			PpPathProcessTemplate copy = (PpPathProcessTemplate)this.MemberwiseClone();
 			copy.Name = string.Copy(name);
 			copy.Description = string.Copy(description);
+			copy.Instructions = this.Instructions.Select(i => i.Copy()).ToList();
+			copy.CommonProcInstructionArguments = this.CommonProcInstructionArguments.Select(a => a.Copy()).ToList();
+			copy.Tags = new List<string>(this.Tags);
 
 			return copy;
 		}
@@ -483,6 +486,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 			_Valid = false;
 			try
 			{
+				this.InstructionType = InstructionType;
 				this.DefinitionName = DefinitionName;
 				this.TemplateName = TemplateName;
 				this.MotionType = MotionType;
@@ -579,7 +583,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 						if (argument.Value.Length == 0 && param.SyncReferencedData)
 						{
 							var genDataTemplCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
-							if (genDataTemplCollection != null)
+							if (genDataTemplCollection != null && genDataTemplCollection.GetGenDataByDataType(param.DataType) != null)
 							{
 								var genDataTpl = genDataTemplCollection.GetGenDataByDataType(param.DataType);
 								var genDataName = Task.GetValidRapidName("", genDataTpl.Name);

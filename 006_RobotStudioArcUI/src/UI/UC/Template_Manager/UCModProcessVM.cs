@@ -342,7 +342,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                         if (inst.Value.Length == 0 && para.SyncReferencedData)
                         {
                             PpGenericDataTemplateCollection Col = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
-                            if (!(Col is null))
+                            if (!(Col is null) && !(Col.GetGenDataByDataType(para.DataType) is null))
                             {
                                 PpGenericDataTemplate template = Col.GetGenDataByDataType(para.DataType);
                                 string validName = task.GetValidRapidName(template.Name, "", 1);
