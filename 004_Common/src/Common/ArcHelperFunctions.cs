@@ -134,7 +134,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                         var JointTypes = Track.GetJointTypes();
                         var jvStartT = Track.GetJointValues();
                         double[] jvToT = Track.GetJointValues();
-                        Track.GetJointLimits(jvTo, out double[] RotLower, out double[] RotUpper);
+                        Track.GetJointLimits(jvToT, out double[] RotLower, out double[] RotUpper);
                         for (int t = 0; t < JointTypes.Length; t++)
                         {
                             if (JointTypes[t] == JointType.Prismatic)
@@ -1371,13 +1371,19 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         public static void AddProcessPathTemplate(Station stn, PpPathProcessTemplate process, string documentName)
         {
             PpPathProcessCollection templateCollection = LoadProcessPathsCollectionProjectDocument(stn, documentName);
+            if (templateCollection == null)
+                return;
             templateCollection.Templates.Add(process);
+            SaveProcessPathsCollectionProjectDocument(stn, templateCollection, documentName);
         }
 
         public static void RemoveProcessPathTemplate(Station stn, PpPathProcessTemplate process, string documentName)
         {
             PpPathProcessCollection templateCollection = LoadProcessPathsCollectionProjectDocument(stn, documentName);
-            templateCollection.Templates.Remove(process);
+            if (templateCollection == null)
+                return;
+            templateCollection.Templates.Remove(templateCollection.GetProcessPath(process.Name));
+            SaveProcessPathsCollectionProjectDocument(stn, templateCollection, documentName);
         }
 
         public static PpPathProcessTemplate GetPpPathProcessTemplate(Station stn, string documentName, string processName)

@@ -883,7 +883,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         JointType[] jointTypesGantry = Gantry.GetJointTypes();
                         double[] jvGantryStart = Gantry.GetJointValues();
                         double[] jvGantryTo = Gantry.GetJointValues();
-                        Gantry.GetJointLimits(jvTo, out double[] minLimits, out double[] maxLimits);
+                        Gantry.GetJointLimits(jvGantryTo, out double[] minLimits, out double[] maxLimits);
                         for (int i = 0; i < jointTypesGantry.Length; ++i)
                         {
                             if (jointTypesGantry[i] == JointType.Linear)

@@ -1344,7 +1344,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         double[] jvGantryStart = gantry.GetJointValues();
                         double[] jvGantryTo = gantry.GetJointValues();
                         double[] jLower, jUpper;
-                        gantry.GetJointLimits(jvTo, out jLower, out jUpper);
+                        gantry.GetJointLimits(jvGantryTo, out jLower, out jUpper);
 
                         for (int i = 0; i < Joints.Length; i++)
                         {
