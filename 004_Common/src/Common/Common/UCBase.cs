@@ -307,6 +307,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         {
             if (disposing)
             {
+                UIEnvironment.VisualStyle.ThemeChanged -= new System.EventHandler(this.VisualStyle_ThemeChanged);
                 this.SendClosePressed();
             }
             base.Dispose(disposing);
