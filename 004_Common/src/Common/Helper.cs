@@ -643,6 +643,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 {
                     firstInst = tempinst;
                     testInstComplete = true;
+                    break;
                 }
             }
 
