@@ -526,6 +526,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             td.OwnerWindowHandle = UIEnvironment.MainWindow.Handle;
             if (CanHide)
             {
+                td.FooterCheckBoxText = "Don't show this message again";
                 td.FooterCheckBoxChecked = false;
             }
             switch (Icon)

@@ -48,6 +48,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public TaskDialogStandardButtons StandardButtons { get; set; }
         public bool Cancelable { get; set; }
         public IntPtr OwnerWindowHandle { get; set; }
+        public string FooterCheckBoxText { get; set; }
         public bool? FooterCheckBoxChecked { get; set; }
         public TaskDialogStandardIcon Icon { get; set; }
 
