@@ -122,7 +122,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         {
             if (string.IsNullOrEmpty(name))
                 name = "gc";
-            if (NameIsValid_GraphicComponent(name))
+            if (NameIsValid_GraphicComponent(name) || GetStation() == null)
                 return name;
             int i = 1;
             while (true){
