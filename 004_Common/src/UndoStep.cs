@@ -100,7 +100,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             if (TempUndoActive)
             {
                 Project.UndoContext.ResumeUndoStep();
-                TempUndoActive = false;
             }
         }
     }
