@@ -1250,6 +1250,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             // The form (marquee) covers the screen area of the panel.
             Rectangle rect = new Rectangle(panel.PointToScreen(new Point(0, 0)), panel.Size);
 
+            _formReady.Reset();
             Thread thread = new Thread(() =>
             {
                 _form = new Form();
@@ -1260,8 +1261,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 _form.Controls.Add(new ProgressBar { Dock = DockStyle.Fill, Style = ProgressBarStyle.Marquee });
                 _form.Show();
                 _form.Bounds = rect;
+                _formReady.Set();
                 Application.Run(_form);
                 _form = null;
+                _formReady.Set();
             });
 
             thread.IsBackground = true;
@@ -1276,21 +1279,17 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                 {
                     return;
                 }
-                while (_form == null)
+                _formReady.WaitOne();
+                Form form = _form;
+                if (form != null)
                 {
-                    System.Threading.Thread.Sleep(100);
+                    form.BeginInvoke(() => { form.Close(); });
                 }
-                _form.BeginInvoke(() => { _form.Close(); });
                 UIEnvironment.StatusBar.Panes.Remove(_pane);
                 _pane = null;
             }
             catch
             {
-                while (_form == null)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-                _form.BeginInvoke(() => { _form.Close(); });
                 UIEnvironment.StatusBar.Panes.Remove(_pane);
                 _pane = null;
             }
@@ -1298,6 +1297,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
         static StatusBarPane _pane;
         static Form _form;
+        static readonly ManualResetEvent _formReady = new ManualResetEvent(false);
     }
 
     public abstract class DialogControl
