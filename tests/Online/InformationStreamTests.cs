@@ -81,6 +81,32 @@ namespace RobotStudioArc.Tests.Online
         }
 
         [Fact]
+        public void Keeps_each_track_sample_with_its_robot_sample_once_the_log_is_full()
+        {
+            using (var cell = new OnlineController())
+            {
+                var stream = Streaming(cell, new List<bool>());
+                stream.StoredResults.LogfileLength = 0.048;   // a log of two 24 ms samples: the buffer drops its oldest entries
+                stream.TryStartInfostream().Wait();
+
+                FeedRobot(cell, 1000, 0);
+                for (uint batch = 1024; batch < 1216; batch += 96)
+                {
+                    // the stream delivers a batch of samples per mechanical unit
+                    for (uint time = batch; time < batch + 96; time += 24)
+                        FeedRobot(cell, time, time);
+                    for (uint time = batch; time < batch + 96; time += 24)
+                        cell.Real.InfoStream.FeedMotion(time, "TRACK_1", RobInfoStreamMocSignalType.RobotJointSpeedObject, 0, (double)time);
+                }
+                stream.Stop().Wait();
+
+                Assert.Equal(new uint[] { 120, 144, 168, 192 }, stream.StoredResults.MechUnitStreamDataList.Select(p => p.TimeStamp));
+                Assert.All(stream.StoredResults.MechUnitStreamDataList, p => Assert.Equal(new[] { "ROB_1", "TRACK_1" }, p.MechUnitStreamDataList.Select(m => m.MechUnitName)));
+                stream.DisconnectInfoStream().Wait();
+            }
+        }
+
+        [Fact]
         public void Streams_while_the_controller_executes_when_asked_to()
         {
             using (var cell = new OnlineController())

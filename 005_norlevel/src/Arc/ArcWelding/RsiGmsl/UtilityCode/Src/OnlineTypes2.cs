@@ -333,6 +333,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             {
                 TimeStampToIndex.Remove(MechUnitStreamDataList[0].TimeStamp);
                 MechUnitStreamDataList.RemoveAt(0);
+                foreach (uint Key in TimeStampToIndex.Keys.ToList())
+                    TimeStampToIndex[Key]--;
             }
             TimeStampToIndex.Add(InfoStreamMoc.TimeStamp, MechUnitStreamDataList.Count);
             MechUnitStreamDataList.Add(new StreamTimeStampController(InfoStreamMoc.TimeStamp, InfoStreamMoc));
