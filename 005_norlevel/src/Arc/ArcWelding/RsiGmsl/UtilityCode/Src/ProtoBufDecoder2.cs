@@ -56,7 +56,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 offset++;
                 if (message.Length - offset < 2)
                     yield break;
-                var msgsize = (ushort)((255 * message[offset]) + message[offset + 1]);
+                var msgsize = (ushort)((256 * message[offset]) + message[offset + 1]);
                 offset += 2;
                 if (msgsize > message.Length - offset)
                     yield break;
