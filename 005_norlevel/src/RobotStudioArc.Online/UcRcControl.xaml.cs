@@ -561,6 +561,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
         #region Helper methods
         private RobControllerConnection GetRelatedRealController(Station stn)
         {
+            if (stn == null)
+                return null;
             var taskContext = stn.ActiveTask.GetTaskContext();
             RobControllerConnection virtualConn = taskContext.RobControllerConnection;
             if (virtualConn == null)

@@ -168,6 +168,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             this.m_Motion.AppendText("Setting up Streaming\r");
             this._Stream = (PpInformationStream)null;
             Station activeStation = Station.ActiveStation;
+            if (activeStation == null)
+                return;
             RapidTaskContext taskContext = activeStation.ActiveTask.GetTaskContext();
             this._StationIOs.Clear();
             IOSignalCollection ioSignals = activeStation.IOSignals;
