@@ -273,6 +273,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 foreach (StreamTimeStampMechUnit mechUnitStreamData in resultListItem.MechUnitStreamDataList)
                 {
                     if (mechUnitStreamData.MechUnitType == RobMechUnitType.Robot)
+                    try
                     {
                         RsTask task = this.GetIrc5ControllerFromSystemId(this._Stream.VirtualControllerSystemId).Tasks[mechUnitStreamData.TaskName];
                         double[] jointValues = task.Mechanism.GetJointValues();
@@ -300,6 +301,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                             task.Mechanism.SetJointValues(jointValues, false);
                             GraphicControl.ActiveGraphicControl.Update();
                         }
+                    }
+                    catch
+                    {
                     }
                 }
             }
@@ -343,6 +347,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 foreach (StreamTimeStampMechUnit mechUnitStreamData in controllerTimeStamp.MechUnitStreamDataList)
                 {
                     if (mechUnitStreamData.MechUnitType == RobMechUnitType.Robot)
+                    try
                     {
                         RsTask task = this.GetIrc5ControllerFromSystemId(this._Stream.VirtualControllerSystemId).Tasks[mechUnitStreamData.TaskName];
                         double[] jointValues = task.Mechanism.GetJointValues();
@@ -370,6 +375,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                             task.Mechanism.SetJointValues(jointValues, false);
                             GraphicControl.ActiveGraphicControl.Update();
                         }
+                    }
+                    catch
+                    {
                     }
                 }
             }
