@@ -71,9 +71,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         #region Methods
         internal void UpdateHeader()
         {
-            if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Approach)
+            if (TemplateEditorModel.Instance.SelectedInstruction?.InstructionType == PpInstructionType.Approach)
                 ApproachDepartHeader = "Approach";
-            else if (TemplateEditorModel.Instance.SelectedInstruction.InstructionType == PpInstructionType.Depart)
+            else if (TemplateEditorModel.Instance.SelectedInstruction?.InstructionType == PpInstructionType.Depart)
                 ApproachDepartHeader = "Depart";
             else
                 ApproachDepartHeader = string.Empty;
@@ -127,6 +127,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                 {
                     TemplateEditorModel.Instance.SelectedInstruction = TemplateEditorModel.Instance.Instructions[0];
                 }
+                else
+                {
+                    TemplateEditorModel.Instance.SelectedInstruction = null;
+                }
 
                 if (TemplateEditorModel.Instance.SelectedTemplate.Instructions.Count > 0)
                 {
@@ -142,8 +146,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
 
                 UpdateHeader();
                 UpdateDefaultValues();
-                UpdateOffsetPosition();
-                UpdateOrientation();
+                if (TemplateEditorModel.Instance.SelectedInstruction != null)
+                {
+                    UpdateOffsetPosition();
+                    UpdateOrientation();
+                }
                 UpdateApproachDepartDefault();
                 GenerateInstArgumentData(PpInstructionType.Approach);
                 OrientationVisible();
@@ -291,12 +298,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                             }
                         }
                     }
-                    _ = System.Threading.Tasks.Parallel.ForEach(TemplateEditorModel.Instance.InstArgumentDatas, data =>
+                    foreach (var data in TemplateEditorModel.Instance.InstArgumentDatas)
                     {
                         if (data.InstData.DataType == "switch")
                         {
                             data.Values.Add("Enabled");
-                            return;
+                            continue;
                         }
 
                         var dataItems = RobotStudio.Stations.Station.ActiveStation.ActiveTask.GetAllDataNamesByDataType(data.InstData.DataType, true, data.InstData.IsDataReferenced);
@@ -307,7 +314,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                                 data.Values.Add(dataItems[i]);
                             }
                         }
-                    });
+                    }
                 }
 
             }
