@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.ProcessPac;
 using DRAVEVIO.Robotics.RobotStudio;
@@ -41,6 +42,38 @@ namespace RobotStudioArc.Tests.UI
             Assert.True(result.Complete);
             Assert.Equal(MotionType.Linear, result.MoveToResultEnd.MotionType);
             Assert.Equal(new[] { 0.6, 0.1, 0.4 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
+        }
+
+        [Fact]
+        public void TargetPropertiesTurnOnlyTheTargetsStillSelectedFromTheAnglesShown()
+        {
+            RsTask task = VrModesTests.NewStation().ActiveTask;
+            RsPathProcedure path = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4), new Vector3(0.6, 0.1, 0.4));
+            RsTarget first = ((RsMoveInstruction)path.Instructions[0]).GetToTarget(), second = ((RsMoveInstruction)path.Instructions[1]).GetToTarget();
+            first.SetAngleXYS(new Vector3(12.3, -4.6, 30.2).Multiply(System.Math.PI / 180));
+            Vector3 secondAngles = second.GetAngleXYS();
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(first);
+            Selection.SelectedObjects.Add(second);
+            var pane = new UCPropertiesTargetViewModel();   // as Rbn_MarkUp_Properties_ID's property pane opens on the selected targets
+            try
+            {
+                Assert.Equal(new[] { 12.3, -4.6, 30.2 }, pane.XYSAngles);
+
+                Selection.SelectedObjects.Remove(second);
+                pane.XYSAngles[2] = 40.2;
+                // the preview of the turned tool that the edit starts, then Apply
+                ((Task)typeof(UCPropertiesTargetViewModel).GetMethod("ShowTempToolsXYS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pane, null)).Wait();
+                pane.ApplyCommand.Execute(null);
+
+                Assert.Equal(new[] { 12.3, -4.6, 40.2 }, new[] { first.GetAngleXYS().x, first.GetAngleXYS().y, first.GetAngleXYS().z }.Select(a => System.Math.Round(a * 180 / System.Math.PI, 6)));
+                Assert.Equal(secondAngles, second.GetAngleXYS());
+            }
+            finally
+            {
+                pane.DeactivateControl();
+                Selection.SelectedObjects.Clear();
+            }
         }
 
         [Fact]

@@ -394,9 +394,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                
                  var xysAngles = target.GetAngleXYS();
 
-                var x = Math.Round(Quantity.Angle.ActiveMeasuringUnit.ConvertFromSI(xysAngles.x));
-                var y = Math.Round(Quantity.Angle.ActiveMeasuringUnit.ConvertFromSI(xysAngles.y));
-                var z = Math.Round(Quantity.Angle.ActiveMeasuringUnit.ConvertFromSI(xysAngles.z));
+                var x = Globals.RadToDeg(xysAngles.x);
+                var y = Globals.RadToDeg(xysAngles.y);
+                var z = Globals.RadToDeg(xysAngles.z);
 
                 UpdateValues(x, y, z, Frames.XYS, false);
             }
@@ -528,9 +528,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             if (e.SelectionObject is RsTarget tar)
             {
               
-                var tempTool = new IndicatorTool(Station.ActiveStation, "ArcTempIndicator", AppSettings.IndicatorSize);
-                LstTargetProp.Add(new TargetPropAngles { RsTarget = tar, TempTool = tempTool, TempToolPosition = tar.Transform.GlobalMatrix });
-                LstTargetProp.FirstOrDefault(x => x.RsTarget == tar)?.TempTool.Clear();
+                var removed = LstTargetProp.FirstOrDefault(x => x.RsTarget == tar);
+                removed?.TempTool.Clear();
+                LstTargetProp.Remove(removed);
+                SelectedTargetNames = LstTargetProp.Select(x => x.RsTarget.Name).ToList();
             }
 
             if(!Selection.SelectedObjects.OfType<RsTarget>().Any())
