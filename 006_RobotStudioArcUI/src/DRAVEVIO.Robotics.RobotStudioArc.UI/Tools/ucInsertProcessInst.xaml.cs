@@ -118,14 +118,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
         {
             try
             {
+                _SliderPosition = m_SegmentPosition.Value / 100;
+                if (_SliderPosition > 1) _SliderPosition = 1;
+
                 if (_BlockUpdate || _PathSegmentArray == null) return;
 
                 ClearTempGraphicList();
 
                 m_txtSegmentPosition.Text = m_SegmentPosition.Value.ToString("0.0");
-
-                _SliderPosition = m_SegmentPosition.Value / 100;
-                if (_SliderPosition > 1) _SliderPosition = 1;
 
                 if (_PathSegmentArray != null)
                 {
@@ -263,6 +263,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                                 if (await CalculateSegmentAndUpdateSlider(_SliderPosition))
                                 {
                                     disableForm = false;
+
+                                    _SliderPosition = m_SegmentPosition.Value / 100;
 
                                     double DistFrmStart = 0;
                                     _RCS = GetRcsForSegmentPosition(mvSegmentStart, _SelectedInstruction, _SliderPosition, out DistFrmStart);
