@@ -170,9 +170,9 @@ public class ViewRobotAtTarget
                 return;
             }
             var move = movetotarget as RsMoveInstruction;
-            var toolName = move.GetToolArgument().Value;
+            var toolName = move?.GetToolArgument()?.Value;
             var tools = task?.FindDataDeclarationsByType(typeof(RsToolData));
-            if (tools != null)
+            if (tools != null && toolName != null)
             {
                 var newTool = tools.ToList().First(item => item.Name == toolName) as RsToolData;
                 tool = newTool;
