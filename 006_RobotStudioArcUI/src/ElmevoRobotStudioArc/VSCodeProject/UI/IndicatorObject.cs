@@ -59,7 +59,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             _ColorIndex = ColorIndex;
 
             m_GraphicControl = GetGraphicControl();
-            m_GraphicControl.Disposed += new EventHandler(m_GraphicControl_Disposed);
+            if (m_GraphicControl != null)
+            {
+                m_GraphicControl.Disposed += new EventHandler(m_GraphicControl_Disposed);
+            }
 
             switch (_Type)
             {
@@ -298,7 +301,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             RemoveTempGraphic();
             RemoveCrosshair();
 
-            if (null == edge)
+            if (null == edge || null == m_GraphicControl)
             {
                 return;
             }
@@ -349,6 +352,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void CreateTool()
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             m_TempGraphicObjs = new TemporaryGraphic[3];
 
             Matrix4[] m = new Matrix4[3];
@@ -365,6 +372,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void ModifyToolPosition()
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             Matrix4[] m = new Matrix4[3];
             CalcToolObjPositions(ref _Position, ref m[0], ref m[1], ref m[2]);
             for (int i = 0; i < m.Length; i++)
@@ -396,6 +407,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void CreateSphere()
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             m_TempGraphicObjs = new TemporaryGraphic[1];
             m_TempGraphicObjs[0] = m_GraphicControl.TemporaryGraphics.DrawSphere(_Position.Translation, _ObjSize, System.Drawing.Color.FromArgb(150, ColorByIndex(_ColorIndex)));
             if (_ShowCrossHair)
@@ -405,6 +420,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
         void CreateSearchVector(int VectorIndex)
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             RemoveTempGraphic();
 
             Matrix4 mpos = _Position;
@@ -435,6 +454,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void CreateArrow(int VectorIndex)
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             RemoveTempGraphic();
 
             Matrix4 mori = _Position;
@@ -485,6 +508,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void CreateRefFrame()
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             RemoveTempGraphic();
 
             m_TempGraphicObjs = new TemporaryGraphic[3];
@@ -508,6 +535,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         void CreateSphereCrossHair(double Size)
         {
+            if (null == m_GraphicControl)
+            {
+                return;
+            }
             RemoveCrosshair();
 
             m_TempGraphicCrossHair = new TemporaryGraphic[3];
