@@ -115,12 +115,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             // the groups: UCComponentsBrowser.CreateWorkpieceNode turns a part on its own into no workpiece, and an import takes only parts and groups
             foreach (GraphicComponent gc in station.GraphicComponents.OfType<GraphicComponentGroup>().Where(g => !WorkpieceHelper.IsIdentifiedAsWorkpiece(g)))
             {
-                CommandBarButton button = new CommandBarButton("Rbn_Import_SelectFromStation_" + gc.UniqueId, gc.Name)
+                string buttonId = "Rbn_Import_SelectFromStation_" + gc.UniqueId;
+                CommandBarButton button = CommandBarButton.FromID(buttonId);
+                if (button == null)
                 {
-                    Tag = gc,
-                    DefaultEnabled = true
-                };
-                button.ExecuteCommand += menuItemPanel2_ExecuteCommand;
+                    button = new CommandBarButton(buttonId, gc.Name)
+                    {
+                        DefaultEnabled = true
+                    };
+                    button.ExecuteCommand += menuItemPanel2_ExecuteCommand;
+                }
+                button.Caption = gc.Name;
+                button.Tag = gc;
                 popup.GalleryControls.Add(button);
             }
         }
