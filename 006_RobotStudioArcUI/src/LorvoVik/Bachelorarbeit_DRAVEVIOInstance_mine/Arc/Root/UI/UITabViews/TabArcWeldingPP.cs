@@ -1101,7 +1101,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                                 List<IncMoveToSpeedSetting> speedList = MoveToHelper.GetMoveToSpeedSettingList();
                                 UpdateSelecetedObjectsForNodesSelectedFromMultipane();
 
-                                var selectedObjects = SelectedObjects;
+                                var selectedObjects = SelectedObjects.ToList();
                                 bool MuExec = false, lastMoveInstructionSelected = false;
                                 if (null != selectedObjects && selectedObjects.Count > 0)
                                 {
@@ -2050,7 +2050,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
                                 if (_SyncMessage.Count>0)
                                 {
-                                    return null;
+                                    ProgressPane.RemoveProgressBar();
+                                    postCleanupObject.SyncErrorMessage = "Synchronization of " + selectedObj.Name + " to the controller reported messages";
+                                    return postCleanupObject;
                                 }
                             }
                         }
