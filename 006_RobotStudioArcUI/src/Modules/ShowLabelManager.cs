@@ -204,7 +204,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         }
         private void ProjectObject_ProjectObjectChanged(object sender, ProjectObjectChangedEventArgs e)
         {
-            if (!IsMarkupEnabled && e.ChangedObject == null)
+            if (!IsMarkupEnabled || e.ChangedObject == null)
                 return;
 
             switch (e.ChangeType)
