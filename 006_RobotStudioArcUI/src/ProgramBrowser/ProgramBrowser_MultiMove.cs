@@ -138,6 +138,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
         public void CreateNode()
         {
             ObservableCollection<ITreeNode> nodes = new ObservableCollection<ITreeNode>();
+            List<int> selectedIndices = new List<int>();
             for (int j = 0; j < MultiMoveBrowserViewModel.SelectedTaskNodes.Count; j++)
             {
                 for (int i = 0; i < MultiMoveBrowserViewModel.AllTaskNodes.Count; i++)
@@ -145,6 +146,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                     if (MultiMoveBrowserViewModel.SelectedTaskNodes[j].InstanceName == MultiMoveBrowserViewModel.AllTaskNodes[i].InstanceName)
                     {
                         nodes.Add(MultiMoveBrowserViewModel.AllTaskNodes[i]);
+                        selectedIndices.Add(j);
                         break;
                     }
                 }
@@ -152,13 +154,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
 
             for (int i = 0; i < nodes.Count; i++)
             {
-                ITreeNode tasknode = MultiMoveBrowserViewModel.SelectedTaskNodes[i];
+                ITreeNode tasknode = MultiMoveBrowserViewModel.SelectedTaskNodes[selectedIndices[i]];
                 tasknode.ChildNodes.Clear();
                 for (int j = 0; j < nodes[i].ChildNodes.Count; j++)
                 {
                     tasknode.AddChild(nodes[i].ChildNodes[j]);
                 }
-                MultiMoveBrowserViewModel.SelectedTaskNodes[i] = tasknode;
+                MultiMoveBrowserViewModel.SelectedTaskNodes[selectedIndices[i]] = tasknode;
             }
         }
         internal void RefreshProjectTreeNodes()
