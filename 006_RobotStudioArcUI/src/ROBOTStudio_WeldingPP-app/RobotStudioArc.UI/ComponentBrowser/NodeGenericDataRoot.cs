@@ -97,8 +97,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             var controller = (StationHelper.GetStation()?.ActiveTask).GetInternalParentOfType<RsIrc5Controller>();
             var genDataTemplateCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
 
-            List<string> DataTypes = genDataTemplateCollection.GetDataTypesAsList();
-            DataTypes.Sort();
+            List<string> DataTypes = genDataTemplateCollection?.GetDataTypesAsList();
+            DataTypes?.Sort();
 
             if (genDataTemplateCollection != null)
             {
