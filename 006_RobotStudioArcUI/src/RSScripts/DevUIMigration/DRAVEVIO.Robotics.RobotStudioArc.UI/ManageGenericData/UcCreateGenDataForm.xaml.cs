@@ -458,6 +458,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         GenericDataDeclaration.SetSyncToModuleSetting(syncToModuleSetting);
                         GenericDataDeclaration.StorageType = GetSelectedStorageType(m_NewStorageTypeProp);
                         GenericDataDeclaration.InitialExpression = _SelectedGenericData.InitialExpression; // Use initial expression from the existing Generic Data
+                        GenericDataDeclaration.ModuleName = ModuleName;
                         // update project with new generic data, with undo so user can move back and forward in Undo/Redo stack.
                         ArcHelperFunctions.WithUndo("Created: " + _SelectedGenericData.DataType + "  " + GenericDataDeclarationName, () =>
                         {
@@ -475,6 +476,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     {
                         RsTask Task = _SelectedGenericDataType.GetInternalParentOfType<RsTask>();
                         string GenericDataDeclarationName = m_NewName.Text;
+                        if (!Task.IsValidRapidNameInTaskScope(GenericDataDeclarationName))
+                            return;
 
                         PpGenericDataTemplateCollection GenericDataCollection = ArcHelperFunctions.LoadGenericDataCollectionProjectDocument(AppSettings.SupportedGenDataListDocName);
                         PpGenericDataTemplate template = GenericDataCollection.GetGenDataByDataType(_SelectedGenericDataType.Name);
@@ -495,6 +498,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         GenericDataDeclaration.SetSyncToModuleSetting(syncToModuleSetting);
                         GenericDataDeclaration.StorageType = GetSelectedStorageType(m_NewStorageTypeProp);
                         GenericDataDeclaration.InitialExpression = template.Expression; // Use initial expression from the template
+                        GenericDataDeclaration.ModuleName = ModuleName;
                         // update project with new generic data, with undo so user can move back and forward in Undo/Redo stack.
                         ArcHelperFunctions.WithUndo("Created: " + template.DataType + "  " + GenericDataDeclarationName, () =>
                         {
