@@ -145,11 +145,39 @@ namespace RobotStudioArc.Tests.UI
                 Part markup = stn.FindGraphicComponentsByType(typeof(Part)).OfType<Part>().Single(p => p != plate);
                 Assert.Same(group, markup.Parent);
                 Assert.Same(stn, ((ProjectObject)group).Parent.Parent);
+                Assert.Single(stn.GraphicComponents, c => c == ((ProjectObject)group).Parent);
                 ShowLabelManager.Instance.RemoveLabel(markup);
             }
             finally
             {
                 WorkPieceManager.Instance.DisposeOnStationClose();
+                StartTests.UnhookAddin();
+            }
+        }
+
+        [Fact]
+        public void MarkupToolOpensInAStationWithoutRobotAndKeepsALineDrawnAwayFromAnyPart()
+        {
+            Station stn = new Station { Name = "Station" };
+            Project.ActiveProject = stn;
+            MethodInfo Method(string name) => typeof(UCMarkupTool).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                var tool = new UCMarkupTool();
+
+                // the steps of its Create button for a line typed in (geometry template 2)
+                object group = Method("GetActiveProcessMarkupGroup").Invoke(tool, new object[2]);
+                tool._pathGenerator.AddWire(Body.CreateLine(new Vector3(0.5, 0, 0.5), new Vector3(0.7, 0, 0.5)).Wires[0]);
+                Method("CreateCurve").Invoke(tool, new[] { group });
+
+                Part markup = Assert.Single(stn.FindGraphicComponentsByType(typeof(Part)).OfType<Part>());
+                Assert.Same(group, markup.Parent);
+                ShowLabelManager.Instance.RemoveLabel(markup);
+            }
+            finally
+            {
+                WorkPieceManager.Instance.DisposeOnStationClose();
+                Project.ActiveProject = null;
                 StartTests.UnhookAddin();
             }
         }

@@ -118,11 +118,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
             worldRefCoordSys = new WorldRefCoordSys("World");
             ucsRefCoordSys = new UcsRefCoordSys("UCS");
-            parentRefCoordSys = new ParentRefCoordSys(Station.ActiveStation.ActiveTask.ActiveWorkObject.Name);
-            parentRefCoordSys.Transform = Station.ActiveStation.ActiveTask.ActiveWorkObject.ObjectFrame;
+            RsTask activeTask = Station.ActiveStation?.ActiveTask;
+            if (activeTask != null)
+            {
+                parentRefCoordSys = new ParentRefCoordSys(activeTask.ActiveWorkObject.Name);
+                parentRefCoordSys.Transform = activeTask.ActiveWorkObject.ObjectFrame;
+            }
 
             refCoordSys.Items.Add(worldRefCoordSys);
-            refCoordSys.Items.Add(parentRefCoordSys);
+            if (parentRefCoordSys != null)
+                refCoordSys.Items.Add(parentRefCoordSys);
             refCoordSys.Items.Add(ucsRefCoordSys);
         }
 
@@ -1044,7 +1049,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
             {
                 cboMarkupGroupList.Items.Clear();
                 cboMarkupGroupList.Items.AddRange(markupGroupList);
-                cboMarkupGroupList.SelectedIndex = 0;
+                if (cboMarkupGroupList.Items.Count > 0)
+                    cboMarkupGroupList.SelectedIndex = 0;
             }
         }
 
@@ -1143,6 +1149,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
             if (DRAVEVIO.Robotics.RobotStudio.Environment.UIEnvironment.Windows.Contains(UIManager.Instance.PowerPacComponentsBrowser.ComponentsBrowserToolWindow))
                 UIManager.Instance.PowerPacComponentsBrowser.ComponentsBrowserToolWindow.ActiveTab = true;
 
+            markupGroupList = cboMarkupGroupList.Items.Cast<object>().ToArray();
             NodeWorkpieces.Instance.RefreshTreeNode();
         }
 
@@ -1175,7 +1182,6 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 processMarkupGroupList = new GraphicComponentGroup();
                 processMarkupGroupList.Attributes.Add("ArcWorkpiece", true);
                 processMarkupGroupList.Name  = cboMarkupGroupList.Text.Length > 0 ? cboMarkupGroupList.Text :  "WorkPiece_" + nameInxex.ToString() ;
-                Station.ActiveStation.GraphicComponents.Add(processMarkupGroupList);
                 
                 ArcHelperFunctions.WithUndo(
                     "Create WorkPiece: " + processMarkupGroupList.Name, 
@@ -1206,10 +1212,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 ? cboMarkupList.Text
                 : "ProcessList_" + nameInxex2.ToString();
             
-            processMarkupGroupList.GraphicComponents.Add(MarkupList);
-            ArcHelperFunctions.WithUndo("Create ProcessList: " + processMarkupGroupList.Name,
-                () => Station.ActiveStation.GraphicComponents.Add(processMarkupGroupList));
-            cboMarkupList.Items.Add(MarkupList);
+            if (!processMarkupGroupList.GraphicComponents.Contains(MarkupList))
+            {
+                ArcHelperFunctions.WithUndo("Create ProcessList: " + processMarkupGroupList.Name,
+                    () => processMarkupGroupList.GraphicComponents.Add(MarkupList));
+                cboMarkupList.Items.Add(MarkupList);
+            }
 
             ParentGroup = processMarkupGroupList;
             return MarkupList;
@@ -1353,6 +1361,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 ProcessMarkupGroup.GraphicComponents.Add(p);
 
                 MoveBodiesBack(p, originalPosition);
+            }
+            else
+            {
+                ProcessMarkupGroup.GraphicComponents.Add(p);
             }
         }
 
