@@ -486,8 +486,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         {
             RefPath = path;
             InstanceName = path.Name;
+            uid = path.ID;
             GUID = gUID;
             ChildNodes = new ObservableCollection<ITreeNode>();
+            ContextMenus = new ObservableCollection<ITreeNodeContextMenu>();
         }
         #endregion
 
