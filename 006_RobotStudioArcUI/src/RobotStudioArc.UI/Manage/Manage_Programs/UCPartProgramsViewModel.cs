@@ -208,6 +208,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
                                 if (containsWire && !markupGroupList.Contains(projectObject))
                                 {
                                     GraphicComponentGroup ggroup = projectObject as GraphicComponentGroup;
+                                    markupGroupList.Add(ggroup);
                                     ProcessPathCreation(projectObject.Name, ggroup);
                                     break;
                                 }
@@ -525,7 +526,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
             this.SelectedListViewItem = ob.ToString();
             foreach (string item in PathProcedures)
             {
-                if (selectedListViewItem.Contains(item))
+                if (selectedListViewItem == item || selectedListViewItem.StartsWith(item + "  ["))
                 {
                     PathProcedures.Remove(item);
                     break;
@@ -533,7 +534,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Manage_Programs
             }
             foreach (RsPathProcedure item in RSPathProcedures)
             {
-                if (selectedListViewItem.Contains(item.Name))
+                if (selectedListViewItem == item.Name || selectedListViewItem.StartsWith(item.Name + "  ["))
                 {
                     RSPathProcedures.Remove(item);
                     break;
