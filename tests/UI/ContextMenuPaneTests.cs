@@ -88,6 +88,22 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void AddAirMovePaneOutlastsTheActiveTaskSetToNone()
+        {
+            Station stn = Station.ActiveStation;
+            RsTask task = stn.ActiveTask;
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("v1000", "speeddata"));
+            task.DataDeclarations.Add(new RsGenericDataDeclaration("z10", "zonedata"));
+            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsPathProcedure)).Controls["ShowCreateAirMovePathTool"]).Execute();
+            ucCreateAirMove pane = Assert.IsType<ucCreateAirMove>(UIManager.Instance.RightTW.Control);
+
+            stn.ActiveTask = null; // e.g. its controller removed
+            Assert.Equal("Not valid task", pane.Controls.Find("m_SelectedInstruction", true)[0].Text);
+            stn.ActiveTask = task;
+            Assert.EndsWith("(" + task.DisplayName + ")", pane.ControlHeaderText);
+        }
+
+        [Fact]
         public void AddSearchInstructionSearchesWithWireThenGasCupBetweenPDispOffAndPDispSet()
         {
             RsTask task = Station.ActiveStation.ActiveTask;

@@ -178,7 +178,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
 
             _ActiveTask = (RsTask)e.NewValue;
 
-            _ActiveTask.ActivePathProcedureChanged += _ActiveTask_ActivePathProcedureChanged;
+            if (_ActiveTask != null) _ActiveTask.ActivePathProcedureChanged += _ActiveTask_ActivePathProcedureChanged;
 
             UpdateSelectedObject(true);
         }

@@ -325,10 +325,26 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 			_ActiveTask = (RsTask)e.NewValue;
 			_ValidTask = false;
-			base.ControlHeaderText = ResManager.GetString("TITLE_ADD_AIR_MOVE") + " (" + _ActiveTask.DisplayName + ")";
+			base.ControlHeaderText = ResManager.GetString("TITLE_ADD_AIR_MOVE") + " (" + _ActiveTask?.DisplayName + ")";
 
-			if (_ActiveTask.Mechanism.MechanismType == MechanismType.TcpRobot)
+			if (_ActiveTask?.Mechanism?.MechanismType == MechanismType.TcpRobot)
 			{
+				if (_TempToolIndicator == null)
+				{
+					_TempToolIndicator = new IndicatorTool(Station.ActiveStation, "ArcTempIndicator", AppSettings.IndicatorSize);
+
+					DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl.MouseDown += ActiveGraphicControl_MouseDown;
+					DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl.MouseUp += ActiveGraphicControl_MouseUp;
+
+					m_ScrollLastSegment.MouseLeave += M_ScrollLastSegment_MouseLeave;
+
+					m_PositionX.ValueChanged += M_PositionX_ValueChanged;
+					m_PositionY.ValueChanged += M_PositionY_ValueChanged;
+					m_PositionZ.ValueChanged += M_PositionZ_ValueChanged;
+
+					m_TargetName.MouseLeave += m_TargetName_MouseLeave;
+				}
+
 				_SelectedInstruction = null;
 				DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.ObjectAdded += new DRAVEVIO.Robotics.RobotStudio.SelectionEventHandler(SelectedObjects_ObjectAdded);
 
@@ -383,7 +399,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		{
 			_ActivePathProc = _ActiveTask.ActivePathProcedure;
 
-			if (_ActivePathProc.Instructions.Count > 0)
+			if (_ActivePathProc != null && _ActivePathProc.Instructions.Count > 0)
 			{
 				_SelectedInstruction = _ActivePathProc.Instructions[_ActivePathProc.Instructions.Count - 1];
 				m_SelectedInstruction.Text = _ActivePathProc.DisplayName + " : " + _SelectedInstruction.ToString();
@@ -398,6 +414,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 				}
 
 				ResetSelection(true, true);
+			}
+			else
+			{
+				_SelectedInstruction = null;
+				_InstructionBefore = null;
 			}
 		}
 
