@@ -75,6 +75,20 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void AddProcessPathFromAnInstructionThenPickingTheSeamAppendsTheWeldToTheActivePath()
+        {
+            _path.Instructions.Add(new RsActionInstruction(Station.ActiveStation.ActiveTask, "PDispOff", "PDispOff"));
+            ((CommandBarButton)UIEnvironment.GetContextMenu(typeof(RsMoveInstruction)).Controls["ShowCreateProcessPathTool"]).Execute();
+            ucCreateProcessPath pane = Assert.IsType<ucCreateProcessPath>(UIManager.Instance.RightTW.Control);
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(Station.ActiveStation.GraphicComponents["Seam"]); // picked in the view: no instruction selected
+
+            ((Button)pane.Controls["m_Create"]).PerformClick();
+
+            Assert.Equal(new[] { "PDispOff", "MoveJ", "ArcL", "ArcL", "MoveL" }, _path.Instructions.Select(i => i.Name));
+        }
+
+        [Fact]
         public void AddAirMoveOpensItsPane()
         {
             Station.ActiveStation.ActiveTask.DataDeclarations.Add(new RsGenericDataDeclaration("v1000", "speeddata"));

@@ -122,6 +122,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 			string undoName = ResManager.GetString("CREATE_PROCESS_PATH") + " " + part.Name;
 			RsInstruction before = GetInstructionBefore();
 			RsMoveInstruction last = null;
+			int firstIndex = before != null ? before.GetPathInstructionIndex() + 1 : (_ActiveTask.ActivePathProcedure?.Instructions.Count ?? 0);
 			ArcHelperFunctions.WithUndo(undoName, () =>
 			{
 				if (before == null && _ActiveTask.ActivePathProcedure == null)
@@ -151,7 +152,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 			if (last != null)
 			{
-				RsMoveInstruction firstAdded = (RsMoveInstruction)last.GetInternalParentOfType<RsPathProcedure>().Instructions[before != null ? before.GetPathInstructionIndex() + 1 : 0];
+				RsMoveInstruction firstAdded = (RsMoveInstruction)last.GetInternalParentOfType<RsPathProcedure>().Instructions[firstIndex];
 				ConfigurationData referenceConfig = _ActiveTask.Mechanism.GetConfiguration();
 				ArcHelperFunctions.WithUndoAppend(undoName, () => MoveToHelper.SetToPointConfiguration(firstAdded, referenceConfig, ConfigurationStatus.Executed));
 				ArcHelperFunctions.SetAsSelectedObject(last);
