@@ -18,6 +18,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		#region Member Variables
 		PpConfigurationSelectionTools _ConfigurationDatas = new PpConfigurationSelectionTools();
 		RsMoveInstruction _SelectedInstruction = null;
+		int _UpdateVersion = 0;
 		#endregion
 
 		#region Controls
@@ -45,6 +46,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 		#region Update Infos
 		private async System.Threading.Tasks.Task UpdateConfigurations()
 		{
+			int version = ++_UpdateVersion;
 			_SelectedInstruction = Selection.SelectedObjects.OfType<RsMoveInstruction>().LastOrDefault();
 			m_SelectedInstruction.Text = _SelectedInstruction?.DisplayName ?? ResManager.GetString("MENU_PATH_CONFIG_TOOL_HELP");
 			m_Configuration.Items.Clear();
@@ -56,7 +58,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 				return;
 
 			ConfigurationData[] configs = await task.Mechanism.GetAllConfigurationsAsync(_SelectedInstruction, true);
-			if (configs == null || configs.Length == 0)
+			if (version != _UpdateVersion || configs == null || configs.Length == 0)
 				return;
 
 			_ConfigurationDatas = new PpConfigurationSelectionTools(configs, target.ConfigurationData, target.ConfigurationData, _SelectedInstruction.DisplayName, false);
