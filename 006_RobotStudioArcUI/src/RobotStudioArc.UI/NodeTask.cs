@@ -119,10 +119,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         public NodeTask(ArcTask rsTask, Guid gUID)
         {
+            _task = rsTask;
             InstanceName = rsTask.Name;
             GUID = gUID;
             uid = GUID.ToString();
             ChildNodes = new ObservableCollection<ITreeNode>();
+            ContextMenus = new ObservableCollection<ITreeNodeContextMenu>();
         }
 
         public void AddChild(ITreeNode node)
