@@ -393,6 +393,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                             {
                                 if (!coordinatedTask.Name.Equals(task.Name) &&
                                     syncTasksList.Contains(coordinatedTask.Name) &&
+                                    coordinatedTask.ActivePathProcedure != null &&
                                     !coordinatedTask.ActivePathProcedure.Name.Equals(SelectedPath.Name))
                                 {
                                     RsPathProcedure path = coordinatedTask.FindPathProcedureFromModuleScope(SelectedPath.Name, "");
@@ -797,7 +798,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             if (ctrl.UcDataChanged)
             {
-                string sCaption = LeftTW.Caption;
+                string sCaption = tw?.Caption ?? LeftTW.Caption;
                 if (tw?.Tag != null && (bool)tw.Tag)
                     sCaption = sCaption.Substring(0, sCaption.Length - 1);
 
