@@ -248,6 +248,35 @@ namespace RobotStudioArc.Tests.UI
         }
 
         [Fact]
+        public void PropertiesTargetPositionAppliesOnlyToTheTargetsStillSelected()
+        {
+            RsTask task = VrModesTests.NewStation().ActiveTask;
+            VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0.2, 0.4), new Vector3(0.6, 0.1, 0.4));
+            RsTarget kept = task.Targets.Single(t => t.RobTarget.Name == "Path_10_p10"), deselected = task.Targets.Single(t => t.RobTarget.Name == "Path_10_p20");
+            FieldInfo positionOpen = typeof(UCPropertiesTargetViewModel).GetField("ispositionopen", BindingFlags.Static | BindingFlags.NonPublic);
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(kept);
+            Selection.SelectedObjects.Add(deselected);
+            positionOpen.SetValue(null, true); // the Position section of the target properties is open
+            var position = new UCModifyTargetPositionViewModel();
+            try
+            {
+                Selection.SelectedObjects.Remove(deselected);
+                position.offset[0] = 100;
+                position.PosApplyCommand.Execute(null);
+
+                Assert.Equal(0.6, System.Math.Round(kept.Transform.GlobalMatrix.Translation.x, 6));
+                Assert.Equal(0.6, System.Math.Round(deselected.Transform.GlobalMatrix.Translation.x, 6));
+            }
+            finally
+            {
+                position.ClearUI();
+                positionOpen.SetValue(null, false);
+                Selection.SelectedObjects.Clear();
+            }
+        }
+
+        [Fact]
         public void MarkupLabelStandsAtTheStartOfEachWireInTheWorld()
         {
             Part markup = new Part { Name = "Markup_2" };

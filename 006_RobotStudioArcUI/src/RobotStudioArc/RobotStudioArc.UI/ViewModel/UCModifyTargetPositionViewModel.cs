@@ -265,16 +265,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             RsTarget tar = e.SelectionObject as RsTarget;
             if (tar != null && UCPropertiesTargetViewModel.ispositionopen)
             {
-                IndicatorTool temptool = new IndicatorTool(Station.ActiveStation, "ArcTempIndicator", AppSettings.IndicatorSize);
-                LstTargetProp.Add(new TargetPositions
+                var removedTarget = LstTargetProp
+                  .FirstOrDefault(x => x.RsTarget == tar);
+                if (removedTarget != null)
                 {
-                    RsTarget = tar,
-                    TempTool = temptool,
-                    TempToolPosition = tar.Transform.GlobalMatrix
-                });
-                LstTargetProp
-                  .FirstOrDefault(x => x.RsTarget == tar)
-                  ?.TempTool.Clear();
+                    removedTarget.TempTool.Clear();
+                    LstTargetProp.Remove(removedTarget);
+                }
 
             }
 
