@@ -259,7 +259,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                 ArcInstructionNode dragInstructionNode = draggedObjects as ArcInstructionNode;
                 RsInstruction draginst = NodeHelper.GetRsInstruction(dragInstructionNode);
 
-                RsPathProcedure procTarget = ((ProjectObject)inst1).GetInternalParentOfType<RsPathProcedure>();
+                RsPathProcedure procTarget = inst1 == null ? null : ((ProjectObject)inst1).GetInternalParentOfType<RsPathProcedure>();
                 RsPathProcedure procSource = ((ProjectObject)draginst).GetInternalParentOfType<RsPathProcedure>();
 
                 if (target is NodeProcedure || target is NodeProcessSection)
@@ -1097,7 +1097,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                     if (syncNode != null)
                     {
                         SetResetSyncWithinArcStartAndEndAttribute(syncNode, true);                        
-                        for (int i = initialIndexofdragInstr; i > 0; i--)
+                        for (int i = initialIndexofdragInstr; i >= 0; i--)
                         {
                             var node = NodeHelper.GetNodeFromUniqueId(procTarget.Instructions[i].UniqueId);
                             if (node != null && node is NodeArcL)
@@ -1352,8 +1352,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                         if (procTarget != null)
                         {
                             syncOnInstrIndex = procTarget.Instructions.IndexOf(rSInstruction);
-                            if (syncOnInstrIndex > 0)
+                            if (syncOnInstrIndex >= 0)
                             {
+                                syncOffInstrIndex = syncOnInstrIndex;
                                 for (int i = (syncOnInstrIndex + 1); i < procTarget.Instructions.Count; i++)
                                 {
                                     if (((ProjectObject)procTarget.Instructions[i]).DisplayName.Contains("SyncMoveOff"))
@@ -1395,7 +1396,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                             syncOffInstrIndex = procTarget.Instructions.IndexOf(rSInstruction);
                             if (syncOffInstrIndex > 0)
                             {
-                                for (int i = (syncOffInstrIndex); i > 0; i--)
+                                syncOnInstrIndex = syncOffInstrIndex;
+                                for (int i = (syncOffInstrIndex); i >= 0; i--)
                                 {
                                     if (((ProjectObject)procTarget.Instructions[i]).DisplayName.Contains("SyncMoveOn"))
                                     {
