@@ -490,7 +490,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             try
             {
                 DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.ObjectRemoved -= Selection_ObjectRemoved;
-                foreach (object obj in DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects)
+                foreach (object obj in DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.ToList())
                 {
                     ProjectObject unSelectedObject = obj as ProjectObject;
                     if (unSelectedObject is RsInstruction || unSelectedObject is RsTask || unSelectedObject is RsPathProcedure)
@@ -538,11 +538,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.Clear();
                     }
                 }
-                DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.ObjectRemoved += Selection_ObjectRemoved;
             }
             catch (Exception ex)
             {
                 Helper.ErrorLog(ex);
+            }
+            finally
+            {
+                DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.ObjectRemoved += Selection_ObjectRemoved;
             }
         }
 
