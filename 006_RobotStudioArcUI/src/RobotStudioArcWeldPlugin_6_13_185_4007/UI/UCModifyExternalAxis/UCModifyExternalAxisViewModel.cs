@@ -302,6 +302,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 ActivateMechanism(selectedTargets, ActivePath, ActiveTask);
                 FindActiveMechanicalUnits(ActiveTask, robTarget);
 
+                for (int i = 0; i < IsVisible.Count; i++)
+                    IsVisible[i] = false;
+
                 if (ActiveMechanicalUnits.Any() && ActiveMechanicalUnits != null)
                 {
                     foreach (var activatedUnit in ActiveMechanicalUnits)
