@@ -141,8 +141,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 {
                     if (IsAllWpfArcInstructionNode(draggedObjects))
                     {
-                        ArcInstructionNode dro = (ArcInstructionNode)target;
-                        if (dro.Droppable && CanDrop(draggedObjects))
+                        ComponentsBrowserNode dro = (ComponentsBrowserNode)target;
+                        if (dro.Droppable && CanDrag(draggedObjects))
                         {
                             Common.PPUndo.UndoStepStart("Drag and Drop",false);
                             WpfTreeNode dropNode = (WpfTreeNode)target;
