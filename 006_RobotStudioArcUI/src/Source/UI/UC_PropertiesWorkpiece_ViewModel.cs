@@ -440,8 +440,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                 for (var j = 0; j < MarkupDetails.Count; j++)
                 {
                     var part = StationHelper.GetObjectFromUniqueId(MarkupDetails[j].UniqueID)?.FirstOrDefault() as Part;                    
+                    var firstNewWire = lstWire.Count;
                     AddWireCollection(part, ref lstWire);
-                    foreach (var wire in lstWire)
+                    foreach (var wire in lstWire.Skip(firstNewWire))
                     {
                         if (wire != null)
                         {                           
@@ -546,8 +547,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         private void ResetValues()
         {
+            UnSubscribeEvents();
             Reset();
             RestoreFromAttributes();
+            SubscribeEvents();
             CreateTemporaryPath();
             UpdateCycleTimeAndLength();
         }
@@ -571,7 +574,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             foreach (var markupDistance in LstMarkupDistances)
             {
-                OverallMarkUpLength += markupDistance;
+                OverallMarkUpLength += markupDistance * 1000;
             }
         }
 
@@ -835,7 +838,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     switch (child)
                     {
                         case Part _:
-                            CalculateForPartAndBody(child);
+                            CalculateForPartAndBody(child, true, tempMarkupList);
                             break;
                         case GraphicComponent _:
                             tempMarkupList = CreateMarkupData(child, tempMarkupList, true);
@@ -886,7 +889,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     }
                     else
                     {
-                        tempMarkupList = CalculateForPartAndBody(part, true, tempMarkupList);
+                        CalculateForPartAndBody(part, true, tempMarkupList);
                     }
                 }
             }
@@ -990,13 +993,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             var indexFirstOccurrence = 0;
             foreach (var mp in MarkupDetails)
             {
-                indexFirstOccurrence = listMP.FindIndex(x => x.UniqueID == mp.UniqueID);
-                if (indexFirstOccurrence >= 0)
+                var index = listMP.FindIndex(x => x.UniqueID == mp.UniqueID);
+                if (index >= 0)
                 {
-                    listMP.RemoveAt(indexFirstOccurrence);
-                    if (firstOccurrence)
+                    listMP.RemoveAt(index);
+                    if (firstOccurrence || index < indexFirstOccurrence)
                     {
                         firstOccurrence = false;
+                        indexFirstOccurrence = index;
                     }
                 }
             }
