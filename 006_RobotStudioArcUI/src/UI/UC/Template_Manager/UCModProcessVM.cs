@@ -263,7 +263,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
         }
         private void UpdateInstructionDefinitionTemplate(PpInstructionTemplate instTemp, InstructionType instructionType)
         {
-            if (instTemp != null && instTemp.DefinitionName != TemplateEditorModel.Instance.SelectedProcessDefinition[(int)instructionType])
+            if (instTemp != null && (instTemp.DefinitionName != TemplateEditorModel.Instance.SelectedProcessDefinition[(int)instructionType]
+                || instTemp.TemplateName != TemplateEditorModel.Instance.SelectedTemplateName[(int)instructionType]))
             {
                 instTemp.DefinitionName = TemplateEditorModel.Instance.SelectedProcessDefinition[(int)instructionType];
                 instTemp.TemplateName = TemplateEditorModel.Instance.SelectedTemplateName[(int)instructionType];
@@ -287,8 +288,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Template_Manager
                     selectedProcessTemplate.Instructions = TemplateEditorModel.Instance.SelectedTemplate.Instructions;
                     TemplateEditorModel.Instance.SelectedTemplate = selectedProcessTemplate;
                 }
-                ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, processes, AppSettings.GetPathProcessListDocName(this.task));
                 TemplateEditorModel.Instance.SelectedTemplate.Description = TemplateEditorModel.Instance.Description;
+                ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(Station.ActiveStation, processes, AppSettings.GetPathProcessListDocName(this.task));
                 Helper.OutputLog(LogMessageSeverity.Information, AppSettings.GetPathProcessListDocName(this.task) + " is updated.");
                 IsDirty = false;
             }
