@@ -473,7 +473,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             SubscribeEvents(arcController);
             foreach (ArcController controller in ArcStation.Instance.Controllers)
             {
-                CreateControllerButtons(controller);
+                if (!dgvControllers.Rows.Cast<DataGridViewRow>().Any(r => Equals(r.Tag, controller)))
+                {
+                    CreateControllerButtons(controller);
+                }
             }
             var match = dgvControllers.Rows.Cast<DataGridViewRow>()
                                 .FirstOrDefault(r => r.Tag.Equals(arcController));
@@ -686,6 +689,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         private void dgvControllers_CellMouseUp(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (e.RowIndex < 0)
+            {
+                return;
+            }
             Point current = e.Location;
             Point heading = PointToScreen(current);
             if (e.Button == MouseButtons.Right)
