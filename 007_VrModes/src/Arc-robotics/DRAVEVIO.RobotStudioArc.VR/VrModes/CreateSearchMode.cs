@@ -613,15 +613,24 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             {
                 RsTask ActiveTask = Station.ActiveStation?.ActiveTask;
                 if (ActiveTask == null)
+                {
+                    this._BlockUpdate = false;
                     return;
+                }
 
                 RsPathProcedure path = GetActiveRsPathProcedure(ActiveTask);
                 if (path == null)
+                {
+                    this._BlockUpdate = false;
                     return;
+                }
 
                 RsInstruction instructionBefore = GetInstructionBefore(_SelectedInstruction, _InsertBeforeLast);
                 if (instructionBefore == null)
+                {
+                    this._BlockUpdate = false;
                     return;
+                }
 
                 PpSearchInstructionTemplate searchTemplate 
                     = GetSearchInstructionTemplateByDisplayName(Tools.VrDataList.VrSearchInstTemplateSelector.GetSelectedtName());
