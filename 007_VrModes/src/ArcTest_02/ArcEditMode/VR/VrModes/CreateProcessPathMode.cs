@@ -1069,9 +1069,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             else if (_selectedActionButton == _ActionButton_CreateWeld)
             {
                 RsTask task = Station.ActiveStation?.ActiveTask;
-                if (task == null) return;
+                if (task == null) { _selectedActionButton = -1; _BlockUpdate = false; return; }
                 RsPathProcedure path = GetActiveRsPathProcedure(task);
-                if (path == null) return;
+                if (path == null) { _selectedActionButton = -1; _BlockUpdate = false; return; }
                 try
                 {
                     string UndoLabel = "Create: " + _ActiveProcessPath.SeamName;
