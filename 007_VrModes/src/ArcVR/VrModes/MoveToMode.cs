@@ -452,7 +452,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         }
 
                         LastSegmentSucceeded = currentSegmentResult.Complete;
-                        if (_SelectedMoveInstruction.GetMotionType() == MotionType.Joint)
+                        if (_SelectedMoveInstruction.GetMotionType() == MotionType.Joint && !currentSegmentResult.Canceled)
                             loop = true;
 
                         else if (LastSegmentSucceeded)// for L,C point to point
