@@ -73,12 +73,15 @@ namespace RobotStudioArc.Tests.VR
             finally { VrEnvironment.EndSession(); }
         }
 
-        [Fact]
-        public void SearchModeInsertsASearchBetweenPDispOffAndPDispSet()
+        [Theory]
+        [InlineData(30, 0.03)]
+        [InlineData(12, 0.07)]  // a length typed in the Search pane that the mode's list lacks: its last one
+        public void SearchModeInsertsASearchBetweenPDispOffAndPDispSet(double searchLength, double startHeight)
         {
             RsTask task = OpenStation();
             SearchHelperTests.AddSearchL(task, true);
             task.ProcessDefinitions["Search"].Name = "Search_1D";   // the search process the mode asks for
+            task.ProcessDefinitions["Search_1D"].ProcessTemplates["Default"].SetDefaultSearchLength(searchLength);
             task.DataDeclarations.Add(new RsGenericDataDeclaration("v100", "speeddata"));
             task.DataDeclarations.Add(new RsGenericDataDeclaration("peSearch", "pose"));
             task.ActivePathProcedure = VrModesTests.AddPath(task, "Path_10", new Vector3(0.5, 0, 0.2));
@@ -94,7 +97,7 @@ namespace RobotStudioArc.Tests.VR
                 RsMoveInstruction search = (RsMoveInstruction)instructions[2];
                 Assert.True(search.GetToTarget().Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0)));
                 RsTarget start = task.Targets.Single(t => t.Name == search.InstructionArguments["SearchPoint"].Value);
-                Assert.True(start.Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0.03)));
+                Assert.True(start.Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, startHeight)));
                 Assert.Equal("peSearch", instructions[3].InstructionArguments["Frame"].Value);
             }
             finally { VrEnvironment.EndSession(); }

@@ -133,7 +133,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (ConfigurationSelector.NamesListIndex >= (ConfigurationSelector.DisplayNames.Count) && ConfigurationSelector.NamesListIndex == -1)
+                if (ConfigurationSelector.NamesListIndex >= (ConfigurationSelector.DisplayNames.Count) || ConfigurationSelector.NamesListIndex == -1)
                 {
                     ConfigurationSelector.NamesListIndex = ConfigurationSelector.DisplayNames.Count - 1;
                 }
@@ -272,7 +272,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (MechanismSelector.NamesListIndex >= (MechanismSelector.DisplayNames.Count) && MechanismSelector.NamesListIndex == -1)
+                if (MechanismSelector.NamesListIndex >= (MechanismSelector.DisplayNames.Count) || MechanismSelector.NamesListIndex == -1)
                 {
                     MechanismSelector.NamesListIndex = MechanismSelector.DisplayNames.Count - 1;
                 }
@@ -412,7 +412,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (ProcessTemplateSelector.NamesListIndex >= (ProcessTemplateSelector.DisplayNames.Count) && ProcessTemplateSelector.NamesListIndex == -1)
+                if (ProcessTemplateSelector.NamesListIndex >= (ProcessTemplateSelector.DisplayNames.Count) || ProcessTemplateSelector.NamesListIndex == -1)
                 {
                     ProcessTemplateSelector.NamesListIndex = ProcessTemplateSelector.DisplayNames.Count - 1;
                 }
@@ -552,7 +552,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (AirInstTemplateSelector.NamesListIndex >= (AirInstTemplateSelector.DisplayNames.Count) && AirInstTemplateSelector.NamesListIndex == -1)
+                if (AirInstTemplateSelector.NamesListIndex >= (AirInstTemplateSelector.DisplayNames.Count) || AirInstTemplateSelector.NamesListIndex == -1)
                 {
                     AirInstTemplateSelector.NamesListIndex = AirInstTemplateSelector.DisplayNames.Count - 1;
                 }
@@ -689,7 +689,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (SpeedDataSelector.NamesListIndex >= (SpeedDataSelector.DisplayNames.Count) && SpeedDataSelector.NamesListIndex == -1)
+                if (SpeedDataSelector.NamesListIndex >= (SpeedDataSelector.DisplayNames.Count) || SpeedDataSelector.NamesListIndex == -1)
                 {
                     SpeedDataSelector.NamesListIndex = SpeedDataSelector.DisplayNames.Count - 1;
                 }
@@ -826,7 +826,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (ZoneDataSelector.NamesListIndex >= (ZoneDataSelector.DisplayNames.Count) && ZoneDataSelector.NamesListIndex == -1)
+                if (ZoneDataSelector.NamesListIndex >= (ZoneDataSelector.DisplayNames.Count) || ZoneDataSelector.NamesListIndex == -1)
                 {
                     ZoneDataSelector.NamesListIndex = ZoneDataSelector.DisplayNames.Count - 1;
                 }
@@ -965,7 +965,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (VrSearchInstTemplateSelector.NamesListIndex >= (VrSearchInstTemplateSelector.DisplayNames.Count) && VrSearchInstTemplateSelector.NamesListIndex == -1)
+                if (VrSearchInstTemplateSelector.NamesListIndex >= (VrSearchInstTemplateSelector.DisplayNames.Count) || VrSearchInstTemplateSelector.NamesListIndex == -1)
                 {
                     VrSearchInstTemplateSelector.NamesListIndex = VrSearchInstTemplateSelector.DisplayNames.Count - 1;
                 }
@@ -1110,7 +1110,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (VrPoseDataSelector.NamesListIndex >= (VrPoseDataSelector.DisplayNames.Count) && VrPoseDataSelector.NamesListIndex == -1)
+                if (VrPoseDataSelector.NamesListIndex >= (VrPoseDataSelector.DisplayNames.Count) || VrPoseDataSelector.NamesListIndex == -1)
                 {
                     VrPoseDataSelector.NamesListIndex = VrPoseDataSelector.DisplayNames.Count - 1;
                 }
@@ -1271,7 +1271,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 }
 
 
-                if (VrSearchDistanceSelector.NamesListIndex >= (VrSearchDistanceSelector.DisplayNames.Count) && VrSearchDistanceSelector.NamesListIndex == -1)
+                if (VrSearchDistanceSelector.NamesListIndex >= (VrSearchDistanceSelector.DisplayNames.Count) || VrSearchDistanceSelector.NamesListIndex == -1)
                 {
                     VrSearchDistanceSelector.NamesListIndex = VrSearchDistanceSelector.DisplayNames.Count - 1;
                 }
