@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
                 if (TemporaryModule != null && ModifiedTask != null)
                 {
                     var controllerId = ((DRAVEVIO.Robotics.RobotStudio.Stations.RsIrc5Controller)ModifiedTask.Parent).SystemId;
-                    var conn = StationHelper.GetStation().ActiveTask.GetControllerConnection();
+                    var conn = ModifiedTask.GetControllerConnection();
                     await conn.MastershipHelper.ExecuteWithResourceAsync(RobMastershipResource.Edit, async () =>
                     {
                         var numTimesToTry = 4;
