@@ -99,11 +99,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes.Tools
             var incrementValue = 0.1;
             var currentValue = 1000.0 * ToolGeometryProperties.GetActiveClearance();
             
-            if(currentValue + (incrementValue * 5.0) > maxClearDist)
+            if(currentValue + (incrementValue * 10.0) > maxClearDist)
             {
                 minClearDist = maxClearDist - incrementValue * 10.0;
             }
-            else if (currentValue - (incrementValue * 5.0) < minClearDist)
+            else if (currentValue - (incrementValue * 10.0) < minClearDist)
             {
                 maxClearDist = minClearDist + incrementValue * 10.0;
             }
