@@ -70,6 +70,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             {
                 NamesListIndex = DisplayNames.Count - 1;
             }
+            if (NamesListIndex < 0 && DisplayNames.Count > 0)
+            {
+                NamesListIndex = 0;
+            }
 
             Updated = true;
         }

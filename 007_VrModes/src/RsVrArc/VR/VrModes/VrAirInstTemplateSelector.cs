@@ -44,6 +44,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
             if (NamesListIndex >= DisplayNames.Count)
                 NamesListIndex = DisplayNames.Count - 1;
+            if (NamesListIndex < 0 && DisplayNames.Count > 0)
+                NamesListIndex = 0;
 
             Updated = true;
         }
