@@ -374,12 +374,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             double[] JointValues = Mech.GetJointValues();
             Mech.GetJointLimits(JointValues, out double[] JointMin, out double[] JointMax);
 
-            AddJointAxisJog(ViveControllerPosition, 0, 6, true, "Robot Joint Jog Axis 1", JointMin[0], JointMax[0], JointType.Revolute);
-            AddJointAxisJog(ViveControllerPosition, 1, 6, true, "Robot Joint Jog Axis 2", JointMin[1], JointMax[1], JointType.Revolute);
-            AddJointAxisJog(ViveControllerPosition, 2, 6, true, "Robot Joint Jog Axis 3", JointMin[2], JointMax[2], JointType.Revolute);
-            AddJointAxisJog(ViveControllerPosition, 3, 6, true, "Robot Joint Jog Axis 4", JointMin[3], JointMax[3], JointType.Revolute);
-            AddJointAxisJog(ViveControllerPosition, 4, 6, true, "Robot Joint Jog Axis 5", JointMin[4], JointMax[4], JointType.Revolute);
-            AddJointAxisJog(ViveControllerPosition, 5, 6, true, "Robot Joint Jog Axis 6", JointMin[5], JointMax[5], JointType.Revolute);
+            for (int I = 0; I < JointMin.Length; I++)
+            {
+                AddJointAxisJog(ViveControllerPosition, I, JointMin.Length, true, "Robot Joint Jog Axis " + (I + 1), JointMin[I], JointMax[I], JointType.Revolute);
+            }
         }
 
         private Color GetAxisColor(Matrix4 ReferenceMatrix)
