@@ -135,7 +135,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             RsTask task = Station.ActiveStation.ActiveTask;
             _currentMoveInstruction = null;
             RsInstruction initialInstruction = VrTools.GetInitialInstruction(task, out synced);
-            if (_currentMoveInstruction != null && initialInstruction.TypeDisplayName == "RsMoveInstruction")
+            if (initialInstruction != null && initialInstruction.TypeDisplayName == "RsMoveInstruction")
             {
                 _currentMoveInstruction = (RsMoveInstruction)initialInstruction;
             }
@@ -756,7 +756,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                     }
                     if (_JogTool.ActiveJogToolFrame.JointJog)
                     {
-                        if (_ActiveMechanism.MultiAxisRobot)
+                        if (_ActiveMechanism.MultiAxisRobot && _ConfigPane != null)
                         {
                             await ShowRobotConfigurationPane(_ActiveMechanism, null, new Matrix4());
                         }
@@ -792,6 +792,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             catch (Exception ex)
             {
                 Helper.OutputLog(LogMessageSeverity.Error, ex.Message);
+                _BlockUpdate = false;
             }
         }
 
