@@ -2178,7 +2178,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 
             ProgressPane.SetText("Synchronize: " + task.Name);
             Logger.AddMessage(new LogMessage("Synchronizing: " + task.Name + TaskListDisplayString(procedureNames.ToList())));
-            await task.SynchronizeAsync(procedureNames, Enumerable.Empty<string>(), SyncDirection.ToVirtualController, syncResult, SyncProgress);
+            await task.SynchronizeAsync(procedureNames, dataDecl, SyncDirection.ToVirtualController, syncResult, SyncProgress);
 
             await Task.Delay(100);
 

@@ -1201,7 +1201,20 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 							startMoveToPoint = 0.0;
 						}
 						this._Cts = new CancellationTokenSource();
-						SegmentMoveResult mvResult = await MoveAlongActivePath(_Cts.Token, _AnimationSpeed, startMoveToPoint);
+						SegmentMoveResult mvResult;
+						try
+						{
+							mvResult = await MoveAlongActivePath(_Cts.Token, _AnimationSpeed, startMoveToPoint);
+						}
+						catch
+						{
+							_ActionButtonEnabled[(int)VrSelectCreateProcActionButton.TestPath] = true;
+							_ActionButtonEnabled[(int)VrSelectCreateProcActionButton.ContinueTest] = false;
+							_ActionButtonEnabled[(int)VrSelectCreateProcActionButton.StopTest] = false;
+							_ActionButtonEnabled[(int)VrSelectCreateProcActionButton.SyncAndPlay] = true;
+							_BlockUpdate = false;
+							throw;
+						}
 						if (_ModeActive == false)
 							return;
 
@@ -1515,7 +1528,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
 				result = await task.SynchronizeAsync(
 					newProcedures,
-					Enumerable.Empty<string>(),
+					newDataDeclarations,
 					SyncDirection.PcToRob,
 					_SyncMessage,
 					SyncProgress);

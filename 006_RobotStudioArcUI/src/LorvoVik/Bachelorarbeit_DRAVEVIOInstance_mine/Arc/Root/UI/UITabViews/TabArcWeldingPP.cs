@@ -2044,7 +2044,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                                 List<SyncLogMessage> _SyncMessage = new List<SyncLogMessage>();
 
                                 Logger.AddMessage(new LogMessage("Synchronizing: " + selectedObj.Name + TaskListDisplayString(taskArray.ToList())));
-                                bool synced = await selectedObj.SynchronizeAsync(taskArray, Enumerable.Empty<string>(), SyncDirection.ToController, _SyncMessage, SyncProgress);
+                                bool synced = await selectedObj.SynchronizeAsync(taskArray, dataArray, SyncDirection.ToController, _SyncMessage, SyncProgress);
 
                                 await Task.Delay(100);
 
