@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                 }
             }
 
-            if (NamesListIndex >= DisplayNames.Count && NamesListIndex == -1)
+            if (NamesListIndex >= DisplayNames.Count || NamesListIndex == -1)
             {
                 NamesListIndex = DisplayNames.Count - 1;
             }
