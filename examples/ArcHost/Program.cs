@@ -338,7 +338,18 @@ namespace ArcHost
                 if (w.Visible && w.Control != null && (frame == null || frame.Tag != w.Control || !frame.Visible))
                 {
                     if (frame == null)
+                    {
                         Frames[w] = frame = new Form { ShowInTaskbar = false, Size = new System.Drawing.Size(420, 640) };
+                        frame.FormClosing += (s, e) =>
+                        {
+                            if (e.CloseReason == CloseReason.UserClosing)
+                            {
+                                e.Cancel = true;
+                                ((Form)s).Hide();
+                                w.Visible = false;
+                            }
+                        };
+                    }
                     frame.Controls.Clear();
                     frame.Tag = w.Control;
                     frame.Text = w.Caption;
