@@ -826,10 +826,10 @@ namespace DRAVEVIO.Robotics.ProcessPac
                     if (coordMoveInstruction != null && coordMoveInstruction.HasToRobTarget())
                     {
                         RsRobTarget rsCoordMoverTarget = coordMoveInstruction.GetToRobTarget();
-                        double[] cjvrut = rsCoordMoverTarget.ConfigurationData.GetJointValues();
-                        if (coordMoveInstruction.Reachable == ReachabilityState.Reachable && cjvrut.Length > 0 && rsCoordMoverTarget.ConfigurationStatus == ConfigurationStatus.Executed)
+                        double[] coordJointValues = rsCoordMoverTarget.ConfigurationData.GetJointValues();
+                        if (coordMoveInstruction.Reachable == ReachabilityState.Reachable && coordJointValues.Length > 0 && rsCoordMoverTarget.ConfigurationStatus == ConfigurationStatus.Executed)
                         {
-                            retAnimate = new AnimationPoint(coordinatedTask.Name, coordinatedTask.Mechanism, cjvrut);
+                            retAnimate = new AnimationPoint(coordinatedTask.Name, coordinatedTask.Mechanism, coordJointValues);
                         }
                     }
                 }
@@ -1250,15 +1250,15 @@ namespace DRAVEVIO.Robotics.ProcessPac
             Matrix4 toolOffset = Matrix4.Identity;
             Mechanism robotMover = mechanism.GetTrackAndOffset(ref toolOffset);
             RsMechanicalUnit robotMUnit = null;
-            ELVEVEL_KinSolver gcntl;
+            ELVEVEL_KinSolver kinSolver;
             if (robotMover != null)
             {
-                gcntl = new ELVEVEL_KinSolver(task.Mechanism, robotMover);
+                kinSolver = new ELVEVEL_KinSolver(task.Mechanism, robotMover);
                 robotMUnit = MathHelper.GetMechUnitFromMechanism(task, robotMover);
             }
             else
             {
-                gcntl = new ELVEVEL_KinSolver(task.Mechanism);
+                kinSolver = new ELVEVEL_KinSolver(task.Mechanism);
             }
 
             // coordinated mechanism of a MultiMove task
@@ -1459,11 +1459,11 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             ExternalAxisValues trackAxes = new ExternalAxisValues();
                             ExternalAxisValues.SetAxisValues(ref trackAxes, CalculatedAxisValues);
                             double[] trackValues = trackAxes.GetAxisValues(robotMUnit.GetLogicalAxis());
-                            kinResult = await gcntl.KinInverseAsync(tool, robotJoints, trackValues, mIpo);
+                            kinResult = await kinSolver.KinInverseAsync(tool, robotJoints, trackValues, mIpo);
                         }
                         else
                         {
-                            kinResult = await gcntl.KinInverseAsync(tool, robotJoints, mIpo);
+                            kinResult = await kinSolver.KinInverseAsync(tool, robotJoints, mIpo);
                         }
                     }
                     catch
@@ -1472,18 +1472,18 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         return segment;
                     }
 
-                    if (MathHelper.IsReachable(gcntl.ParentMechanismRobot, kinResult))
+                    if (MathHelper.IsReachable(kinSolver.ParentMechanismRobot, kinResult))
                     {
-                        segment.AddMechanismPathIncrement(gcntl.ParentMechanismRobot, kinResult.Joints);
+                        segment.AddMechanismPathIncrement(kinSolver.ParentMechanismRobot, kinResult.Joints);
                         robotJoints = kinResult.Joints;
                         if (isCircle && t > 0.49)
                         {
                             isCircle = false;
-                            segment.TargetDataMidPoint.ConfigData = gcntl.ParentMechanismRobot.GetConfiguration(kinResult.Joints);
+                            segment.TargetDataMidPoint.ConfigData = kinSolver.ParentMechanismRobot.GetConfiguration(kinResult.Joints);
                         }
                         else if (j == (mTempIpoMatrix.Count - 1))
                         {
-                            segment.TargetDataToPoint.ConfigData = gcntl.ParentMechanismRobot.GetConfiguration(kinResult.Joints);
+                            segment.TargetDataToPoint.ConfigData = kinSolver.ParentMechanismRobot.GetConfiguration(kinResult.Joints);
                         }
                     }
                     else
@@ -1643,7 +1643,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             }
             TargetPath.Add(EndTarget);
 
-            ELVEVEL_KinSolver gcntl = new ELVEVEL_KinSolver(task.Mechanism);
+            ELVEVEL_KinSolver kinSolver = new ELVEVEL_KinSolver(task.Mechanism);
             Matrix4 robotBaseGlobalMatrix = task.Frame;
             double[] robotJointsStart = StartConfigData.GetJointValues();
             double[] axisStartValues = MoveToHelper.GetPresentEaxValues(task);
@@ -1808,7 +1808,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                             ApplicationLogger.LogInfo($"Step {j} internalAxisValueChange: {internalAxisValueChange} Axis flipped");
                             break;
                         }
-                        segment.AddMechanismPathIncrement(gcntl.ParentMechanismRobot, jVz);
+                        segment.AddMechanismPathIncrement(kinSolver.ParentMechanismRobot, jVz);
                         robotJointsStart = jVz;
                         if (isCircle && t > 0.49)
                         {

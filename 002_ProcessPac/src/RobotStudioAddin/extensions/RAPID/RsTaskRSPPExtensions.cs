@@ -820,8 +820,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
             List<string> candidates = new List<string>();
 
             Dictionary<string, List<string>> taskUnusedSyncIds = new Dictionary<string, List<string>>();
-            var RsSubject = task.GetInternalParentOfType<RsIrc5Controller>();
-            foreach (var item in RsSubject.Tasks)
+            var controller = task.GetInternalParentOfType<RsIrc5Controller>();
+            foreach (var item in controller.Tasks)
             {
                 taskUnusedSyncIds.Add(item.Name, item.GetUnusedSyncIds());
             }
@@ -829,7 +829,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             foreach (string s in taskUnusedSyncIds[task.Name])
             {
                 bool foundInAllOtherTasks = true;
-                foreach (RsTask t in RsSubject.Tasks)
+                foreach (RsTask t in controller.Tasks)
                 {
                     if (t.IsMotionTask)
                     {
