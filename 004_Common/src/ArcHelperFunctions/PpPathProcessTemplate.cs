@@ -111,8 +111,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
 				double cordaFaultmm = Parameters.CordaFault * 1000.0;
 				text += "\r\nCordaFault: " + cordaFaultmm.ToString("0.00") + " mm";
 
-				double minDNistmm = Parameters.MinDistance * 1000.0;
-				text += "\r\nMinDistance: " + minDNistmm.ToString("0.0") + " mm";
+				double minDistancemm = Parameters.MinDistance * 1000.0;
+				text += "\r\nMinDistance: " + minDistancemm.ToString("0.0") + " mm";
 
 				if (Parameters.DistanceFromStartForInsertedPoint > 0.001)
 				{

@@ -1602,13 +1602,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         public static RsInstructionTemplate GetRsInstructionTemplate(RsTask Task, PpInstructionTemplate Template)
         {
             RsInstructionTemplate RsTempl = null;
-            var IstrcDetf = Task.ProcessDefinitions[Template.DefinitionName];
-            if (IstrcDetf == null)
+            var IstrcDefn = Task.ProcessDefinitions[Template.DefinitionName];
+            if (IstrcDefn == null)
             {
                 return null;
             }
 
-            foreach (RsProcessTemplate Templ in IstrcDetf.ProcessTemplates)
+            foreach (RsProcessTemplate Templ in IstrcDefn.ProcessTemplates)
             {
                 if (Templ.Name == Template.TemplateName)
                 {
@@ -1622,13 +1622,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         public static RsInstructionTemplate GetRsInstructionTemplate(RsTask Task, string DefinitionName, string TemplateName, MotionType MotionType)
         {
             RsInstructionTemplate RsTempl = null;
-            var IstrcDetf = Task.ProcessDefinitions[DefinitionName];
-            if (IstrcDetf == null)
+            var IstrcDefn = Task.ProcessDefinitions[DefinitionName];
+            if (IstrcDefn == null)
             {
                 return null;
             }
 
-            foreach (RsProcessTemplate Templ in IstrcDetf.ProcessTemplates)
+            foreach (RsProcessTemplate Templ in IstrcDefn.ProcessTemplates)
             {
                 if (Templ.Name == TemplateName)
                 {
