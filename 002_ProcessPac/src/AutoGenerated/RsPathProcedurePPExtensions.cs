@@ -120,8 +120,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
 		{
 			bool bReturn = false;
 			try{
-				var task = Instruction.GetInternalParentOfType<RsPathProcedure>();
-				bReturn = p.Equals(task);		
+				var parentPath = Instruction.GetInternalParentOfType<RsPathProcedure>();
+				bReturn = p.Equals(parentPath);		
 			}catch{}			
 			return bReturn;
 		}

@@ -476,18 +476,18 @@ namespace DRAVEVIO.Robotics.ProcessPac
                                 segment.SegmentLength = startMatrix.Translation.Distance(trackFrame.Translation);
                             }
 
-                            double[] uintEnd = null;
+                            double[] endValues = null;
                             if (task.Mechanism.MultiAxisRobot)
                             {
-                                uintEnd = await CalculateInverseKinematicsAsyncMultiAxesRobot(task, Mech, localBaseMatrix, tool, false, tEnd);
+                                endValues = await CalculateInverseKinematicsAsyncMultiAxesRobot(task, Mech, localBaseMatrix, tool, false, tEnd);
                             }
                             else
                             {
-                                uintEnd = await CalculateInverseKinematicsAsync(task, Mech, localBaseMatrix, tool, false, tEnd.RobTarget.ConfigurationData);
+                                endValues = await CalculateInverseKinematicsAsync(task, Mech, localBaseMatrix, tool, false, tEnd.RobTarget.ConfigurationData);
                             }
-                            if (uintEnd != null)
+                            if (endValues != null)
                             {
-                                segment.AddMechanismPathIncrement(Mech, uintEnd);
+                                segment.AddMechanismPathIncrement(Mech, endValues);
                             }
                             else
                             {
@@ -497,8 +497,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         else
                         {
                             segment.SegmentLength = startMatrix.Translation.Subtract(tEnd.Transform.GlobalMatrix.Translation).Length();
-                            double[] uintEnd = await Mech.CalculateInverseKinematicsAsync(tEnd, tool, true);
-                            if (uintEnd == null)
+                            double[] endValues = await Mech.CalculateInverseKinematicsAsync(tEnd, tool, true);
+                            if (endValues == null)
                             {
                                 // if not found, use the configuration matching the target
                                 ConfigurationData[] jvsAllCnfgs = await Mech.GetAllConfigurationsAsync(instr, true);
@@ -513,12 +513,12 @@ namespace DRAVEVIO.Robotics.ProcessPac
                                             break;
                                         }
                                     }
-                                    uintEnd = jvsAllCnfgs[rigth].GetJointValues();
+                                    endValues = jvsAllCnfgs[rigth].GetJointValues();
                                 }
                             }
-                            if (uintEnd != null)
+                            if (endValues != null)
                             {
-                                segment.AddMechanismPathIncrement(Mech, uintEnd);
+                                segment.AddMechanismPathIncrement(Mech, endValues);
                             }
                             else
                             {
@@ -557,10 +557,10 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         Matrix4 gBaseMatrix = trackFrame.Multiply(extAxisStartMatrix.Inverse().Multiply(tEnd.Transform.GlobalMatrix));
                         Matrix4 localBaseMatrix = robotBaseGlobalMatrix.Inverse().Multiply(gBaseMatrix);
                         segment.SegmentLength = startMatrix.Translation.Distance(gBaseMatrix.Translation);
-                        double[] uintEnd = await CalculateInverseKinematicsAsync(instr, Mech, localBaseMatrix, tool, false, tEnd.RobTarget.ConfigurationData);
-                        if (uintEnd != null)
+                        double[] endValues = await CalculateInverseKinematicsAsync(instr, Mech, localBaseMatrix, tool, false, tEnd.RobTarget.ConfigurationData);
+                        if (endValues != null)
                         {
-                            segment.AddMechanismPathIncrement(Mech, uintEnd);
+                            segment.AddMechanismPathIncrement(Mech, endValues);
                         }
                         else
                         {
@@ -570,8 +570,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
                     else
                     {
                         segment.SegmentLength = startMatrix.Translation.Subtract(tEnd.Transform.GlobalMatrix.Translation).Length();
-                        double[] uintEnd = await Mech.CalculateInverseKinematicsAsync(tEnd, tool, true);
-                        if (uintEnd == null)
+                        double[] endValues = await Mech.CalculateInverseKinematicsAsync(tEnd, tool, true);
+                        if (endValues == null)
                         {
                             // if not found, use the configuration matching the target
                             ConfigurationData[] jvsAllCnfgs = await Mech.GetAllConfigurationsAsync(instr, true);
@@ -586,12 +586,12 @@ namespace DRAVEVIO.Robotics.ProcessPac
                                         break;
                                     }
                                 }
-                                uintEnd = jvsAllCnfgs[rigth].GetJointValues();
+                                endValues = jvsAllCnfgs[rigth].GetJointValues();
                             }
                         }
-                        if (uintEnd != null)
+                        if (endValues != null)
                         {
-                            segment.AddMechanismPathIncrement(Mech, uintEnd);
+                            segment.AddMechanismPathIncrement(Mech, endValues);
                         }
                         else
                         {

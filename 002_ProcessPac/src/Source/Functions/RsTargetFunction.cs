@@ -173,7 +173,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public RsTargetRelToolFunction(RsTarget Reference, Vector3 Offset, Vector3 EulerXYZ)
         {
-            char SemiColon = '\\';
+            char BackSlash = '\\';
             this.Name = "RelTool";
             this.TargetUniqueId = Reference.UniqueId;
             this.Dx = System.Math.Round(Offset.x, 2);
@@ -185,21 +185,21 @@ namespace DRAVEVIO.Robotics.ProcessPac
             this.Rz = System.Math.Round(EulerXYZ.z, 1);
             if (this.Rx != 0.0)
             {
-                this.Text += SemiColon + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Ry != 0.0)
             {
-                this.Text += SemiColon + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Rz != 0.0)
             {
-                this.Text += SemiColon + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
             }
         }
 
         public RsTargetRelToolFunction(RsTargetFunction TargetFunction)
         {
-            const char SemiColon = '\\';
+            const char BackSlash = '\\';
             this.Name = TargetFunction.Name;
             this.Text = TargetFunction.Text;
             this.TargetUniqueId = TargetFunction.TargetUniqueId;
@@ -211,7 +211,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                 this.Dx = GetOffsetValue(OffsetValueStrings[1], ref ParseFailed);
                 this.Dy = GetOffsetValue(OffsetValueStrings[2], ref ParseFailed);
 
-                string[] Substrings = OffsetValueStrings[3].Split(new char[] { SemiColon });
+                string[] Substrings = OffsetValueStrings[3].Split(new char[] { BackSlash });
                 this.Dz = GetOffsetValue(Substrings[0], ref ParseFailed);
                 if (Substrings.Length > 1)
                 {
@@ -270,7 +270,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public void UpdateOffset(RsRobTarget Reference, RsRobTarget ToPoint)
         {
-            const char SemiColon = '\\';
+            const char BackSlash = '\\';
             Matrix4 InvMatrix = Reference.Frame.Matrix.Inverse();
             Matrix4 NewTransform = InvMatrix.Multiply(ToPoint.Frame.Matrix);
             this.Dx = System.Math.Round(NewTransform.Translation.x * 1000, 2);
@@ -283,21 +283,21 @@ namespace DRAVEVIO.Robotics.ProcessPac
             this.Rz = System.Math.Round(Globals.RadToDeg(EulerXYZ.z), 1);
             if (this.Rx != 0.0)
             {
-                this.Text += SemiColon + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Ry != 0.0)
             {
-                this.Text += SemiColon + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Rz != 0.0)
             {
-                this.Text += SemiColon + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
             }
         }
 
         public void UpdateOffsetModified(RsRobTarget reference, RsRobTarget toPoint)
         {
-            const char SemiColon = '\\';
+            const char BackSlash = '\\';
             this.Dx = System.Math.Round(reference.Frame.X * 1000, 2);
             this.Dy = System.Math.Round(reference.Frame.Y * 1000, 2);
             this.Dz = System.Math.Round(reference.Frame.Z * 1000, 2);
@@ -307,15 +307,15 @@ namespace DRAVEVIO.Robotics.ProcessPac
             this.Rz = System.Math.Round(Globals.RadToDeg(reference.Frame.RZ), 1);
             if (this.Rx != 0.0)
             {
-                this.Text += SemiColon + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rx:=" + this.Rx.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Ry != 0.0)
             {
-                this.Text += SemiColon + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Ry:=" + this.Ry.ToString(CultureInfo.InvariantCulture);
             }
             if (this.Rz != 0.0)
             {
-                this.Text += SemiColon + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
+                this.Text += BackSlash + "Rz:=" + this.Rz.ToString(CultureInfo.InvariantCulture);
             }
         }
     }

@@ -427,8 +427,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
 					m_InitProjectFolder = false;
 
 					string filePath = Path.Combine(direcotry, "desktop.ini");
-					string databasePath = Path.Combine(Bin32Directory, "RSFolder.ico");
-					if (AutoCreateProjectFolders && File.Exists(databasePath))
+					string iconPath = Path.Combine(Bin32Directory, "RSFolder.ico");
+					if (AutoCreateProjectFolders && File.Exists(iconPath))
 					{
 						try
 						{
