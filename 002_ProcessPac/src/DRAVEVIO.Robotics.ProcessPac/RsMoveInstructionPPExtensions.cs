@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
 			try
 			{
-				return (RsRobTarget)instr.GetToRobTarget() != null;
+				return instr.GetToRobTarget() != null;
 			}
 			catch
 			{

@@ -50,7 +50,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         /// </summary>
         public void InitProcessPathSections(Wire wire, Vector3 HitPoint, double ProcessSide, bool ReversePath, double CordaFault, double MinDistance)
         {
-            Part ParentPart = (Part)wire.GetInternalParentOfType<Part>();
+            Part ParentPart = wire.GetInternalParentOfType<Part>();
             List<Wire> wire_list = ParentPart.GetWireList();
             PpProcessPathSection temp = null;
             for (int i = 0; i < wire_list.Count; ++i)

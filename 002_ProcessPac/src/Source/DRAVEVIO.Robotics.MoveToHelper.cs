@@ -375,7 +375,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public static void RemoveTestTarget(RsTask Task, RsTarget targetTest)
         {
-            RsRobTarget targetTestPos = targetTest.RobTarget as RsRobTarget;
+            RsRobTarget targetTestPos = targetTest.RobTarget;
             Task.Targets.Remove(targetTest);
             Task.DataDeclarations.Remove(targetTestPos);
         }
@@ -673,7 +673,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         }
                         else
                         {
-                            priorMoveInst = (RsMoveInstruction)SelectedInstruction.GetPriorMoveInstruction();
+                            priorMoveInst = SelectedInstruction.GetPriorMoveInstruction();
                         }
                     }
                     if (priorMoveInst != null)
@@ -1859,7 +1859,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                         }
                         else
                         {
-                            priorMoveInst = (RsMoveInstruction)SelectedInstruction.GetPriorMoveInstruction();
+                            priorMoveInst = SelectedInstruction.GetPriorMoveInstruction();
                         }
                     }
                     if (priorMoveInst != null)

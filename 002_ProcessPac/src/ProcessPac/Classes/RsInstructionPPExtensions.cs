@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
             {
                 RsPathProcedure path = instr.GetInternalParentOfType<RsPathProcedure>();
 
-                return (RsInstruction)path.Instructions[index - 1];
+                return path.Instructions[index - 1];
             }
             else 
                 return null;
