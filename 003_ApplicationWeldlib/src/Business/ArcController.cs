@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
             {
                 if (m_irc5Controller != value)
                 {
-                    m_irc5Controller = (RsIrc5Controller)value;
+                    m_irc5Controller = value;
                 }
             }
         }
