@@ -36,7 +36,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
                     || Selection.SelectedObjects.FirstOrDefault() is Body
                     || Selection.SelectedObjects.FirstOrDefault() is GraphicComponentGroup)
                 {
-                    var obj = Selection.SelectedObjects.FirstOrDefault() as ProjectObject;
+                    var obj = Selection.SelectedObjects.FirstOrDefault();
 
                     if (obj != null) {
                         if (GetMainGraphicControl().CanExamineObject(obj)){

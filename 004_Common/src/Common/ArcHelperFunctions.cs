@@ -208,7 +208,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         private static ConfigurationData GetConfigurationFromActiveMoveInstruction(Mechanism mech)
         {
             var config = mech.GetConfiguration();
-            var obj = Selection.SelectedObjects.SingleSelectedObject as ProjectObject;
+            var obj = Selection.SelectedObjects.SingleSelectedObject;
             if (obj != null)
             {
                 if (obj.TypeDisplayName == "RsMoveInstruction")

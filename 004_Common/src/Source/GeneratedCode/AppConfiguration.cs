@@ -108,7 +108,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         /// </summary>
         public static string GetPathProcessListDocName(RsTask Task)
         {
-            return ((RsIrc5Controller)Task.GetInternalParentOfType<RsIrc5Controller>()).Name + "_" + Task.Name + "_ProcessList.xml";
+            return Task.GetInternalParentOfType<RsIrc5Controller>().Name + "_" + Task.Name + "_ProcessList.xml";
         }
 
         #region Most recently used file list
