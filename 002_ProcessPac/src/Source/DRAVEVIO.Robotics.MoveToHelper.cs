@@ -1499,8 +1499,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         public static Matrix4 SpinAroundZVtoXV(Vector3 translation, Vector3 z1, Vector3 xv)
         {
             Matrix4 v = Matrix4.FromTwoPointXZ(translation, translation.Add(z1), translation.Add(xv));
-            var mRet = Matrix4.FromTwoPointXZ(translation, translation.Add(new Vector3(v.z)), translation.Add(new Vector3(v.x)));
-            return mRet;
+            return Matrix4.FromTwoPointXZ(translation, translation.Add(new Vector3(v.z)), translation.Add(new Vector3(v.x)));
         }
 
         public static double GetMinParameterIncrement(int AnimationSpeed, PpProcessPathSection ProcessPath, out double NominalAngleChange)

@@ -126,8 +126,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         private static Task<double[]> GetJointValues(RsTarget target)
         {
             var tooldata = GetFirstAssociatedToolData(target);
-            var task = ((RsTask)target.Parent).Mechanism.CalculateInverseKinematicsAsync(target, tooldata, true);
-            return task;
+            return ((RsTask)target.Parent).Mechanism.CalculateInverseKinematicsAsync(target, tooldata, true);
         }
 
         private static RsToolData GetFirstAssociatedToolData(RsTarget target)
