@@ -177,8 +177,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
         /// <returns>A new object with identical values</returns>
         public ArcTargetMath Copy()
         {
-            ArcTargetMath newArcTargetMath = new ArcTargetMath(_refFrame, _targetFrame);
-            return newArcTargetMath;
+            return new ArcTargetMath(_refFrame, _targetFrame);
         }
 
         /// <summary>

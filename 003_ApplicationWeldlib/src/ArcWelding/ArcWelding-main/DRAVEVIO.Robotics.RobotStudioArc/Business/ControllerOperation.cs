@@ -147,8 +147,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
                 return null;
             try
             {
-                Task tk = con.Rapid.GetTask(taskName);
-                return tk;
+                return con.Rapid.GetTask(taskName);
             }
             catch (Exception ex)
             {
@@ -515,8 +514,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
         {
             try
             {
-                Signal sg = con.IOSystem.GetSignal(sigName);
-                return sg;
+                return con.IOSystem.GetSignal(sigName);
             }
             catch (Exception ex)
             {
@@ -530,8 +528,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
             {
                 if (con != null)
                 {
-                    SignalCollection sgs = con.IOSystem.GetSignals(ioFilterType);
-                    return sgs;
+                    return con.IOSystem.GetSignals(ioFilterType);
                 }
                 else
                     return null;
@@ -631,8 +628,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
             {
                 if (controllerConnection.Controller != null && controllerConnection.IsConnected)
                 {
-                    string contInfo = await controllerConnection.Controller.GetControllerInfoXml(RobControllerInfoType.Info);
-                    return contInfo;
+                    return await controllerConnection.Controller.GetControllerInfoXml(RobControllerInfoType.Info);
                 }
             }
             catch (Exception e)
