@@ -860,8 +860,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
             int len = 0;
             while (len < buf.Length && buf[len] != 0)
                 len++;
-            string str = new String(buf, 0, len);
-            return str;
+            return new String(buf, 0, len);
         }
 
         private void InitPlaces()

@@ -468,8 +468,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Common
         {
             get
             {
-                string orgPath = Path.Combine(TempDirectory, "Modifications" + cBackSlash);                
-                return orgPath;
+                return Path.Combine(TempDirectory, "Modifications" + cBackSlash);
             }
         }
 
