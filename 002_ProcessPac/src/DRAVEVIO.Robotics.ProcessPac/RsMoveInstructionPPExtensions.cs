@@ -781,8 +781,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 						{
 							AdaptedRsTarget = FoundTarget.CreateCopy( "of" );
 							Vector3 offset = OffsFunction.GetOffset( true );
-							Vector3 newPos = AdaptedRsTarget.RobTarget.Frame.Translation.Add( offset );
-							AdaptedRsTarget.RobTarget.Frame.Translation = newPos;
+							AdaptedRsTarget.RobTarget.Frame.Translation = AdaptedRsTarget.RobTarget.Frame.Translation.Add( offset );
 						}
 					}
 					else if( TargetFunction.Name == "RelTool" )
@@ -844,8 +843,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 						if( OffsFunction.Valid )
 						{
 							Vector3 offset = OffsFunction.GetOffset( true );
-							Vector3 newPos = BaseTarget.RobTarget.Frame.Translation.Add( offset );
-							AdaptedRsTarget.RobTarget.Frame.Translation = newPos;
+							AdaptedRsTarget.RobTarget.Frame.Translation = BaseTarget.RobTarget.Frame.Translation.Add( offset );
 						}
 					}
 					else if( TargetFunction.Name == "RelTool" )

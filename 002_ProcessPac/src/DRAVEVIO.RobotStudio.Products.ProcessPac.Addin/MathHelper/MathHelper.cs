@@ -1562,8 +1562,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                 }
                 else
                 {
-                    double[] ev = jt.GetExternalAxes(true).GetAxisValues();
-                    values = ev;
+                    values = jt.GetExternalAxes(true).GetAxisValues();
                 }
             }
             else
@@ -1574,8 +1573,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
                 }
                 else
                 {
-                    double[] ev = MoveToHelper.GetPresentEaxValues(task);
-                    values = ev;
+                    values = MoveToHelper.GetPresentEaxValues(task);
                 }
             }
 
