@@ -95,8 +95,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 				ArcTargetMath tm = new ArcTargetMath(tg);
 
 				double rotAngle = Globals.DegToRad(angle);
-				Matrix4 mtrx = tm.RotateTargetAroundX(rotAngle);
-				Target.Transform.GlobalMatrix = mtrx;
+				Target.Transform.GlobalMatrix = tm.RotateTargetAroundX(rotAngle);
 			}
 		}
 
@@ -110,8 +109,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 				ArcTargetMath tm = new ArcTargetMath(tg);
 
 				double rotAngle = Globals.DegToRad(angle);
-				Matrix4 mtrx = tm.RotateTargetAroundY(rotAngle);
-				Target.Transform.GlobalMatrix = mtrx;
+				Target.Transform.GlobalMatrix = tm.RotateTargetAroundY(rotAngle);
 			}
 		}
 
@@ -124,8 +122,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Business
 				ArcTargetMath tm = new ArcTargetMath(tg);
 
 				double rotAngle = Globals.DegToRad(angle);
-				Matrix4 mtrx = tm.RotateTargetAroundZ(rotAngle);
-				Target.Transform.GlobalMatrix = mtrx;
+				Target.Transform.GlobalMatrix = tm.RotateTargetAroundZ(rotAngle);
 			}
 		}
 
