@@ -19,7 +19,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public static PpInstructionType GetInstructionType(this RsTarget Target)
         {
-            return (PpInstructionType)Target.ReadIntAttribute(cKeyInstructionType, 1);
+            return (PpInstructionType)Target.ReadIntAttribute(cKeyInstructionType, (int)PpInstructionType.Air);
         }
         public static void SetInstructionType(this RsTarget Target, PpInstructionType InstructionType)
         {
@@ -28,7 +28,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
         public static PpSearchType GetSearchType(this RsTarget Target)
         {
-            return (PpSearchType)Target.ReadIntAttribute(cKeySearchType, 0);
+            return (PpSearchType)Target.ReadIntAttribute(cKeySearchType, (int)PpSearchType.Normal);
         }
         public static void SetSearchType(this RsTarget Target, PpSearchType SearchType)
         {

@@ -54,7 +54,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 
 			RsTarget ToTarget = Task.FindTargets(WorkObject, ToRobTarget).FirstOrDefault();
 
-			PpInstructionType InstrType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, 1);
+			PpInstructionType InstrType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, (int)PpInstructionType.Air);
 
 			return InstrType;
 		}
@@ -94,7 +94,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 				else
 				{
 					RsTarget ToTarget = Task.FindTargets(WorkObject, ToRobTarget).FirstOrDefault();
-					PriorInstructionType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, 1);
+					PriorInstructionType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, (int)PpInstructionType.Air);
 				}
 			}
 			return PriorInstructionType;
@@ -118,7 +118,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
 				else
 				{
 					RsTarget ToTarget = Task.FindTargets(WorkObject, ToRobTarget).FirstOrDefault();
-					NextInstructionType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, 1);
+					NextInstructionType = (PpInstructionType)ReadIntAttribute(ToTarget, cKeyInstructionType, (int)PpInstructionType.Air);
 				}
 			}
 			return NextInstructionType;

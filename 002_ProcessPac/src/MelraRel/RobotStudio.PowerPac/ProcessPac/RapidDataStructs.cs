@@ -444,7 +444,7 @@ namespace DRAVEVIO.Robotics.ProcessPac
         string _taskList = string.Empty;
         byte _validPosition = 0xff;
         bool _allowAfterError = true;
-        int _type = 1;
+        int _type = (int)eMenuType.GAP_SETUP_TYPE;
         byte _minUserLevel = 0xff;
         #endregion
     }
