@@ -264,13 +264,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
 
     private string GetTargetNameFromSegmentChange(string SegmentChange)
     {
-      string[] splitducks;
-      splitducks = SegmentChange.Split('|');
-      if (splitducks.Length < 3)
+      string[] parts;
+      parts = SegmentChange.Split('|');
+      if (parts.Length < 3)
         return string.Empty;
 
-      var splitduckStrings = splitducks[2].Split(',', '\\');
-      return splitduckStrings[0].Trim();
+      var targetParts = parts[2].Split(',', '\\');
+      return targetParts[0].Trim();
     }
 
     private async void OnExecutionStateChange(RobControllerConnection conn, RobControllerExecutionState state)
