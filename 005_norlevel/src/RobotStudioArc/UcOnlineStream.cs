@@ -178,19 +178,19 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 for (int index = 0; index < ioSignals.Count; ++index)
                     this._StationIOs.Add(ioSignals[index].Name, ioSignals[index]);
             }
-            RobControllerConnection controllerConnection1 = taskContext?.RobControllerConnection;
-            if (controllerConnection1 == null)
+            RobControllerConnection virtualConnection = taskContext?.RobControllerConnection;
+            if (virtualConnection == null)
                 return;
-            string systemId = controllerConnection1.ControllerInfo.SystemId;
-            ControllerID vc = new ControllerID(systemId, controllerConnection1.ControllerInfo.Name, controllerConnection1.ControllerInfo.IPAddress, true);
+            string systemId = virtualConnection.ControllerInfo.SystemId;
+            ControllerID vc = new ControllerID(systemId, virtualConnection.ControllerInfo.Name, virtualConnection.ControllerInfo.IPAddress, true);
             TransferRelation relation;
-            RobControllerConnection controllerConnection2 = OnlineHelper.GetMatchingRealRobControllerConnection(vc, out relation);
-            if (controllerConnection2 == null || relation == null)
+            RobControllerConnection realConnection = OnlineHelper.GetMatchingRealRobControllerConnection(vc, out relation);
+            if (realConnection == null || relation == null)
                 return;
             this.m_Motion.AppendText("Relation: " + relation.Name + "\r");
             this.m_Motion.AppendText("VC: " + vc.ToString() + "\r");
-            this.m_Motion.AppendText("RC: " + controllerConnection2.ControllerInfo.Name + " (" + controllerConnection2.ControllerInfo.IPAddress + ")\r");
-            this._Stream = new PpInformationStream(activeStation, controllerConnection2);
+            this.m_Motion.AppendText("RC: " + realConnection.ControllerInfo.Name + " (" + realConnection.ControllerInfo.IPAddress + ")\r");
+            this._Stream = new PpInformationStream(activeStation, realConnection);
             this._Stream.VirtualControllerSystemId = systemId;
         }
 
@@ -324,18 +324,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             {
                 StreamDisplayItem eventStreamData1 = this._Stream.StoredResults.EventStreamDataList[resultIndex] as StreamDisplayItem;
                 StreamTimeStampIoEvent eventStreamData2 = this._Stream.StoredResults.EventStreamDataList[resultIndex] as StreamTimeStampIoEvent;
-                uint num = 0;
+                uint timeStamp = 0;
                 if (eventStreamData1 != null)
                 {
-                    num = eventStreamData1.TimeStamp;
+                    timeStamp = eventStreamData1.TimeStamp;
                     Logger.AddMessage(new LogMessage("Line: " + resultIndex.ToString() + " TimeStamp: " + eventStreamData1.TimeStamp.ToString(), LogMessageSeverity.Information));
                 }
                 else if (eventStreamData2 != null)
                 {
-                    num = eventStreamData2.TimeStamp;
+                    timeStamp = eventStreamData2.TimeStamp;
                     Logger.AddMessage(new LogMessage("Line: " + resultIndex.ToString() + " TimeStamp: " + eventStreamData2.TimeStamp.ToString(), LogMessageSeverity.Information));
                 }
-                StreamTimeStampController controllerTimeStamp = this._Stream.StoredResults.GetStreamTimeStampController(num);
+                StreamTimeStampController controllerTimeStamp = this._Stream.StoredResults.GetStreamTimeStampController(timeStamp);
                 foreach (StreamTimeStampMechUnit mechUnitStreamData in controllerTimeStamp.MechUnitStreamDataList)
                 {
                     if (mechUnitStreamData.MechUnitType != RobMechUnitType.Robot)
@@ -424,15 +424,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 this._Stream.StoredResults.ResetTimeStamp();
                 int waitCount = 0;
                 await this._Stream.UpdateTargetName();
-                foreach (StreamTimeStampController mechUnitStreamData in this._Stream.StoredResults.MechUnitStreamDataList)
+                foreach (StreamTimeStampController controllerTimeStamp in this._Stream.StoredResults.MechUnitStreamDataList)
                 {
-                    string str1 = string.Empty;
-                    foreach (StreamTimeStampMechUnit mechUnitStreamData1 in mechUnitStreamData.MechUnitStreamDataList)
+                    string line = string.Empty;
+                    foreach (StreamTimeStampMechUnit mechUnitStreamData in controllerTimeStamp.MechUnitStreamDataList)
                     {
-                        string str2 = str1.Length > 0 ? " | " : "";
-                        str1 = str1 + str2 + mechUnitStreamData1.ToString(str1.Length == 0);
+                        string separator = line.Length > 0 ? " | " : "";
+                        line = line + separator + mechUnitStreamData.ToString(line.Length == 0);
                     }
-                    this.m_Motion.AppendText(str1 + "\r");
+                    this.m_Motion.AppendText(line + "\r");
                     ++waitCount;
                     if (waitCount > 100)
                     {
@@ -480,9 +480,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
         {
             if (this._ActiveToPoint != null)
             {
-                Matrix4 globalMatrix1 = this._ActiveTool.Frame.GlobalMatrix;
-                Matrix4 globalMatrix2 = this._ActiveToPoint.ReferenceFrame.GlobalMatrix;
-                Vector3 angleXys = globalMatrix1.GetAngleXYS(globalMatrix2);
+                Matrix4 toolMatrix = this._ActiveTool.Frame.GlobalMatrix;
+                Matrix4 targetReferenceMatrix = this._ActiveToPoint.ReferenceFrame.GlobalMatrix;
+                Vector3 angleXys = toolMatrix.GetAngleXYS(targetReferenceMatrix);
                 this.m_Orient_x.Content = (object)Globals.RadToDeg(angleXys.x).ToString("0");
                 this.m_Orient_y.Content = (object)Globals.RadToDeg(angleXys.y).ToString("0");
             }
@@ -495,8 +495,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
 
         private string GetTargetNameFromSegmentChange(string SegmentChange)
         {
-            string[] source = SegmentChange.Split('|');
-            return source.Length < 3 ? string.Empty : ((IEnumerable<string>)source[2].Split(new char[2]
+            string[] parts = SegmentChange.Split('|');
+            return parts.Length < 3 ? string.Empty : ((IEnumerable<string>)parts[2].Split(new char[2]
             {
         ',',
         '\\'
@@ -516,18 +516,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 this._StationIOs[r.MapToStationIO].Value = Result.Value;
             if (!r.ProcessOnSignal)
                 return;
-            string str1 = string.Empty;
+            string duration = string.Empty;
             if (Result.Value == 1.0)
             {
                 this._LastProcessStart = Result.TimeStamp;
             }
             else if (this._LastProcessStart > 0U)
             {
-                double num = (double)(Result.TimeStamp - this._LastProcessStart) / 1000.0;
-                str1 = " : " + num.ToString("0.000");
+                double seconds = (double)(Result.TimeStamp - this._LastProcessStart) / 1000.0;
+                duration = " : " + seconds.ToString("0.000");
             }
-            string str2 = Result.GetTimeStampAsString() + " : " + r.TaskName + " : " + r.Name + " : " + Result.Value.ToString() + str1;
-            this.m_Motion.AppendText(str2 + "\r");
+            string line = Result.GetTimeStampAsString() + " : " + r.TaskName + " : " + r.Name + " : " + Result.Value.ToString() + duration;
+            this.m_Motion.AppendText(line + "\r");
         }
 
         private void _Stream_MoveMechanism(
