@@ -34,8 +34,8 @@ public class ControllerInterfaceIOs
 	public SystemOutIO GetSystemOutIOByStatus(SYSSIG_OUT_Status Status)
 	{
 		var result = new SystemOutIO();
-		int num = checked(SystemOutIOs.Count - 1);
-		for (var i = 0; i <= num; i = checked(i + 1))
+		int lastIndex = checked(SystemOutIOs.Count - 1);
+		for (var i = 0; i <= lastIndex; i = checked(i + 1))
 		{
 			if (SystemOutIOs[i].Status == Status)
 			{
@@ -49,8 +49,8 @@ public class ControllerInterfaceIOs
 	public SystemInIO GetSystemInIOByAction(SYSSIG_IN_Action Action)
 	{
 		var result = new SystemInIO();
-		int num = checked(SystemInIOs.Count - 1);
-		for (var i = 0; i <= num; i = checked(i + 1))
+		int lastIndex = checked(SystemInIOs.Count - 1);
+		for (var i = 0; i <= lastIndex; i = checked(i + 1))
 		{
 			if (SystemInIOs[i].Action == Action)
 			{
