@@ -113,12 +113,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                     this._Stream.DisplayItem += new PpInformationStream.StreamDisplayItemEventHandler(this._Stream_DisplayItem);
                     this.m_Motion.AppendText("Mechanism Subscriptions:\r");
                     foreach (StreamMechUnitSubscription mechUnit in this._Stream._AllSubscriptions.MechUnits)
-                        this.m_Motion.AppendText(((object)mechUnit).ToString() + "\r");
+                        this.m_Motion.AppendText(mechUnit.ToString() + "\r");
                     this.m_Motion.AppendText("IO Subscriptions:\r");
                     foreach (StreamIO streamIo in this._Stream._AllSubscriptions.IO.StreamIOs)
                     {
                         if (streamIo.IsValid)
-                            this.m_Motion.AppendText(((object)streamIo).ToString() + "\r");
+                            this.m_Motion.AppendText(streamIo.ToString() + "\r");
                     }
                     this.m_Motion.AppendText("Logging Rate: " + this._Stream._AllSubscriptions.IO.Settings.Rate.ToString() + "\r");
                     this.m_Motion.AppendText("Logging Latency: " + this._Stream._AllSubscriptions.IO.Settings.Latency.ToString() + "\r");
@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             this.m_Events.Document.Blocks.Clear();
             this.m_Motion.Document.Blocks.Clear();
             this.m_Motion.AppendText("Setting up Streaming\r");
-            this._Stream = (PpInformationStream)null;
+            this._Stream = null;
             Station activeStation = Station.ActiveStation;
             if (activeStation == null)
                 return;
@@ -290,7 +290,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                         {
                             int[] activeJoints = task.Mechanism.GetActiveJoints();
                             for (int index = 0; index < jointValues.Length; ++index)
-                                jointValues[index] = (double)mechUnitStreamData.AxesValues[activeJoints[index] - 1];
+                                jointValues[index] = mechUnitStreamData.AxesValues[activeJoints[index] - 1];
                         }
                         if (UcOnlineStream.IsLargeMove(task.Mechanism, jointValues, 0.017453292519943295))
                         {
@@ -364,7 +364,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                         {
                             int[] activeJoints = task.Mechanism.GetActiveJoints();
                             for (int index = 0; index < jointValues.Length; ++index)
-                                jointValues[index] = (double)mechUnitStreamData.AxesValues[activeJoints[index] - 1];
+                                jointValues[index] = mechUnitStreamData.AxesValues[activeJoints[index] - 1];
                         }
                         if (UcOnlineStream.IsLargeMove(task.Mechanism, jointValues, 0.017453292519943295))
                         {
@@ -384,7 +384,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             this._BlockAnimation = false;
         }
 
-        private static bool IsLargeMove(Mechanism Mech, double[] jvTo, double LargeAngle) => Enumerable.Zip<double, double, double>((IEnumerable<double>)Mech.GetJointValues(), (IEnumerable<double>)jvTo, (from, to) => System.Math.Abs(to - from)).Max() >= LargeAngle;
+        private static bool IsLargeMove(Mechanism Mech, double[] jvTo, double LargeAngle) => Enumerable.Zip<double, double, double>(Mech.GetJointValues(), jvTo, (from, to) => System.Math.Abs(to - from)).Max() >= LargeAngle;
 
         private void _Stream_DisplayItem(object r, StreamDisplayItem DisplayItem) => this.Dispatcher.BeginInvoke((Delegate)new Action(() => this.StreamDisplayItem(r, DisplayItem)));
 
@@ -393,7 +393,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
             if (DisplayItem.InfoStreamMocSignalType != InfoStreamMocSignalType.SegCoordinates)
                 return;
             this._LastSegmentData = DisplayItem;
-            this.m_TargetName.Content = (object)((object)DisplayItem).ToString();
+            this.m_TargetName.Content = (object)DisplayItem.ToString();
         }
 
         private void _Stream_StreamingStatus(object r, bool Status) => this.Dispatcher.BeginInvoke((Delegate)new Action(async () => await this.StreamStreamingStatus(r, Status)));
@@ -496,11 +496,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
         private string GetTargetNameFromSegmentChange(string SegmentChange)
         {
             string[] parts = SegmentChange.Split('|');
-            return parts.Length < 3 ? string.Empty : ((IEnumerable<string>)parts[2].Split(new char[2]
+            return parts.Length < 3 ? string.Empty : parts[2].Split(new char[2]
             {
         ',',
         '\\'
-            })).First<string>();
+            }).First<string>();
         }
 
         private void _Stream_IoChange(
@@ -552,19 +552,19 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                     double[] jointValues = task.Mechanism.GetJointValues();
                     if (task.Mechanism.MultiAxisRobot)
                     {
-                        jointValues[0] = (double)e.AxesValues[0];
-                        jointValues[1] = (double)e.AxesValues[1];
-                        jointValues[3] = (double)e.AxesValues[2];
-                        jointValues[4] = (double)e.AxesValues[3];
-                        jointValues[5] = (double)e.AxesValues[4];
-                        jointValues[6] = (double)e.AxesValues[5];
+                        jointValues[0] = e.AxesValues[0];
+                        jointValues[1] = e.AxesValues[1];
+                        jointValues[3] = e.AxesValues[2];
+                        jointValues[4] = e.AxesValues[3];
+                        jointValues[5] = e.AxesValues[4];
+                        jointValues[6] = e.AxesValues[5];
                         await task.Mechanism.SetJointValuesAsync(jointValues, false);
                     }
                     else if (e.AxesValues.Length != jointValues.Length)
                     {
                         int[] activeJoints = task.Mechanism.GetActiveJoints();
                         for (int index = 0; index < jointValues.Length; ++index)
-                            jointValues[index] = (double)e.AxesValues[activeJoints[index] - 1];
+                            jointValues[index] = e.AxesValues[activeJoints[index] - 1];
                         await task.Mechanism.SetJointValuesAsync(jointValues, false);
                     }
                     else
@@ -589,7 +589,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                             }
                             int[] mechanismJointIndex = unitsByTask[index].GetMechanismJointIndex();
                             for (int axis = 0; axis < e.AxesValues.Length; ++axis)
-                                jointValues[mechanismJointIndex[axis]] = (double)e.AxesValues[axis];
+                                jointValues[mechanismJointIndex[axis]] = e.AxesValues[axis];
                             unitsByTask[index].Mechanism.SetJointValues(jointValues, false);
                             break;
                         }
@@ -610,7 +610,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.Online
                 if (activeStation.Irc5Controllers[index].SystemId == SystemId)
                     return activeStation.Irc5Controllers[index];
             }
-            return (RsIrc5Controller)null;
+            return null;
         }
     }
 }
