@@ -148,15 +148,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
             {
                 Vector3 forward = this.StartPoint - CenterPoint;
                 forward = forward.Cross(MidPoint - CenterPoint);
-                Vector3 forward2 = forward.Normalized();
+                Vector3 startMidNormal = forward.Normalized();
                 forward = MidPoint - CenterPoint;
                 forward = forward.Cross(EndPoint - CenterPoint);
-                Vector3 forward3 = forward.Normalized();
+                Vector3 midEndNormal = forward.Normalized();
                 forward = this.StartPoint - CenterPoint;
                 forward = forward.Cross(this.EndPoint - CenterPoint);
-                Vector3 forward4 = forward.Normalized();
+                Vector3 startEndNormal = forward.Normalized();
 
-                if (double.IsNaN(forward2.Length()))
+                if (double.IsNaN(startMidNormal.Length()))
                 {
                     forward = this.EndPoint - CenterPoint;
                     forward = forward.Cross(StartPoint - CenterPoint);
@@ -165,7 +165,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                     forward = this.StartPoint - CenterPoint;
                     return (num - forward.Angle(EndPoint - CenterPoint)) * radius;
                 }
-                else if (double.IsNaN(forward3.Length()))
+                else if (double.IsNaN(midEndNormal.Length()))
                 {
                     forward = this.StartPoint - CenterPoint;
                     forward = forward.Cross(MidPoint - CenterPoint);
@@ -176,7 +176,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                 }
                 else
                 {
-                    if (double.IsNaN(forward4.Length()))
+                    if (double.IsNaN(startEndNormal.Length()))
                     {
                         forward = this.StartPoint - CenterPoint;
                         forward = forward.Cross(MidPoint - CenterPoint);
@@ -185,9 +185,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                     }
                     else
                     {
-                        int num3 = System.Math.Sign(forward2.Dot(forward3));
-                        int num4 = System.Math.Sign(forward2.Dot(forward4));
-                        if (num3 == -1 && num4 == 1)
+                        int midSide = System.Math.Sign(startMidNormal.Dot(midEndNormal));
+                        int endSide = System.Math.Sign(startMidNormal.Dot(startEndNormal));
+                        if (midSide == -1 && endSide == 1)
                         {
                             forward = MidPoint - CenterPoint;
                             forward = forward.Cross(StartPoint - CenterPoint);
@@ -199,7 +199,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                             forward = forward.Cross(MidPoint - CenterPoint);
                             this.normal = forward.Normalized();
                         }
-                        if (num3 == 1 && num4 == 1)
+                        if (midSide == 1 && endSide == 1)
                         {
                             forward = this.StartPoint - CenterPoint;
                             return forward.Angle(EndPoint - CenterPoint) * radius;
@@ -257,15 +257,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
             {
                 if (dashesList.Count != 0)
                 {
-                    Vector3 correctionAngle = dashesList.Last()[1] - CenterPoint;
-                    double length2 = correctionAngle.Angle(EndPoint - CenterPoint) * this.radius;
-                    length2 /= 2;
+                    Vector3 lastDashRadius = dashesList.Last()[1] - CenterPoint;
+                    double correction = lastDashRadius.Angle(EndPoint - CenterPoint) * this.radius;
+                    correction /= 2;
 
                     foreach (Vector3[] dash in dashesList)
                     {
-                        dash[0] = getNextPoint(dash[0], CenterPoint, normal, length2);
-                        dash[1] = getNextPoint(dash[1], CenterPoint, normal, length2);
-                        dash[2] = getNextPoint(dash[2], CenterPoint, normal, length2);
+                        dash[0] = getNextPoint(dash[0], CenterPoint, normal, correction);
+                        dash[1] = getNextPoint(dash[1], CenterPoint, normal, correction);
+                        dash[2] = getNextPoint(dash[2], CenterPoint, normal, correction);
                     }
                 }
                 else
