@@ -161,18 +161,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                     forward = this.EndPoint - CenterPoint;
                     forward = forward.Cross(StartPoint - CenterPoint);
                     this.normal = forward.Normalized();
-                    double num = 6.2831853071795862;
                     forward = this.StartPoint - CenterPoint;
-                    return (num - forward.Angle(EndPoint - CenterPoint)) * radius;
+                    return (2 * System.Math.PI - forward.Angle(EndPoint - CenterPoint)) * radius;
                 }
                 else if (double.IsNaN(midEndNormal.Length()))
                 {
                     forward = this.StartPoint - CenterPoint;
                     forward = forward.Cross(MidPoint - CenterPoint);
                     this.normal = forward.Normalized();
-                    double num2 = 6.2831853071795862;
                     forward = this.StartPoint - CenterPoint;
-                    return (num2 - forward.Angle(EndPoint - CenterPoint)) * radius;
+                    return (2 * System.Math.PI - forward.Angle(EndPoint - CenterPoint)) * radius;
                 }
                 else
                 {
@@ -181,7 +179,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                         forward = this.StartPoint - CenterPoint;
                         forward = forward.Cross(MidPoint - CenterPoint);
                         this.normal = forward.Normalized();
-                        return 3.1415926535897931 * radius;
+                        return System.Math.PI * radius;
                     }
                     else
                     {
@@ -206,9 +204,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Tools
                         }
                         else
                         {
-                            double num5 = 6.2831853071795862;
                             forward = this.StartPoint - CenterPoint;
-                            return (num5 - forward.Angle(EndPoint - CenterPoint)) * radius;
+                            return (2 * System.Math.PI - forward.Angle(EndPoint - CenterPoint)) * radius;
                         }
                     }
                 }
