@@ -1086,13 +1086,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             return false;
         }
 
-        private ArcInstructionNode GetImmediateParentNode(RsPathProcedure instruction)
+        private ArcInstructionNode GetImmediateParentNode(RsPathProcedure path)
         {
-            if (instruction == null)
+            if (path == null)
             {
                 return null;
             }
-            return ArcInstructionNode.FindArcNode(instruction.UniqueId);
+            return ArcInstructionNode.FindArcNode(path.UniqueId);
         }
 
         /// <summary>
