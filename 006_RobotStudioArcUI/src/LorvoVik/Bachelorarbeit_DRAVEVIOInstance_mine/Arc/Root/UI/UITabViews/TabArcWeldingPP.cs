@@ -310,15 +310,15 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
         private void SelectedObjects_ObjectAdded(object sender, SelectionEventArgs e)
         {
-            object singleObjecgt = SelectedObjects.SingleSelectedObject;
-            RsInstruction instruction = singleObjecgt as RsInstruction;
-            if (instruction != null || singleObjecgt is RsTarget)
+            object singleObject = SelectedObjects.SingleSelectedObject;
+            RsInstruction instruction = singleObject as RsInstruction;
+            if (instruction != null || singleObject is RsTarget)
             {
                 if (UIEnvironment.Windows.Contains(UIManager.Instance.PowerPacPathBrowser.BrowserToolWindow))
                 {
                     UIManager.Instance.PowerPacPathBrowser.BrowserToolWindow.ActiveTab = true;
 
-                    if (singleObjecgt is RsTarget)
+                    if (singleObject is RsTarget)
                     {
                         UIManager.Instance.PowerPacPathBrowser.SetTargetSelection();
                     }
@@ -761,11 +761,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
                 case "VR_ID":
                     {
-                        GraphicControl selctraphcontrol = GraphicControl.ActiveGraphicControl;
-                        e.Enabled = (selctraphcontrol != null) && (GraphicControl.IsStereoModeAvailable(GraphicStereoMode.AnaglyphInterleaved) ||
+                        GraphicControl graphicControl = GraphicControl.ActiveGraphicControl;
+                        e.Enabled = (graphicControl != null) && (GraphicControl.IsStereoModeAvailable(GraphicStereoMode.AnaglyphInterleaved) ||
                             GraphicControl.IsStereoModeAvailable(GraphicStereoMode.Interleaved));
-                        e.Checked = (selctraphcontrol != null) && (selctraphcontrol.StereoMode == GraphicStereoMode.AnaglyphInterleaved ||
-                            selctraphcontrol.StereoMode == GraphicStereoMode.Interleaved);
+                        e.Checked = (graphicControl != null) && (graphicControl.StereoMode == GraphicStereoMode.AnaglyphInterleaved ||
+                            graphicControl.StereoMode == GraphicStereoMode.Interleaved);
                     }
                     break;
                 case "Create Process Markup":
@@ -1350,7 +1350,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         {
                             PpPathProcessCollection processCollection = ArcHelperFunctions.LoadProcessPathsCollectionProjectDocument(Station.ActiveStation, AppSettings.GetPathProcessListDocName(Station.ActiveStation?.ActiveTask));
                             string selectedProcessName = SelectedObjects.FirstOrDefault()?.ToString();
-                            PpPathProcessTemplate dilt = processCollection.GetProcessPath(selectedProcessName);
+                            PpPathProcessTemplate template = processCollection.GetProcessPath(selectedProcessName);
                             if (selectedProcessName?.Trim().ToLower() == "arc" || selectedProcessName?.Trim().ToLower() == "move")
                             {
                                 MessageBox.Show(string.Format(ResManager.GetString("MSG_CANNOT_DELETE_DEFAULT_TEMPLATE"), selectedProcessName), ResManager.GetString("PROCESS_TEMPLATES"), MessageBoxButtons.OK);
@@ -1359,7 +1359,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                             DialogResult result = MessageBox.Show(string.Format(ResManager.GetString("MSG_POP_UP_TEMPLATE_DELETE"), selectedProcessName), ResManager.GetString("PROCESS_TEMPLATES"), MessageBoxButtons.YesNo);
                             if (result == DialogResult.Yes)
                             {
-                                processCollection.Templates.Remove(dilt);
+                                processCollection.Templates.Remove(template);
                                 ArcHelperFunctions.SaveProcessPathsCollectionProjectDocument(station, processCollection, AppSettings.GetPathProcessListDocName(activeTask));
 
                                 var proc = SelectedObjects.FirstOrDefault() as ProjectObject;
