@@ -192,7 +192,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
 
 		private void UpdateTargetNameTextBox(bool Init = false)
         {
-            string meBefore = m_TargetName.Text;
+            string nameBefore = m_TargetName.Text;
 
             if (((ArcHelperFunctions.PpAirInstructionTemplate)m_ProcessList.SelectedItem).IsAbsJointInstruction)
             {
@@ -205,10 +205,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
                 }
                 else
                 {
-                    if (Init || _ActiveTask.IsValidRapidNameInTaskScope(meBefore) == false || _LastIsAbsJointInstruction == false)
+                    if (Init || _ActiveTask.IsValidRapidNameInTaskScope(nameBefore) == false || _LastIsAbsJointInstruction == false)
                         _JointTargetNameLast = DRAVEVIOInternal.StationLogic.NamingManager.GetUniqueNameForType(typeof(DRAVEVIO.Robotics.RobotStudio.Stations.RsJointTarget), _ActiveTask, true);
-                    else if (_ActiveTask.IsValidRapidNameInTaskScope(meBefore))
-                        _JointTargetNameLast = meBefore;
+                    else if (_ActiveTask.IsValidRapidNameInTaskScope(nameBefore))
+                        _JointTargetNameLast = nameBefore;
 
                     m_TargetName.Text = _JointTargetNameLast;
                 }
@@ -218,9 +218,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Markup
             else
             {
                 if (Init || _LastIsAbsJointInstruction)
-                    meBefore = "";
+                    nameBefore = "";
 
-                m_TargetName.Text = _elementNameServices.UpdateTargetName(meBefore);
+                m_TargetName.Text = _elementNameServices.UpdateTargetName(nameBefore);
 
                 if (_ActiveTask.IsValidRapidNameInTaskScope(m_TargetName.Text) == false)
                 {
