@@ -485,21 +485,21 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     {
                         return;
                     }
-                    ArcInstructionNode txtarget = targetedObject as ArcInstructionNode;
-                    ArcInstructionNode txSource = null;
+                    ArcInstructionNode targetNode = targetedObject as ArcInstructionNode;
+                    ArcInstructionNode sourceNode = null;
                     if (GenericTreeViewModel.SourceNode != null)
                     {
-                        txSource = NodeHelper.GetNodeFromUniqueId("{" + GenericTreeViewModel.SourceNode.GUID.ToString() + "}");
+                        sourceNode = NodeHelper.GetNodeFromUniqueId("{" + GenericTreeViewModel.SourceNode.GUID.ToString() + "}");
                     }
-                    if (null == txSource)
+                    if (null == sourceNode)
                         return;
-                    if (txSource is NodeProcedure || txSource is NodeTask)
+                    if (sourceNode is NodeProcedure || sourceNode is NodeTask)
                     {
                         return;
                     }
-                    if (txtarget.Text != txSource.Text)
+                    if (targetNode.Text != sourceNode.Text)
                     {
-                        MultiMoveNodeHelper.ValidateSyncInstructionsDragAndDrop(txtarget, txSource);
+                        MultiMoveNodeHelper.ValidateSyncInstructionsDragAndDrop(targetNode, sourceNode);
                     }
                 }
             }
