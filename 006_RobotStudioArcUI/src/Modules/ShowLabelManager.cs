@@ -436,7 +436,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             {
                 foreach (Part p in Markups)
                 {
-                    AddLabelItem(p, Helper.IsProsessSectionAvailable(p as Part) ? MarkupWithProcessSection : new LabelSpec());
+                    AddLabelItem(p, Helper.IsProsessSectionAvailable(p) ? MarkupWithProcessSection : new LabelSpec());
                 }
             }
             catch (Exception e)

@@ -385,12 +385,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.ProgrammingBrowser.MultiMoveProgra
                         ArcMoveInstruction inst = strokeContents as ArcMoveInstruction;
                         if (inst.Type == MoveInstructionType.ArcL)
                         {
-                            NodeArcL node = new NodeArcL(inst as ArcMoveInstruction) { StartExpanded = false };
+                            NodeArcL node = new NodeArcL(inst) { StartExpanded = false };
                             (nodeProc as NodeProcedure).ChildNodes.Add(node);
                         }
                         else
                         {
-                            NodeMove node = new NodeMove(inst as ArcMoveInstruction) {  StartExpanded = true};
+                            NodeMove node = new NodeMove(inst) {  StartExpanded = true};
                             (nodeProc as NodeProcedure).ChildNodes.Add(node);
                         }
                     }

@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             uid = gcg.MarkupGCGUniqueId;
             Tag = gcg;
 
-            Component = ((Station)DRAVEVIO.Robotics.RobotStudioArc.Common.StationHelper.GetStation()).GetObjectFromUniqueId(gcg.MarkupGCGUniqueId);
+            Component = DRAVEVIO.Robotics.RobotStudioArc.Common.StationHelper.GetStation().GetObjectFromUniqueId(gcg.MarkupGCGUniqueId);
 
             foreach (ArcMarkUpPart part in gcg.MarkupPartRefs)
             {

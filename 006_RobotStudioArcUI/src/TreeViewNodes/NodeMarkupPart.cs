@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Text = part.Name;
             uid = part.PartUniqueId;
 
-            Component = ((Station)DRAVEVIO.Robotics.RobotStudioArc.Common.StationHelper.GetStation()).GetObjectFromUniqueId(part.PartUniqueId);
+            Component = DRAVEVIO.Robotics.RobotStudioArc.Common.StationHelper.GetStation().GetObjectFromUniqueId(part.PartUniqueId);
 
             Init();
         }

@@ -92,7 +92,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
 
             _PresentInController = PresentInController;
 
-            RsTask task = GenericDataDeclaration.GetInternalParentOfType<RsTask>() as RsTask;
+            RsTask task = GenericDataDeclaration.GetInternalParentOfType<RsTask>();
             taskUid = task.UniqueId;
             Text = GenericDataDeclaration.Name;
             DataType = GenericDataDeclaration.DataType;

@@ -1005,7 +1005,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI.Slider
 	    protected override void OnKeyPress(KeyPressEventArgs e)
 		{
 			base.OnKeyPress( e );
-			char ch = (char)e.KeyChar;
+			char ch = e.KeyChar;
 			if( ValidChars.activateChars.IndexOf(ch) == -1 )
 			{
 				// No need to handle this
