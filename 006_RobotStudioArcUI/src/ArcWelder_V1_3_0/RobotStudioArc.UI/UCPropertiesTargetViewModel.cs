@@ -407,8 +407,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         /// </summary>
         private RsTarget GetFirstProcessTarget(List<RsTarget> targets)
         {
-            var firstProcessTarget = targets.FirstOrDefault(target => Helper.IsProcessTargets(target));
-            return firstProcessTarget;
+            return targets.FirstOrDefault(target => Helper.IsProcessTargets(target));
         }
 
         /// <summary>

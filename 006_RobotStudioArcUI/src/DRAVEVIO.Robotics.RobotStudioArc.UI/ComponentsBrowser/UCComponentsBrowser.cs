@@ -158,8 +158,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
         /// </summary>
         internal ArcProcess LoadProcess(string name)
         {
-            ArcProcess arcProcess = TemplateHelper.CreateArcProcess(name);
-            return arcProcess;
+            return TemplateHelper.CreateArcProcess(name);
         }
 
         /// <summary>

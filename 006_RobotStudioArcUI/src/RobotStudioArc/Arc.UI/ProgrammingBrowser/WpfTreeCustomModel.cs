@@ -495,8 +495,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                     {
                         var tempTarget = tempInstr.CreateRsTarget(proc, toPoint, instr.GetWorkObject());
                         if (tempTarget == null) return;
-                        var t = ArcStation.Instance.ActiveTask;
-                        t.Task.Targets.Add(tempTarget);
+                        ArcStation.Instance.ActiveTask.Task.Targets.Add(tempTarget);
                         if (toPoint != null && cirPoint == null)
                         {
                             var moveInstruction = tempInstr.CreateMoveInstruction(instr, tempTarget);
@@ -509,8 +508,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
                         {
                             var cirTarget = tempInstr.CreateRsTarget(proc, cirPoint, instr.GetWorkObject());
                             if (cirTarget == null) return;
-                            var task2 = ArcStation.Instance.ActiveTask;
-                            task2.Task.Targets.Add(cirTarget);
+                            ArcStation.Instance.ActiveTask.Task.Targets.Add(cirTarget);
 
                             var circularMoveInstruction =
                                 tempInstr.CreateCircularMoveInstruction(instr, cirTarget, tempTarget);

@@ -420,8 +420,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Matrix4 MatRel = Matrix4.Identity;
             MatRel.Translation = matrixrel.Translation + tempoffset;
             MatRel.EulerZYX = EulLocal;
-            Matrix4 MatrixRef = stn.Transform.GlobalMatrix * MatRel;
-            return MatrixRef;
+            return stn.Transform.GlobalMatrix * MatRel;
         }
         private Matrix4 GetUpdatedPositionWorkObject(TargetPositions tgt, double offsetx, double offsety, double offsetz)
         {
@@ -431,8 +430,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Matrix4 MatRel = Matrix4.Identity;
             MatRel.Translation = matrixrel.Translation + tempoffset;
             MatRel.EulerZYX = EulLocal;
-            Matrix4 MatrixRef = tgt.RsTarget.WorkObject.ObjectFrame.GlobalMatrix * MatRel;
-            return MatrixRef;
+            return tgt.RsTarget.WorkObject.ObjectFrame.GlobalMatrix * MatRel;
         }
         private Matrix4 GetUpdatedPositionLocal(TargetPositions tgt, double offsetx, double offsety, double offsetz)
         {
@@ -442,8 +440,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Matrix4 MatRel = Matrix4.Identity;
             MatRel.Translation = matrixrel.Translation + tempoffset;
             MatRel.EulerZYX = EulLocal;
-            Matrix4 MatrixRef = tgt.RsTarget.Transform.GlobalMatrix * MatRel;
-            return MatrixRef;
+            return tgt.RsTarget.Transform.GlobalMatrix * MatRel;
         }
         private Matrix4 GetUpdatedPositionUCS(TargetPositions tgt, double offsetx, double offsety, double offsetz)
         {
@@ -453,15 +450,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             Matrix4 MatRel = Matrix4.Identity;
             MatRel.Translation = matrixrel.Translation + tempoffset;
             MatRel.EulerZYX = EulLocal;
-            Matrix4 MatrixRef = stn.UCS.GlobalMatrix * MatRel;
-            return MatrixRef;
+            return stn.UCS.GlobalMatrix * MatRel;
         }
         private Matrix4 GetMatrixInReference(Matrix4 mat,RsTarget rstarget, Transform CurrentTransform)
         {
             Matrix4 MatReference = (CurrentTransform == null) ? Matrix4.Identity : CurrentTransform.GlobalMatrix.Inverse();
-            Matrix4 MatLocal = mat;
-            var MatRef = MatReference * MatLocal;
-            return MatRef;
+            return MatReference * mat;
         }
         private void SelectedObjects_ObjectAdded(object sender, SelectionEventArgs e)
         {
