@@ -201,22 +201,22 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       MotionType ActiveMotionType = Task.ActiveProcessDefinition.ActiveProcessTemplate.ActiveMotionType;
       _MenuItems = new List<VrMenuItem>();
       this._AirInstructionTemplates = ArcHelperFunctions.GetAirInstructionTemplates(Task);
-      List<string> stringList1 = new List<string>();
-      int num = 0;
+      List<string> templateNames = new List<string>();
+      int activeTemplateIndex = 0;
       for (int index = 0; index < _AirInstructionTemplates.Count; ++index)
       {
-        stringList1.Add(_AirInstructionTemplates[index].ToString(true));
+        templateNames.Add(_AirInstructionTemplates[index].ToString(true));
         if (_AirInstructionTemplates[index].DefinitionName == ActiveProcessDefinition.Name && _AirInstructionTemplates[index].TemplateName == ActiveProcessTemplate.Name)
         {
           _LinMoveChecked = Task.ActiveProcessDefinition.ActiveProcessTemplate.ActiveMotionType == MotionType.Linear;
-          num = index;
+          activeTemplateIndex = index;
         }
       }
-      VrDataList.AirInstTemplateSelector.Init(stringList1, stringList1[num]);
-      List<string> stringList2 = ConvertToStringList(Task.GetAllDataNamesByDataType("speeddata", true, true));
-      VrDataList.SpeedDataSelector.Init(stringList2, stringList2[0]);
-      List<string> stringList3 = ConvertToStringList(Task.GetAllDataNamesByDataType("zonedata", true, true));
-      VrDataList.ZoneDataSelector.Init(stringList3, stringList3[0]);
+      VrDataList.AirInstTemplateSelector.Init(templateNames, templateNames[activeTemplateIndex]);
+      List<string> speedDataNames = ConvertToStringList(Task.GetAllDataNamesByDataType("speeddata", true, true));
+      VrDataList.SpeedDataSelector.Init(speedDataNames, speedDataNames[0]);
+      List<string> zoneDataNames = ConvertToStringList(Task.GetAllDataNamesByDataType("zonedata", true, true));
+      VrDataList.ZoneDataSelector.Init(zoneDataNames, zoneDataNames[0]);
       string SelectedAirInstTemplate = VrDataList.AirInstTemplateSelector.GetSelectedtName();
       UpdateActiveProcessDefinition(SelectedAirInstTemplate);
       PopulateRightAttachedPane(session);
@@ -237,16 +237,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       else
         VrTools.RemoveMenuPaneItems(_pane);
       _pane.Items.Add((VrMenuItem) new VrMenuHeader("Insert Instruction"));
-      List<string> displayNames1 = VrDataList.AirInstTemplateSelector.DisplayNames;
-      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.AirInstTemplateSelector.GetSelectedtDisplayName(), (IEnumerable<string>) displayNames1, (Action<string>) (s => VrDataList.AirInstTemplateSelector.NamesListIndex = displayNames1.IndexOf(s))));
+      List<string> templateDisplayNames = VrDataList.AirInstTemplateSelector.DisplayNames;
+      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.AirInstTemplateSelector.GetSelectedtDisplayName(), (IEnumerable<string>) templateDisplayNames, (Action<string>) (s => VrDataList.AirInstTemplateSelector.NamesListIndex = templateDisplayNames.IndexOf(s))));
       _pane.Items.Add((VrMenuItem) new VrMenuHeader("Motion Type"));
       _pane.Items.Add((VrMenuItem) new VrMenuCommandButton("VrAWPP2AddLinearMove"));
       _pane.Items.Add((VrMenuItem) new VrMenuCommandButton("VrAWPP2AddJointMove"));
       _pane.Items.Add((VrMenuItem) new VrMenuHeader("Speed Data, Zone Data"));
-      List<string> displayNames2 = VrDataList.SpeedDataSelector.DisplayNames;
-      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.SpeedDataSelector.GetSelectedtDisplayName(), (IEnumerable<string>) displayNames2, (Action<string>) (s => VrDataList.SpeedDataSelector.NamesListIndex = displayNames2.IndexOf(s))));
-      List<string> displayNames3 = VrDataList.ZoneDataSelector.DisplayNames;
-      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.ZoneDataSelector.GetSelectedtDisplayName(), (IEnumerable<string>) displayNames3, (Action<string>) (s => VrDataList.ZoneDataSelector.NamesListIndex = displayNames3.IndexOf(s))));
+      List<string> speedDisplayNames = VrDataList.SpeedDataSelector.DisplayNames;
+      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.SpeedDataSelector.GetSelectedtDisplayName(), (IEnumerable<string>) speedDisplayNames, (Action<string>) (s => VrDataList.SpeedDataSelector.NamesListIndex = speedDisplayNames.IndexOf(s))));
+      List<string> zoneDisplayNames = VrDataList.ZoneDataSelector.DisplayNames;
+      _pane.Items.Add((VrMenuItem) new VrMenuSelector(VrDataList.ZoneDataSelector.GetSelectedtDisplayName(), (IEnumerable<string>) zoneDisplayNames, (Action<string>) (s => VrDataList.ZoneDataSelector.NamesListIndex = zoneDisplayNames.IndexOf(s))));
       _pane.Items.Add((VrMenuItem) new VrMenuHeader("Snap/Orient Mode"));
       _pane.Items.Add((VrMenuItem) new VrMenuCommandButton("VrAWPP2SnapVertex"));
       _pane.Items.Add((VrMenuItem) new VrMenuCommandButton("VrAWPP2SetNormal"));
@@ -276,12 +276,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       if (procDef == null)
         return;
       MotionType MotionType = _LinMoveChecked ? MotionType.Linear : MotionType.Joint;
-      RsInstructionArgument instructiondArgument1 = GetInstructiondArgument(procDef, airTemplateByDisplayName.TemplateName, MotionType, "Speed");
-      if (instructiondArgument1 != null)
-        VrDataList.SpeedDataSelector.SetListIndexByName(instructiondArgument1.Value);
-      RsInstructionArgument instructiondArgument2 = GetInstructiondArgument(procDef, airTemplateByDisplayName.TemplateName, MotionType, "Zone");
-      if (instructiondArgument2 != null)
-        VrDataList.ZoneDataSelector.SetListIndexByName(instructiondArgument2.Value);
+      RsInstructionArgument speedArgument = GetInstructiondArgument(procDef, airTemplateByDisplayName.TemplateName, MotionType, "Speed");
+      if (speedArgument != null)
+        VrDataList.SpeedDataSelector.SetListIndexByName(speedArgument.Value);
+      RsInstructionArgument zoneArgument = GetInstructiondArgument(procDef, airTemplateByDisplayName.TemplateName, MotionType, "Zone");
+      if (zoneArgument != null)
+        VrDataList.ZoneDataSelector.SetListIndexByName(zoneArgument.Value);
       ArcHelperFunctions.WithUndo("Set ActiveProcessDefinition", (Action) (() => ArcHelperFunctions.SetToActiveProcessDefinition(procDef, airTemplateByDisplayName.TemplateName, MotionType)));
     }
 
@@ -291,7 +291,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       MotionType MotionType,
       string ArgumentName)
     {
-      RsInstructionArgument instructiondArgument1 = (RsInstructionArgument) null;
+      RsInstructionArgument argument = (RsInstructionArgument) null;
       foreach (RsProcessTemplate processTemplate in procDef.ProcessTemplates)
       {
         if (processTemplate.Name == TemplateName)
@@ -299,12 +299,12 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
           RsInstructionTemplate template = processTemplate.GetTemplate(MotionType);
           if (template != null)
           {
-            instructiondArgument1 = template.InstructionArguments[ArgumentName];
+            argument = template.InstructionArguments[ArgumentName];
             break;
           }
         }
       }
-      return instructiondArgument1;
+      return argument;
     }
 
     private void SetInstructiondArgumentAllMotionTypes(
@@ -317,16 +317,16 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       {
         if (processTemplate.Name == TemplateName)
         {
-          RsInstructionTemplate template1 = processTemplate.GetTemplate(MotionType.Joint);
-          if (template1 != null && template1.InstructionArguments.Contains(ArgumentName))
-            template1.InstructionArguments[ArgumentName].Value = ArgumentValue;
-          RsInstructionTemplate template2 = processTemplate.GetTemplate(MotionType.Linear);
-          if (template2 != null && template2.InstructionArguments.Contains(ArgumentName))
-            template2.InstructionArguments[ArgumentName].Value = ArgumentValue;
-          RsInstructionTemplate template3 = processTemplate.GetTemplate(MotionType.Circular);
-          if (template3 != null && template3.InstructionArguments.Contains(ArgumentName))
+          RsInstructionTemplate jointTemplate = processTemplate.GetTemplate(MotionType.Joint);
+          if (jointTemplate != null && jointTemplate.InstructionArguments.Contains(ArgumentName))
+            jointTemplate.InstructionArguments[ArgumentName].Value = ArgumentValue;
+          RsInstructionTemplate linearTemplate = processTemplate.GetTemplate(MotionType.Linear);
+          if (linearTemplate != null && linearTemplate.InstructionArguments.Contains(ArgumentName))
+            linearTemplate.InstructionArguments[ArgumentName].Value = ArgumentValue;
+          RsInstructionTemplate circularTemplate = processTemplate.GetTemplate(MotionType.Circular);
+          if (circularTemplate != null && circularTemplate.InstructionArguments.Contains(ArgumentName))
           {
-            template3.InstructionArguments[ArgumentName].Value = ArgumentValue;
+            circularTemplate.InstructionArguments[ArgumentName].Value = ArgumentValue;
             break;
           }
           break;
