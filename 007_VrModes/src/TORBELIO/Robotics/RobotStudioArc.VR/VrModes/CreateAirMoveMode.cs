@@ -547,46 +547,46 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
           }
           else
           {
-            Matrix4 Identity = Matrix4.Identity;
+            Matrix4 toolPosition = Matrix4.Identity;
             Station ActiveStation = Station.ActiveStation;
             Vector3 pickedPos = new Vector3();
             Face pickedFace = GetPickedFace(Session, out pickedPos);
             if (pickedFace != null)
             {
-              Vector3 n = new Vector3();
-              Vector3 tangent1 = new Vector3();
-              if (pickedFace.GetNormalToSurface(pickedPos, ref n, ref tangent1))
+              Vector3 hitPoint = new Vector3();
+              Vector3 normal = new Vector3();
+              if (pickedFace.GetNormalToSurface(pickedPos, ref hitPoint, ref normal))
               {
-                Part internalParentOfType = pickedFace.GetInternalParentOfType<Part>();
+                Part part = pickedFace.GetInternalParentOfType<Part>();
                 _TempInfoObject.ObjectSize = 0.05;
                 Vector3 X = new Vector3(ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.x);
-                Vector3 tangent2 = tangent1.Multiply(-1.0);
+                Vector3 reversedNormal = normal.Multiply(-1.0);
                 Matrix4 pointerPosition = GetPointerPosition(Session);
-                pointerPosition = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(n, X, tangent2);
-                Identity = pointerPosition;
-                Matrix4 matrix4 = ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix;
+                pointerPosition = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(hitPoint, X, reversedNormal);
+                toolPosition = pointerPosition;
+                Matrix4 toolFrame = ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix;
                 if (_AutoSpin)
                 {
                   Vector3 translation = ActiveStation.ActiveTask.Mechanism.Transform.GlobalMatrix.Translation;
-                  Vector3 tangent3 = translation.Subtract(n);
+                  Vector3 towardsRobot = translation.Subtract(hitPoint);
                   if (_SetNormal)
                   {
                     Vector3 Z = new Vector3(pointerPosition.z);
-                    Identity = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(pointerPosition.Translation, tangent3, Z);
+                    toolPosition = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(pointerPosition.Translation, towardsRobot, Z);
                   }
                   else
                   {
-                    Vector3 Z = new Vector3(matrix4.z);
-                    Identity = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(pointerPosition.Translation, tangent3, Z);
+                    Vector3 Z = new Vector3(toolFrame.z);
+                    toolPosition = ArcHelperFunctions.CreateMatrixFrom_ZX_vect(pointerPosition.Translation, towardsRobot, Z);
                   }
                 }
                 else if (!_SetNormal)
                 {
-                  Identity = matrix4;
-                  Identity.Translation = pointerPosition.Translation;
+                  toolPosition = toolFrame;
+                  toolPosition.Translation = pointerPosition.Translation;
                 }
                 _BlockUpdate = true;
-                _TempIndicatorTool.Show(Identity, ReachabilityState.Reachable, "Found" + internalParentOfType.Name, false);
+                _TempIndicatorTool.Show(toolPosition, ReachabilityState.Reachable, "Found" + part.Name, false);
                 DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl.Update();
                 await Task.Delay(10);
               }
@@ -602,18 +602,18 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             }
             if (_CurrentFace != null && args.IsPrimaryTriggerPressed)
             {
-              _ToolIndicatorPosition = Identity;
+              _ToolIndicatorPosition = toolPosition;
               _BlockJogMode = true;
               _TempIndicatorTool.Clear();
               _BlockUpdate = true;
-              bool Result = await MoveActiveMechanismToPosition(Identity);
+              bool Result = await MoveActiveMechanismToPosition(toolPosition);
               _LastMoveResult = Result;
               if (!_ModeActive)
                 return;
               _ActionButtonEnabled[_ActionButton_Reset] = true;
             }
             _CurrentMoveInstruction = (RsMoveInstruction) null;
-            Identity = new Matrix4();
+            toolPosition = new Matrix4();
             pickedFace = (Face) null;
           }
         }
@@ -701,8 +701,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       Face selectedObject = pickData.selectedObject as Face;
       if (selectedObject != null)
       {
-        Part internalParentOfType = selectedObject.GetInternalParentOfType<Part>();
-        if (internalParentOfType != null && _ExcluedPartList.Contains(internalParentOfType.UniqueId))
+        Part part = selectedObject.GetInternalParentOfType<Part>();
+        if (part != null && _ExcluedPartList.Contains(part.UniqueId))
           return (Face) null;
       }
       return selectedObject;
@@ -710,9 +710,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
     private Matrix4 GetPointerPosition(VrSession session)
     {
-      Matrix4 matrix4 = new Matrix4(session.RightController.PointerTransform.Translation, session.RightController.PointerTransform.EulerZYX);
-      matrix4.CleanRigid();
-      return matrix4;
+      Matrix4 pointerPosition = new Matrix4(session.RightController.PointerTransform.Translation, session.RightController.PointerTransform.EulerZYX);
+      pointerPosition.CleanRigid();
+      return pointerPosition;
     }
 
     private async Task<bool> MoveActiveMechanismToPosition(Matrix4 NewPos)
