@@ -264,7 +264,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
     private void UpdateActiveProcessDefinition(
       string SelectedAirInstTemplate)
     {
-      ArcHelperFunctions.PpAirInstructionTemplate airTemplateByDisplayName = GetAirAirInstructionTemplateByDisplayName(SelectedAirInstTemplate);
+      ArcHelperFunctions.PpAirInstructionTemplate airTemplateByDisplayName = GetAirInstructionTemplateByDisplayName(SelectedAirInstTemplate);
       if (airTemplateByDisplayName.IncludesLinear)
         _TemplateIncludesLinear = true;
       else
@@ -334,7 +334,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       }
     }
 
-    private ArcHelperFunctions.PpAirInstructionTemplate GetAirAirInstructionTemplateByDisplayName(
+    private ArcHelperFunctions.PpAirInstructionTemplate GetAirInstructionTemplateByDisplayName(
       string DisplayName)
     {
       ArcHelperFunctions.PpAirInstructionTemplate instructionTemplateByDisplayName = (ArcHelperFunctions.PpAirInstructionTemplate) null;
@@ -485,13 +485,13 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
           else if (VrDataList.SpeedDataSelector.Updated)
           {
             VrDataList.SpeedDataSelector.Updated = false;
-            ArcHelperFunctions.PpAirInstructionTemplate instructionTemplate = GetAirAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
+            ArcHelperFunctions.PpAirInstructionTemplate instructionTemplate = GetAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
             ArcHelperFunctions.UpdateActiveTemplateArgument(Station.ActiveStation.ActiveTask, instructionTemplate, "Speed", VrDataList.SpeedDataSelector.GetSelectedtName());
           }
           else if (VrDataList.ZoneDataSelector.Updated)
           {
             VrDataList.ZoneDataSelector.Updated = false;
-            ArcHelperFunctions.PpAirInstructionTemplate instructionTemplate = GetAirAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
+            ArcHelperFunctions.PpAirInstructionTemplate instructionTemplate = GetAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
             ArcHelperFunctions.UpdateActiveTemplateArgument(Station.ActiveStation.ActiveTask, instructionTemplate, "Zone", VrDataList.ZoneDataSelector.GetSelectedtName());
           }
           if (_InsertBefore != _InsertBeforeLast)
@@ -648,7 +648,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         RsInstruction _InstructionBefore = _SelectedInstruction;
         if (_SelectedInstruction != null && _InsertBeforeLast)
           _InstructionBefore = _SelectedInstruction.GetPriorInstruction();
-        ArcHelperFunctions.PpAirInstructionTemplate selTempl = GetAirAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
+        ArcHelperFunctions.PpAirInstructionTemplate selTempl = GetAirInstructionTemplateByDisplayName(VrDataList.AirInstTemplateSelector.GetSelectedtName());
         string text = "Insert Instruction: " + path.Name;
         MotionType motionType = _LinMoveChecked ? MotionType.Linear : MotionType.Joint;
         string targetName = "";
