@@ -499,10 +499,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 				List<string> procNames = new List<string>();
 				if (PathProcedureType == PpPathProcedureType.Part)
 				{
-					RsPathProcedure module = task.FindPathProcedureFromModuleScope(PartName);
-					if (module != null)
+					RsPathProcedure partProcedure = task.FindPathProcedureFromModuleScope(PartName);
+					if (partProcedure != null)
 					{
-						procNames = GetProcessPathsList(module);
+						procNames = GetProcessPathsList(partProcedure);
 					}
 				}
 				else
