@@ -93,8 +93,8 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         _TempInfoObject = new TempInformationObject(5000.0, 0.05);
         _SelectedInstructionTextBox = new TempInformationObject(10000.0);
         _SelectedWorkObjectTextBox = new TempInformationObject(10000.0);
-        _CurrentFace = (Face)null;
-        _CurrentMoveInstruction = (RsMoveInstruction)null;
+        _CurrentFace = null;
+        _CurrentMoveInstruction = null;
         _picker = new VrPicker();
         _pickPreview = new VrPickPreview();
         _TempIndicatorTool = new IndicatorTool(Station, "ArcTempIndicator", AppSettings.IndicatorSize, true);
@@ -122,30 +122,30 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         _ModeActive = false;
         _NewSegmentIndicator.Clear();
         _NewSegmentIndicator.Dispose();
-        _NewSegmentIndicator = (TempSegmentArrows) null;
+        _NewSegmentIndicator = null;
         if ((object)_ActiveMechanism != null)
           _ActiveMechanism.JointValuesChanged -= new EventHandler(_ActiveMechanism_JointValuesChanged);
-        _ActiveMechanism = (Mechanism) null;
+        _ActiveMechanism = null;
         _BlockJogMode = false;
         _TempInfoObject.Dispose();
-        _TempInfoObject = (TempInformationObject) null;
+        _TempInfoObject = null;
         _SelectedInstructionTextBox.Dispose();
-        _SelectedInstructionTextBox = (TempInformationObject) null;
+        _SelectedInstructionTextBox = null;
         _SelectedWorkObjectTextBox.Dispose();
-        _SelectedWorkObjectTextBox = (TempInformationObject) null;
+        _SelectedWorkObjectTextBox = null;
         _TempIndicatorTool.Dispose();
-        _TempIndicatorTool = (IndicatorTool) null;
+        _TempIndicatorTool = null;
         VrTools.RemoveMenuPaneItems(_pane);
         Session.UserInterface.Panes.Remove((VrPane) _pane);
-        _pane = (VrMenuPane) null;
+        _pane = null;
         _MenuItems.Clear();
         _pickPreview.Clear(Session);
-        _ActiveTask = (RsTask) null;
-        _CurrentFace = (Face) null;
-        _CurrentMoveInstruction = (RsMoveInstruction) null;
-        _SelectedInstruction = (RsInstruction) null;
-        _picker = (VrPicker) null;
-        _pickPreview = (VrPickPreview) null;
+        _ActiveTask = null;
+        _CurrentFace = null;
+        _CurrentMoveInstruction = null;
+        _SelectedInstruction = null;
+        _picker = null;
+        _pickPreview = null;
         _ExcluedPartList.Clear();
       }
       catch
@@ -291,7 +291,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       MotionType MotionType,
       string ArgumentName)
     {
-      RsInstructionArgument argument = (RsInstructionArgument) null;
+      RsInstructionArgument argument = null;
       foreach (RsProcessTemplate processTemplate in procDef.ProcessTemplates)
       {
         if (processTemplate.Name == TemplateName)
@@ -337,7 +337,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
     private ArcHelperFunctions.PpAirInstructionTemplate GetAirInstructionTemplateByDisplayName(
       string DisplayName)
     {
-      ArcHelperFunctions.PpAirInstructionTemplate instructionTemplateByDisplayName = (ArcHelperFunctions.PpAirInstructionTemplate) null;
+      ArcHelperFunctions.PpAirInstructionTemplate instructionTemplateByDisplayName = null;
       for (int index = 0; index < _AirInstructionTemplates.Count; ++index)
       {
         if (DisplayName == _AirInstructionTemplates[index].ToString(true))
@@ -504,7 +504,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             _ResetSelection = false;
             _TempInfoObject.Clear();
             _TempIndicatorTool.Clear();
-            _CurrentFace = (Face) null;
+            _CurrentFace = null;
             _BlockJogMode = false;
             Session.UserInterface.ShowTip(_Tip_PointOnSurface, (VrPane) _pane, false);
           }
@@ -543,7 +543,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             }
             else if (_CurrentMoveInstruction == null)
               _NewSegmentIndicator.ShowNewPathSegment(_SelectedInstruction, Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.Translation, _InsertBeforeLast);
-            _CurrentFace = (Face) null;
+            _CurrentFace = null;
           }
           else
           {
@@ -598,7 +598,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
               _TempIndicatorTool.Clear();
               _TempInfoObject.Clear();
               _pickPreview.Clear(Session);
-              _CurrentFace = (Face) null;
+              _CurrentFace = null;
             }
             if (_CurrentFace != null && args.IsPrimaryTriggerPressed)
             {
@@ -612,9 +612,9 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                 return;
               _ActionButtonEnabled[_ActionButton_Reset] = true;
             }
-            _CurrentMoveInstruction = (RsMoveInstruction) null;
+            _CurrentMoveInstruction = null;
             toolPosition = new Matrix4();
-            pickedFace = (Face) null;
+            pickedFace = null;
           }
         }
         catch
@@ -656,7 +656,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
           targetName = DRAVEVIOInternal.StationLogic.NamingManager.GetUniqueNameForType(typeof (RsJointTarget), (ProjectObject) task, true);
         else
           targetName = _elementNameServices.UpdateTargetName("");
-        RsMoveInstruction mv = (RsMoveInstruction) null;
+        RsMoveInstruction mv = null;
         ArcHelperFunctions.WithUndo(text, (Action) (() => mv = ArcHelperFunctions.CreateNewInstructionAfter(selTempl, motionType, path, _InstructionBefore, VrDataList.SpeedDataSelector.GetSelectedtName(), VrDataList.ZoneDataSelector.GetSelectedtName(), targetName)));
         ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetAsSelectedObject(mv)));
         List<string> usedToolNames = new List<string>();
@@ -674,7 +674,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       RsTask task1 = task;
       RsPathProcedure path = task1?.ActivePathProcedure;
       if (path != null && !path.IsDescendant((ProjectObject) task1))
-        path = (RsPathProcedure) null;
+        path = null;
       if (path == null)
       {
         string pathName = task1.GetValidRapidName("VrPath_", string.Empty);
@@ -703,7 +703,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       {
         Part part = selectedObject.GetInternalParentOfType<Part>();
         if (part != null && _ExcluedPartList.Contains(part.UniqueId))
-          return (Face) null;
+          return null;
       }
       return selectedObject;
     }
@@ -728,7 +728,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       ProjectObject singleSelectedObject = DRAVEVIO.Robotics.RobotStudio.Selection.SelectedObjects.SingleSelectedObject as ProjectObject;
       if (singleSelectedObject != null && (singleSelectedObject.TypeDisplayName == "RsMoveInstruction" || singleSelectedObject.TypeDisplayName == "RsActionInstruction"))
         return (RsInstruction) singleSelectedObject;
-      return (RsInstruction) null;
+      return null;
     }
 
     private void _ActiveMechanism_JointValuesChanged(object sender, EventArgs e)
