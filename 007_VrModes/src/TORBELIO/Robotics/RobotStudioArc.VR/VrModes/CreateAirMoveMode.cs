@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         bool AnnulmentModeActive;
         _SelectedInstruction = VrTools.GetInitialInstruction(_ActiveTask, out AnnulmentModeActive);
         if ((object)_SelectedInstruction != null && !AnnulmentModeActive)
-          ArcHelperFunctions.WithUndoAppend("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject(_SelectedInstruction)));
+          ArcHelperFunctions.WithUndoAppend("Set Selected Instruction", () => ArcHelperFunctions.SetAsSelectedObject(_SelectedInstruction));
         _ActionButtonEnabled[_ActionButton_Reset] = false;
         _ActionButtonEnabled[_ActionButton_CreateInst] = true;
         _SelectInstModeActiveLast = true;
@@ -282,7 +282,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       RsInstructionArgument zoneArgument = GetInstructiondArgument(procDef, airTemplateByDisplayName.TemplateName, MotionType, "Zone");
       if (zoneArgument != null)
         VrDataList.ZoneDataSelector.SetListIndexByName(zoneArgument.Value);
-      ArcHelperFunctions.WithUndo("Set ActiveProcessDefinition", (Action) (() => ArcHelperFunctions.SetToActiveProcessDefinition(procDef, airTemplateByDisplayName.TemplateName, MotionType)));
+      ArcHelperFunctions.WithUndo("Set ActiveProcessDefinition", () => ArcHelperFunctions.SetToActiveProcessDefinition(procDef, airTemplateByDisplayName.TemplateName, MotionType));
     }
 
     private RsInstructionArgument GetInstructiondArgument(
@@ -539,7 +539,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             if (_CurrentMoveInstruction != null && args.IsPrimaryTriggerPressed)
             {
               _SelectedInstruction = _CurrentMoveInstruction;
-              ArcHelperFunctions.WithUndo("Set Selected Instruction", (Action) (() => ArcHelperFunctions.SetAsSelectedObject(_CurrentMoveInstruction)));
+              ArcHelperFunctions.WithUndo("Set Selected Instruction", () => ArcHelperFunctions.SetAsSelectedObject(_CurrentMoveInstruction));
             }
             else if (_CurrentMoveInstruction == null)
               _NewSegmentIndicator.ShowNewPathSegment(_SelectedInstruction, Station.ActiveStation.ActiveTask.ActiveTool.Frame.GlobalMatrix.Translation, _InsertBeforeLast);
@@ -657,10 +657,10 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         else
           targetName = _elementNameServices.UpdateTargetName("");
         RsMoveInstruction mv = null;
-        ArcHelperFunctions.WithUndo(text, (Action) (() => mv = ArcHelperFunctions.CreateNewInstructionAfter(selTempl, motionType, path, _InstructionBefore, VrDataList.SpeedDataSelector.GetSelectedtName(), VrDataList.ZoneDataSelector.GetSelectedtName(), targetName)));
-        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetAsSelectedObject(mv)));
+        ArcHelperFunctions.WithUndo(text, () => mv = ArcHelperFunctions.CreateNewInstructionAfter(selTempl, motionType, path, _InstructionBefore, VrDataList.SpeedDataSelector.GetSelectedtName(), VrDataList.ZoneDataSelector.GetSelectedtName(), targetName));
+        ArcHelperFunctions.WithUndoAppend(text, () => ArcHelperFunctions.SetAsSelectedObject(mv));
         List<string> usedToolNames = new List<string>();
-        ArcHelperFunctions.WithUndoAppend(text, (Action) (() => ArcHelperFunctions.SetPathActive(path, out usedToolNames)));
+        ArcHelperFunctions.WithUndoAppend(text, () => ArcHelperFunctions.SetPathActive(path, out usedToolNames));
         _SelectedInstruction = (RsInstruction) mv;
       }
       _SelectedInstructionTextBox.ShowSelectedInstruction(true, true);
@@ -679,11 +679,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       {
         string pathName = task1.GetValidRapidName("VrPath_", string.Empty);
         string mechUnitname = task1.ActiveWorkObject.UserFrameMechanicalUnit;
-        ArcHelperFunctions.WithUndo("Create Path " + pathName, (Action) (() => path = ArcHelperFunctions.CreateProcessPath(task1, pathName, false, mechUnitname)));
+        ArcHelperFunctions.WithUndo("Create Path " + pathName, () => path = ArcHelperFunctions.CreateProcessPath(task1, pathName, false, mechUnitname));
         if (path != null)
         {
           List<string> usedToolNames = new List<string>();
-          ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, (Action) (() => ArcHelperFunctions.SetPathActive(path, out usedToolNames)));
+          ArcHelperFunctions.WithUndoAppend("Create Path " + pathName, () => ArcHelperFunctions.SetPathActive(path, out usedToolNames));
         }
       }
       return path;
