@@ -1187,8 +1187,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         }
         static Vector4 Reverse(Vector4 v)
         {
-            var rev = new Vector4(-v.x, -v.y, -v.z, v.w);
-            return rev;
+            return new Vector4(-v.x, -v.y, -v.z, v.w);
         }
         bool GetNewSnapPos(VrSession session, out Vector3 SnapPos, Wire PresentWire)
         {

@@ -671,15 +671,14 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
     private RsPathProcedure GetActiveRsPathProcedure(RsTask task)
     {
-      RsTask task1 = task;
-      RsPathProcedure path = task1?.ActivePathProcedure;
-      if (path != null && !path.IsDescendant((ProjectObject) task1))
+      RsPathProcedure path = task?.ActivePathProcedure;
+      if (path != null && !path.IsDescendant((ProjectObject) task))
         path = null;
       if (path == null)
       {
-        string pathName = task1.GetValidRapidName("VrPath_", string.Empty);
-        string mechUnitname = task1.ActiveWorkObject.UserFrameMechanicalUnit;
-        ArcHelperFunctions.WithUndo("Create Path " + pathName, () => path = ArcHelperFunctions.CreateProcessPath(task1, pathName, false, mechUnitname));
+        string pathName = task.GetValidRapidName("VrPath_", string.Empty);
+        string mechUnitname = task.ActiveWorkObject.UserFrameMechanicalUnit;
+        ArcHelperFunctions.WithUndo("Create Path " + pathName, () => path = ArcHelperFunctions.CreateProcessPath(task, pathName, false, mechUnitname));
         if (path != null)
         {
           List<string> usedToolNames = new List<string>();
