@@ -202,7 +202,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
             string[] buttonCaptions = { "->J", "->L", "->C", "Same", "Next", "Next J", "ModPos" };
             for (int i = 0; i < buttonCaptions.Length; i++)
             {
-                if (i == 3)
+                if (i == (int)VrMovoToButton.MoveSameInst)
                 {
                     _pane.Items.Add(new VrMenuHeader("Move To"));
                 } else if (i == buttonCaptions.Length-1)
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
         private void EnableDisableActionButtons(RsMoveInstruction CurrentInstruction, RsMoveInstruction SelectedInstruction, bool AtRobtarget)
         {
             if (SelectedInstruction != null && !_EnableJogMode)
-            {_ActionButtonEnabled[0] = false;_ActionButtonEnabled[1] = false;_ActionButtonEnabled[2] = false;
+            {_ActionButtonEnabled[(int)VrMovoToButton.ConvertToJ] = false;_ActionButtonEnabled[(int)VrMovoToButton.ConvertToL] = false;_ActionButtonEnabled[(int)VrMovoToButton.ConvertToC] = false;
                 
                 bool OkForActions = AtRobtarget || CurrentInstruction != null;
             MotionType selectedMotionType = SelectedInstruction.GetMotionType();
