@@ -396,6 +396,8 @@ namespace DRAVEVIO.Robotics.ProcessPac
                     return RapidStorageType.PersistentValue;
                 case RapidSymbolDataDeclarationKind.Variable:
                     return RapidStorageType.VariableValue;
+                case RapidSymbolDataDeclarationKind.Constant:
+                    return RapidStorageType.ConstantValue;
                 case RapidSymbolDataDeclarationKind.ReferenceParameter:
                     return RapidStorageType.ByReferenceParameter;
                 case RapidSymbolDataDeclarationKind.NonreferenceParameter:

@@ -31,10 +31,11 @@ namespace RobotStudioArc.Tests.Common
         [InlineData("ProcessData", SyncToModuleSetting.ProcDataModule)]
         [InlineData("CalibData", SyncToModuleSetting.CalibDataModule)]
         [InlineData("MainModule", SyncToModuleSetting.DefinedModule)]
-        public void GenericDataSyncedToStationKeepsItsModuleAsSyncSetting(string module, SyncToModuleSetting setting)
+        [InlineData("MainModule", SyncToModuleSetting.DefinedModule, RapidStorageType.ConstantValue)]
+        public void GenericDataSyncedToStationKeepsItsModuleAsSyncSetting(string module, SyncToModuleSetting setting, RapidStorageType storage = RapidStorageType.PersistentValue)
         {
             RsTask task = CommonStation.Open();
-            RsGenericDataDeclaration weld = new RsGenericDataDeclaration("weld1", "welddata") { ModuleName = module, InitialExpression = "[10,0.5]" };
+            RsGenericDataDeclaration weld = new RsGenericDataDeclaration("weld1", "welddata") { ModuleName = module, InitialExpression = "[10,0.5]", StorageType = storage };
             task.DataDeclarations.Add(weld);
 
             List<string> names = Helper.SynchronizeGenericDataToStation(task, new List<RsGenericDataDeclaration> { weld }).Result;

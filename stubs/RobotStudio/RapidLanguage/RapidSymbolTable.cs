@@ -20,7 +20,8 @@ namespace RobotStudio.Services.RapidLanguage
         {
             foreach (RsDataDeclaration d in _task.DataDeclarations.Where(d => !string.IsNullOrEmpty(d.ModuleName)))
                 yield return new RapidSymbolDataDeclaration(d.Name, (RapidUrl)Url(d.ModuleName, d.Name), d.DataType,
-                    d.StorageType == RapidStorageType.VariableValue ? RapidSymbolDataDeclarationKind.Variable : RapidSymbolDataDeclarationKind.TaskPersistent);
+                    d.StorageType == RapidStorageType.VariableValue ? RapidSymbolDataDeclarationKind.Variable
+                    : d.StorageType == RapidStorageType.ConstantValue ? RapidSymbolDataDeclarationKind.Constant : RapidSymbolDataDeclarationKind.TaskPersistent);
             foreach (RsPathProcedure p in _task.PathProcedures.Where(p => !string.IsNullOrEmpty(p.ModuleName)))
                 yield return new RapidSymbol(p.Name, (RapidUrl)Url(p.ModuleName, p.Name));
         }

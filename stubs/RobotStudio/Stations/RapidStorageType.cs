@@ -3,6 +3,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
 {
     public enum RapidStorageType
     {
-        VariableValue, PersistentValue, ByReferenceParameter, ByValueParameter, AutomaticStorage, GlobalOrLocal, Local, Global
+        VariableValue, PersistentValue, ByReferenceParameter, ByValueParameter, AutomaticStorage, GlobalOrLocal, Local, Global, ConstantValue
     }
 }
