@@ -156,7 +156,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
 
                     _SelectInstModeActiveLast = true;
                     _SelectInstModeActive = false;
-                    _BlockUpdate = false;
+                    _BlockUpdate = _SearchInstructionTemplates.Count == 0;
                     _ModeActive = true;
                     _ResetSelection = true;
                 }
@@ -1136,6 +1136,11 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
                         }
                     }
                 }
+            }
+            if (_SearchInstructionTemplates.Count == 0)
+            {
+                NoSearchInstRightAttachedPane(session);
+                return;
             }
             if (_SearchInstructionTemplates.Count > 0 && GasCupSearchType == -1)
             {
