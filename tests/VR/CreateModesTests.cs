@@ -104,6 +104,19 @@ namespace RobotStudioArc.Tests.VR
         }
 
         [Fact]
+        public void SearchModeWithoutASearchTemplateShowsItIsMissing()
+        {
+            RsTask task = OpenStation();
+            task.ProcessDefinitions["Search"].Name = "Search_1D";   // no SearchL description: no template is collected
+            VrSession session = Start("Search Instr", new Vector3(0.7, 0.05, 0.02));
+            try
+            {
+                Assert.Equal("Missing Search Inst", session.UserInterface.Panes.OfType<VrMenuPane>().Last().Items.OfType<VrMenuHeader>().Single().Text);
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
         public void AirMoveModeMovesTheRobotToThePickedSurfaceAndInsertsAMoveThere()
         {
             RsTask task = OpenStation();
@@ -121,6 +134,21 @@ namespace RobotStudioArc.Tests.VR
                 Assert.Equal(new[] { 0.7, 0.05, 0 }, task.Mechanism.GetJointValues().Take(3).Select(j => System.Math.Round(j, 3)));
                 RsMoveInstruction move = Assert.IsType<RsMoveInstruction>(Assert.Single(task.ActivePathProcedure.Instructions));
                 Assert.True(move.GetToTarget().Transform.GlobalMatrix.Translation.AlmostEquals(new Vector3(0.7, 0.05, 0)));
+            }
+            finally { VrEnvironment.EndSession(); }
+        }
+
+        [Fact]
+        public void AirMoveModeStaysIdleOnATaskWithoutAnAirInstructionTemplate()
+        {
+            RsTask task = OpenStation();
+            task.ProcessDefinitions.Remove(task.ProcessDefinitions["Move"]);
+            VrSession session = Start("Move Instr", new Vector3(0.7, 0.05, 0.03));
+            try
+            {
+                Step(session, true);
+                Assert.DoesNotContain(session.UserInterface.Panes.OfType<VrMenuPane>().SelectMany(p => p.Items.OfType<VrMenuHeader>()), h => h.Text == "Insert Instruction");
+                Assert.Equal(0, task.Mechanism.GetJointValues()[0]);
             }
             finally { VrEnvironment.EndSession(); }
         }

@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.VR.VrModes
       if ((object)Session.RightController == null)
         return;
       _BlockJogMode = false;
-      if ((object)_ActiveTask.Mechanism != null && _ActiveTask.Mechanism.MechanismType == MechanismType.Robot)
+      if ((object)_ActiveTask.Mechanism != null && _ActiveTask.Mechanism.MechanismType == MechanismType.Robot && ArcHelperFunctions.GetAirInstructionTemplates(_ActiveTask).Count > 0)
       {
         _ActiveMechanism = Station.ActiveStation?.ActiveTask?.Mechanism;
         if ((object)_ActiveMechanism != null)
