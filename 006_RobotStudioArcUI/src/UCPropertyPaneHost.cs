@@ -121,6 +121,7 @@ namespace DRAVEVIO.Robotics.RobotStudioArc.UI
             switch (ActivePropertyPane)
             {
                 case PropertyPaneType.None:
+                case PropertyPaneType.Markup:
                     {
                         if (ActivePropertyPane != ActivePropertyPaneLast)
                         {
